@@ -1,0 +1,18 @@
+namespace Runner.Core.Util
+{
+    /// <summary>
+    /// Members rise in rank by declaration order, with Unknown zero and AlwaysFirst largest.
+    /// </summary>
+    public enum SortPriority
+    {
+        Unknown,
+        TheLowest,
+        Low,
+        Medium,
+        High,
+        TheHighest,
+        ConnectionsPrority,
+        CustomContactsPriority,
+        AlwaysFirst
+    }
+}

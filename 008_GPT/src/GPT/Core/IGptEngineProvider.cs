@@ -1,0 +1,10 @@
+namespace GPT.Core;
+
+/// <summary>
+/// Exposes the engine through ISmartEngine rather than IGPTEngine.
+/// </summary>
+public interface IGptEngineProvider
+{
+    ISmartEngine Engine { get; }
+
+}

@@ -1,0 +1,43 @@
+using ReactiveUI;
+using ReactiveUI.Fody.Helpers;
+using System.Collections.Generic;
+using System.Reactive;
+
+namespace Runner.Core.MessageBox
+{
+	/// <summary>
+	/// Base dialog model. Text and Title raise change notifications through the Fody weaver, while
+	/// the other properties do not.
+	/// </summary>
+	public abstract class MessageBox
+	{
+		public MessageBox(string title = null, string text = null, MessageBoxButtons buttonEnum = MessageBoxButtons.Ok, IEnumerable<ButtonStyle> buttonStyles = null)
+		{
+			Title = title;
+			Text = text;
+			ButtonEnum = buttonEnum;
+			ButtonStyles = buttonStyles;
+		}
+
+		public MessageBoxButtons ButtonEnum { get; set; }
+
+		[Reactive]
+		public string Text { get; set; }
+
+		[Reactive]
+		public string Title { get; set; }
+
+		public Util.DialogResult DialogResult { get; set; }
+
+		/// <summary>
+		/// Has no setter and is not assigned here, so it stays null unless a derived class
+		/// initialises it.
+		/// </summary>
+		public ReactiveCommand<Util.DialogResult, Unit> CloseCommand { get; }
+
+		/// <summary>
+		/// Null means the view uses the buttons implied by ButtonEnum.
+		/// </summary>
+		public IEnumerable<ButtonStyle> ButtonStyles { get; set; }
+	}
+}

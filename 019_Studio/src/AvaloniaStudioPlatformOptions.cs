@@ -1,0 +1,35 @@
+using Activities;
+using Studio.Core;
+using Studio.Extensions;
+using Studio.Pages.Project;
+using Avalonia.Input;
+using OneOf.Types;
+using Studio.Core.Extensions;
+using Studio.ViewModels.Creation.Pages;
+using Studio.ViewModels.Creation.Variables;
+using Studio.ViewModels.DataServices;
+using Studio.ViewModels.DataServices.DataEntities;
+using Studio.ViewModels.Pages;
+using Studio.ViewModels.Pages.ProjectPages.Designer;
+
+namespace Studio;
+
+/// <summary>
+/// Fixed feature switches for the desktop build; each member returns a constant, so turning a
+/// feature on or off here changes every consumer of IStudioPlatformOptions.
+/// </summary>
+internal sealed class AvaloniaStudioPlatformOptions : IStudioPlatformOptions
+{
+	public bool ResetSelectedStepsOnNavigation => false;
+	public bool SupportsAllExtensions => false;
+	public bool SupportsGitFeature => false;
+	public bool SupportsProfilerFeature => false;
+	/// <summary>
+	/// The recorder is the only feature flag set to true, while the old recorder stays off.
+	/// </summary>
+	public bool SupportsRecorderFeature => true;
+	public bool SupportsOldRecorderFeature => false;
+	public bool SupportsScrapingDataMasterFeature => false;
+	public bool NonModalEditorWindows => false;
+	public bool ForceGettingProjectInfoBeforeUploading => true;
+}

@@ -1,0 +1,8 @@
+using BR.Logic;
+
+namespace UI.Flowchart.ViewModels;
+
+public interface IStepProvider
+{
+    AbstractStep Step { get; }
+}
