@@ -10,6 +10,7 @@ namespace Runner.Core.Util
         No,
         Cancel,
         None,
-        YesWithOption
+        YesWithOption,
+        YesToAll
     }
 }

@@ -9,6 +9,7 @@ namespace Runner.Core.Util
         TheLowest,
         Low,
         Medium,
+        IndividualTask,
         High,
         TheHighest,
         ConnectionsPrority,
