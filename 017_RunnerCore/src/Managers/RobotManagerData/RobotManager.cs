@@ -1,4 +1,3 @@
-using System.Diagnostics;
 using System.IO.Abstractions;
 
 using BR.Migrations.Core;

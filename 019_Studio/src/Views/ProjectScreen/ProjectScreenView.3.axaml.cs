@@ -187,7 +187,7 @@ public partial class ProjectScreenView : ReactiveUserControl<ProjectScreenViewMo
     {
       // Without the StudioKeepVisible flag nothing is subscribed, and the empty disposable keeps
       // the caller's disposal uniform.
-      if (!RpaFeatureManager.IsEnabled(Features.StudioKeepVisible))
+      if (!RpaFeatureManager.Default.IsEnabled(Features.StudioKeepVisible))
         return Disposable.Empty;
 
       var window = this.GetWindow();

@@ -6,8 +6,8 @@ using Avalonia.Controls;
 using Avalonia.ReactiveUI;
 using ReactiveUI;
 using Avalonia.VisualTree;
-using VALVINOR.XPath;
-using VALVINOR.XPath.Errors;
+using BR.XPath;
+using BR.XPath.Errors;
 using UI.Controls;
 
 namespace Studio.Views.ProjectScreen.Panels;

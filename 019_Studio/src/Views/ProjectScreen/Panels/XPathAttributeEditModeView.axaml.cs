@@ -4,7 +4,7 @@ using System.Reactive.Linq;
 using Avalonia.Controls;
 using Avalonia.ReactiveUI;
 using Avalonia.VisualTree;
-using VALVINOR.XPath;
+using BR.XPath;
 using ReactiveUI;
 using Studio.Localization;
 

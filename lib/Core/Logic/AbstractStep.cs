@@ -1,0 +1,200 @@
+using System.ComponentModel;
+using System.Runtime.CompilerServices;
+using BR.Logic.Steps;
+using BR.Logic.Steps.Events;
+
+namespace BR.Logic
+{
+    /// <summary>
+    /// A node of a script's step tree. Changes made with <c>notify</c> set are reported to the
+    /// script (<see cref="Script.OnLogicManipulation"/>), where the Studio's undo and views listen.
+    /// </summary>
+    public abstract class AbstractStep : INotifyPropertyChanged
+    {
+        private readonly List<AbstractStep> _childs = new();
+        private bool _haveBreakPoint;
+        private bool _enableStatus = true;
+        private int _globalIndex;
+
+        public event PropertyChangedEventHandler? PropertyChanged;
+
+        /// <summary>Raised by this step and, bubbling up, by its descendants.</summary>
+        public event EventHandler<StepManipulationEventArgs>? StepManipulated;
+
+        public string Id { get; set; } = Guid.NewGuid().ToString();
+
+        public AbstractStep? Parent { get; private set; }
+
+        public IList<AbstractStep> Childs => _childs;
+
+        /// <summary>Position among the parent's children.</summary>
+        public int Index => Parent?._childs.IndexOf(this) ?? 0;
+
+        /// <summary>Position in the whole script, counted depth-first from 1; set by the script.</summary>
+        public int GlobalIndex
+        {
+            get => _globalIndex;
+            internal set => SetField(ref _globalIndex, value);
+        }
+
+        public virtual bool CanHasChilds => false;
+
+        public bool HaveBreakPoint
+        {
+            get => _haveBreakPoint;
+            set => SetField(ref _haveBreakPoint, value);
+        }
+
+        /// <summary>A disabled step is skipped when the script runs.</summary>
+        public bool EnableStatus
+        {
+            get => _enableStatus;
+            set => SetField(ref _enableStatus, value);
+        }
+
+        public abstract string Representation { get; }
+
+        public void Add(AbstractStep child, bool notify) => Insert(_childs.Count, new[] { child }, notify);
+
+        public void Insert(int index, IEnumerable<AbstractStep> children, bool notify)
+        {
+            if (!CanHasChilds)
+            {
+                throw new InvalidOperationException($"The step \"{Representation}\" cannot hold other steps.");
+            }
+
+            var added = children.ToList();
+            foreach (var child in added)
+            {
+                child.Parent?.RemoveChild(child);
+                child.Parent = this;
+                _childs.Insert(index++, child);
+            }
+
+            if (notify)
+            {
+                RaiseStepManipulated(new AddStepsEventArgs { ManipulatedSteps = added.Select(s => new ManipulatedStep(s)).ToList() });
+            }
+        }
+
+        internal void RemoveChild(AbstractStep child)
+        {
+            if (_childs.Remove(child))
+            {
+                child.Parent = null;
+            }
+        }
+
+        public void RaiseRepresentationChanged() => OnPropertyChanged(nameof(Representation));
+
+        protected internal void RaiseStepManipulated(StepManipulationEventArgs e)
+        {
+            for (var step = this; step != null; step = step.Parent)
+            {
+                step.StepManipulated?.Invoke(this, e);
+            }
+        }
+
+        protected void OnPropertyChanged([CallerMemberName] string? propertyName = null)
+            => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+
+        protected bool SetField<T>(ref T field, T value, [CallerMemberName] string? propertyName = null)
+        {
+            if (EqualityComparer<T>.Default.Equals(field, value))
+            {
+                return false;
+            }
+
+            field = value;
+            OnPropertyChanged(propertyName);
+            return true;
+        }
+    }
+
+    /// <summary>The top of a script's step tree.</summary>
+    public sealed class RootStep : AbstractStep
+    {
+        public override bool CanHasChilds => true;
+
+        public override string Representation => "Script";
+    }
+
+    /// <summary>A note in the script; it is never run.</summary>
+    public class CommentStep : AbstractStep
+    {
+        private string? _text;
+        private bool _isCollapsed;
+
+        public string? Text
+        {
+            get => _text;
+            set
+            {
+                if (SetField(ref _text, value))
+                {
+                    RaiseRepresentationChanged();
+                }
+            }
+        }
+
+        public bool IsCollapsed
+        {
+            get => _isCollapsed;
+            set => SetField(ref _isCollapsed, value);
+        }
+
+        public override string Representation => Text ?? string.Empty;
+    }
+
+    /// <summary>
+    /// A step whose activity type could not be found when the script was read. It keeps what was
+    /// read so that saving the script loses nothing, and running it fails.
+    /// </summary>
+    public class UnresolvedStep : AbstractStep
+    {
+        public UnresolvedStep(string typeName, Newtonsoft.Json.Linq.JObject data)
+        {
+            TypeName = typeName;
+            Data = data;
+        }
+
+        public string TypeName { get; }
+
+        internal Newtonsoft.Json.Linq.JObject Data { get; }
+
+        public override string Representation => TypeName;
+    }
+
+    /// <summary>Sets a variable to the value of a C# expression.</summary>
+    public class PropertySet : AbstractStep
+    {
+        private string? _variableName;
+        private string? _expression;
+
+        public string? VariableName
+        {
+            get => _variableName;
+            set
+            {
+                if (SetField(ref _variableName, value))
+                {
+                    RaiseRepresentationChanged();
+                }
+            }
+        }
+
+        public string? Expression
+        {
+            get => _expression;
+            set
+            {
+                if (SetField(ref _expression, value))
+                {
+                    RaiseRepresentationChanged();
+                }
+            }
+        }
+
+        public override string Representation => $"{VariableName} = {Expression}";
+    }
+}

@@ -1,0 +1,223 @@
+using System.Reflection;
+using BR.Core;
+using BR.Core.Attributes;
+using BR.Logic.Steps.Events;
+using BR.XPath;
+
+namespace BR.Logic
+{
+    /// <summary>A step that runs an activity with one of its options and its property values.</summary>
+    public class ExecutableStep : AbstractStep
+    {
+        private int? _selectedOptionId;
+
+        public ExecutableStep(Type activityType)
+        {
+            if (!typeof(Activity).IsAssignableFrom(activityType) || activityType.IsAbstract)
+            {
+                throw new ArgumentException($"{activityType} is not an activity.", nameof(activityType));
+            }
+
+            ActivityType = activityType;
+            Properties = Property.ForType(activityType);
+            PropertyValues = Properties.Select(p => new StepPropertyValue(this, p)).ToList();
+        }
+
+        public Type ActivityType { get; }
+
+        public string ActivityScreenName
+            => ActivityType.GetCustomAttribute<LocalizableScreenNameAttribute>()?.Value ?? ActivityType.Name;
+
+        public override bool CanHasChilds => typeof(IContainerActivity).IsAssignableFrom(ActivityType);
+
+        public int? SelectedOptionId
+        {
+            get => _selectedOptionId;
+            set
+            {
+                if (SetField(ref _selectedOptionId, value))
+                {
+                    RaiseRepresentationChanged();
+                }
+            }
+        }
+
+        public IList<Property> Properties { get; }
+
+        public IList<StepPropertyValue> PropertyValues { get; }
+
+        /// <summary>The values that are set on the activity before it runs.</summary>
+        public IEnumerable<StepPropertyValue> InPropertyValues => PropertyValues.Where(v => v.Property.IsIn);
+
+        /// <summary>The id of the step a go-to jumps to, held by the go-to target property.</summary>
+        public string? GoToTargetId
+            => PropertyValues.FirstOrDefault(v => v.Property.IsGoToTargetSelector)?.Value as string;
+
+        public override string Representation
+        {
+            get
+            {
+                try
+                {
+                    return ((Activity)Activator.CreateInstance(ActivityType)!).GetRepresentation(SelectedOptionId);
+                }
+                catch (Exception)
+                {
+                    return ActivityScreenName;
+                }
+            }
+        }
+
+        public StepPropertyValue GetPropertyValue(string propertyName)
+            => PropertyValues.FirstOrDefault(v => v.PropertyName == propertyName)
+               ?? throw new PropertyException(propertyName, $"{ActivityType.Name} has no property {propertyName}.");
+
+        public void SetPropertyValue(string propertyName, object? value) => GetPropertyValue(propertyName).SetValue(value, true);
+
+        public void SetPropertyValue(Property property, object? value) => SetPropertyValue(property.Name, value);
+
+        public void SetPropertyExpression(string propertyName, string? expression) => GetPropertyValue(propertyName).SetExpression(expression, true);
+
+        public void SetPropertyXPathSettings(string propertyName, XPathSettings? xPathSettings) => GetPropertyValue(propertyName).SetXPathSettings(xPathSettings, true);
+
+        internal void OnPropertyValueChanged(PropertyValueChangeEventArgs e, bool notify)
+        {
+            if (e.StepPropertyValue!.Property.IsGoToTargetSelector)
+            {
+                OnPropertyChanged(nameof(GoToTargetId));
+            }
+
+            RaiseRepresentationChanged();
+            if (notify)
+            {
+                RaiseStepManipulated(e);
+            }
+        }
+    }
+
+    /// <summary>A settable property of an activity, as the Studio shows it and the engine sets it.</summary>
+    public class Property
+    {
+        private static readonly Dictionary<Type, IList<Property>> Cache = new();
+
+        private Property(PropertyInfo info)
+        {
+            Info = info;
+            var outAttribute = info.GetCustomAttribute<IsOutAttribute>();
+            IsOut = outAttribute?.IsOut == true;
+            IsIn = !IsOut || outAttribute!.IsIn;
+            Options = info.GetCustomAttribute<OptionsAttribute>()?.Options ?? Array.Empty<int>();
+            IsRequired = info.GetCustomAttribute<IsRequiredAttribute>()?.IsRequired == true;
+            IsGoToTargetSelector = info.GetCustomAttribute<BR.Base.Attributes.GoToTargetSelectorAttribute>() != null;
+        }
+
+        internal PropertyInfo Info { get; }
+
+        public string Name => Info.Name;
+
+        public string ScreenName => Info.GetCustomAttribute<LocalizableScreenNameAttribute>()?.Value ?? Name;
+
+        public string? ShortDescription => Info.GetCustomAttribute<LocalizableDescriptionAttribute>()?.Value;
+
+        public Type Type => Info.PropertyType;
+
+        public bool IsOut { get; }
+
+        /// <summary>Whether the property is set before the activity runs.</summary>
+        public bool IsIn { get; }
+
+        public bool IsRequired { get; }
+
+        public bool IsGoToTargetSelector { get; }
+
+        /// <summary>The options in which the property is used; empty means all of them.</summary>
+        public IList<int> Options { get; }
+
+        public bool IsUsedIn(int? optionId) => Options.Count == 0 || (optionId is int id && Options.Contains(id));
+
+        internal static IList<Property> ForType(Type activityType)
+        {
+            lock (Cache)
+            {
+                if (!Cache.TryGetValue(activityType, out var properties))
+                {
+                    properties = activityType.GetProperties(BindingFlags.Public | BindingFlags.Instance)
+                                             .Where(p => p.CanRead && p.CanWrite && p.SetMethod!.IsPublic
+                                                         && p.DeclaringType != typeof(Activity)
+                                                         && p.GetIndexParameters().Length == 0)
+                                             .Select(p => new Property(p))
+                                             .ToList();
+                    Cache[activityType] = properties;
+                }
+
+                return properties;
+            }
+        }
+    }
+
+    /// <summary>
+    /// What a step gives one property: a fixed value, or a C# expression evaluated when the step
+    /// runs (the expression wins when it is not blank). For an output property it is the name of
+    /// the variable that receives the result.
+    /// </summary>
+    public class StepPropertyValue
+    {
+        private readonly ExecutableStep _step;
+
+        internal StepPropertyValue(ExecutableStep step, Property property)
+        {
+            _step = step;
+            Property = property;
+        }
+
+        public Property Property { get; }
+
+        public string PropertyName => Property.Name;
+
+        public object? Value { get; private set; }
+
+        public string? Expression { get; private set; }
+
+        public XPathSettings? XPathSettings { get; private set; }
+
+        public string? ScreenShotBase64 => XPathSettings?.ScreenShotBase64;
+
+        public string? ValueRepresentation => string.IsNullOrWhiteSpace(Expression) ? Value?.ToString() : Expression;
+
+        public void SetValue(object? value, bool notify)
+        {
+            var e = NewChangeArgs();
+            Value = value;
+            e.NewValue = value;
+            _step.OnPropertyValueChanged(e, notify);
+        }
+
+        public void SetExpression(string? expression, bool notify)
+        {
+            var e = NewChangeArgs();
+            Expression = expression;
+            e.NewExpression = expression;
+            _step.OnPropertyValueChanged(e, notify);
+        }
+
+        public void SetXPathSettings(XPathSettings? xPathSettings, bool notify)
+        {
+            var e = NewChangeArgs();
+            XPathSettings = xPathSettings;
+            e.NewXPathSettings = xPathSettings;
+            _step.OnPropertyValueChanged(e, notify);
+        }
+
+        private PropertyValueChangeEventArgs NewChangeArgs() => new()
+        {
+            Step = _step,
+            StepPropertyValue = this,
+            OldValue = Value,
+            NewValue = Value,
+            OldExpression = Expression,
+            NewExpression = Expression,
+            OldXPathSettings = XPathSettings,
+            NewXPathSettings = XPathSettings
+        };
+    }
+}
