@@ -1,7 +1,7 @@
 using Avalonia;
 using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Markup.Xaml;
-using ObsaNex.Helpers.Extensions;
+using EvvivioRpa.Helpers.Extensions;
 using PluginInstaller.Services;
 using PluginInstaller.ViewModels;
 using PluginInstaller.Views;

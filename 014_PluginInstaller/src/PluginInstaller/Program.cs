@@ -6,7 +6,7 @@ using Avalonia;
 using Avalonia.ReactiveUI;
 using CommandLine;
 using CommandLine.Text;
-using ObsaNex.Helpers.Extensions;
+using EvvivioRpa.Helpers.Extensions;
 using PluginInstaller.CommandLine;
 using PluginInstaller.InstallableExtension;
 using Splat;

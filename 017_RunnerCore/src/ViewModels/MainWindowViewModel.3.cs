@@ -528,7 +528,7 @@ namespace Runner.Core.ViewModels
                 await using (FileSystemStream archiveStream = _fileSystem.File.OpenRead(archiveFilePath))
                 {
                     Encoding? encoding = null;
-                    if (RpaFeatureManager.Default.IsEnabled(Core.Features.UTF8ForZip))
+                    if (RpaFeatureManager.Default.IsEnabled(Features.UTF8ForZip))
                     {
                         encoding = System.Text.Encoding.UTF8;
                     }

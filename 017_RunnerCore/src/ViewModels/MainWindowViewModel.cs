@@ -1,5 +1,5 @@
 using DynamicData;
-using ObsaNex.Nuget;
+using EvvivioRpa.Nuget;
 using ReactiveUI;
 using Runner.Core.Arguments;
 using Runner.Core.Contacts.Custom;

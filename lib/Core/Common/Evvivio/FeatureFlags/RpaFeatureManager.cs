@@ -5,8 +5,7 @@ namespace Evvivio.Common.FeatureFlags
     /// </summary>
     public sealed class RpaFeatureManager
     {
-        // The web jobs need the first two: without WebModernization the launch activities fall back
-        // to the old browser types, which the suite no longer has, and without
+        // WebModernization makes the launch activities use the CoreBrowser; without
         // SKIP_FIRST_ELEMENTS_AFTER_NAVIGATE the CoreBrowser's element search finds nothing.
         // BrowserExtensions stays off because it requires an extensions folder that is not shipped.
         private static readonly HashSet<Features> EnabledFeatures =

@@ -55,7 +55,7 @@ namespace Activities.Web.Core.CoreBrowsers
             // The spinner and the instance payload, joined by '#', always come last, after any
             // added flags.
             launchArguments += $" {webHostMessageService.DefaultSpinner}#{instanceId}";
-            var process = ObsaNex.Helpers.ProcessHelper.Start(ProcessName, launchArguments);
+            var process = EvvivioRpa.Helpers.ProcessHelper.Start(ProcessName, launchArguments);
             return process;
         }
 

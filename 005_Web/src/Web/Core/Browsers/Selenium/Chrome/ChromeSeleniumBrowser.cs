@@ -1,6 +1,6 @@
 using Activities.Web.Core.Helpers;
 using OpenQA.Selenium.Chrome;
-using ObsaNex.Paths.Helpers;
+using EvvivioRpa.Paths.Helpers;
 using Web.Core.Browsers.Selenium.Helpers;
 
 namespace Web.Core.Browsers.Selenium.Chrome

@@ -1,5 +1,5 @@
 using OpenQA.Selenium.Firefox;
-using ObsaNex.Paths.Helpers;
+using EvvivioRpa.Paths.Helpers;
 using Web.Core.Browsers.Selenium.Helpers;
 
 namespace Web.Core.Browsers.Selenium.Firefox
