@@ -241,6 +241,24 @@ public class EngineTests
     }
 
     [Fact]
+    public async Task Debug_run_pauses_at_a_breakpoint_until_resumed()
+    {
+        var stop = Set("a", "2");
+        stop.HaveBreakPoint = true;
+        var processor = new ScriptProcessor(NewScript(Set("a", "1"), stop)) { IsDebug = true };
+        var paused = new TaskCompletionSource<AbstractStep>();
+        processor.Paused += (_, e) => paused.SetResult(e.Step);
+
+        var run = Task.Run(() => processor.Run());
+        Assert.Same(stop, await paused.Task.WaitAsync(TimeSpan.FromMinutes(1)));
+        Assert.Equal(1, processor.Context.Get("a"));
+        processor.Resume();
+        await run.WaitAsync(TimeSpan.FromMinutes(1));
+
+        Assert.Equal(2, processor.Context.Get("a"));
+    }
+
+    [Fact]
     public void Disabled_and_comment_steps_are_skipped()
     {
         var disabled = Set("a", "2");
