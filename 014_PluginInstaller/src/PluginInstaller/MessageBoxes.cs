@@ -28,7 +28,7 @@ internal static class MessageBoxes
         Window owner,
         string message,
         string caption,
-        ButtonEnum buttons,
+        ButtonEnum buttons = ButtonEnum.Ok,
         Icon icon = Icon.None)
     {
         var box = MessageBoxManager

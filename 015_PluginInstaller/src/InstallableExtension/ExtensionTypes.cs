@@ -24,4 +24,9 @@ public enum ExtensionTypes
     [Display(Name = nameof(Messages.ExtensionTypes_RemoteDesktop), ResourceType = typeof(Messages))]RemoteDesktop,
     [Display(Name = nameof(Messages.ExtensionTypes_CitrixWorkspace), ResourceType = typeof(Messages))]CitrixWorkspace,
     [Display(Name = nameof(Messages.ExtensionTypes_CitrixRemoteExecutor), ResourceType = typeof(Messages))]CitrixRemoteExecutor,
+
+    [Display(Name = nameof(Messages.ExtensionTypes_Edge), ResourceType = typeof(Messages))]Edge,
+    [Display(Name = nameof(Messages.ExtensionTypes_CitrixClient), ResourceType = typeof(Messages))]CitrixClient,
+    [Display(Name = nameof(Messages.ExtensionTypes_CitrixClient64), ResourceType = typeof(Messages))]CitrixClient64,
+    [Display(Name = nameof(Messages.ExtensionTypes_WindowsRdpClient), ResourceType = typeof(Messages))]WindowsRdpClient,
 }

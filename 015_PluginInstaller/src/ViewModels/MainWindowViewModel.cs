@@ -10,9 +10,9 @@ namespace PluginInstaller.ViewModels
 	using InstallableExtension;
 
 	using ReactiveUI;
-	using ReactiveUI.Fody.Helpers;
+	using ReactiveUI.SourceGenerators;
 
-	public class MainWindowViewModel : ReactiveObject
+	public partial class MainWindowViewModel : ReactiveObject
 	{
 		public MainWindowViewModel()
 		{
@@ -33,21 +33,22 @@ namespace PluginInstaller.ViewModels
 			CitrixExtensionVM = new ExtensionViewModel(ExtensionTypes.CitrixWorkspace);
 			CitrixRemoteExecutorExtensionVM = new ExtensionViewModel(ExtensionTypes.CitrixRemoteExecutor);
 
+			// WhenAnyValue emits the current UseCrx at once, so GoogleChromeExtensionVM gets the
+			// plain chrome model right here, before the first check, and is swapped whenever UseCrx
+			// changes. Both models live for the whole window, so each keeps its own state across
+			// switches.
+			this.WhenAnyValue(x => x.UseCrx).Select(isCrx => isCrx ? chromeCrx : chrome).BindTo(this, x => x.GoogleChromeExtensionVM);
+
 			CheckInstalledExtensionsCommand = ReactiveCommand.CreateFromTask(CheckInstalledExtensionsAsync);
 			// This starts the installed-extensions check as soon as the view model is built, with
 			// no user action.
 			Observable.Return(Unit.Default).InvokeCommand(CheckInstalledExtensionsCommand);
 
 			IsInstallingBinding();
-
-			// WhenAnyValue emits the current UseCrx at once, so GoogleChromeExtensionVM gets the
-			// plain chrome model right here and is swapped whenever UseCrx changes. Both models
-			// live for the whole window, so each keeps its own state across switches.
-			this.WhenAnyValue(x => x.UseCrx).Select(isCrx => isCrx ? chromeCrx : chrome).BindTo(this, x => x.GoogleChromeExtensionVM);
 		}
 
 		[Reactive]	
-		public ExtensionViewModel GoogleChromeExtensionVM { get; internal set; }
+		public partial ExtensionViewModel GoogleChromeExtensionVM { get; internal set; }
 
 		public ExtensionViewModel MozillaFirefoxExtensionVM { get; }
 
@@ -78,10 +79,10 @@ namespace PluginInstaller.ViewModels
 		public ReactiveCommand<Unit, Unit> CheckInstalledExtensionsCommand { get; }
 
 		[Reactive]
-		public bool IsInstalling { get; set; }
+		public partial bool IsInstalling { get; set; }
 
 		[Reactive]
-		public bool UseCrx { get; set; }
+		public partial bool UseCrx { get; set; }
 
 		private Task CheckInstalledExtensionsAsync()
 		{

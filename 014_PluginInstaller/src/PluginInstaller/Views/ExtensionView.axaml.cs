@@ -101,7 +101,7 @@ public class ExtensionView : ReactiveUserControl<ExtensionViewModel>
     return $"avares://{nameof(PluginInstaller)}/Icons/{iconName}";
   }
   
-  private async Task HandleShowMessageAsync(InteractionContext<InstallationResult, Unit> context)
+  private async Task HandleShowMessageAsync(IInteractionContext<InstallationResult, Unit> context)
   {
     string message = context.Input.Message ?? "";
     string caption = context.Input.Caption ?? "";

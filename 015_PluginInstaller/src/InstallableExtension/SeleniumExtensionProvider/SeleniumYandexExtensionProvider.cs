@@ -5,6 +5,7 @@ using System.Net;
 using System.Runtime.InteropServices;
 using System.Threading.Tasks;
 using PluginInstaller.GithubModel;
+using PluginInstaller.Services;
 using Newtonsoft.Json;
 
 
@@ -43,7 +44,7 @@ namespace PluginInstaller.InstallableExtension.SeleniumExtensionProvider
                     // User-Agent header.
                     client.Headers.Add(HttpRequestHeader.Accept, "application/vnd.github.v3+json");
                     client.Headers.Add(HttpRequestHeader.UserAgent, _assemblyUserAgent);
-                    response = await client.DownloadStringTaskAsync("https://api.github.com/repos/yandex/YandexDriver/releases");
+                    response = await client.DownloadStringTaskAsync($"{DriverSources.GitHubApi}/repos/yandex/YandexDriver/releases");
                 }
 
                 return JsonConvert.DeserializeObject<List<GithubRelease>>(response);

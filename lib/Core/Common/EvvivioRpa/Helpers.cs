@@ -46,7 +46,7 @@ namespace EvvivioRpa.Paths.Helpers
     {
         /// <summary>The per-user folder of the suite's data, shared by its programs.</summary>
         public static string AppData
-            => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "EvvivioRpa");
+            => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "EvvivioRpa");
 
         /// <summary>Where the web drivers are installed and looked up.</summary>
         public static string PathToWebDriver => Path.Combine(AppData, "WebDrivers");

@@ -1,0 +1,6 @@
+namespace ReactiveMarbles.ObservableEvents;
+
+/// <summary>The event register of a type that has no events.</summary>
+internal struct NullEvents
+{
+}
