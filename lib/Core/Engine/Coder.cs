@@ -26,8 +26,7 @@ namespace BR.Engine
         /// </summary>
         public static object? ExecuteExpression(string code, IEnumerable<string>? namespaces, Context context)
         {
-            var variables = context.Variables.ToList();
-            var declarations = string.Concat(variables.Select(v =>
+            var declarations = string.Concat(context.Variables.Select(v =>
                 $"{TypeNames.CSharpName(v.Type)} {v.Name} = GetVariable<{TypeNames.CSharpName(v.Type)}>(\"{v.Name}\");\n"));
             var imports = (namespaces ?? DefaultNamespaces).Distinct().OrderBy(n => n).ToList();
             var source = declarations + "#line 1\n" + code;

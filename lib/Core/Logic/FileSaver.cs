@@ -15,6 +15,7 @@ namespace BR.Logic.Savers
         public const string ScriptExtension = ".pix";
 
         private readonly string _path;
+        private string? _projectFilePath;
 
         /// <param name="path">The project file, or a folder holding one.</param>
         public FileSaver(string path)
@@ -24,7 +25,7 @@ namespace BR.Logic.Savers
 
         /// <summary>The project file: the path given, or the first project file under the folder given.</summary>
         public string ProjectFilePath
-            => Directory.Exists(_path)
+            => _projectFilePath ??= Directory.Exists(_path)
                 ? Directory.EnumerateFiles(_path, "*" + ProjectExtension, SearchOption.AllDirectories).FirstOrDefault()
                   ?? throw new FileNotFoundException($"No {ProjectExtension} file is in {_path}.")
                 : _path;
