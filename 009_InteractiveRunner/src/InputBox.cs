@@ -3,7 +3,6 @@ using BR.Core;
 using BR.Model;
 using Activities.Interactive;
 
-using BR.Resources;
 
 namespace Interactive.Runner
 {

@@ -1,7 +1,6 @@
 using BR.Core;
 using BR.Model;
 
-using BR.Resources;
 using Activities.Interactive;
 using Runner.ActivitiesCommunication;
 

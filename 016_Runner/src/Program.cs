@@ -1,9 +1,11 @@
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.ReactiveUI;
+using Interactive.Runner;
 using Runner.Core.Settings;
 using Runner.Core.ViewModels;
 using Runner.Views;
+using Splat;
 using System;
 using System.Diagnostics;
 using System.IO.Abstractions;
@@ -21,6 +23,8 @@ class Program
     {
         if (!IsRunnerAlreadyWorks())
         {
+            // The MessageBox and InputBox steps of the robots run here ask the user over this Runner's pipe.
+            Locator.CurrentMutable.RegisterInteractiveRunner();
             BuildAvaloniaApp()
             .WithInterFont()
             .StartWithClassicDesktopLifetime(args);
