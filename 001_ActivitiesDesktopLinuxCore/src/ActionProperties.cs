@@ -1,4 +1,3 @@
-using Evvivio.Activities;
 using Splat;
 
 namespace Activities.Desktop.Linux.Core

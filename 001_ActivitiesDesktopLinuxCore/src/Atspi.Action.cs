@@ -123,7 +123,7 @@ class Action : AccessibilityBaseObject, IAction
         var props = new ActionProperties();
         // The body of GetAll and of PropertiesChanged holds a dictionary of string to variant.
         // Keys not listed here are still consumed so the reader stays aligned on the next entry.
-        ArrayEnd arrayEnd = reader.ReadArrayStart(DBusType.Dictionary);
+        ArrayEnd arrayEnd = reader.ReadArrayStart(DBusType.Struct);
         while (reader.HasNext(arrayEnd))
         {
             var property = reader.ReadString();

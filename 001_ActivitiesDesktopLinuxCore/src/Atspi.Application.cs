@@ -136,7 +136,7 @@ class Application : AccessibilityBaseObject
     static ApplicationProperties ReadProperties(ref Reader reader, List<string>? changedList = null)
     {
         var props = new ApplicationProperties();
-        ArrayEnd arrayEnd = reader.ReadArrayStart(DBusType.Dictionary);
+        ArrayEnd arrayEnd = reader.ReadArrayStart(DBusType.Struct);
         // Properties missing from the reply keep the default values of a new
         // ApplicationProperties. Only the names added to changedList show which ones were actually
         // present.

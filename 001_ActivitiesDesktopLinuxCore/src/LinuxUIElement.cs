@@ -80,19 +80,19 @@ namespace Activities.Desktop.Linux.Core
         /// <summary>
         /// Gets a value indicating whether this element is enabled.
         /// </summary>
-        public override bool IsEnabled => _stateLazy.Value.GetAwaiter().GetResult().Contains(ElementEnabledState);
+        public override bool IsEnabled => HasState(_stateLazy.Value.GetAwaiter().GetResult(), ElementEnabledState);
 
         /// <summary>
         /// Gets a value indicating whether this element is off screen.
         /// </summary>
-        public override bool IsOffScreen => !_stateLazy.Value.GetAwaiter().GetResult().Contains(ElementOffScreenState);
+        public override bool IsOffScreen => !HasState(_stateLazy.Value.GetAwaiter().GetResult(), ElementOffScreenState);
 
         /// <summary>
         /// Gets the states of the element asynchronously.
         /// </summary>
         public Task<uint[]> GetStateAsync()
         {
-            return _stateLazy.Value;
+            return _stateLazy.Value.OffBusThread();
         }
 
         /// <summary>
@@ -100,8 +100,14 @@ namespace Activities.Desktop.Linux.Core
         /// </summary>
         public async Task<bool> IsOffScreenAsync()
         {
-            return !(await _stateLazy.Value.ConfigureAwait(false)).Contains(ElementOffScreenState);
+            return !HasState(await _stateLazy.Value.OffBusThread().ConfigureAwait(false), ElementOffScreenState);
         }
+
+        /// <summary>
+        /// The states are a bitmask of 32-bit words: state n is bit n % 32 of word n / 32.
+        /// </summary>
+        private static bool HasState(uint[] states, uint state)
+            => state / 32 < states.Length && (states[state / 32] & (1u << (int)(state % 32))) != 0;
 
         /// <summary>
         /// Gets the Native Window Handle associated with this element.
@@ -221,7 +227,7 @@ namespace Activities.Desktop.Linux.Core
             if (_application.Toolkit == ToolkitType.Gtk4)
             {
                 var (xOffset, yOffset, width, height) =
-                    await component.GetExtentsAsync((uint)CoordType.ATSPI_COORD_TYPE_WINDOW).ConfigureAwait(false);
+                    await component.GetExtentsAsync((uint)CoordType.ATSPI_COORD_TYPE_WINDOW).OffBusThread().ConfigureAwait(false);
 
                 // A separate X display connection is opened for each call, and the using
                 // declaration closes it when the method returns.
@@ -234,7 +240,7 @@ namespace Activities.Desktop.Linux.Core
             else
             {
                 var (x, y, width, height) =
-                    await component.GetExtentsAsync((uint)CoordType.ATSPI_COORD_TYPE_SCREEN).ConfigureAwait(false);
+                    await component.GetExtentsAsync((uint)CoordType.ATSPI_COORD_TYPE_SCREEN).OffBusThread().ConfigureAwait(false);
 
                 return new Rectangle(x, y, width, height);
             }
@@ -275,7 +281,7 @@ namespace Activities.Desktop.Linux.Core
 
         public async Task<LinuxUIElement> GetParentAsync()
         {
-            var (_, path) = await _element.GetParentAsync().ConfigureAwait(false);
+            var (_, path) = await _element.GetParentAsync().OffBusThread().ConfigureAwait(false);
             // A parent path equal to the null object or to this element's own path means there is
             // no parent, and null is returned.
             return string.Equals(path, NullObjectPath, StringComparison.Ordinal) ||
@@ -314,7 +320,7 @@ namespace Activities.Desktop.Linux.Core
                 (_, path) = await root.GetParentAsync().ConfigureAwait(false);
             }
 
-            (_, path) = await root.GetChildAtIndexAsync(0).ConfigureAwait(false);
+            (_, path) = await root.GetChildAtIndexAsync(0).OffBusThread().ConfigureAwait(false);
             return new LinuxUIElement(_application, path);
         }
 
@@ -431,8 +437,8 @@ namespace Activities.Desktop.Linux.Core
 
 
             // When the element exposes exactly one action, that action is used whatever its name.
-            // Otherwise the one named "Press" is chosen.
-            var clickActionIndex = actionNames.Count == 1 ? 0 : actionNames.IndexOf(ClickActionName);
+            // Otherwise the one named "Press" is chosen, else the first, which is the default one.
+            var clickActionIndex = actionNames.Count == 1 ? 0 : Math.Max(0, actionNames.IndexOf(ClickActionName));
             await action.DoActionAsync(clickActionIndex).ConfigureAwait(false);
         }
 
@@ -465,17 +471,21 @@ namespace Activities.Desktop.Linux.Core
             var component = await _componentLazy.Value.ConfigureAwait(false);
 
             var nActions = await action.GetNActionsAsync().ConfigureAwait(false);
-            // FirstOrDefault yields 0 when no action is named "SetFocus", so action 0 is run in
-            // that case.
+            // -1 when no action is named "SetFocus": another action, such as a click, is not run
+            // in its place.
             var focusActionIndex = await Enumerable.Range(0, nActions)
                 .ToAsyncEnumerable()
-                .FirstOrDefaultAwaitAsync(async i =>
-                    await action.GetNameAsync(i).ConfigureAwait(false) == FocusActionName).ConfigureAwait(false);
+                .Where(async (i, _) => await action.GetNameAsync(i).ConfigureAwait(false) == FocusActionName)
+                .DefaultIfEmpty(-1)
+                .FirstAsync().ConfigureAwait(false);
 
             // Both the component and the action interface are required here. If either is absent,
             // its lazy factory throws InvalidOperationException before any focus is attempted.
             await component.GrabFocusAsync().ConfigureAwait(false);
-            await action.DoActionAsync(focusActionIndex).ConfigureAwait(false);
+            if (focusActionIndex >= 0)
+            {
+                await action.DoActionAsync(focusActionIndex).ConfigureAwait(false);
+            }
         }
         #endregion
 
@@ -523,7 +533,8 @@ namespace Activities.Desktop.Linux.Core
 
         public override int GetHashCode()
         {
-            return _element.GetHashCode();
+            // The same values as Equals compares, so that equal elements hash alike.
+            return HashCode.Combine(_element.Path.ToString(), _element.Service.Destination);
         }
 
         public static bool operator ==(LinuxUIElement left, LinuxUIElement right)

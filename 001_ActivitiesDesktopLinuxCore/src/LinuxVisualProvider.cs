@@ -8,6 +8,7 @@ using System.Linq;
 using System.Reactive.Linq;
 using System.Reactive.Threading.Tasks;
 using System.Runtime.Versioning;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Xml.XPath;
@@ -27,6 +28,7 @@ using Splat;
 using Tmds.DBus.Protocol;
 using VisualProvider;
 using XdoLib;
+using ILogger = Microsoft.Extensions.Logging.ILogger;
 
 namespace Activities.Desktop.Linux.Core;
 
@@ -68,6 +70,18 @@ public class LinuxVisualProvider : IVisualProviderXPath, IVisualProvider, IVisua
     public readonly Lazy<SafeDisplayHandle> display = new(() => XLib.XOpenDisplay(null));
 
     private static readonly IXdoFactory _xdoFactory = Locator.Current.GetRequiredService<IXdoFactory>();
+
+    /// <summary>
+    /// Takes the input hooks, the screen grabber and the xdo factory registered in Splat; the
+    /// logger is optional.
+    /// </summary>
+    public LinuxVisualProvider()
+    {
+        _hookEventListener = Locator.Current.GetRequiredService<IHookEventListener>();
+        _screen = Locator.Current.GetRequiredService<IVirtualScreen>();
+        _logger = Locator.Current.GetService<ILogger<LinuxVisualProvider>>();
+        _xdoLazy = new Lazy<IXdo>(() => _xdoFactory.Create());
+    }
 
     public bool IgnoreSelection { get; set; }
 
@@ -114,7 +128,7 @@ public class LinuxVisualProvider : IVisualProviderXPath, IVisualProvider, IVisua
         // LinuxApplication can be created come back as null and are dropped.
         var apps = await ((await GetAllApplicationPathsAsync().ConfigureAwait(false))
                 .Select(w => CreateApplicationForPathAsync(w)))
-            .WhenAll().ConfigureAwait(false);
+            .WhenAll().OffBusThread().ConfigureAwait(false);
 
         return apps
             .Where(app => app is not null)
@@ -222,8 +236,8 @@ public class LinuxVisualProvider : IVisualProviderXPath, IVisualProvider, IVisua
                             // GTK4 trees do not give correct results from the native hit test, so
                             // they use the slower walk over the whole tree.
                             var linuxUIElement = app.Toolkit != ToolkitType.Gtk4
-                                ? await NativeGetElementAtPoint(app, x.e).ConfigureAwait(false)
-                                : await StartRecursiveSearchAsync(app, x.e, token).ConfigureAwait(false);
+                                ? await NativeGetElementAtPoint(app, x.e).OffBusThread().ConfigureAwait(false)
+                                : await StartRecursiveSearchAsync(app, x.e, token).OffBusThread().ConfigureAwait(false);
 
                             return linuxUIElement;
                         }))
@@ -236,7 +250,7 @@ public class LinuxVisualProvider : IVisualProviderXPath, IVisualProvider, IVisua
             .TakeUntil(escapeOrCtrlPressedObservable)
             .DefaultIfEmpty()
             .ToTask(cancellationToken)
-            .ConfigureAwait(false);
+            .OffBusThread().ConfigureAwait(false);
 
         // Fired again after the loop so that the last highlight is removed whether selection ended
         // by key, click, timeout or cancellation.
@@ -249,7 +263,7 @@ public class LinuxVisualProvider : IVisualProviderXPath, IVisualProvider, IVisua
         }
 
         return linuxUIElement is not null
-            ? await GetVisualElementDataAsync(linuxUIElement).ConfigureAwait(false)
+            ? await GetVisualElementDataAsync(linuxUIElement).OffBusThread().ConfigureAwait(false)
             : null;
     }
 
@@ -268,7 +282,7 @@ public class LinuxVisualProvider : IVisualProviderXPath, IVisualProvider, IVisua
         if (app is null) return null;
 
         var navigator = new DbusXpathNavigator(app);
-        var item = await navigator.SelectSingleNodeAsync(xpathWithoutApp).ConfigureAwait(false);
+        var item = await navigator.SelectSingleNodeAsync(xpathWithoutApp).OffBusThread().ConfigureAwait(false);
 
         return item?.UnderlyingObject is IAccessible accessible
             ? app.CreateUiElement(accessible.Path)
@@ -286,7 +300,7 @@ public class LinuxVisualProvider : IVisualProviderXPath, IVisualProvider, IVisua
         var appPath = await GetAppPathByNameAsync(appName).ConfigureAwait(false);
         return appPath is null
             ? Array.Empty<IVisualElement>()
-            : await GetElementsFromPathAsync(xpathWithoutApp, appPath.Value, connection).ConfigureAwait(false);
+            : await GetElementsFromPathAsync(xpathWithoutApp, appPath.Value, connection).OffBusThread().ConfigureAwait(false);
     }
 
     private async Task<VisualElementData> GetVisualElementDataAsync(LinuxUIElement element)
@@ -549,8 +563,8 @@ public class LinuxVisualProvider : IVisualProviderXPath, IVisualProvider, IVisua
 
         var xpathWithoutApp = xpath[firstSlashIndex..];
 
-        // get app name
-        var appName = xpath[..firstSlashIndex].Split("Name = '")[1];
+        // get app name, from "@Name = 'x'" or "@Name='x'"
+        var appName = Regex.Split(xpath[..firstSlashIndex], @"Name\s*=\s*'")[1];
 
         var apostropheIndex = appName.IndexOf('\'');
 

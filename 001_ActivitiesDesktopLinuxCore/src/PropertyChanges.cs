@@ -8,7 +8,7 @@ namespace Activities.Desktop.Linux.Core
     /// </summary>
     internal class PropertyChanges<TProperties>
     {
-        public PropertyChanges(TProperties properties, string[] invalidated, string[] changed)
+        public PropertyChanges(TProperties properties, string[] changed, string[] invalidated)
         {
             Properties = properties;
             Invalidated = invalidated;

@@ -276,7 +276,7 @@ namespace Activities.Desktop.Linux.Core
             var reader = message.GetBodyReader();
             // The first argument of PropertiesChanged is the interface name; it is skipped, so
             // this reader assumes the watch already filters on the TableCell interface.
-            _ = reader.ReadString(); // iface
+            reader.ReadString(); // iface
             var changed = new List<string>();
             // Argument order matters: the changed dictionary must be read before the invalidated
             // name list, because that is their order in the PropertiesChanged body.
