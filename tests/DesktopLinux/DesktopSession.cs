@@ -116,7 +116,8 @@ public sealed class DesktopSession : IAsyncLifetime
     }
 }
 
-[CollectionDefinition("Desktop session")]
+// Alone, so that the timing of other tests does not suffer from the desktop session and the other way round.
+[CollectionDefinition("Desktop session", DisableParallelization = true)]
 public class DesktopSessionCollection : ICollectionFixture<DesktopSession>
 {
 }
