@@ -8,6 +8,7 @@ using Activities.Desktop.Linux.Core;
 using Avalonia.Headless.XUnit;
 using Avalonia.Threading;
 using BR.Core;
+using BR.Enums;
 using CitrixAgent;
 using CitrixVisualProvider;
 using Desktop.Core.Input;

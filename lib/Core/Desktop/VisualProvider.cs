@@ -1,3 +1,5 @@
+using BR.Enums;
+
 namespace VisualProvider
 {
     /// <summary>An element that a provider found or picked.</summary>
@@ -7,11 +9,6 @@ namespace VisualProvider
 
     /// <summary>An element that a provider can describe by an XPath.</summary>
     public interface IVisualElementXPath
-    {
-    }
-
-    /// <summary>How an element is picked.</summary>
-    public class ElementSelectorOptions
     {
     }
 
@@ -65,5 +62,13 @@ namespace VisualProvider
         event EventHandler<IVisualElement> ElementHighlighted;
 
         event EventHandler HighlightStopped;
+    }
+}
+
+namespace BR.Enums
+{
+    /// <summary>How an element is picked.</summary>
+    public class ElementSelectorOptions
+    {
     }
 }

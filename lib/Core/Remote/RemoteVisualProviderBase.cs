@@ -1,3 +1,4 @@
+using BR.Enums;
 using BR.Remote.Client;
 using BR.Remote.Commands;
 using Newtonsoft.Json;
