@@ -3,7 +3,6 @@ using Activities.SmartWeb.Properties;
 using Activities.Web;
 using BR.Core;
 using BR.Core.Attributes;
-using BR.Core.Interfaces;
 using BR.Extensions;
 using EVVIVIO.GPT.Engine;
 using EVVIVIO.GPT.Engine.Core;

@@ -222,7 +222,7 @@ namespace Activities.SmartWeb.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Input Text.
+        ///   Looks up a localized string similar to Data to be added might be typed.
         /// </summary>
         public static string SmartInput_InputText_Description {
             get {
@@ -231,7 +231,7 @@ namespace Activities.SmartWeb.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Data to be added might be typed.
+        ///   Looks up a localized string similar to Input Text.
         /// </summary>
         public static string SmartInput_InputText_ScreenName {
             get {

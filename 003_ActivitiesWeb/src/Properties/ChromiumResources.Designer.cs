@@ -93,7 +93,7 @@ namespace Activities.Web.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Profile path.
+        ///   Looks up a localized string similar to You can use this parameter to specify the user profile in which Google Chrome will be launched..
         /// </summary>
         internal static string LaunchChrome_ProfilePath_Description {
             get {
@@ -102,7 +102,7 @@ namespace Activities.Web.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to You can use this parameter to specify the user profile in which Google Chrome will be launched..
+        ///   Looks up a localized string similar to Profile path.
         /// </summary>
         internal static string LaunchChrome_ProfilePath_ScreenName {
             get {

@@ -36,5 +36,11 @@ namespace BR.Remote.Commands
         /// result is a VisualElementData, or null when the user cancelled.
         /// </summary>
         public const string SelectElement = "SelectElement";
+
+        /// <summary>
+        /// Runs a step of the named activity type; the argument holds its option and the JSON of
+        /// its property values.
+        /// </summary>
+        public const string Execute = "Execute";
     }
 }

@@ -49,6 +49,6 @@ namespace EvvivioRpa.Paths.Helpers
             => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "EvvivioRpa");
 
         /// <summary>Where the web drivers are installed and looked up.</summary>
-        public static string PathToWebDriver => Path.Combine(AppData, "WebDrivers");
+        public static string PathToWebDriver => Environment.GetEnvironmentVariable("EVVIVIO_WEBDRIVERS_DIR") is { Length: > 0 } dir ? dir : Path.Combine(AppData, "WebDrivers");
     }
 }

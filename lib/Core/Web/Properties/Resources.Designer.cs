@@ -33,7 +33,7 @@ namespace Web.Core.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to No tab of {0} has that title.
+        ///   Looks up a localized string similar to No tab has the title "{0}".
         /// </summary>
         public static string Error_TabIsNotFound {
             get {

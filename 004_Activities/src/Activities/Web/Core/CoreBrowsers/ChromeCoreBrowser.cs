@@ -258,7 +258,7 @@ public class ChromeCoreBrowser : CoreBrowser
 
 		// Start a new process with the specified launch arguments
 		return ProcessHelper.Start(
-			ProcessName,
+			Environment.GetEnvironmentVariable("EVVIVIO_CHROME_PATH") ?? ProcessName,
 			browserArgsJsonBase64);
 	}
 
@@ -268,8 +268,8 @@ public class ChromeCoreBrowser : CoreBrowser
     }
 
     /// <summary>
-    /// Asks every matching process in the current session to close its main window; none are
-    /// killed.
+    /// Asks every matching process in the current session to close its main window; where that
+    /// can't be asked (Linux, where CloseMainWindow returns false) the process is ended instead.
     /// </summary>
     protected void CloseCoreBrowser(string processName)
     {
@@ -280,7 +280,8 @@ public class ChromeCoreBrowser : CoreBrowser
                                      StringComparison.InvariantCultureIgnoreCase)
                                      && x.SessionId == id))
         {
-            p.CloseMainWindow();
+            if (!p.CloseMainWindow() && !OperatingSystem.IsWindows())
+                p.Kill();
         }
     }
 }

@@ -216,9 +216,8 @@ namespace Activities.Web.Core.CoreBrowsers
 
     using var defaultCancel = CreateDefaultCancellationTokenSource();
 
-    // Child lookup sends the same request type that SelectOptionAsync sends; the array-or-"-1"
-    // parsing below matches AllAsync.
-    var request = new ElementSelectOptionFunction(
+    // The array-or-"-1" parsing below matches AllAsync.
+    var request = new ElementGetChildElementsFunction(
         instanceId: _webHostMessageService.GetInstanceId(),
         tabId: _tabId,
         timeoutMs: 15000)

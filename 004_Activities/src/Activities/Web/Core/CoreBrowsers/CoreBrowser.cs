@@ -10,7 +10,6 @@ using Activities.Web.Chromium.Core.Properties;
 using Activities.Web.Core.HostExchangeData;
 using BR.Serialization;
 using Evvivio.Common.JsonServices;
-using Evvivio.Activities.Processes;
 using EvvivioRpa.Helpers.Pipes.Services;
 using EvvivioRpa.Helpers.Pipes.Services.Exceptions;
 using EvvivioRpa.Helpers.Processes;

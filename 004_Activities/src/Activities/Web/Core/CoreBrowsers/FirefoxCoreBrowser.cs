@@ -11,9 +11,9 @@ public sealed class FirefoxCoreBrowser(): ChromeCoreBrowser()
     private const string BrowserNameConst = "Firefox";
     private const string IncognitoArgFirefox = "-private-window";
 
-    public new string BrowserName => BrowserNameConst;
+    public override string BrowserName => BrowserNameConst;
 
-    public static new string ProcessName => OperatingSystem.IsWindows() ? "firefox.exe" : "firefox";
+    public override string ProcessName => OperatingSystem.IsWindows() ? "firefox.exe" : "firefox";
 
     public override Process RunCoreBrowser(string launchArguments, string incognitoArg)
     {
@@ -44,7 +44,7 @@ public sealed class FirefoxCoreBrowser(): ChromeCoreBrowser()
 
         chromeArg = $"{launchArguments} {webHostMessageService.DefaultSpinner}#{chromeArg}";
 
-        return ProcessHelper.Start(ProcessName, chromeArg);
+        return ProcessHelper.Start(Environment.GetEnvironmentVariable("EVVIVIO_FIREFOX_PATH") ?? ProcessName, chromeArg);
     }
 
     public override void CloseBrowser()

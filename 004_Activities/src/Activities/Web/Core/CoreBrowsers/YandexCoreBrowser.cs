@@ -1,4 +1,3 @@
-using Activities.Web.Core.Helpers;
 using System.Diagnostics;
 using System.Text;
 using System.Text.Json;
@@ -10,9 +9,9 @@ namespace Activities.Web.Core.CoreBrowsers
         private const string IncognitoArg = "--incognito";
         private const string BrowserNameConst = "Yandex";
 
-        public string BrowserName => BrowserNameConst;
+        public override string BrowserName => BrowserNameConst;
 
-        public static string ProcessName
+        public override string ProcessName
         {
             get
             {
@@ -55,7 +54,7 @@ namespace Activities.Web.Core.CoreBrowsers
             // The spinner and the instance payload, joined by '#', always come last, after any
             // added flags.
             launchArguments += $" {webHostMessageService.DefaultSpinner}#{instanceId}";
-            var process = EvvivioRpa.Helpers.ProcessHelper.Start(ProcessName, launchArguments);
+            var process = EvvivioRpa.Helpers.ProcessHelper.Start(Environment.GetEnvironmentVariable("EVVIVIO_YANDEX_PATH") ?? ProcessName, launchArguments);
             return process;
         }
 

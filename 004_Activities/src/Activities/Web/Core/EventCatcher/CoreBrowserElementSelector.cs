@@ -1,16 +1,13 @@
 using Activities.Web.Core.HostExchangeData;
-using Activities.Web.Core.Rpc;
 using Evvivio.Common.Extensions;
 using EvvivioRpa.Helpers.Pipes.Services;
 using System;
 using System.IO;
-using System.IO.Pipes;
 using System.Linq;
 using System.Threading;
 using System.Threading.Channels;
 using System.Threading.Tasks;
 using System.Text.Json;
-using StreamJsonRpc;
 using Web.Core;
 using Web.Core.Browsers.Chromium;
 
@@ -171,28 +168,6 @@ internal sealed class CoreBrowserElementSelector : IElementSelector
             // None is passed so the stop request is still sent after the loop's token is
             // cancelled.
             await _webHostMessageService.SendMessageAndWaitSourceAsync(stopEventCatcherJs.ToJsonString(), CancellationToken.None);
-        }
-    }
-
-    private static INativeMessagingHost GetNativeMessagingHost(Stream stream) =>
-        new JsonRpcNativeMessagingHost(JsonRpc.Attach(stream));
-
-    private static async Task<Stream> CreateClientStreamAsync(string pipeName, CancellationToken cancellationToken)
-    {
-        var clientStream = new NamedPipeClientStream(
-            serverName: ".",
-            pipeName,
-            PipeDirection.InOut);
-
-        try
-        {
-            await clientStream.ConnectAsync(cancellationToken);
-            return clientStream;
-        }
-        catch
-        {
-            await clientStream.DisposeAsync();
-            throw;
         }
     }
 

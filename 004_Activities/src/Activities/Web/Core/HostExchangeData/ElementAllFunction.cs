@@ -5,8 +5,8 @@ namespace Activities.Web.Core.HostExchangeData;
 /// <summary>
 /// Request named element_all for one element addressed by frame and element id.
 /// </summary>
-internal class ElementAllFunction(string pipeName, int tabId = 0, int timeoutMs = 0)
-    : AbstractFunction(pipeName, tabId, timeoutMs)
+internal class ElementAllFunction(string instanceId, int tabId = 0, int timeoutMs = 0)
+    : AbstractFunction(instanceId, tabId, timeoutMs)
 {
     public override string Function => "element_all";
     [JsonProperty("frameId")] public long FrameId { get; set; }

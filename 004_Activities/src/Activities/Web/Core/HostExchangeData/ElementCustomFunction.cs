@@ -7,8 +7,8 @@ namespace Activities.Web.Core.HostExchangeData;
 /// </summary>
 internal class ElementCustomFunction : AbstractFunction
 {
-    public ElementCustomFunction(string pipeName, int tabId = 0, int timeoutMs = 0) 
-        : base(pipeName, tabId, timeoutMs)
+    public ElementCustomFunction(string instanceId, int tabId = 0, int timeoutMs = 0) 
+        : base(instanceId, tabId, timeoutMs)
     {
         
     }

@@ -5,8 +5,8 @@ namespace Activities.Web.Core.HostExchangeData;
 /// <summary>
 /// Lists the child elements of an element addressed by frame and element id.
 /// </summary>
-internal class ElementGetChildElementsFunction(string pipeName, int tabId = 0, int timeoutMs = 0)
-    : AbstractFunction(pipeName, tabId, timeoutMs)
+internal class ElementGetChildElementsFunction(string instanceId, int tabId = 0, int timeoutMs = 0)
+    : AbstractFunction(instanceId, tabId, timeoutMs)
 {
     public override string Function => "element_getChildElements";
     [JsonProperty("frameId")] public long FrameId { get; set; }

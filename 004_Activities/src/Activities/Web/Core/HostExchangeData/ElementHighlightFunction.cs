@@ -5,8 +5,8 @@ namespace Activities.Web.Core.HostExchangeData;
 /// <summary>
 /// Highlights an element for DurationMs milliseconds, addressed by frame and element id.
 /// </summary>
-internal class ElementHighlightFunction(string pipeName, int tabId = 0, int timeoutMs = 0)
-    : AbstractFunction(pipeName, tabId, timeoutMs)
+internal class ElementHighlightFunction(string instanceId, int tabId = 0, int timeoutMs = 0)
+    : AbstractFunction(instanceId, tabId, timeoutMs)
 {
     public override string Function => "element_highlight";
     [JsonProperty("frameId")] public long FrameId { get; set; }

@@ -76,6 +76,11 @@ public abstract class SeleniumBrowser : WebBrowser
 	}
 
 	/// <summary>
+	/// Pause between two tries of a <see cref="FindElement"/> that has a timeout.
+	/// </summary>
+	private const int FindElementRetryDelayMilliseconds = 100;
+
+	/// <summary>
 	/// Searches for the single element within the current context.
 	/// </summary>
 	/// <param name="path">The path to the element.</param>
@@ -102,6 +107,11 @@ public abstract class SeleniumBrowser : WebBrowser
 				{
 					break;
 				}
+
+				// Between tries a paused or stopped run gets its say, then the search waits a little
+				// (less if the time runs out first) instead of hammering the driver.
+				checkPauseOrCancel?.Invoke();
+				linkedToken.WaitHandle.WaitOne(FindElementRetryDelayMilliseconds);
 			}
 		}
 		else
@@ -233,7 +243,7 @@ public abstract class SeleniumBrowser : WebBrowser
 				return;
 			}
 		}
-		throw new Exception(string.Format(Resources.Error_TabIsNotFound, GetType().Name));
+		throw new Exception(string.Format(Resources.Error_TabIsNotFound, tabTitle));
 	}
 
 	public override void WaitLoad(CancellationToken ct = default, int timeoutMilliseconds = 10_000)

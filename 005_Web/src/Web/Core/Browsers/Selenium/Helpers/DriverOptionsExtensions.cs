@@ -1,7 +1,6 @@
 using OpenQA.Selenium.Chrome;
 using OpenQA.Selenium.Chromium;
 using OpenQA.Selenium.Firefox;
-using OpenQA.Selenium.Opera;
 
 namespace Web.Core.Browsers.Selenium.Helpers;
 
@@ -12,11 +11,6 @@ namespace Web.Core.Browsers.Selenium.Helpers;
 internal static class DriverOptionsExtensions
 {
     public static ChromeOptions WithArguments(this ChromeOptions options, params string[] args) {
-        options.AddArguments(args);
-		return options;
-	}
-
-    public static OperaOptions WithArguments(this OperaOptions options, params string[] args) {
         options.AddArguments(args);
 		return options;
 	}
