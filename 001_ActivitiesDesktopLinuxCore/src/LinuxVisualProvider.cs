@@ -90,10 +90,12 @@ public class LinuxVisualProvider : IVisualProviderXPath, IVisualProvider, IVisua
 
     public void Dispose()
     {
-        // The xdo instance is only disposed when it was created. Touching Value here would create
-        // it just to dispose it.
+        // The xdo instance and the display are only disposed when they were created. Touching Value
+        // here would create them just to dispose them.
         if (_xdoLazy.IsValueCreated)
             _xdoLazy.Value.Dispose();
+        if (display.IsValueCreated)
+            display.Value.Dispose();
     }
 
     [Obsolete("This method is provided for compatibility reasons. Use 'IVisualProviderScraper.SelectStructElementAsync' method instead.")]

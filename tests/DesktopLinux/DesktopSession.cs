@@ -2,6 +2,8 @@ using System.Diagnostics;
 using System.Runtime.InteropServices;
 using Activities.Desktop.Linux.Core;
 using Desktop.Core.Extensions;
+using Desktop.Core.Mouse;
+using Images.Core;
 using Desktop.InputHooks;
 using EVVIVIO.X11;
 using Images.Core.Extensions;
@@ -72,7 +74,12 @@ public sealed class DesktopSession : IAsyncLifetime
 
     public Task DisposeAsync()
     {
+        // Xlib ends the process when the server of an open display goes away, so every display is closed first.
         Provider?.Dispose();
+        (Locator.Current.GetService<IMouseEmulator>() as IDisposable)?.Dispose();
+        (Locator.Current.GetService<IVirtualScreen>() as IDisposable)?.Dispose();
+        GC.Collect();
+        GC.WaitForPendingFinalizers();
         foreach (var process in Enumerable.Reverse(_processes))
         {
             process.Kill(true);

@@ -220,11 +220,12 @@ public class LinuxDesktopTests(DesktopSession session)
     /// The roots from a new load of the provider's assembly, which has none of the connection that
     /// the one in use keeps for the process.
     /// </summary>
-    private static Task FreshRootsAsync()
+    private static async Task FreshRootsAsync()
     {
         var assembly = new AssemblyLoadContext("fresh provider", true).LoadFromAssemblyPath(typeof(LinuxVisualProvider).Assembly.Location);
         var type = assembly.GetType(typeof(LinuxVisualProvider).FullName!)!;
-        return (Task)type.GetMethod(nameof(LinuxVisualProvider.GetVisualTreeRootsAsync))!.Invoke(Activator.CreateInstance(type), [CancellationToken.None])!;
+        using var provider = (IDisposable)Activator.CreateInstance(type)!;
+        await (Task)type.GetMethod(nameof(LinuxVisualProvider.GetVisualTreeRootsAsync))!.Invoke(provider, [CancellationToken.None])!;
     }
 
     private static string DBusSend(string call)
