@@ -6,6 +6,7 @@ using EvvivioRpa.Helpers.Pipes.Services;
 using Splat;
 using Web.Core;
 using Web.Core.Browsers.Chromium;
+using Web.Core.VisualProvider;
 
 namespace Tests.Web;
 
@@ -210,8 +211,8 @@ public class CoreBrowserTests(CoreBrowserFixture fixture)
     public async Task Picker_GivesTheXPathOfTheClickedElement()
     {
         await fixture.LaunchAsync();
-        var provider = new ChromeBrowserProvider();
-        Assert.True(provider.IsAvailable);
+        // As the Studio picks: through the composite, where only the open browser takes part.
+        var provider = new CompositeWebProvider([new ChromeBrowserProvider(), new YandexBrowserProvider()]);
 
         using var cancel = new CancellationTokenSource(TimeSpan.FromSeconds(20));
         var pick = provider.SelectElementAsync(new ElementSelectorOptions(), cancel.Token);
