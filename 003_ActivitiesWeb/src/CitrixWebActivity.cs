@@ -29,7 +29,7 @@ namespace Activities.Web
             public void Execute(Activity activity, int? optionID)
             {
                 var settings = new JsonSerializerSettings { ContractResolver = new StepValuesResolver() };
-                var argument = JsonConvert.SerializeObject(new { Option = optionID, Properties = JsonConvert.SerializeObject(activity, settings) });
+                var argument = new { Option = optionID, Properties = JsonConvert.SerializeObject(activity, settings) };
                 var command = factory.CreateCommand(activity.GetType(), RemoteCommands.Execute, argument);
                 var reply = client.SendAsync(command, activity.CancellationToken).GetAwaiter().GetResult();
                 if (reply.Error is not null)

@@ -44,4 +44,21 @@ public class WebStepTests(CoreBrowserFixture fixture)
         Assert.EndsWith("page2.html", ((WebBrowser)processor.Context.Get("browser")!).URL);
         fixture.EndBrowsers();
     }
+
+    [Fact]
+    public async Task A_launch_step_for_a_citrix_session_runs_in_the_agent_there()
+    {
+        fixture.EndBrowsers();
+        await using var agent = new CitrixAgent.CitrixAgentStandIn();
+        CitrixAgent.CitrixAgentStandIn.RegisterClient(agent.Address);
+        var launch = Step<LaunchChrome>(0, ("URL", $"\"{fixture.Page("page1.html")}\""), ("LaunchArgs", "\"--no-sandbox\""), ("Timeout", "20"));
+        launch.SetPropertyValue("RuntimerKind", RuntimerKind.Citrix);
+        var script = new Script();
+        script.Logic.Insert(0, new AbstractStep[] { launch }, false);
+
+        new ScriptProcessor(script).Run();
+
+        Assert.Single(fixture.HostProcesses());
+        fixture.EndBrowsers();
+    }
 }
