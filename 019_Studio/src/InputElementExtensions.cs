@@ -11,7 +11,7 @@ internal static class InputElementExtensions
 	/// Emits the press args only after 10 pointer moves follow a press; a release or double tap
 	/// first cancels that press, so plain clicks never count as drags.
 	/// </summary>
-	internal static IObservable<PointerPressedEventArgs?> GetDraggingPressObservable(this Interactive element, RoutingStrategies routingStrategies = RoutingStrategies.Direct | RoutingStrategies.Bubble)
+	internal static IObservable<PointerPressedEventArgs?> GetDraggingPressObservable(this Avalonia.Interactivity.Interactive element, RoutingStrategies routingStrategies = RoutingStrategies.Direct | RoutingStrategies.Bubble)
 		=> from args in element.GetObservable(InputElement.PointerPressedEvent, routingStrategies)
 		   from endArgs in element
 				.GetObservable(InputElement.PointerMovedEvent, RoutingStrategies.Direct | RoutingStrategies.Bubble)

@@ -45,7 +45,7 @@ public partial class PickRegionWindow : Window
 		if (!_isRegionSelected) { selectedRegion = default; return false; }
 
 		Rect normalizedSelection = new Rect(BeginDragPosition, EndDragPosition).Normalize();
-		Vector offset = new Vector(_workingArea.X, _workingArea.Y);
+		Avalonia.Vector offset = new Avalonia.Vector(_workingArea.X, _workingArea.Y);
 		Rect normalizedSelectionWithOffset = normalizedSelection.Translate(offset);
 
 		// Drag points are in device-independent units relative to the window, so the working-area

@@ -39,7 +39,7 @@ namespace Studio.Views.ProjectScreen
         /// Entries are keyed by view model and persist for the life of the process; DeleteState is
         /// the only removal shown, so it has to be called when a document closes.
         /// </summary>
-        private static readonly Dictionary<ScriptDocumentViewModel, Vector> _offsetStates = new();
+        private static readonly Dictionary<ScriptDocumentViewModel, Avalonia.Vector> _offsetStates = new();
 
         public ScriptViewVariant ViewMode { get; private set; }
 

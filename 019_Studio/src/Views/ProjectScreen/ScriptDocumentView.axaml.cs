@@ -321,7 +321,7 @@ public partial class ScriptDocumentView : ReactiveUserControl<ScriptDocumentView
                 // share this view keeps each one's scroll position.
                 if (_offsetStates.ContainsKey(vm) == false)
                 {
-                    _offsetStates.Add(this.ViewModel!, new Vector());
+                    _offsetStates.Add(this.ViewModel!, new Avalonia.Vector());
                 }
                 else
                 {
@@ -383,7 +383,7 @@ public partial class ScriptDocumentView : ReactiveUserControl<ScriptDocumentView
 
                 if (_offsetStates.ContainsKey(base.ViewModel!))
                 {
-                    _offsetStates[base.ViewModel!] = new Vector(scroller.Offset.X, scroller.Offset.Y);
+                    _offsetStates[base.ViewModel!] = new Avalonia.Vector(scroller.Offset.X, scroller.Offset.Y);
                 }
 
             }).DisposeWith(d);
