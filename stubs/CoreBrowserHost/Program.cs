@@ -23,7 +23,8 @@
 //
 // The user's clicks: while the event catcher is on, each line "click <xpath>" added to the file
 // named by COREBROWSERHOST_EVENTS is one click of the user on the first element of the active tab
-// that the XPath finds; checkForEvent reports it (nothing on the page changes).
+// that the XPath finds, and each line "type<TAB><xpath><TAB><text>" the user's typing of the text
+// into it; checkForEvent reports them (nothing on the page changes).
 using System.Net.WebSockets;
 using System.Text;
 using System.Text.Json;
@@ -384,7 +385,7 @@ sealed class Extension(Browser browser)
         return tab.Id;
     }
 
-    /// <summary>The next "click &lt;xpath&gt;" line of the events file, as the extension reports a click.</summary>
+    /// <summary>The next "click" or "type" line of the events file, as the extension reports a click or typing.</summary>
     JsonObject? NextClick()
     {
         var path = Environment.GetEnvironmentVariable("COREBROWSERHOST_EVENTS");
@@ -397,19 +398,23 @@ sealed class Extension(Browser browser)
         while (_eventsTaken < lines.Length)
         {
             var line = lines[_eventsTaken++].Trim();
-            if (!line.StartsWith("click ", StringComparison.Ordinal))
+            var typing = line.Split('\t');
+            var (eventType, xpath, keys) = line.StartsWith("click ", StringComparison.Ordinal) ? ("Click", line[6..].Trim(), "")
+                : typing is ["type", _, _] ? ("Keyup", typing[1], typing[2])
+                : ("", "", "");
+            if (eventType.Length == 0)
             {
                 continue;
             }
 
             foreach (var frame in browser.Active.Frames)
             {
-                if (Browser.Find(frame, line[6..].Trim(), "XPath").FirstOrDefault() is { } node)
+                if (Browser.Find(frame, xpath, "XPath").FirstOrDefault() is { } node)
                 {
                     var domId = node.GetAttributeValue("id", "");
                     return new JsonObject
                     {
-                        ["eventType"] = "Click",
+                        ["eventType"] = eventType,
                         ["url"] = frame.Url,
                         ["elementId"] = domId,
                         ["elementClass"] = node.GetAttributeValue("class", ""),
@@ -417,7 +422,7 @@ sealed class Extension(Browser browser)
                         ["fullHtml"] = node.OuterHtml,
                         ["xPathToElement"] = domId.Length > 0 ? $"//*[@id=\"{domId}\"]" : node.XPath,
                         ["absoluteXPathToElement"] = node.XPath,
-                        ["keys"] = ""
+                        ["keys"] = keys
                     };
                 }
             }

@@ -16,14 +16,9 @@ using System.Reactive;
 namespace EVVIVIO.Recorder.Desktop.Views.Recorder
 {
     [SingleInstanceView]
-    public class RecorderWindow : ReactiveWindow<RecorderViewModel>
+    public partial class RecorderWindow : ReactiveWindow<RecorderViewModel>
     {
         private bool _isPositionInitialized;
-        internal Button startStopButton;
-        internal ComboBox recorderModeComboBox;
-        internal Button completeButton;
-        internal Expander recordedActionsExpander;
-        internal ListBox recordedActionsListBox;
 
         public RecorderWindow()
         {
@@ -64,14 +59,14 @@ namespace EVVIVIO.Recorder.Desktop.Views.Recorder
             var stopButtonState = this.WhenAnyObservable(v => v.ViewModel!.StopListenerCommand.CanExecute)
                 .Replay(1).RefCount();
 
-            // Whichever CanExecute stream ticked last picks the command, so the button carries
+            // Whichever command became able to run last picks the command, so the button carries
             // Start while the start command can run and Pause once the stop command can.
-            startButtonState.Select(_ => this.WhenAnyValue(v => v.ViewModel!.StartListenerCommand))
-                .Merge(stopButtonState.Select(_ => this.WhenAnyValue(v => v.ViewModel!.StopListenerCommand))).Switch()
+            startButtonState.Where(canExecute => canExecute).Select(_ => this.WhenAnyValue(v => v.ViewModel!.StartListenerCommand))
+                .Merge(stopButtonState.Where(canExecute => canExecute).Select(_ => this.WhenAnyValue(v => v.ViewModel!.StopListenerCommand))).Switch()
                 .BindTo(startStopButton, x => x.Command)
                 .DisposeWith(d);
-            startButtonState.Select(_ => Localization.UI.RecorderWindow_Start)
-                .Merge(stopButtonState.Select(_ => Localization.UI.RecorderWindow_Pause))
+            startButtonState.Where(canExecute => canExecute).Select(_ => Localization.UI.RecorderWindow_Start)
+                .Merge(stopButtonState.Where(canExecute => canExecute).Select(_ => Localization.UI.RecorderWindow_Pause))
                 .BindTo(startStopButton, x => x.Content)
                 .DisposeWith(d);
 
@@ -84,8 +79,9 @@ namespace EVVIVIO.Recorder.Desktop.Views.Recorder
                 .DisposeWith(d);
 
             // The combo box works on display strings, so the mode is turned into its display value
-            // and parsed back on the way out.
-            this.Bind(ViewModel, vm => vm.RecorderMode, v => v.recorderModeComboBox.SelectionBoxItem,
+            // and parsed back on the way out. The selected item, not the display-only selection box
+            // item, so that choosing a mode reaches the view model.
+            this.Bind(ViewModel, vm => vm.RecorderMode, v => v.recorderModeComboBox.SelectedItem,
                     EnumHelper.GetDisplayValue, displayValue => EnumHelper.ConvertFromDisplayValue<RecorderOrPickerMode>((string)displayValue))
                 .DisposeWith(d);
 
@@ -99,19 +95,6 @@ namespace EVVIVIO.Recorder.Desktop.Views.Recorder
                 .Do(_ => Close())
                 .Subscribe()
                 .DisposeWith(d);
-        }
-
-        public void InitializeComponent(bool loadXaml = true, bool attachDevTools = true)
-        {
-            if (loadXaml)
-            {
-                AvaloniaXamlLoader.Load(this);
-            }
-            startStopButton = this.FindNameScope()?.Find<Button>("startStopButton");
-            recorderModeComboBox = this.FindNameScope()?.Find<ComboBox>("recorderModeComboBox");
-            completeButton = this.FindNameScope()?.Find<Button>("completeButton");
-            recordedActionsExpander = this.FindNameScope()?.Find<Expander>("recordedActionsExpander");
-            recordedActionsListBox = this.FindNameScope()?.Find<ListBox>("recordedActionsListBox");
         }
     }
 }

@@ -48,7 +48,7 @@ public partial class ScraperWindow : ReactiveWindow<ScraperViewModel>
         this.BindInteraction(ViewModel, vm => vm.CloseErrorInteraction, HandleCloseErrorMessageWindowInteraction).DisposeWith(d);
     }
 
-    private IObservable<Unit> HandleSelectionWindowInteraction(InteractionContext<SelectionViewModel, IDisposable> context)
+    private IObservable<Unit> HandleSelectionWindowInteraction(IInteractionContext<SelectionViewModel, IDisposable> context)
     {
         var pickerWindow = CreatePickerWindow();
         pickerWindow.ViewModel = context.Input;
@@ -77,7 +77,7 @@ public partial class ScraperWindow : ReactiveWindow<ScraperViewModel>
         return Observable.Return(Unit.Default);
     }
 
-    private IObservable<Unit> HandleErrorWindowInteraction(InteractionContext<(string, string)?, Unit> context)
+    private IObservable<Unit> HandleErrorWindowInteraction(IInteractionContext<(string, string)?, Unit> context)
     {
         return Observable.Return(Unit.Default)
             .ObserveOn(RxApp.MainThreadScheduler)
@@ -107,7 +107,7 @@ public partial class ScraperWindow : ReactiveWindow<ScraperViewModel>
             });
     }
 
-    private IObservable<Unit> HandleCloseWindowInteraction(InteractionContext<Unit, Unit> interaction)
+    private IObservable<Unit> HandleCloseWindowInteraction(IInteractionContext<Unit, Unit> interaction)
     {
         return Observable.Return(Unit.Default)
             .ObserveOn(RxApp.MainThreadScheduler)
@@ -118,7 +118,7 @@ public partial class ScraperWindow : ReactiveWindow<ScraperViewModel>
             });
     }
 
-    public IObservable<Unit> HandleCloseErrorMessageWindowInteraction(InteractionContext<Unit, Unit> interaction)
+    public IObservable<Unit> HandleCloseErrorMessageWindowInteraction(IInteractionContext<Unit, Unit> interaction)
     {
         // Closes only the first ErrorMessageWindow found. If several are open, the others stay
         // open. Outside a classic desktop lifetime nothing is found, and the output is still set.

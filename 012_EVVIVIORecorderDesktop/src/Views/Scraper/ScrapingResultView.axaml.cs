@@ -150,7 +150,7 @@ public partial class ScrapingResultView : ReactiveUserControl<ScrapingResultView
     /// <summary>
     /// Opens the table preview, or refreshes and brings forward the existing one.
     /// </summary>
-    public IObservable<Unit> HandleShowDataTableInteraction(InteractionContext<System.Data.DataTable?, Unit> interaction)
+    public IObservable<Unit> HandleShowDataTableInteraction(IInteractionContext<System.Data.DataTable?, Unit> interaction)
     {
         var mainWindow = (Application.Current?
                                      .ApplicationLifetime as IClassicDesktopStyleApplicationLifetime)?.Windows;
@@ -187,7 +187,7 @@ public partial class ScrapingResultView : ReactiveUserControl<ScrapingResultView
         return Observable.Return(Unit.Default);
     }
 
-    public async Task HandleShowSelectionWindowInteraction(InteractionContext<Unit, IDisposable> context)
+    public async Task HandleShowSelectionWindowInteraction(IInteractionContext<Unit, IDisposable> context)
     {
         // Requires this view to be hosted inside a ScraperWindow with a view model; otherwise the
         // null-forgiving accesses throw. The caller owns the returned disposable.
@@ -199,7 +199,7 @@ public partial class ScrapingResultView : ReactiveUserControl<ScrapingResultView
     /// <summary>
     /// Shows the picker for the given view model and completes only after it closes.
     /// </summary>
-    private async Task HandlePickerWindowInteractionAsync(InteractionContext<PickerViewModel, Unit> context)
+    private async Task HandlePickerWindowInteractionAsync(IInteractionContext<PickerViewModel, Unit> context)
     {
         var picker = CreateMainPickerWindow();
         picker.ViewModel = context.Input;

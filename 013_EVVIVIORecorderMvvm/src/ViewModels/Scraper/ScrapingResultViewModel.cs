@@ -17,10 +17,10 @@ using DynamicData.Binding;
 using EVVIVIO.Recorder.Mvvm.Localization;
 using EVVIVIO.Recorder.Picker;
 using ReactiveUI;
-using ReactiveUI.Fody.Helpers;
+using ReactiveUI.SourceGenerators;
 namespace EVVIVIO.Recorder.Mvvm.ViewModels.Scraper;
 
-public class ScrapingResultViewModel : ReactiveObject
+public partial class ScrapingResultViewModel : ReactiveObject
 {
     private const string DefaultColumnName = "Column";
 
@@ -35,10 +35,10 @@ public class ScrapingResultViewModel : ReactiveObject
     private CancellationTokenSource _scrapingCancelationToken = new CancellationTokenSource();
 
     [Reactive]
-    public bool IsLoading { get; set; } = true;
+    public partial bool IsLoading { get; set; }
 
     [Reactive]
-    public bool IsBusyIndicatorVisible { get; set; }
+    public partial bool IsBusyIndicatorVisible { get; set; }
 
     public ReactiveCommand<Unit, Unit> CloseCommand { get; }
 
@@ -63,38 +63,39 @@ public class ScrapingResultViewModel : ReactiveObject
     public ReactiveCommand<Unit, Unit> SelectColumnCommand { get; }
 
     [Reactive]
-    public IElementPicker? ElementPicker { get; set; }
+    public partial IElementPicker? ElementPicker { get; set; }
 
     [Reactive]
-    public DataTable? DataTable { get; set; }
+    public partial DataTable? DataTable { get; set; }
 
     [Reactive]
-    public bool UseFirstRowAsHeader { get; set; }
+    public partial bool UseFirstRowAsHeader { get; set; }
 
     [Reactive]
-    public (string Title, string Message)? ErrorMessage { get; set; }
+    public partial (string Title, string Message)? ErrorMessage { get; set; }
 
     [Reactive]
-    public ColumnSettingsViewModel? SelectedItem { get; set; }
+    public partial ColumnSettingsViewModel? SelectedItem { get; set; }
 
     [Reactive]
-    public RecorderOrPickerMode CurrentPickerMode { get; set; }
+    public partial RecorderOrPickerMode CurrentPickerMode { get; set; }
 
     [Reactive]
-    public XPathSettings? NextPageElementXPathSettings { get; set; }
+    public partial XPathSettings? NextPageElementXPathSettings { get; set; }
 
     [Reactive]
-    public bool UseHorizontalScroll { get; set; }
+    public partial bool UseHorizontalScroll { get; set; }
 
     [Reactive]
-    public bool UseVerticalScroll { get; set; }
+    public partial bool UseVerticalScroll { get; set; }
 
     [Reactive]
-    public int ColumnsCount { get; set; }
+    public partial int ColumnsCount { get; set; }
 
     public ObservableCollection<ColumnSettingsViewModel> ColumnSettings { get; }
 
-    public ObservableCollection<XPathSettings>? XpathSettings { get; set; }
+    [Reactive]
+    public partial ObservableCollection<XPathSettings>? XpathSettings { get; set; }
 
     public Interaction<DataTable, Unit> ShowDataTableInteraction { get; } = new Interaction<DataTable, Unit>();
 
@@ -105,6 +106,7 @@ public class ScrapingResultViewModel : ReactiveObject
     public ScrapingResultViewModel(IAbstractFactory<PickerViewModel> pickerViewModelFactory)
     {
         _pickerViewModelFactory = pickerViewModelFactory;
+        IsLoading = true;
         CloseCommand = ReactiveCommand.Create(delegate
         {
         });
@@ -343,9 +345,18 @@ public class ScrapingResultViewModel : ReactiveObject
         };
         pickerVm.PickerMode = CurrentPickerMode;
         await ShowPickerWindowInteraction.Handle(pickerVm);
-        if (pickerVm.IsConfirmed)
+        // The picked XPath takes the place of the edited one: the next page's, or the column's.
+        var edited = pickerVm.ElementInformationViewModel?.XPathSettings;
+        if (pickerVm.IsConfirmed && edited != null)
         {
-            xPathSettings = pickerVm.ElementInformationViewModel.XPathSettings;
+            if (ReferenceEquals(xPathSettings, NextPageElementXPathSettings))
+            {
+                NextPageElementXPathSettings = edited;
+            }
+            else if (XpathSettings?.IndexOf(xPathSettings) is >= 0 and var index)
+            {
+                XpathSettings[index] = edited;
+            }
         }
     }
 

@@ -3,7 +3,8 @@ namespace BR.XPath
     /// <summary>
     /// Reads the XPath form that <see cref="XPathSettings.XPath"/> writes: <c>/name</c> steps, each
     /// optionally followed by <c>[@a = 'v' and @b = "w"]</c>, with or without spaces around
-    /// <c>=</c>. An empty <c>[]</c> counts as no condition.
+    /// <c>=</c>. An empty <c>[]</c> counts as no condition. Web pages' forms are read too: <c>//</c>
+    /// is a step with no name, and a position such as <c>li[2]</c> stays in the step's name.
     /// </summary>
     public static class XPathParser
     {
@@ -58,7 +59,11 @@ namespace BR.XPath
             {
                 Expect('/');
                 SkipSpaces();
-                var node = new XPathNode { Name = ReadName("A step name") };
+                // "//" (any depth), as web pages' XPaths start: a step with no name.
+                if (!AtEnd && text[_position] == '/')
+                    return new XPathNode();
+
+                var node = new XPathNode { Name = ReadName("A step name") + ReadPositions() };
                 SkipSpaces();
                 if (!TryTake('['))
                     return node;
@@ -82,6 +87,22 @@ namespace BR.XPath
 
                 Expect(']');
                 return node;
+            }
+
+            // A position such as [2] stays part of the step's name: "li[2]".
+            private string ReadPositions()
+            {
+                var start = _position;
+                while (_position + 2 < text.Length && text[_position] == '[' && char.IsAsciiDigit(text[_position + 1]))
+                {
+                    var end = text.IndexOf(']', _position);
+                    if (end < 0 || !text[(_position + 1)..end].All(char.IsAsciiDigit))
+                        break;
+
+                    _position = end + 1;
+                }
+
+                return text[start.._position];
             }
 
             public void SkipSpaces()

@@ -29,7 +29,8 @@ namespace BR.XPath
 
         /// <summary>
         /// The enabled steps as text, e.g. <c>/app[@Name = 'x']/frame[@Name = 'y' and @Index = '2']</c>;
-        /// empty when no step is enabled.
+        /// empty when no step is enabled. Disabled steps before an enabled one leave <c>//</c> (any
+        /// depth) in their place.
         /// </summary>
         [JsonIgnore]
         public string XPath
@@ -37,9 +38,17 @@ namespace BR.XPath
             get
             {
                 var builder = new StringBuilder();
-                foreach (var node in Nodes.Where(n => n.IsEnabled))
+                var skipped = false;
+                foreach (var node in Nodes)
                 {
-                    builder.Append('/').Append(node.Name);
+                    if (!node.IsEnabled)
+                    {
+                        skipped = true;
+                        continue;
+                    }
+
+                    builder.Append(skipped ? "//" : "/").Append(node.Name);
+                    skipped = false;
                     if (node.Attributes.Count == 0)
                         continue;
 
