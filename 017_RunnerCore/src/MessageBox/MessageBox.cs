@@ -1,15 +1,15 @@
 using ReactiveUI;
-using ReactiveUI.Fody.Helpers;
+using ReactiveUI.SourceGenerators;
 using System.Collections.Generic;
 using System.Reactive;
 
 namespace Runner.Core.MessageBox
 {
 	/// <summary>
-	/// Base dialog model. Text and Title raise change notifications through the Fody weaver, while
-	/// the other properties do not.
+	/// Base dialog model. Text and Title raise change notifications through the ReactiveUI source
+	/// generator, while the other properties do not.
 	/// </summary>
-	public abstract class MessageBox
+	public abstract partial class MessageBox : ReactiveObject
 	{
 		public MessageBox(string title = null, string text = null, MessageBoxButtons buttonEnum = MessageBoxButtons.Ok, IEnumerable<ButtonStyle> buttonStyles = null)
 		{
@@ -22,10 +22,10 @@ namespace Runner.Core.MessageBox
 		public MessageBoxButtons ButtonEnum { get; set; }
 
 		[Reactive]
-		public string Text { get; set; }
+		public partial string Text { get; set; }
 
 		[Reactive]
-		public string Title { get; set; }
+		public partial string Title { get; set; }
 
 		public Util.DialogResult DialogResult { get; set; }
 

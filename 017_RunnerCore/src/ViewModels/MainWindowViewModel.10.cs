@@ -1,8 +1,6 @@
 using ReactiveUI;
-using Runner.Core.Chats;
 using Runner.Core.Contacts;
 using Runner.Core.Converters;
-using Runner.Core.Enums;
 using Runner.Core.Localization;
 using Runner.Core.Managers;
 using Runner.Core.Models;
@@ -19,29 +17,18 @@ using System.Reactive.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using System.Reactive.Threading.Tasks;
-using Runner.Core.Repository;
 using Runner.Core.Services;
 using Splat;
 using DynamicData.Binding;
-using Runner.Client.Core.Contacts;
-using Runner.Core.Statuses.Enums;
 using DynamicData;
 using DynamicData.Aggregation;
 using Runner.Core.Arguments;
-using Runner.Core.ViewModels.ChatCommands.ActionCommandViewModels;
-using Runner.Core.ViewModels.Chats;
 using Runner.Core.ViewModels.Contacts.Connections;
 using Runner.Core.ViewModels.Contacts.Impacts;
-using Runner.Core.ViewModels.Contacts.Scenarios;
 using Runner.Core.ViewModels.Contacts.Tasks;
-using Runner.Core.ViewModels.Treeview;
-using Runner.Core.ViewModels.Treeview.Contacts.Tasks;
-using Runner.Core.ViewModels.Treeview.Folders;
 using static System.Net.Mime.MediaTypeNames;
 using Runner.Core.Models.Parameters;
-using Runner.Core.Models.Chats;
 using System.Collections.Concurrent;
-using Runner.Core.ViewModels.Treeview.Folders.Smart;
 
 namespace Runner.Core.ViewModels;
 

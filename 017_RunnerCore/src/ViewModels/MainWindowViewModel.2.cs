@@ -3,6 +3,7 @@ using DynamicData.Binding;
 using EvvivioRpa.Nuget;
 using Splat;
 using System;
+using Runner.Core.Services.ContactSearchingService;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Reactive;
@@ -11,8 +12,6 @@ using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Threading.Tasks;
 using System.Linq;
-using Core.Processes;
-using DynamicData.Kernel;
 using Robot.Core;
 using Runner.ActivitiesCommunication;
 using Runner.Core.Services;
@@ -26,7 +25,6 @@ using MasterApiVersions;
 using EvvivioRpa.MasterConnection;
 using EvvivioRpa.Nuget;
 using ReactiveUI;
-using ReactiveUI.Fody.Helpers;
 using Runner.Core.Arguments;
 using Runner.Core.Contacts;
 using Runner.Core.Contacts.Custom;
@@ -37,7 +35,6 @@ using Runner.Core.Managers.RobotManagerData;
 using Runner.Core.MessageBox;
 using Runner.Core.Models.Messages.MessagesManagement;
 using Runner.Core.Models.Settings;
-using Runner.Core.Models.Status;
 using Runner.Core.Services;
 using Runner.Core.Services.CommandExecutionService;
 using Runner.Core.Settings;
@@ -47,12 +44,7 @@ using Runner.Core.ViewModels.Contacts;
 using Runner.Core.ViewModels.Contacts.Impacts;
 using Runner.Core.ViewModels.Contacts.Runner;
 using Runner.Core.ViewModels.Contacts.Tasks;
-using Runner.Core.ViewModels.Hotkeys;
-using Runner.Core.ViewModels.Notifications;
-using Runner.Core.ViewModels.ProjectParameters;
 using Runner.Logging;
-using Runner.RobotLaunch;
-using Runner.SignalR.v1_0_0;
 using Splat;
 using TaskStatus = Runner.Core.Statuses.TaskStatus;
 
@@ -98,54 +90,7 @@ namespace Runner.Core.ViewModels
             // depends on the kind of selected contact, because each kind starts its chat with a
             // different number of service messages.
             IObservable<bool> isEmptyMessages = this.WhenAnyValue(
-                x => x.ActiveChatViewModel.Messages.Count, (int count) =>
-                {
-                    // An empty chat never enables the history commands.
-                    if (ActiveChatViewModel.Messages.Count == 0)
-                    {
-                        return false;
-                    }
-
-                    // A freshly connected local task already holds three service messages, and
-                    // each launch adds a fourth. Only more than three therefore counts as real
-                    // history.
-                    if (SelectedContactViewModel is LocalTaskContactViewModel)
-                    {
-                        //кнопка перезагрузить * task, каждый раз после запуска добавляется 4ое сообщение с "запуск робота", в другом словами когда только подключились messages.count = 3
-                        if (ActiveChatViewModel.Messages.Count > 3)
-                        {
-                            return true;
-                        }
-                        return false;
-                    }
-
-                    if (SelectedContactViewModel is RunnerContactViewModel)
-                    {
-                        // For a runner contact, two or three messages may still be only the
-                        // initial service messages. Counts other than 2 and 3 fall through to the
-                        // general rule below.
-                        switch (count)
-                        {
-                            case 2 : return !EnvironmentDataIsEmptyAndIsHistoryLoaded;
-                            case 3 : return !(EnvironmentDataIsEmptyAndIsHistoryLoaded && ActiveChatViewModel.IsCmdAvailable);
-                        }
-                    }
-
-                    // Tasks with an undefined status and finished server task runs never enable
-                    // the history commands.
-                    if (SelectedContactViewModel is TaskContactViewModel { TaskStatus: TaskStatus.TaskUndefined })
-                    {
-                        return false;
-                    }
-
-                    if (SelectedContactViewModel is MasterTaskImpactContactViewModel { TaskStatus: MasterTaskImpactStatus.TaskFinished })
-                    {
-                        return false;
-                    }
-
-                    // A single message counts as empty only while the reload button is shown.
-                    return !(count == 1 && IsReloadButtonProperty);
-                });
+                x => x.ActiveChatViewModel.Messages.Count, (int count) => ShouldSendResponse(count));
 
             // The selected contact is throttled by 500 ms, so rapid clicking through the list
             // opens only the contact the user stops on. Replay(1) with RefCount gives late
@@ -159,18 +104,18 @@ namespace Runner.Core.ViewModels
                     .Replay(1)
                     .RefCount();
 
-            AddLocalProjectReactiveCommand = ReactiveCommand.CreateFromTask(ChooseLocalEvvivioProjectImpl);
+            AddLocalProjectReactiveCommand = ReactiveCommand.CreateFromTask(() => AddNewLocalTaskContactAsync());
             DragDropLocalProjectReactiveCommand = ReactiveCommand.CreateFromTask<string>(DragDropLocalProjectAsync);
-            AddEvvivioMasterConnectionReactiveCommand = ReactiveCommand.CreateFromTask(AddNewMasterConnectionImpl);
-            OpenEvvivioMasterProjectsWindowReactiveCommand = ReactiveCommand.CreateFromTask(OpenEvvivioMasterProjectsWindow);
-            OpenSettingsReactiveCommand = ReactiveCommand.CreateFromTask(OpenSettingsAsync);
-            ShowCommandsPanelReactiveCommand = ReactiveCommand.CreateFromTask(ShowCommandsPanelAsync, outputScheduler: RxApp.MainThreadScheduler);
-            HideCommandsPanelReactiveCommand = ReactiveCommand.CreateFromTask(HideCommandsPanelAsync, outputScheduler: RxApp.MainThreadScheduler);
-            ClearChatHistoryReactiveCommand = ReactiveCommand.CreateFromTask<string>(ClearChatHistoryAsync, isEmptyMessages, RxApp.MainThreadScheduler);
+            AddEvvivioMasterConnectionReactiveCommand = ReactiveCommand.CreateFromTask(AddNewMasterConnectionContactAsync);
+            OpenEvvivioMasterProjectsWindowReactiveCommand = ReactiveCommand.CreateFromTask(CreateTaskWithMasterProjectSelectionAsync);
+            OpenSettingsReactiveCommand = ReactiveCommand.CreateFromTask(ShowSettingsWindowAsync);
+            ShowCommandsPanelReactiveCommand = ReactiveCommand.CreateFromTask(ChangeCommandsPanelVisibility, outputScheduler: RxApp.MainThreadScheduler);
+            HideCommandsPanelReactiveCommand = ReactiveCommand.CreateFromTask(GoIconButtonsCommandInteractionAsync, outputScheduler: RxApp.MainThreadScheduler);
+            ClearChatHistoryReactiveCommand = ReactiveCommand.CreateFromTask<string>(ClearContactHistoryReactiveCommandExecuteAsync, isEmptyMessages, RxApp.MainThreadScheduler);
             OpenHistoryFolderReactiveCommand = ReactiveCommand.CreateFromTask(OpenHistoryFolder, isEmptyMessages, RxApp.MainThreadScheduler);
             EditContactReactiveCommand = ReactiveCommand.CreateFromTask<ContactViewModel>(EditContactAsync, outputScheduler: RxApp.MainThreadScheduler);
             RemoveContactReactiveCommand = ReactiveCommand.CreateFromTask<string, bool>(RemoveContactAsync, outputScheduler: RxApp.MainThreadScheduler);
-            MoveContactWithPriorityReactiveCommand = ReactiveCommand.CreateFromTask<TaskContactViewModel>(MoveContactWithPriorityAsync,
+            MoveContactWithPriorityReactiveCommand = ReactiveCommand.CreateFromTask<TaskContactViewModel>(ChangeSelectionAsync,
                 outputScheduler: RxApp.MainThreadScheduler);
             LoadPartialHistoryReactiveCommand = ReactiveCommand.CreateFromTask(UploadPartialHistoryAsync, outputScheduler: RxApp.MainThreadScheduler);
             LoadAllContactsReactiveCommand = ReactiveCommand.CreateFromTask(LoadAllContactsAsync, outputScheduler: RxApp.MainThreadScheduler);
@@ -180,7 +125,7 @@ namespace Runner.Core.ViewModels
 
             // Starting a task also requires that no contact is busy. Switch drops the flags of the
             // previously selected task, so a stale contact never enables the command.
-            StartTaskReactiveCommand = ReactiveCommand.CreateFromTask<IChatCommandArgs>(ExecuteChatActionCommand,
+            StartTaskReactiveCommand = ReactiveCommand.CreateFromTask<IChatCommandArgs>(HandleCommandAsync,
                 this.WhenAnyValue(x => x.SelectedContactViewModel)
                     .OfType<TaskContactViewModel>()
                     .Select(task => task.WhenAnyValue(x => x.CanStartTask))
@@ -188,28 +133,28 @@ namespace Runner.Core.ViewModels
                     .Select(x => x && !ContactAnyBusyStatus()),
                 RxApp.MainThreadScheduler);
 
-            StopTaskReactiveCommand = ReactiveCommand.CreateFromTask<IChatCommandArgs>(ExecuteChatActionCommand,
+            StopTaskReactiveCommand = ReactiveCommand.CreateFromTask<IChatCommandArgs>(HandleCommandAsync,
                 this.WhenAnyValue(x => x.SelectedContactViewModel)
                     .OfType<TaskContactViewModel>()
                     .Select(task => task.WhenAnyValue(x => x.CanStopTask))
                     .Switch(),
                     RxApp.MainThreadScheduler);
 
-            ConnectReactiveCommand = ReactiveCommand.CreateFromTask<IChatCommandArgs>(ExecuteChatActionCommand,
+            ConnectReactiveCommand = ReactiveCommand.CreateFromTask<IChatCommandArgs>(HandleCommandAsync,
                 this.WhenAnyValue(x => x.SelectedContactViewModel)
                     .OfType<ConnectionContactViewModel>()
                     .Select(connection => connection.WhenAnyValue(x => x.CanConnect))
                     .Switch(),
                 RxApp.MainThreadScheduler);
 
-            DisconnectReactiveCommand = ReactiveCommand.CreateFromTask<IChatCommandArgs>(ExecuteChatActionCommand,
+            DisconnectReactiveCommand = ReactiveCommand.CreateFromTask<IChatCommandArgs>(HandleCommandAsync,
                 this.WhenAnyValue(x => x.SelectedContactViewModel)
                     .OfType<ConnectionContactViewModel>()
                     .Select(connection => connection.WhenAnyValue(x => x.CanDisconnect))
                     .Switch(),
                     RxApp.MainThreadScheduler);
 
-            LoadTasksReactiveCommand = ReactiveCommand.CreateFromTask<IChatCommandArgs>(ExecuteChatActionCommand,
+            LoadTasksReactiveCommand = ReactiveCommand.CreateFromTask<IChatCommandArgs>(HandleCommandAsync,
                 this.WhenAnyValue(x => x.SelectedContactViewModel)
                     .OfType<ConnectionContactViewModel>()
                     .Select(connection => connection.WhenAnyValue(x => x.CanLoadTasks))
@@ -225,18 +170,18 @@ namespace Runner.Core.ViewModels
                 .DistinctUntilChanged()
                 .ObserveOn(RxApp.MainThreadScheduler);
 
-            LoadTasksFromAnyAvailableMasterReactiveCommand = ReactiveCommand.CreateFromTask<IChatCommandArgs>(ExecuteChatActionCommand,
+            LoadTasksFromAnyAvailableMasterReactiveCommand = ReactiveCommand.CreateFromTask<IChatCommandArgs>(HandleCommandAsync,
                 atLeastOneMasterIsConnected,
                 RxApp.MainThreadScheduler);
 
-            StartTaskImpactReactiveCommand = ReactiveCommand.CreateFromTask<IChatCommandArgs>(ExecuteChatActionCommand,
+            StartTaskImpactReactiveCommand = ReactiveCommand.CreateFromTask<IChatCommandArgs>(HandleCommandAsync,
                 this.WhenAnyValue(x => x.SelectedContactViewModel)
                     .OfType<MasterTaskImpactContactViewModel>()
                     .Select(task => task.WhenAnyValue(x => x.CanStartTask))
                     .Switch(),
                 RxApp.MainThreadScheduler);
 
-            StopTaskImpactReactiveCommand = ReactiveCommand.CreateFromTask<IChatCommandArgs>(ExecuteChatActionCommand,
+            StopTaskImpactReactiveCommand = ReactiveCommand.CreateFromTask<IChatCommandArgs>(HandleCommandAsync,
                 this.WhenAnyValue(x => x.SelectedContactViewModel)
                     .OfType<MasterTaskImpactContactViewModel>()
                     .Select(task => task.WhenAnyValue(x => x.CanCancelTask))
@@ -248,7 +193,7 @@ namespace Runner.Core.ViewModels
                 ContactsSearchString = string.Empty;
             }, outputScheduler: RxApp.MainThreadScheduler);
 
-            HideMasterTaskImpactContactsReactiveCommand = ReactiveCommand.CreateFromTask(HideMasterTaskImpactContactsAsync, outputScheduler: RxApp.MainThreadScheduler);
+            HideMasterTaskImpactContactsReactiveCommand = ReactiveCommand.CreateFromTask(RemoveExtraMasterTaskImpactContactsAsync, outputScheduler: RxApp.MainThreadScheduler);
             UpdateMasterTaskImpactContactsReactiveCommand = ReactiveCommand.CreateFromTask<List<MasterTaskImpactInfo>>(UpdateMasterTaskImpactContactsAsync,
                 outputScheduler: RxApp.MainThreadScheduler);
 
@@ -275,7 +220,7 @@ namespace Runner.Core.ViewModels
                 // therefore have its chat in _chatViewModels before it can be selected.
                 sharedSelectedContactObservable
                     .Select(contactViewModel => _chatViewModels.First(chatViewModel => contactViewModel.ContactGuid == chatViewModel.ContactGuid))
-                    .ToPropertyEx(this, x => x.ActiveChatViewModel, initialValue: null, scheduler: RxApp.MainThreadScheduler).DisposeWith(d);
+                    .ToProperty(this, x => x.ActiveChatViewModel, out _activeChatViewModel, initialValue: null, scheduler: RxApp.MainThreadScheduler).DisposeWith(d);
 
                 this.WhenAnyValue(x => x.ActiveChatViewModel)
                     .WhereNotNull()
@@ -297,10 +242,10 @@ namespace Runner.Core.ViewModels
                     .DisposeWith(d);
 
                 this.WhenAnyValue(x => x.IsVisibleMessageBoxButtonProperty).WhereNotNull()
-                    .ToPropertyEx(this, x=>x.IsVisibleMessageBoxButton, scheduler: RxApp.MainThreadScheduler).DisposeWith(d);
+                    .ToProperty(this, x=>x.IsVisibleMessageBoxButton, out _isVisibleMessageBoxButton, scheduler: RxApp.MainThreadScheduler).DisposeWith(d);
 
                 this.WhenAnyValue(x => x.IsChatVisibleProperty).WhereNotNull()
-                    .ToPropertyEx(this, x => x.IsChatVisible, scheduler: RxApp.MainThreadScheduler).DisposeWith(d);
+                    .ToProperty(this, x => x.IsChatVisible, out _isChatVisible, scheduler: RxApp.MainThreadScheduler).DisposeWith(d);
 
                 // Every change in the contact count re-syncs the search service and the
                 // server-task-run contacts with the current lists.

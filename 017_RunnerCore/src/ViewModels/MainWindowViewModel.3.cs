@@ -1,50 +1,22 @@
-using Avalonia;
-using Avalonia.Platform;
-using Dock.Model.Controls;
 using DynamicData;
-using EVVIVIO.RPA.Contracts.SignalR;
-using EVVIVIO.RPA.Contracts.SignalR.Messages;
 using ReactiveUI;
 using Runner.ActivitiesCommunication;
-using Runner.Core.Applications;
 using Runner.Core.Arguments;
-using Runner.Core.Command.FindContact;
-using Runner.Core.Command.InvokeResult;
-using Runner.Core.Command.OpenResultFolder;
 using Runner.Core.Converters;
-using Runner.Core.Database.Context;
-using Runner.Core.Dialogs;
-using Runner.Core.Execution;
-using Runner.Core.Git.Rules.Exceptions;
 using Runner.Core.Localization;
-using Runner.Core.Logging.MessagesPackage;
-using Runner.Core.Models.Execution;
-using Runner.Core.Models.Licensing;
 using Runner.Core.Models.Messages;
 using Runner.Core.Models.Messages.MessagesManagement;
 using Runner.Core.Models.UnreadMessages;
-using Runner.Core.Robot;
 using Runner.Core.RobotLaunch;
 using Runner.Core.Services;
 using Runner.Core.Services.CommandExecutionService;
-using Runner.Core.Services.MessageReceivingService;
-using Runner.Core.Services.TaskTransferService;
 using Runner.Core.Util;
-using Runner.Core.Util.Audio;
-using Runner.Core.Util.GlobalKeyboardListener;
-using Runner.Core.ViewModels.Applications;
 using Runner.Core.ViewModels.Contacts;
 using Runner.Core.ViewModels.Contacts.Connections;
 using Runner.Core.ViewModels.Contacts.Custom;
 using Runner.Core.ViewModels.Contacts.Impacts;
 using Runner.Core.ViewModels.Contacts.Runner;
 using Runner.Core.ViewModels.Contacts.Tasks;
-using Runner.Core.ViewModels.Debug;
-using Runner.Core.ViewModels.Dialogs;
-using Runner.Core.ViewModels.Dialogs.Base;
-using Runner.Core.ViewModels.Dialogs.TextDialog;
-using Runner.Core.ViewModels.DockableTabs;
-using Runner.Core.ViewModels.Keyboard;
 using Runner.Core.ViewModels.Messages;
 using Robot.Core;
 using Splat;
@@ -62,56 +34,18 @@ using Runner.Core.Contacts.Impacts;
 using Runner.Core.Contacts.Runner;
 using Runner.Core.Contacts.Tasks;
 using Runner.Core.Contacts.Visual;
-using Runner.Core.Database.Models.ProjectModels;
-using Runner.Core.Git;
-using Runner.Core.Services.GlobalTimeoutService;
-using Runner.Core.ViewModels.ActivityEditor.Lightweight.Arguments.Validation;
-using Runner.Core.ViewModels.ActivityEditor.Lightweight.Messages;
-using Runner.Core.ViewModels.Contacts.Impacts.MasterConnections;
-using Runner.Core.ViewModels.Contacts.Impacts.MasterTasks;
-using Runner.Core.ViewModels.Contacts.Impacts.RunnerImpacts;
-using Runner.Core.ViewModels.Editor;
-using Runner.Core.ViewModels.NuGet;
 using Runner.Logging;
 using Runner.Core.Statuses;
-using Runner.Core.Util.EnvironmentVariables;
 using Runner.Core.Contacts.Paths;
-using Runner.Core.ActivityEditor;
-using Runner.Core.Localization.Enums;
-using Runner.Core.Util.MigrationUpdate;
-using Runner.Core.Models.Files;
-using Runner.Core.Services.ScreenshotService;
-using Runner.Core.ViewModels.Licensing;
-using Runner.Core.ViewModels.ActivityDescriptorViewModel;
-using Runner.Core.ViewModels.ActivityDescriptorViewModel.Messages;
-using Runner.Core.ViewModels.Activities;
-using Runner.Core.ProjectDependencies;
-using Runner.Core.ViewModels.Dialogs.SuccessDialog;
-using Runner.Core.Services.GlobalKeyboardListener;
 using System.IO.Abstractions;
-using Runner.Core.ViewModels.ActivitySettings;
-using Runner.Core.ViewModels.NuGetDependencies;
-using Runner.Core.ViewModels.MessageReceive;
-using Runner.Core.ViewModels.Messages.Handlers;
-using Runner.Core.ViewModels.Messages.Applications;
 using BR.IO.Compression;
 using System.IO;
 using System.Text;
 using BR.Migrations.Core;
-using BR.Migrations.Core.Extensions;
 using Evvivio.Common.FeatureFlags;
 using Evvivio.Common.Extensions;
 using System.Runtime.InteropServices;
 using System.Text.Json;
-using Runner.Core.Database.Context.SupportingTables.ProjectModels;
-using Runner.Core.Database.Context.SupportingClasses.Json;
-using Runner.Core.Database.Models.DatabaseConnections;
-using Runner.Core.Util.PasswordEncryption;
-using Runner.Core.Util.Sorting;
-using Runner.Core.ViewModels.Filter;
-using Runner.Core.ViewModels.Migration.NuGet;
-using Runner.Core.Contacts.Messages;
-using Runner.Core.ViewModels.Contacts.Impacts.MasterTasks.Authorization;
 using TaskStatus = Runner.Core.Statuses.TaskStatus;
 #pragma warning disable CS8618
 
@@ -346,7 +280,7 @@ namespace Runner.Core.ViewModels
                var alreadyExist = Contacts.OfType<MasterTaskImpactContactViewModel>().ToList();
 
                var masterTasks = masterTaskImpactInfoList
-                   .Where(info => !alreadyExist.Any(vm => IsSameTask(info, vm.Contact)))
+                   .Where(info => !alreadyExist.Any(vm => IsImpactInfoOfContact(info, vm.Contact)))
                    .ToList();
                
                foreach (var masterTask in masterTasks)
@@ -367,7 +301,7 @@ namespace Runner.Core.ViewModels
                    if (!masterConnectedGuids.Contains(item.Contact.MasterConnectionGuid)) continue;
 
                    var masterTask = masterTaskImpactInfoList
-                       .FirstOrDefault(info => IsSameTask(info, item.Contact));
+                       .FirstOrDefault(info => IsImpactInfoOfContact(info, item.Contact));
 
                    if (masterTask != null)
                    {

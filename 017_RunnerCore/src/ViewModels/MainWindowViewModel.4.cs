@@ -3,7 +3,6 @@ using System.Reactive.Linq;
 using DynamicData;
 using DynamicData.Binding;
 using ReactiveUI;
-using ReactiveUI.Fody.Helpers;
 using Runner.ActivitiesCommunication;
 using Runner.Core.Contacts;
 using Runner.Core.Contacts.Connections;
@@ -13,15 +12,12 @@ using Runner.Core.Contacts.Paths;
 using Runner.Core.Contacts.Tasks;
 using Runner.Core.Contacts.Visual;
 using Runner.Core.Converters;
-using Runner.Core.Dialog;
-using Runner.Core.Dialog.Tasks;
 using Runner.Core.Localization;
 using Runner.Core.Models.Messages;
 using Runner.Core.Models.Messages.MessagesManagement;
 using Runner.Core.RobotLaunch;
 using Runner.Core.Services;
 using Runner.Core.Settings;
-using Runner.Core.Specialization;
 using Runner.Core.Statuses;
 using Runner.Core.Util;
 using Runner.Core.ViewModels.Contacts;
@@ -32,6 +28,7 @@ using Runner.Core.ViewModels.Contacts.Runner;
 using Runner.Core.ViewModels.Contacts.Tasks;
 using Runner.Logging;
 using Splat;
+using TaskStatus = Runner.Core.Statuses.TaskStatus;
 
 namespace Runner.Core.ViewModels;
 
@@ -160,7 +157,7 @@ public partial class MainWindowViewModel : ViewModelBase, IActivatableViewModel
 
                 var contactViewModel = new CustomContactViewModel(customContact,
                     customContactInitData,
-                    ReactiveMessageBus.Current);
+                    MessageBus.Current);
 
                 contactViewModel.SetCommands(RemoveContactReactiveCommand,
                     EditContactReactiveCommand,

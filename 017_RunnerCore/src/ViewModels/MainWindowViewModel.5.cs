@@ -1,30 +1,29 @@
 using DynamicData;
+using ReactiveUI;
+using Splat;
+using System.Reactive;
+using System.Reactive.Concurrency;
+using System.Reactive.Linq;
 using EvvivioRpa.MasterConnection;
 using Runner.ActivitiesCommunication;
 using Runner.Core.Arguments;
 using Runner.Core.Builders;
 using Runner.Core.Contacts;
-using Runner.Core.Contacts.History;
-using Runner.Core.Contacts.Master;
 using Runner.Core.Contacts.Paths;
 using Runner.Core.Contacts.Tasks;
 using Runner.Core.Exceptions;
 using Runner.Core.Extensions;
 using Runner.Core.InterfaceOptions;
 using Runner.Core.Localization;
+using Runner.Core.MessageBox;
 using Runner.Core.Models;
 using Runner.Core.Models.ChatCommands;
 using Runner.Core.Models.ChatCommands.ActionCommand;
 using Runner.Core.Models.ChatCommands.ActionCommands;
-using Runner.Core.Models.Impacts.Data;
-using Runner.Core.Models.License;
 using Runner.Core.Models.Messages.MessagesManagement;
-using Runner.Core.Models.Notifications;
 using Runner.Core.Models.Parameters;
-using Runner.Core.Opportunities;
 using Runner.Core.RobotLaunch;
 using Runner.Core.Services;
-using Runner.Core.Services.ActivityRobotStop;
 using Runner.Core.Services.CommandExecutionService;
 using Runner.Core.Services.Settings;
 using Runner.Core.Statuses;
@@ -32,20 +31,10 @@ using Runner.Core.Util;
 using Runner.Core.ViewModels.Contacts;
 using Runner.Core.ViewModels.Contacts.Connections;
 using Runner.Core.ViewModels.Contacts.Custom;
-using Runner.Core.ViewModels.Contacts.History;
 using Runner.Core.ViewModels.Contacts.Impacts;
-using Runner.Core.ViewModels.Contacts.Master;
-using Runner.Core.ViewModels.Contacts.Prompts;
 using Runner.Core.ViewModels.Contacts.Runner;
 using Runner.Core.ViewModels.Contacts.Tasks;
-using Runner.Core.ViewModels.Database;
-using Runner.Core.ViewModels.Notifications;
 using Runner.Core.ViewModels.Parameters;
-using Runner.Core.ViewModels.EvvivioMaster;
-using Runner.Core.Views;
-using Runner.Core.Views.Database;
-using Runner.Core.Views.Notifications;
-using Runner.Core.Views.EvvivioMaster;
 using RuntimeMasterApiVersions;
 using System.Collections.Concurrent;
 using System.Diagnostics;
@@ -53,8 +42,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using static Runner.Core.Localization.Resources;
-using Application = System.Windows.Application;
-using CheckBox = System.Windows.Controls.CheckBox;
 using TaskStatus = Runner.Core.Statuses.TaskStatus;
 
 namespace Runner.Core.ViewModels
@@ -107,16 +94,8 @@ namespace Runner.Core.ViewModels
         /// <param name="contactDisplayName">Display name of the contact being deleted</param>
         /// <param name="image">Contact image being deleted</param>
         /// <returns>Dialog result</returns>
-        private async Task<DialogResult> CallContactRemovalDialogMessageBox(string message, string contactDisplayName, byte[] image)
-        {
-            MessageBoxViewModel messageBox = new(message, NotificationLevel.Attention, contactDisplayName, colorAccentPrimary: StaticHelper.WarningStyle, icon: image);
-
-            MessageBox messageBoxView = new(messageBox);
-
-            var result = messageBoxView.ShowDialog();
-
-            return result;
-        }
+        private Task<DialogResult> CallContactRemovalDialogMessageBox(string message, string contactDisplayName, byte[] image)
+            => RunRemoveContactInteractionAsync(message, contactDisplayName, image);
 
         /// <summary>
         /// Shows contact deletion dialog with option
@@ -126,27 +105,8 @@ namespace Runner.Core.ViewModels
         /// <param name="image">Contact image being deleted</param>
         /// <param name="optionHeader">Option header.</param>
         /// <returns>Dialog result.</returns>
-        private async Task<DialogResult> CallContactRemovalDialogMessageBoxWithOption(string message, string contactDisplayName, byte[] image, string optionHeader)
-        {
-            const string OptionName = "Action";
-            const string OptionDeleteLocalCopyName = "DELETE_LOCAL_COPY";
-            const string OptionDoNotDeleteLocalCopyName = "NOT_DELETE_LOCAL_COPY";
-
-            // Both checkboxes share the group name "Action", and the Name value is what identifies
-            // the chosen option in the dialog result.
-            OptionCheckbox option1 = new(OptionName, optionHeader, OptionDeleteLocalCopyName, true, OptionDeleteLocalCopyName);
-            OptionCheckbox option2 = new(OptionName, optionHeader, OptionDoNotDeleteLocalCopyName, true, OptionDoNotDeleteLocalCopyName);
-
-            List<OptionCheckbox> options = new List<OptionCheckbox>() { option1, option2 };
-
-            MessageBoxViewModel messageBox = new(message, NotificationLevel.Attention, contactDisplayName, colorAccentPrimary: StaticHelper.WarningStyle, icon: image, options: options);
-
-            MessageBox messageBoxView = new(messageBox);
-
-            var result = messageBoxView.ShowDialog();
-
-            return result;
-        }
+        private Task<DialogResult> CallContactRemovalDialogMessageBoxWithOption(string message, string contactDisplayName, byte[] image, string optionHeader)
+            => RunRemoveContactWithOptionInteractionAsync(message, contactDisplayName, image, optionHeader);
 
         /// <summary>
         /// Clear the chat history for the currently interlocutor contact
@@ -156,9 +116,9 @@ namespace Runner.Core.ViewModels
             // The clear command goes to all chats; when a chat is selected it is attached to the
             // args so only that chat is cleared.
             var args = new DialogMessagesArgs(DialogMessagesArgsCommands.ClearDialogHistory);
-            if (SelectedChatViewModel is not null)
+            if (ActiveChatViewModel is not null)
             {
-                args.ChatViewModel = SelectedChatViewModel;
+                args.ChatViewModel = ActiveChatViewModel;
             }
 
             await _messagesManager.MakeAndSendRunnerMessageToAllChats(ChatMessageBuilder.Plain(args));
@@ -197,11 +157,11 @@ namespace Runner.Core.ViewModels
         /// <param name="chatCommandArgs">Command arguments.</param>
         private async Task ExecuteChatActionCommand(IChatCommandArgs chatCommandArgs)
         {
-            var chatActionCommand = CommandExecutionService.GetActionCommand(chatCommandArgs);
+            var chatActionCommand = CommandExecutionService.InitializeChatActionCommand(chatCommandArgs);
 
             // The created args are not used further here; only the command and its message are
             // passed on.
-            var args = chatActionCommand.CreateArgs(_chatMessage);
+            var args = chatActionCommand.CreateArgs(ChatMessage);
 
             // Falls back to the current ChatMessage when the args produce no command message.
             await ExecuteChatActionCommandFromMessage(chatActionCommand, chatCommandArgs.ToCommandMessage() ?? ChatMessage);
@@ -261,21 +221,6 @@ namespace Runner.Core.ViewModels
         }
 
         /// <summary>
-        /// Opens runner settings window.
-        /// </summary>
-        private async Task OpenSettingsAsync()
-        {
-            // The window is disposed once the modal dialog closes. The handler is removed before
-            // adding it so it is never attached twice.
-            using var settings = new RunnerSettings(CreateRunnerSettings());
-            settings.Owner = RunnerWindow;
-            settings.Closing -= Settings_Closing;
-            settings.Closing += Settings_Closing;
-
-            settings.ShowDialog();
-        }
-
-        /// <summary>
         /// Send typed message to chat.
         /// </summary>
         private async Task SendMessageToChatAsync(string chatMessage)
@@ -290,7 +235,7 @@ namespace Runner.Core.ViewModels
 
             // The input box is cleared on the UI thread because this method can resume on a pool
             // thread after the ConfigureAwait(false) awaits below.
-            _ = Scheduler.Schedule(RxApp.MainThreadScheduler, () => _chatMessage = string.Empty);
+            _ = Scheduler.Schedule(RxApp.MainThreadScheduler, () => ChatMessage = string.Empty);
 
             // Custom contacts get no command parsing; the text is only added to their chat as a
             // message from the local user.
@@ -299,7 +244,7 @@ namespace Runner.Core.ViewModels
                 IsSendMessageButtonEnabled = false;
                 // The message is added on a pool thread without awaiting it, so the send button is
                 // re-enabled before the message is actually added.
-                _ = Task.Run(() => SelectedChatViewModel.AddMessage(chatMessage,
+                _ = Task.Run(() => ActiveChatViewModel.AddMessage(chatMessage,
                 MessageSenderViewModel.CreateSelfUser()));
 
                 _ = Scheduler.Schedule(RxApp.MainThreadScheduler, () => IsSendMessageButtonEnabled = true);
@@ -362,54 +307,6 @@ namespace Runner.Core.ViewModels
                 // action nor talking commands.
                 _ = Scheduler.Schedule(RxApp.MainThreadScheduler, () => IsSendMessageButtonEnabled = true);
             }
-        }
-
-        /// <summary>
-        /// Adds a new master connection implementation: updates the interface states for the contact and displays the connection creation window.
-        /// </summary>
-        private Task AddNewMasterConnectionImpl()
-        {
-            // The view model is created only when the view calls back, so UI contact states are
-            // updated after the window has been opened.
-            var view = new MasterConnectionView() { Owner = WindowViewParent };
-
-            view.Show(RunnerContact, () => AddNewMasterConnectionSetUiContactsState(view.CreateMasterConnectionViewModel()));
-
-            return Task.CompletedTask;
-        }
-
-        /// <summary>
-        /// Opens the window of active Evvivio master projects.
-        /// </summary>
-        /// <returns></returns>
-        private Task OpenEvvivioMasterProjectsWindow()
-        {
-            var viewModel = InitializeEvvivioMasterProjectsViewModel();
-
-            var view = new EvvivioMasterProjectsView(viewModel)
-            {
-                Owner = Application.Current.MainWindow,
-            };
-
-            view.Show();
-            return Task.CompletedTask;
-        }
-
-        /// <summary>
-        /// Loads the project from the local storage.
-        /// </summary>
-        private Task ChooseLocalEvvivioProjectImpl()
-        {
-            AddProjectView addProjectView = new(MainWindowViewModel_AddLocalTaskContacts_WaitTaskContactInitializationMessage);
-            addProjectView.Owner = WindowViewParent;
-            addProjectView.DataContextChanged += AddProjectView_DataContextChanged;
-            // The handler is attached only while the modal dialog is open and removed right after
-            // it closes.
-            addProjectView.ShowDialog();
-
-            addProjectView.DataContextChanged -= AddProjectView_DataContextChanged;
-
-            return Task.CompletedTask;
         }
 
         /// <summary>
@@ -605,28 +502,6 @@ namespace Runner.Core.ViewModels
         }
 
         /// <summary>
-        /// Asynchronously shows the commands panel by triggering the Storyboard command.
-        /// </summary>
-        private async Task ShowCommandsPanelAsync()
-        {
-            // Storyboards must start on the UI thread, so the call goes through the dispatcher
-            // from a background task.
-            await Task.Factory.StartNew(() =>
-            Application.Current.Dispatcher.Invoke(() =>
-            IntermediaryCommand.Execute(nameof(CallShowCommandsPanelStoryboard))));
-        }
-
-        /// <summary>
-        /// Asynchronously hides the commands panel by triggering the Storyboard command.
-        /// </summary>
-        private async Task HideCommandsPanelAsync()
-        {
-            await Task.Factory.StartNew(() =>
-            Application.Current.Dispatcher.Invoke(() =>
-            IntermediaryCommand.Execute(nameof(CallHideCommandsPanelStoryboard))));
-        }
-
-        /// <summary>
         /// Validates the project path based on Evvivio studio compatibility and master version compatibility.
         /// </summary>
         /// <param name="projectPath">The path of the project to be validated.</param>
@@ -651,16 +526,9 @@ namespace Runner.Core.ViewModels
                 {
                     EvvivioProjectValidationsService.Evvivio16StudioNotSupport = false;
 
-                    string message = Resources.Evvivio16StudioNotSupport;
-                    MessageBoxViewModel evvivio16StudioNotSupport = new(message, NotificationLevel.Warning,
-                        Resources.Evvivio16StudioNotSupport_Title);
-
-                    var messageView = new MessageBox(evvivio16StudioNotSupport);
-                    var result = messageView.ShowDialog();
-
                     // An invalid project is still accepted when the user confirms the warning
                     // dialog.
-                    return result == true;
+                    return await ConfirmWarningAsync(Resources.Evvivio16StudioNotSupport, Resources.Evvivio16StudioNotSupport_Title);
                 }
 
                 if (!isEvvivioStudioCompatible)
@@ -668,24 +536,12 @@ namespace Runner.Core.ViewModels
                     string message = string.Format(MainWindowViewModel_AddLocalTaskContacts_EvvivioStudio_InvalidEvvivioProjectMessage,
                         RuntimeMasterApiVersionsSettingsConstants.MasterRuntimeVersionKey);
 
-                    MessageBoxViewModel evvivioStudioInvalidProjectMessage = new(message, NotificationLevel.Warning,
-                        MainWindowViewModel_AddLocalTaskContacts_InvalidEvvivioProjectMessageMessageTitle);
-
-                    var messageView = new MessageBox(evvivioStudioInvalidProjectMessage);
-                    var result = messageView.ShowDialog();
-
-                    return result == true;
+                    return await ConfirmWarningAsync(message, MainWindowViewModel_AddLocalTaskContacts_InvalidEvvivioProjectMessageMessageTitle);
                 }
 
                 var message2 = $"{MainWindowViewModel_AddLocalTaskContacts_InvalidEvvivioProjectMessageMessage}\n{MainWindowViewModel_AddLocalTaskContacts_InvalidEvvivioProjectMessageMessage2}";
 
-                MessageBoxViewModel invalidProjectMessage = new(message2, NotificationLevel.Warning,
-                    MainWindowViewModel_AddLocalTaskContacts_InvalidEvvivioProjectMessageMessageTitle);
-
-                var messageView2 = new MessageBox(invalidProjectMessage);
-                var result2 = messageView2.ShowDialog();
-
-                return result2 == true;
+                return await ConfirmWarningAsync(message2, MainWindowViewModel_AddLocalTaskContacts_InvalidEvvivioProjectMessageMessageTitle);
             }
             catch (UserCanceledPresetProjectVersionException)
             {
@@ -698,9 +554,7 @@ namespace Runner.Core.ViewModels
                 var message_1 = string.Format(Resources.App_EvvivioProjectVersionNotCompatible, exception.ErrorMessage);
                 var title_1 = Resources.Warning;
 
-                MessageBox messageBox_1 = new(new MessageBoxViewModel(message_1, NotificationLevel.Error, title_1));
-
-                messageBox_1.ShowDialog();
+                await ShowMessageBoxInteraction.Handle(new MessageBoxArgs { Message = message_1, Header = title_1, Buttons = MessageBoxButtons.Ok });
                 return false;
             }
             catch
@@ -708,14 +562,17 @@ namespace Runner.Core.ViewModels
                 var message_1 = Resources.App_EvvivioProjectValidationFailed;
                 var title_1 = Resources.Warning;
 
-                MessageBox messageBox_1 = new(new MessageBoxViewModel(message_1, NotificationLevel.Error, title_1));
-
-                messageBox_1.ShowDialog();
+                await ShowMessageBoxInteraction.Handle(new MessageBoxArgs { Message = message_1, Header = title_1, Buttons = MessageBoxButtons.Ok });
                 return false;
             }
 
             return true;
         }
+
+        /// <summary>A warning the user accepts with Yes.</summary>
+        private async Task<bool> ConfirmWarningAsync(string message, string header)
+            => await ShowMessageBoxInteraction.Handle(new MessageBoxArgs { Message = message, Header = header, Buttons = MessageBoxButtons.YesNo }) == DialogResult.Yes;
+
         #region Activity connection events
 
         /// <summary>

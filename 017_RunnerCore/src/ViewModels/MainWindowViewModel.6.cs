@@ -1,6 +1,6 @@
 using DynamicData;
 using ReactiveUI;
-using ReactiveUI.Fody.Helpers;
+using ReactiveUI.SourceGenerators;
 using Robot.Core;
 using Runner.ActivitiesCommunication;
 using Runner.Core.Arguments;
@@ -40,13 +40,6 @@ namespace Runner.Core.ViewModels;
 
 public partial class MainWindowViewModel : ViewModelBase, IActivatableViewModel
 {
-    private readonly ISourceList<ContactViewModel> _contactList;
-    private readonly ReadOnlyObservableCollection<ContactViewModel> _contactListOutput;
-    private readonly ObservableCollection<ChatViewModel> _chatViewModels;
-    private readonly MessagesManager _messagesManager;
-    private readonly IParameterService _parameterService;
-
-    private SettingsModel _settingsModel;
     /// <summary>
     /// Runs when a robot step sends a MessageBox or InputBox prompt. The owning task is looked up
     /// by the server's task GUID with First, so a message whose task contact is not in the list
@@ -329,20 +322,6 @@ public partial class MainWindowViewModel : ViewModelBase, IActivatableViewModel
     private ReactiveCommand<List<MasterTaskImpactInfo>, Unit> UpdateMasterTaskImpactContactsReactiveCommand { get; }
     public ReactiveCommand<Unit, Unit> ClearSearchCommand { get; }
 
-    public Interaction<int, Unit> SwitchSelectedContactInteraction { get; }
-    public Interaction<FileDialogArgs, string> ShowFileDialogInteraction { get; }
-    public Interaction<AllSettingsWindowData, AllSettingsWindowData> ShowSettingsDialogInteraction { get; }
-    public Interaction<MessageBoxArgs, DialogResult> ShowMessageBoxInteraction { get; }
-    public Interaction<MessageBoxArgsWithOption, DialogResult> ShowMessageBoxWithCheckboxInteraction { get; }
-    public Interaction<LocalTaskContact, LocalTaskContact> EditLocalTaskContactInteraction { get; }
-    public Interaction<MasterTaskContact, MasterTaskContact> EditMasterTaskContactInteraction { get; }
-    public Interaction<MasterTaskImpactContact, MasterTaskImpactContact> EditMasterTaskImpactContactInteraction { get; }
-    public Interaction<MasterConnectionContact, MasterConnectionContact> EditMasterConnectionContactInteraction { get; }
-    public Interaction<MasterConnectionContact, MasterConnectionContact> ShowMasterConnectionWindowInteraction { get; }
-    public Interaction<MasterTasksViewModel, MasterTasksViewModel> ShowMasterProjectsInteraction { get; }
-    public Interaction<bool, Unit> ChangeCommandsIconInteraction { get; }
-    public Interaction<Unit, Unit> RunSendAnimationInteraction { get; }
-
     public IContactService ContactService { get; }
     public IRobotLaunchService RobotLaunchService { get; }
     public ISettings Settings { get; }
@@ -350,57 +329,61 @@ public partial class MainWindowViewModel : ViewModelBase, IActivatableViewModel
     public ICommandExecutionService CommandExecutionService { get; }
 
     [Reactive]
-    public string ContactsSearchString { get; set; }
+    public partial string ContactsSearchString { get; set; }
 
     [Reactive]
-    public ContactViewModel SelectedContactViewModel { get; private set; }
+    public partial ContactViewModel SelectedContactViewModel { get; private set; }
 
-    [ObservableAsProperty] public ChatViewModel ActiveChatViewModel { get; }
+    private ObservableAsPropertyHelper<ChatViewModel> _activeChatViewModel = ObservableAsPropertyHelper<ChatViewModel>.Default();
 
-    [Reactive]
-    public string ChatMessage { get; set; }
-
-    [Reactive]
-    public bool AreVisibleConnectionCommands { get; set; }
-    [Reactive]
-    public bool AreVisibleTaskCommands { get; set; }
-    [Reactive]
-    public bool AreVisibleTaskImpactCommands { get; set; }
-    [Reactive]
-    public bool IsVisibleCommandsPanel { get; set; }
-    [Reactive]
-    public bool IsSendMessageButtonEnabled { get; set; }
+    public ChatViewModel ActiveChatViewModel => _activeChatViewModel.Value;
 
     [Reactive]
-    public StartTaskArgs DefaultStartTaskArgs { get; set; }
-    [Reactive]
-    public StopTaskArgs DefaultStopTaskArgs { get; set; }
-    [Reactive]
-    public ConnectArgs DefaultConnectArgs { get; set; }
-    [Reactive]
-    public DisconnectArgs DefaultDisconnectArgs { get; set; }
-    [Reactive]
-    public LoadTasksArgs DefaultLoadTasksArgs { get; set; }
-    [Reactive]
-    public LoadTasksArgs DefaultLoadTasksFromAnyAvailableMasterArgs { get; set; }
-    [Reactive]
-    public StartTaskImpactArgs DefaultStartTaskImpactArgs { get; set; }
-    [Reactive]
-    public CancelTaskImpactArgs DefaultCancelTaskImpactArgs { get; set; }
+    public partial string ChatMessage { get; set; }
 
     [Reactive]
-    public bool IsVisibleMessageBoxButtonProperty { get; set; }
-
-    [ObservableAsProperty]
-    public bool IsVisibleMessageBoxButton { get; }
+    public partial bool AreVisibleConnectionCommands { get; set; }
+    [Reactive]
+    public partial bool AreVisibleTaskCommands { get; set; }
+    [Reactive]
+    public partial bool AreVisibleTaskImpactCommands { get; set; }
+    [Reactive]
+    public partial bool IsVisibleCommandsPanel { get; set; }
+    [Reactive]
+    public partial bool IsSendMessageButtonEnabled { get; set; }
 
     [Reactive]
-    public bool IsChatVisibleProperty { get; set; }
+    public partial StartTaskArgs DefaultStartTaskArgs { get; set; }
+    [Reactive]
+    public partial StopTaskArgs DefaultStopTaskArgs { get; set; }
+    [Reactive]
+    public partial ConnectArgs DefaultConnectArgs { get; set; }
+    [Reactive]
+    public partial DisconnectArgs DefaultDisconnectArgs { get; set; }
+    [Reactive]
+    public partial LoadTasksArgs DefaultLoadTasksArgs { get; set; }
+    [Reactive]
+    public partial LoadTasksArgs DefaultLoadTasksFromAnyAvailableMasterArgs { get; set; }
+    [Reactive]
+    public partial StartTaskImpactArgs DefaultStartTaskImpactArgs { get; set; }
+    [Reactive]
+    public partial CancelTaskImpactArgs DefaultCancelTaskImpactArgs { get; set; }
 
-    [ObservableAsProperty]
-    public bool IsChatVisible { get; }
+    [Reactive]
+    public partial bool IsVisibleMessageBoxButtonProperty { get; set; }
 
-    public ViewModelActivator Activator { get; }
+    private ObservableAsPropertyHelper<bool> _isVisibleMessageBoxButton = ObservableAsPropertyHelper<bool>.Default();
+
+    public bool IsVisibleMessageBoxButton => _isVisibleMessageBoxButton.Value;
+
+    [Reactive]
+    public partial bool IsChatVisibleProperty { get; set; }
+
+    private ObservableAsPropertyHelper<bool> _isChatVisible = ObservableAsPropertyHelper<bool>.Default();
+
+    public bool IsChatVisible => _isChatVisible.Value;
+
+    public ViewModelActivator Activator { get; } = new();
 
     /// <summary>
     /// Decides whether a reply goes back for a message, based on the selected contact's type and

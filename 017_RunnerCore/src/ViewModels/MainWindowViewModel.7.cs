@@ -13,39 +13,28 @@ using Newtonsoft.Json;
 using NLog;
 
 using ReactiveUI;
-using ReactiveUI.Fody.Helpers;
 
 using Runner.ActivitiesCommunication;
-using Runner.ActivitiesCommunication.Messages;
-using Runner.ActivitiesCommunication.Messages.Communication.CommunicationMessages.Status.Request;
 using Runner.Core.Arguments;
-using Runner.Core.Commands.ChatCommands;
 using Runner.Core.Contacts;
 using Runner.Core.Contacts.Custom;
 using Runner.Core.Contacts.Impacts;
 using Runner.Core.Contacts.OldData;
 using Runner.Core.Contacts.Paths;
-using Runner.Core.Contacts.Robot;
-using Runner.Core.Launches;
 using Runner.Core.Localization;
 using Runner.Core.Managers;
-using Runner.Core.Managers.ImpactsManagement;
 using Runner.Core.Managers.RobotManagerData;
 using Runner.Core.Models;
-using Runner.Core.Models.Launches;
 using Runner.Core.Models.Messages.MessagesManagement;
-using Runner.Core.NamedPipes;
 using Runner.Core.RobotLaunch;
 using Runner.Core.Services;
 using Runner.Core.Services.CommandExecutionService;
-using Runner.Core.Services.Creators;
 using Runner.Core.Statuses;
 using Runner.Core.Util;
 using Runner.Core.ViewModels.Contacts;
 using Runner.Core.ViewModels.Contacts.Connections;
 using Runner.Core.ViewModels.Contacts.Custom;
 using Runner.Core.ViewModels.Contacts.Impacts;
-using Runner.Core.ViewModels.Contacts.RobotContact;
 using Runner.Core.ViewModels.Contacts.Runner;
 using Runner.Core.ViewModels.Contacts.Tasks;
 using Runner.Core.ViewModels.Messages;
@@ -156,7 +145,7 @@ public partial class MainWindowViewModel : ViewModelBase, IActivatableViewModel
 		);
 		d.Add(sharedSelectedContactObservable
 			.Select(contactViewModel => FindChatByContact(contactViewModel))
-			.ToPropertyEx(this, x => x.ActiveChatViewModel, scheduler: RxApp.MainThreadScheduler));
+			.ToProperty(this, x => x.ActiveChatViewModel, out _activeChatViewModel, scheduler: RxApp.MainThreadScheduler));
 		d.Add(this.WhenAnyValue(x => x.ActiveChatViewModel)
 			.WhereNotNull()
 			.Subscribe(x => ChangeCurrentContact()));
@@ -175,12 +164,12 @@ public partial class MainWindowViewModel : ViewModelBase, IActivatableViewModel
 		IObservable<bool> isChatVisible = this.WhenAnyValue(x => x.IsVisibleMessageBoxButtonProperty)
 			.WhereNotNull();
 		d.Add(isChatVisible
-			.ToPropertyEx(this, x => x.IsVisibleMessageBoxButton, scheduler: RxApp.MainThreadScheduler));
+			.ToProperty(this, x => x.IsVisibleMessageBoxButton, out _isVisibleMessageBoxButton, scheduler: RxApp.MainThreadScheduler));
 
 		IObservable<bool> isChatVisibleToProperty = this.WhenAnyValue(x => x.IsChatVisibleProperty)
 			.WhereNotNull();
 		d.Add(isChatVisibleToProperty
-			.ToPropertyEx(this, x => x.IsChatVisible, scheduler: RxApp.MainThreadScheduler));
+			.ToProperty(this, x => x.IsChatVisible, out _isChatVisible, scheduler: RxApp.MainThreadScheduler));
 
 		// Any add or remove of a contact resyncs the search service and the impact contacts with
 		// the current lists.

@@ -9,6 +9,7 @@ using Runner.Core.Models.Messages;
 using Runner.Core.Models.Messages.MessagesManagement;
 using Runner.Core.Models.Settings;
 using Runner.Core.Services;
+using Runner.Core.Services.ContactSearchingService;
 using Runner.Core.ViewModels.Contacts;
 using System;
 using System.Collections.Generic;

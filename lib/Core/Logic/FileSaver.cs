@@ -37,8 +37,10 @@ namespace BR.Logic.Savers
         {
             try
             {
-                return JsonConvert.DeserializeObject<Project>(File.ReadAllText(ProjectFilePath))
-                       ?? throw new InvalidDataException($"{ProjectFilePath} holds no project.");
+                var project = JsonConvert.DeserializeObject<Project>(File.ReadAllText(ProjectFilePath))
+                              ?? throw new InvalidDataException($"{ProjectFilePath} holds no project.");
+                project.Directory = ProjectDirectory;
+                return project;
             }
             catch (Exception e)
             {

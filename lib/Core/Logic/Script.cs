@@ -82,6 +82,10 @@ namespace BR.Logic
 
         /// <summary>The version of the file format the project was saved in.</summary>
         public int FormatVersion { get; set; } = Savers.FileSaver.CurrentFormatVersion;
+
+        /// <summary>The folder the project was read from; not saved.</summary>
+        [Newtonsoft.Json.JsonIgnore]
+        public string? Directory { get; set; }
     }
 
     public class ProjectFile

@@ -18,6 +18,8 @@ namespace Runner.Core.Statuses
         NoFileInMaster,
         UpdatingFromGit,
         CalculatingProject,
-        TaskUndefined
+        TaskUndefined,
+        /// <summary>The last run ended with an error (a launch stopped with failure).</summary>
+        Failed
     }
 }

@@ -14,7 +14,6 @@ using Runner.Core.Managers.RobotManagerData;
 using Runner.Core.Models.ChatCommands;
 using Runner.Core.Models.ChatCommands.ActionCommand;
 using Runner.Core.Models.ChatCommands.ActionCommands;
-using Runner.Core.Models.ChatCommands.TalkingCommand;
 using Runner.Core.Models.ChatCommands.TalkingCommands;
 using Runner.Core.Models.Messages.MessagesManagement;
 using Runner.Core.Services.CommandExecutionService;

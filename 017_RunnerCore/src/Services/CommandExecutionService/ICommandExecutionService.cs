@@ -49,7 +49,7 @@ namespace Runner.Core.Services.CommandExecutionService
     void SetManagers(MessagesManager messagesManager, RobotManager robotManager,
       MasterTaskImpactContactManager masterManager);
 
-    void SetServices(ContactSearchingService contactSearchingService);
+    void SetServices(ContactSearchingService.ContactSearchingService contactSearchingService);
 
     void SetActivityServerEventHandlers
     (
