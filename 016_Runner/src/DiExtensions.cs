@@ -2,13 +2,14 @@ using BR.Core;
 using BR.Dependencies.Services;
 using BR.Dependencies;
 using BR.Master;
+using BR.Migrations.Core;
 using BR.NuGet;
 using Highlighter.Avalonia;
 using Microsoft.Extensions.DependencyInjection;
 using Evvivio.Activities.Metadata;
-using Evvivio.Registrations;
 using Evvivio.SystemInformation.Abstractions;
 using EvvivioRpa.Assemblies;
+using EvvivioRpa.Helpers.Pipes.Services;
 using EvvivioRpa.Nuget;
 using Robot.Core;
 using Runner.Core.Contacts;
@@ -19,8 +20,6 @@ using Runner.Core.Models.Connections;
 using Runner.Core.Models.Messages;
 using Runner.Core.Services;
 using Runner.Core.Services.CommandExecutionService;
-using Runner.Core.Services.Parameter;
-using Runner.Core.Services.Unreaded;
 using Runner.Core.Settings;
 using Runner.Core.ViewModels;
 using Runner.Core.ViewModels.Controls;
@@ -86,6 +85,13 @@ namespace Runner
 
             //highlighter for screenshots
             services.AddSingleton<IHighliter, ElementHighlighter>();
+
+            //migration of projects, which the view model and the robot manager take from Splat
+            services.AddSingleton<IMigrator, Migrator>();
+            services.AddSingleton<IMigrationBackupper, MigrationBackupper>();
+
+            //the browser steps of the robots run here reach the browsers' extension through it
+            services.AddSingleton<IWebHostMessageService, WebHostMessageSocketService>();
 
             //migration of contact parameters
             services

@@ -1,0 +1,111 @@
+using System.Globalization;
+using System.Reactive.Threading.Tasks;
+using Avalonia.Headless.XUnit;
+using Runner.Core.Localization;
+using Runner.Core.Settings;
+using Runner.Core.ViewModels.Contacts.Runner;
+using Runner.Core.ViewModels.Contacts.Tasks;
+using Runner.Views.Dialogs;
+using static Tests.Runner.RunnerHost;
+using UiText = Runner.LocalizationUI.Resources;
+
+namespace Tests.Runner;
+
+/// <summary>The Runner's window and its view model as the program starts them.</summary>
+[Collection("Runner")]
+public class RunnerTests
+{
+    private static string ExampleProject()
+    {
+        var folder = Directory.CreateTempSubdirectory("runner-project-").FullName;
+        foreach (var file in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "samples", "Example")))
+        {
+            File.Copy(file, Path.Combine(folder, Path.GetFileName(file)));
+        }
+
+        return Directory.GetFiles(folder, "*.pixproj").Single();
+    }
+
+    [AvaloniaFact]
+    public async Task Start_shows_the_runner_contact_first_with_the_licence_message_and_keeps_the_chat_across_restarts()
+    {
+        using (var host = new RunnerHost())
+        {
+            var runner = host.ViewModel;
+            await WaitUntilAsync(() => runner.Contacts.Count > 0 && runner.ActiveChatViewModel != null);
+            Assert.IsType<RunnerContactViewModel>(runner.Contacts[0]);
+            Assert.Equal(runner.Contacts[0].ContactGuid, runner.ActiveChatViewModel.ContactGuid);
+            await WaitUntilAsync(() => runner.ActiveChatViewModel.Messages.Any(m => m.TextMessage == Resources.ChatMessageBuilder_LicenseError));
+
+            runner.SendMessageToChatReactiveCommand.Execute("hello robot").Subscribe();
+            await WaitUntilAsync(() => runner.ActiveChatViewModel.Messages.Any(m => m.TextMessage == "hello robot"));
+        }
+
+        using var again = new RunnerHost();
+        await WaitUntilAsync(() => again.ViewModel.ActiveChatViewModel?.Messages.Any(m => m.TextMessage == "hello robot") == true);
+    }
+
+    [AvaloniaFact]
+    public async Task A_local_project_is_added_searched_edited_and_removed_through_the_dialogs()
+    {
+        using var host = new RunnerHost();
+        var runner = host.ViewModel;
+        await WaitUntilAsync(() => runner.Contacts.Count > 0);
+
+        var notAProject = Path.Combine(Directory.CreateTempSubdirectory().FullName, "notes.pixproj");
+        File.WriteAllText(notAProject, "not a project");
+        runner.DragDropLocalProjectReactiveCommand.Execute(notAProject).Subscribe();
+        Press(await host.DialogAsync<MessageBoxWindow>(), UiText.Dialog_No);
+
+        runner.DragDropLocalProjectReactiveCommand.Execute(ExampleProject()).Subscribe();
+        await WaitUntilAsync(() => runner.Contacts.OfType<LocalTaskContactViewModel>().Count() == 1);
+        var task = runner.Contacts.OfType<LocalTaskContactViewModel>().Single();
+
+        runner.ContactsSearchString = task.DisplayName;
+        await WaitUntilAsync(() => task.IsVisible && !runner.Contacts[0].IsVisible);
+        runner.ClearSearchCommand.Execute().Subscribe();
+        await WaitUntilAsync(() => runner.Contacts.All(c => c.IsVisible));
+
+        var editing = runner.EditContactReactiveCommand.Execute(task).ToTask();
+        var edit = await host.DialogAsync<ContactEditWindow>();
+        edit.displayNameBox.Text = "Sum robot";
+        Press(edit, "okButton");
+        await editing;
+        Assert.Equal("Sum robot", task.DisplayName);
+
+        runner.RemoveContactReactiveCommand.Execute("Sum robot").Subscribe();
+        Press(await host.DialogAsync<MessageBoxWindow>(), UiText.Dialog_Yes);
+        await WaitUntilAsync(() => !runner.Contacts.OfType<LocalTaskContactViewModel>().Any());
+        var contacts = host.Get<global::Runner.Core.Services.IContactService>();
+        for (var tries = 0; (await contacts.LoadRecentContactsAsync()).Count > 0; tries++)
+        {
+            Assert.True(tries < 100, "The removed contact stays stored.");
+            await Task.Delay(100);
+        }
+    }
+
+    [AvaloniaFact]
+    public async Task Settings_dialog_saves_and_applies_the_language()
+    {
+        using var host = new RunnerHost();
+        await WaitUntilAsync(() => host.ViewModel.Contacts.Count > 0);
+
+        var setting = host.ViewModel.OpenSettingsReactiveCommand.Execute().ToTask();
+        var dialog = await host.DialogAsync<SettingsWindow>();
+        dialog.languageBox.SelectedItem = Language.Spanish;
+        dialog.messagesPortionBox.Value = 20;
+        Press(dialog, "okButton");
+        await setting;
+
+        Assert.Equal("es-ES", CultureInfo.CurrentUICulture.Name);
+        var saved = await host.Get<ISettings>().ReadSettingsAsync();
+        Assert.Equal((Language.Spanish, 20), (saved.Language, saved.MessagesPortion));
+        await host.Get<ISettings>().WriteSettingsAsync(new global::Runner.Core.Models.Settings.SettingsModel());
+        global::Runner.App.ApplySettings(new global::Runner.Core.Models.Settings.SettingsModel());
+    }
+}
+
+[CollectionDefinition("Runner", DisableParallelization = true)]
+public class RunnerCollection
+{
+}
