@@ -57,12 +57,13 @@ public class RunnerTests
         runner.DragDropLocalProjectReactiveCommand.Execute(notAProject).Subscribe();
         Press(await host.DialogAsync<MessageBoxWindow>(), UiText.Dialog_No);
 
+        var before = runner.Contacts.OfType<LocalTaskContactViewModel>().ToList();
         runner.DragDropLocalProjectReactiveCommand.Execute(ExampleProject()).Subscribe();
-        await WaitUntilAsync(() => runner.Contacts.OfType<LocalTaskContactViewModel>().Count() == 1);
-        var task = runner.Contacts.OfType<LocalTaskContactViewModel>().Single();
+        await WaitUntilAsync(() => runner.Contacts.OfType<LocalTaskContactViewModel>().Count() == before.Count + 1);
+        var task = runner.Contacts.OfType<LocalTaskContactViewModel>().Except(before).Single();
 
         runner.ContactsSearchString = task.DisplayName;
-        await WaitUntilAsync(() => task.IsVisible && !runner.Contacts[0].IsVisible);
+        await WaitUntilAsync(() => task.IsVisible && runner.Contacts.Count(c => c.IsVisible) == 1);
         runner.ClearSearchCommand.Execute().Subscribe();
         await WaitUntilAsync(() => runner.Contacts.All(c => c.IsVisible));
 
@@ -75,13 +76,35 @@ public class RunnerTests
 
         runner.RemoveContactReactiveCommand.Execute("Sum robot").Subscribe();
         Press(await host.DialogAsync<MessageBoxWindow>(), UiText.Dialog_Yes);
-        await WaitUntilAsync(() => !runner.Contacts.OfType<LocalTaskContactViewModel>().Any());
+        await WaitUntilAsync(() => !runner.Contacts.Contains(task));
         var contacts = host.Get<global::Runner.Core.Services.IContactService>();
-        for (var tries = 0; (await contacts.LoadRecentContactsAsync()).Count > 0; tries++)
+        for (var tries = 0; (await contacts.LoadRecentContactsAsync()).Count > before.Count; tries++)
         {
             Assert.True(tries < 100, "The removed contact stays stored.");
             await Task.Delay(100);
         }
+    }
+
+    [AvaloniaFact]
+    public async Task A_task_moved_by_priority_goes_in_front_of_the_other_tasks_and_behind_the_runner_contact()
+    {
+        using var host = new RunnerHost();
+        var runner = host.ViewModel;
+        await WaitUntilAsync(() => runner.Contacts.Count > 0);
+        var before = runner.Contacts.OfType<LocalTaskContactViewModel>().Count();
+        runner.DragDropLocalProjectReactiveCommand.Execute(ExampleProject()).Subscribe();
+        await WaitUntilAsync(() => runner.Contacts.OfType<LocalTaskContactViewModel>().Count() == before + 1);
+        runner.DragDropLocalProjectReactiveCommand.Execute(ExampleProject()).Subscribe();
+        await WaitUntilAsync(() => runner.Contacts.OfType<LocalTaskContactViewModel>().Count() == before + 2);
+
+        // As when its robot starts: the task is the selected contact.
+        var last = runner.Contacts.OfType<LocalTaskContactViewModel>().Last();
+        host.Window.contactsList.SelectedItem = last;
+        await WaitUntilAsync(() => runner.SelectedContactViewModel == last);
+        await runner.MoveContactWithPriorityReactiveCommand.Execute(last).ToTask();
+
+        Assert.IsType<RunnerContactViewModel>(runner.Contacts[0]);
+        Assert.Same(last, runner.Contacts[1]);
     }
 
     [AvaloniaFact]
