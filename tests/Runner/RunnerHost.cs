@@ -3,6 +3,7 @@ using Avalonia.Interactivity;
 using Avalonia.LogicalTree;
 using Microsoft.Extensions.DependencyInjection;
 using Runner.Core.ViewModels;
+using Interactive.Runner;
 using Runner;
 using Runner.Views;
 
@@ -22,6 +23,8 @@ public sealed class RunnerHost : IDisposable
     {
         Environment.SetEnvironmentVariable("EVVIVIO_RUNNER_DATA_DIR", DataFolder);
         Environment.SetEnvironmentVariable("EVVIVIO_PACKAGES_DIR", Path.Combine(DataFolder, "packages"));
+        // As Program.Main does: the robots' prompts ask this Runner over its pipe.
+        Splat.Locator.CurrentMutable.RegisterInteractiveRunner();
     }
 
     public RunnerHost()

@@ -171,7 +171,7 @@ namespace Runner.Core.Services.CommandExecutionService
 					// Substring match, so "start" also matches "restart".
 					if (commandTemplate.Type is CommandTemplateType.CharactersChain && message.Contains(commandTemplate.Text, StringComparison.InvariantCultureIgnoreCase))
 					{
-						if (!CheckActionExceptions(message) && pair.Key is IChatActionCommand)
+						if (CheckActionExceptions(message) && pair.Key is IChatActionCommand)
 						{
 							continue;
 						}
@@ -188,7 +188,7 @@ namespace Runner.Core.Services.CommandExecutionService
 						{
 							if (commandTemplate.Text.Equals(words[i], StringComparison.InvariantCultureIgnoreCase))
 							{
-								if (!CheckActionExceptions(message) && pair.Key is IChatActionCommand)
+								if (CheckActionExceptions(message) && pair.Key is IChatActionCommand)
 								{
 									// This continue only advances to the next word, so an action
 									// command that is rejected here keeps being tested on the
