@@ -7,6 +7,7 @@ using Runner.Core.Models.Messages;
 using Runner.Core.Services;
 using Runner.Core.ViewModels.Messages;
 using Splat;
+using static Runner.Core.Extensions.MainThread;
 
 namespace Runner.Core.ViewModels;
 
@@ -95,25 +96,6 @@ public partial class ChatViewModel : ViewModelBase
             IsInitialized = false;
             CanLoadMoreHistory = false;
         });
-    }
-
-    /// <summary>Runs the action on the main thread; the task ends when it has run.</summary>
-    internal static Task OnMainThread(Action action)
-    {
-        var done = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
-        RxApp.MainThreadScheduler.Schedule(() =>
-        {
-            try
-            {
-                action();
-                done.TrySetResult();
-            }
-            catch (Exception exception)
-            {
-                done.TrySetException(exception);
-            }
-        });
-        return done.Task;
     }
 
     private void Append(IMessage message)

@@ -9,6 +9,7 @@ using Runner.Core.Contacts;
 using Runner.Core.Localization;
 using Runner.Core.Models.Parameters;
 using Runner.Core.Services;
+using static Runner.Core.Extensions.MainThread;
 
 namespace Runner.Core.ViewModels.Parameters;
 
@@ -179,24 +180,5 @@ public partial class ParametersViewModel : ViewModelBase
         }
 
         return true;
-    }
-
-    /// <summary>Runs the action on the main thread; the task ends when it has run.</summary>
-    private static Task OnMainThread(Action action)
-    {
-        var done = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
-        RxApp.MainThreadScheduler.Schedule(() =>
-        {
-            try
-            {
-                action();
-                done.TrySetResult();
-            }
-            catch (Exception exception)
-            {
-                done.TrySetException(exception);
-            }
-        });
-        return done.Task;
     }
 }

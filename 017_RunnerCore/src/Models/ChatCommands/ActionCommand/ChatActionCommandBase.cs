@@ -109,23 +109,4 @@ public abstract class ChatActionCommandBase<TArgs> : IChatActionCommand
     protected static T? FindContact<T>(ICommandExecutionService commandExecutionService, Guid contactGuid)
         where T : ContactViewModel
         => commandExecutionService.Services.ContactSearchingService.GetContact(contactGuid) as T;
-
-    /// <summary>Runs the action on the main thread; the task ends when it has run.</summary>
-    protected static Task OnMainThread(Action action)
-    {
-        var done = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
-        RxApp.MainThreadScheduler.Schedule(() =>
-        {
-            try
-            {
-                action();
-                done.TrySetResult();
-            }
-            catch (Exception exception)
-            {
-                done.TrySetException(exception);
-            }
-        });
-        return done.Task;
-    }
 }

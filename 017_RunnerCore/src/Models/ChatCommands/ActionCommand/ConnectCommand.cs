@@ -9,6 +9,7 @@ using Runner.Core.Statuses;
 using Runner.Core.ViewModels.Contacts.Connections;
 using Runner.Logging;
 using Splat;
+using static Runner.Core.Extensions.MainThread;
 
 namespace Runner.Core.Models.ChatCommands.ActionCommand;
 

@@ -6,6 +6,7 @@ using Runner.Core.Services.CommandExecutionService;
 using Runner.Core.Statuses;
 using Runner.Core.ViewModels.Contacts.Connections;
 using Runner.Logging;
+using static Runner.Core.Extensions.MainThread;
 
 namespace Runner.Core.Models.ChatCommands.ActionCommand;
 

@@ -8,6 +8,7 @@ using Runner.Core.Services.CommandExecutionService;
 using Runner.Core.ViewModels.Contacts.Connections;
 using Runner.Logging;
 using Splat;
+using static Runner.Core.Extensions.MainThread;
 
 namespace Runner.Core.Models.ChatCommands.ActionCommand;
 

@@ -11,6 +11,7 @@ using Runner.Core.ViewModels;
 using Runner.Core.ViewModels.Contacts;
 using Runner.Logging;
 using Splat;
+using static Runner.Core.Extensions.MainThread;
 
 namespace Runner.Core.Models.Messages.MessagesManagement;
 
@@ -125,7 +126,7 @@ public class MessagesManager
             ? DateTime.MinValue
             : await _historyService.GetFirstMessageDate(contact).ConfigureAwait(false);
 
-        await ChatViewModel.OnMainThread(() =>
+        await OnMainThread(() =>
         {
             chatViewModel.CanLoadMoreHistory = firstStored != DateTime.MinValue &&
                                                chatViewModel.OldestMessageDate is { } oldest &&
