@@ -4,15 +4,28 @@ using Avalonia.ReactiveUI;
 using Avalonia.Threading;
 using DriverReleases;
 using Microsoft.AspNetCore.Builder;
+using Splat;
 
 [assembly: AvaloniaTestApplication(typeof(Tests.Installer.TestAppBuilder))]
+// One application for the whole run: work a closed window left queued runs in it, not in a torn-down one.
+[assembly: AvaloniaTestIsolation(AvaloniaTestIsolationLevel.PerAssembly)]
 
 namespace Tests.Installer;
 
 public class TestAppBuilder
 {
     public static AppBuilder BuildAvaloniaApp()
-        => AppBuilder.Configure<global::PluginInstaller.App>().UseReactiveUI().UseHeadless(new AvaloniaHeadlessPlatformOptions());
+    {
+        // As in the programs, RxApp.MainThreadScheduler is the UI thread's on every thread: in a
+        // test runner ReactiveUI would give worker threads a scheduler that runs work in place.
+        ModeDetector.OverrideModeDetector(new ProgramMode());
+        return AppBuilder.Configure<global::PluginInstaller.App>().UseReactiveUI().UseHeadless(new AvaloniaHeadlessPlatformOptions());
+    }
+
+    private sealed class ProgramMode : IModeDetector
+    {
+        public bool? InUnitTestRunner() => false;
+    }
 }
 
 /// <summary>

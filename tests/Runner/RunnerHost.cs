@@ -1,7 +1,11 @@
+using System.Collections.Concurrent;
+using System.Reactive;
 using Avalonia.Controls;
 using Avalonia.Interactivity;
 using Avalonia.LogicalTree;
+using Avalonia.Threading;
 using Microsoft.Extensions.DependencyInjection;
+using ReactiveUI;
 using Runner.Core.ViewModels;
 using Interactive.Runner;
 using Runner;
@@ -17,6 +21,9 @@ public sealed class RunnerHost : IDisposable
 {
     public static readonly string DataFolder = Directory.CreateTempSubdirectory("runner-tests-").FullName;
 
+    /// <summary>What the Runner's commands threw: the App logs it, the test that caused it fails.</summary>
+    private static readonly ConcurrentQueue<Exception> Thrown = new();
+
     private readonly ServiceProvider _services;
 
     static RunnerHost()
@@ -25,6 +32,7 @@ public sealed class RunnerHost : IDisposable
         Environment.SetEnvironmentVariable("EVVIVIO_PACKAGES_DIR", Path.Combine(DataFolder, "packages"));
         // As Program.Main does: the robots' prompts ask this Runner over its pipe.
         Splat.Locator.CurrentMutable.RegisterInteractiveRunner();
+        RxApp.DefaultExceptionHandler = Observer.Create<Exception>(Thrown.Enqueue);
     }
 
     public RunnerHost()
@@ -70,10 +78,21 @@ public sealed class RunnerHost : IDisposable
 
     /// <summary>
     /// Closes the window. The services stay: Splat's locator, which the whole test run shares,
-    /// answers from them (IHighliter and the like) until the next host's replace them.
+    /// answers from them (IHighliter and the like) until the next host's replace them. What the
+    /// commands threw meanwhile fails the test.
     /// </summary>
     public void Dispose()
     {
+        foreach (var dialog in Window.OwnedWindows.ToList())
+        {
+            dialog.Close();
+        }
+
         Window.Close();
+        // Work the window left queued runs in this test's application, not in the next one's.
+        Dispatcher.UIThread.RunJobs();
+        var thrown = Thrown.ToArray();
+        Thrown.Clear();
+        Assert.Empty(thrown);
     }
 }

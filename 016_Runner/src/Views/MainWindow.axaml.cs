@@ -246,7 +246,6 @@ public partial class MainWindow : ReactiveWindow<MainWindowViewModel>
 
     /// <summary>
     /// Sends the typed text through <c>SendMessageToChatReactiveCommand</c>, then empties the box.
-    /// The text stays in <c>ChatMessage</c> while the command runs: a chat command reads it there.
     /// </summary>
     private async Task SendChatMessageAsync()
     {

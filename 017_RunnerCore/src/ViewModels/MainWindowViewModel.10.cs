@@ -149,9 +149,9 @@ public partial class MainWindowViewModel : ViewModelBase, IActivatableViewModel
                 if (indexSearchContact != replacementIndex)
                     _contactList.Move(indexSearchContact, replacementIndex);
 
-                // Selection is looked up again by the guid saved at the start, never the reserved
-                // runner contact. First throws if no item matches.
-                SelectedContactViewModel = _contactList.Items.First(x => x.ContactGuid == selectedContactGuid && x.ContactGuid != ReservedGuids.RunnerContactGuid);
+                // Selection is looked up again by the guid saved at the start; the runner contact
+                // stays selected when it was.
+                SelectedContactViewModel = _contactList.Items.First(x => x.ContactGuid == selectedContactGuid);
 
                 itemIsFound = true;
                 break;
@@ -161,7 +161,7 @@ public partial class MainWindowViewModel : ViewModelBase, IActivatableViewModel
         if (!itemIsFound)
         {
             _contactList.Move(indexSearchContact, _contactList.Count - 1);
-            SelectedContactViewModel = _contactList.Items.First(x => x.ContactGuid == selectedContactGuid && x.ContactGuid != ReservedGuids.RunnerContactGuid);
+            SelectedContactViewModel = _contactList.Items.First(x => x.ContactGuid == selectedContactGuid);
         }
 
         // Sends the selected item's index as it is after the reorder.

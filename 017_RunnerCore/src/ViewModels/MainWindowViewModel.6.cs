@@ -210,7 +210,7 @@ public partial class MainWindowViewModel : ViewModelBase, IActivatableViewModel
         CommandExecutionService.Services.ContactSearchingService.UpdateAllContactsAndChatsInService(_chatViewModels.ToList(), Contacts.ToList());
         var targetContact = CommandExecutionService.Services.ContactSearchingService.FindTargetContact(originalUserMessage, SelectedContactViewModel);
 
-        actionCommand.CreateArgs(ChatMessage, SelectedContactViewModel.ContactGuid, targetContact.ContactGuid, new List<object> { Robot });
+        actionCommand.CreateArgs(originalUserMessage, SelectedContactViewModel.ContactGuid, targetContact.ContactGuid, new List<object> { Robot });
 
         // The command-event subscription lasts only for this method. Execute is started on a
         // background scheduler through Observable.Start and is not awaited, so events raised after

@@ -2,6 +2,7 @@ using System.Collections.ObjectModel;
 using System.Globalization;
 using System.Reactive;
 using System.Reactive.Concurrency;
+using Newtonsoft.Json;
 using ReactiveUI;
 using ReactiveUI.SourceGenerators;
 using BR.Enums;
@@ -121,6 +122,11 @@ public partial class ParametersViewModel : ViewModelBase
             return false;
         }
 
+        foreach (ScriptParameter parameter in Parameters)
+        {
+            QuoteText(parameter);
+        }
+
         _projectParameters.IsStartup = IsStartup;
         _projectParameters.HasError = false;
         _projectParameters.ErrorMessage = null;
@@ -147,6 +153,25 @@ public partial class ParametersViewModel : ViewModelBase
         {
             Parameters.Add(item);
         }
+    }
+
+    /// <summary>
+    /// Text typed for a text or path parameter becomes the quoted literal that the robot's
+    /// parameters (JSON) take; a value already quoted, verbatim or an expression stays.
+    /// </summary>
+    private static void QuoteText(ScriptParameter parameter)
+    {
+        string? value = parameter.Value;
+        bool isText = parameter.Parameter?.Type == typeof(string)
+                      || parameter.Flags.HasFlag(ScriptParameterType.FilePath)
+                      || parameter.Flags.HasFlag(ScriptParameterType.FolderPath);
+        if (!isText || value is null || parameter.Flags.HasFlag(ScriptParameterType.Expression)
+            || value.StartsWith("@\"", StringComparison.Ordinal) || value is ['"', .., '"'])
+        {
+            return;
+        }
+
+        parameter.Value = JsonConvert.SerializeObject(value);
     }
 
     /// <summary>

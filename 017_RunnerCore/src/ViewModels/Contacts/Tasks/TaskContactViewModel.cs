@@ -12,14 +12,11 @@ using TaskStatus = Runner.Core.Statuses.TaskStatus;
 namespace Runner.Core.ViewModels.Contacts.Tasks;
 
 /// <summary>
-/// A task contact (a robot project) in the list. Its status follows the model's, on the main
+/// A task contact (a robot project) in the list. Its status is the model's, announced on the main
 /// thread; a new launch moves it to the top of its group.
 /// </summary>
 public abstract class TaskContactViewModel : ContactViewModel
 {
-    private readonly ObservableAsPropertyHelper<TaskStatus> _taskStatus;
-    private readonly ObservableAsPropertyHelper<bool> _canStartTask;
-    private readonly ObservableAsPropertyHelper<bool> _canStopTask;
     private DateTime _lastLaunchDateTime;
 
     protected TaskContactViewModel(TaskContactBase contact)
@@ -27,31 +24,30 @@ public abstract class TaskContactViewModel : ContactViewModel
     {
         _lastLaunchDateTime = contact.LastLaunchDateTime;
 
-        _taskStatus = this.WhenAnyValue(x => x.Contact.Status)
-                          .ObserveOn(RxApp.MainThreadScheduler)
-                          .ToProperty(this, x => x.TaskStatus, initialValue: contact.Status);
-
-        _canStartTask = this.WhenAnyValue(x => x.TaskStatus)
-                            .Select(IsStartable)
-                            .ToProperty(this, x => x.CanStartTask, initialValue: IsStartable(contact.Status));
-
-        _canStopTask = this.WhenAnyValue(x => x.TaskStatus)
-                           .Select(IsStoppable)
-                           .ToProperty(this, x => x.CanStopTask, initialValue: IsStoppable(contact.Status));
+        // Readers get the model's status at once; bindings hear of a change on the main thread.
+        this.WhenAnyValue(x => x.Contact.Status)
+            .Skip(1)
+            .ObserveOn(RxApp.MainThreadScheduler)
+            .Subscribe(_ =>
+            {
+                this.RaisePropertyChanged(nameof(TaskStatus));
+                this.RaisePropertyChanged(nameof(CanStartTask));
+                this.RaisePropertyChanged(nameof(CanStopTask));
+            });
 
         HasParameters = ReadHasParameters(contact);
     }
 
     public new TaskContactBase Contact => (TaskContactBase)base.Contact;
 
-    /// <summary>The status of the task, as the model last reported it.</summary>
-    public TaskStatus TaskStatus => _taskStatus.Value;
+    /// <summary>The status of the task, as the model has it now.</summary>
+    public TaskStatus TaskStatus => Contact.Status;
 
     /// <summary>Whether the robot can be started: it is not running and the contact is loaded.</summary>
-    public bool CanStartTask => _canStartTask.Value;
+    public bool CanStartTask => IsStartable(Contact.Status);
 
     /// <summary>Whether the robot runs or waits for the user, so it can be stopped.</summary>
-    public bool CanStopTask => _canStopTask.Value;
+    public bool CanStopTask => IsStoppable(Contact.Status);
 
     public ContactDisplayStyle DisplayStyle => Contact.DisplayStyle;
 
