@@ -54,11 +54,16 @@ public class RunnerRobotTests
     }
 
     [AvaloniaFact]
-    public async Task A_local_project_runs_with_the_licence_message_reports_its_finish_and_writes_a_launch_record()
+    public async Task A_local_project_runs_with_the_licence_message_its_steps_in_the_chat_reports_its_finish_and_writes_a_launch_record()
     {
         using var host = new RunnerHost();
         var runner = host.ViewModel;
         var task = await AddAndSelectAsync(host, "Example");
+        var editing = runner.EditContactReactiveCommand.Execute(task).ToTask();
+        var edit = await host.DialogAsync<ContactEditWindow>();
+        edit.writeStepsBox.IsChecked = true;
+        Press(edit, "okButton");
+        await editing;
         runner.BuildCommandsArgs(task);
 
         await runner.StartTaskReactiveCommand.Execute(runner.DefaultStartTaskArgs).ToTask();
@@ -66,6 +71,7 @@ public class RunnerRobotTests
         var chat = runner.ActiveChatViewModel!;
         await WaitUntilAsync(() => chat.Messages.Any(m => m.TextMessage == string.Format(Resources.MessagesManager_RobotFinished, task.DisplayName)), 60);
         Assert.Contains(chat.Messages, m => m.TextMessage == string.Format(Resources.MessagesManager_LicenseNone, task.DisplayName));
+        Assert.Contains(chat.Messages, m => m.SenderType == MessageSenderType.Robot && m.TextMessage.Contains("2. i = i + 1"));
         Assert.Single(Directory.GetFiles(task.Paths.LaunchesFolder, "*.json"));
         Assert.Equal(TaskStatus.Complete, task.Contact.Launches.Last().Status);
     }

@@ -215,6 +215,9 @@ namespace Runner.LocalizationUI
         /// <summary>Looks up a localized string similar to Connect at start-up.</summary>
         public static string EditContact_AutoConnect => ResourceManager.GetString("EditContact_AutoConnect", resourceCulture)!;
 
+        /// <summary>Looks up a localized string similar to Write the robot's steps to the chat.</summary>
+        public static string EditContact_WriteRobotSteps => ResourceManager.GetString("EditContact_WriteRobotSteps", resourceCulture)!;
+
         /// <summary>Looks up a localized string similar to The name must not be empty..</summary>
         public static string EditContact_NameRequired => ResourceManager.GetString("EditContact_NameRequired", resourceCulture)!;
 

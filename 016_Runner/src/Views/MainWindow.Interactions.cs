@@ -168,7 +168,7 @@ public partial class MainWindow
         return files.Select(file => file.TryGetLocalPath()).FirstOrDefault(path => !string.IsNullOrEmpty(path));
     }
 
-    /// <summary>Edits a task contact's name and icon letters in place; false when cancelled.</summary>
+    /// <summary>Edits a task contact's name, icon letters and step writing in place; false when cancelled.</summary>
     private async Task<bool> EditTaskContactAsync(TaskContactBase contact)
     {
         var form = new ContactEditForm
@@ -176,11 +176,13 @@ public partial class MainWindow
             Title = UiText.EditContact_Title,
             DisplayName = contact.DisplayStyle.DisplayName,
             IconLetters = contact.DisplayStyle.IconLetters,
+            WriteRobotSteps = contact.WriteRobotStepsToHistory,
         };
         if (!await new ContactEditWindow(form).ShowDialog<bool>(this))
             return false;
         contact.DisplayStyle.DisplayName = form.DisplayName!;
         contact.DisplayStyle.IconLetters = form.IconLetters!;
+        contact.WriteRobotStepsToHistory = form.WriteRobotSteps ?? false;
         return true;
     }
 

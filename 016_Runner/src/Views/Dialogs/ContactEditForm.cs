@@ -23,4 +23,7 @@ public sealed class ContactEditForm
 
     public bool? AutoConnect { get; set; }
 
+    /// <summary>Whether the robot's steps are written to the task's chat and history.</summary>
+    public bool? WriteRobotSteps { get; set; }
+
 }

@@ -38,6 +38,8 @@ public partial class ContactEditWindow : Window
         Show(passwordLabel, passwordBox, form.Password);
         autoConnectBox.IsVisible = form.AutoConnect.HasValue;
         autoConnectBox.IsChecked = form.AutoConnect ?? false;
+        writeStepsBox.IsVisible = form.WriteRobotSteps.HasValue;
+        writeStepsBox.IsChecked = form.WriteRobotSteps ?? false;
 
         Opened += (_, _) => displayNameBox.Focus();
     }
@@ -83,6 +85,8 @@ public partial class ContactEditWindow : Window
             _form.Password = passwordBox.Text ?? string.Empty;
         if (_form.AutoConnect.HasValue)
             _form.AutoConnect = autoConnectBox.IsChecked == true;
+        if (_form.WriteRobotSteps.HasValue)
+            _form.WriteRobotSteps = writeStepsBox.IsChecked == true;
         Close(true);
     }
 }
