@@ -17,14 +17,14 @@ namespace Tests.Runner;
 [Collection("Runner")]
 public class RunnerRobotTests
 {
-    /// <summary>Adds a copy of the sample project (its project file named <paramref name="name"/>) and selects it.</summary>
+    /// <summary>Adds a copy of the sample project, or of the project folder given, (its project file named <paramref name="name"/>) and selects it.</summary>
     private static async Task<LocalTaskContactViewModel> AddAndSelectAsync(RunnerHost host, string sample, string? name = null)
     {
         var runner = host.ViewModel;
         await WaitUntilAsync(() => runner.Contacts.Count > 0);
         var before = runner.Contacts.OfType<LocalTaskContactViewModel>().ToList();
         var folder = Directory.CreateTempSubdirectory("runner-robot-").FullName;
-        foreach (var file in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "samples", sample)))
+        foreach (var file in Directory.GetFiles(Path.IsPathRooted(sample) ? sample : Path.Combine(AppContext.BaseDirectory, "samples", sample)))
         {
             var copy = name != null && file.EndsWith(".pixproj") ? name + ".pixproj" : Path.GetFileName(file);
             File.Copy(file, Path.Combine(folder, copy));
@@ -77,6 +77,51 @@ public class RunnerRobotTests
     }
 
     [AvaloniaFact]
+    public async Task A_zipped_project_is_added_with_its_parameters_and_runs()
+    {
+        using var host = new RunnerHost();
+        var runner = host.ViewModel;
+        await WaitUntilAsync(() => runner.Contacts.Count > 0);
+        var before = runner.Contacts.OfType<LocalTaskContactViewModel>().ToList();
+        var zip = Path.Combine(Directory.CreateTempSubdirectory("runner-zip-").FullName, "Zipped.zip");
+        System.IO.Compression.ZipFile.CreateFromDirectory(Path.Combine(AppContext.BaseDirectory, "samples", "Greeting"), zip);
+
+        runner.DragDropLocalProjectReactiveCommand.Execute(zip).Subscribe();
+        await WaitUntilAsync(() => runner.Contacts.OfType<LocalTaskContactViewModel>().Count() > before.Count);
+        var task = runner.Contacts.OfType<LocalTaskContactViewModel>().Except(before).Single();
+        host.Window.contactsList.SelectedItem = task;
+        await WaitUntilAsync(() => runner.ActiveChatViewModel?.ContactGuid == task.ContactGuid && runner.ActiveChatViewModel.IsInitialized);
+        await Task.Delay(1000);
+
+        Assert.True(task.HasParameters);
+        await RunToTheEndAsync(runner, task);
+        Assert.True(Shows(runner.ActiveChatViewModel!, "Hello, World! See you on 2026-12-24."));
+    }
+
+    [AvaloniaFact]
+    public async Task A_robot_that_fails_is_reported_with_its_error_and_its_launch_is_marked_failed()
+    {
+        var folder = Directory.CreateTempSubdirectory("runner-failing-").FullName;
+        File.WriteAllText(Path.Combine(folder, "Main.pix"), """
+            { "Namespaces": [], "Parameters": [ { "Name": "zero", "Type": "System.Int32", "DefaultValueExpression": "0" } ],
+              "Steps": [ { "Kind": "Set", "Variable": "zero", "Expression": "1 / zero" } ] }
+            """);
+        File.WriteAllText(Path.Combine(folder, "Divide.pixproj"), """{ "Name": "Divide", "FormatVersion": 1, "Files": [ { "Path": "Main.pix", "IsMain": true } ] }""");
+        using var host = new RunnerHost();
+        var runner = host.ViewModel;
+        var task = await AddAndSelectAsync(host, folder);
+        var chat = runner.ActiveChatViewModel!;
+
+        runner.BuildCommandsArgs(task);
+        await runner.StartTaskReactiveCommand.Execute(runner.DefaultStartTaskArgs).ToTask();
+
+        await WaitUntilAsync(() => Shows(chat, string.Format(Resources.ChatMessageBuilder_RobotException, task.DisplayName)), 60);
+        Assert.True(Shows(chat, "divide by zero"));
+        Assert.Equal(TaskStatus.Failed, task.TaskStatus);
+        Assert.Equal(TaskStatus.Failed, task.Contact.Launches.Last().Status);
+    }
+
+    [AvaloniaFact]
     public async Task A_robots_input_box_is_answered_in_the_chat_and_a_waiting_robot_can_be_stopped()
     {
         using var host = new RunnerHost();
@@ -102,7 +147,7 @@ public class RunnerRobotTests
     }
 
     [AvaloniaFact]
-    public async Task The_parameters_window_lists_the_evaluated_defaults_and_an_edited_value_is_used_by_the_next_run()
+    public async Task The_parameters_window_lists_the_evaluated_defaults_opens_before_a_start_when_marked_and_an_edited_value_is_used_by_the_next_run()
     {
         using var host = new RunnerHost();
         var runner = host.ViewModel;
@@ -116,10 +161,14 @@ public class RunnerRobotTests
         var values = dialog.GetLogicalDescendants().OfType<TextBox>().ToList();
         Assert.Equal(["\"World\"", "2026-12-24T00:00:00.0000000"], values.Select(v => v.Text));
         values[0].Text = "Ann";
+        dialog.isStartupBox.IsChecked = true;
         Press(dialog, "saveButton");
         await shown;
 
-        await RunToTheEndAsync(runner, task);
+        // Marked so, the window opens before the start, and the run waits for it.
+        var run = RunToTheEndAsync(runner, task);
+        Press(await host.DialogAsync<ParametersWindow>(), "saveButton");
+        await run;
         Assert.True(Shows(chat, "Hello, Ann! See you on 2026-12-24."));
     }
 
