@@ -64,6 +64,7 @@ public class RunnerRulesTests
         var parameterService = ParameterService(provider);
         var project = Project("""
             { "Name": "text", "Type": "System.String", "DefaultValueExpression": "\"a \\\"b\\\"\"", "RunnerType": "INPUT" },
+            { "Name": "folder", "Type": "System.String", "DefaultValueExpression": "@\"C:\\out\"", "RunnerType": "INPUT" },
             { "Name": "input", "Type": "Evvivio.Common.FilePath", "DefaultValueExpression": "@\"C:\\in\"", "RunnerType": "INPUT" },
             { "Name": "when", "Type": "System.DateTime", "DefaultValueExpression": "new DateTime(2026, 12, 24, 10, 30, 0)", "RunnerType": "INPUT" },
             { "Name": "flag", "Type": "System.Boolean", "DefaultValueExpression": "true", "RunnerType": "INPUT" },
@@ -75,19 +76,20 @@ public class RunnerRulesTests
         var parameters = await parameterService.ReadParametrsFromProjectAsync(project);
 
         Assert.False(parameters.HasError);
-        Assert.Equal(["text", "input", "when", "flag", "count"], parameters.ScriptParameters.Select(p => p.Name));
-        var when = parameters.ScriptParameters[2];
+        Assert.Equal(["text", "folder", "input", "when", "flag", "count"], parameters.ScriptParameters.Select(p => p.Name));
+        var when = parameters.ScriptParameters[3];
         Assert.Equal(("2026-12-24T00:00:00.0000000", "10:30:00"), (when.Value, when.SubValue));
-        Assert.True(parameters.ScriptParameters[3].Flags.HasFlag(ScriptParameterType.Boolean));
+        Assert.True(parameters.ScriptParameters[4].Flags.HasFlag(ScriptParameterType.Boolean));
 
         var contactFolder = Directory.CreateTempSubdirectory("runner-contact-").FullName;
         await parameterService.SaveParametersAsync(contactFolder, parameters);
         var json = JObject.Parse(await parameterService.GetParameterStringForRobotAsync(contactFolder));
         Assert.Equal("a \"b\"", (string?)json["text"]);
+        Assert.Equal("C:\\out", (string?)json["folder"]);
         Assert.Equal("C:/in", (string?)json["input"]);
         Assert.Equal(new DateTime(2026, 12, 24, 10, 30, 0), (DateTime)json["when"]!);
         Assert.Equal(5, (int)json["count"]!);
-        Assert.Equal(5, json.Count);
+        Assert.Equal(6, json.Count);
     }
 
     [Fact]

@@ -621,7 +621,8 @@ public sealed class ParameterService : IParameterService
 
         if (value.Parameter.Type == typeof(string))
         {
-            string stringToDeserealize = value.Value;
+            // A verbatim literal (@"...") is read as a plain one, as paths are above.
+            string stringToDeserealize = value.Value.TrimStart('@');
             try
             {
                 if(Newtonsoft.Json.JsonConvert.DeserializeObject<string>($@"{stringToDeserealize}") != null)
