@@ -522,12 +522,9 @@ public class App : Application
             AppDomain.CurrentDomain.AssemblyResolve += dll.AssemblyResolver;
         }
 
-        if (OperatingSystem.IsLinux())
-        {
-            // This is set last, so handlers registered above read it lazily through Clipboard
-            // rather than capturing it.
-            _clipboard = ReplacementClipboard.GetReplacementClipboard();
-        }
+        // The Linux replacement clipboard (Helpers/ReplacementClipboard.cs) is not set: it
+        // implements IClipboard, which Avalonia 11.3 does not let user code implement, so the
+        // main window's own clipboard serves on Linux too.
     }
 
     /// <summary>

@@ -1,16 +1,6 @@
-using Activities;
 using Studio.Core;
 using Studio.Extensions;
-using Studio.Pages.Project;
 using Avalonia.Input;
-using OneOf.Types;
-using Studio.Core.Extensions;
-using Studio.ViewModels.Creation.Pages;
-using Studio.ViewModels.Creation.Variables;
-using Studio.ViewModels.DataServices;
-using Studio.ViewModels.DataServices.DataEntities;
-using Studio.ViewModels.Pages;
-using Studio.ViewModels.Pages.ProjectPages.Designer;
 
 namespace Studio;
 

@@ -10,10 +10,10 @@ internal static class MessageBoxes
 	/// <summary>
 	/// Centers on screen when owner is null, otherwise on the owner window.
 	/// </summary>
-	internal static Task<ButtonResult> ShowAsync(Window owner, string message, string caption, ButtonEnum buttons, Icon icon = Icon.None)
+	internal static Task<ButtonResult> ShowAsync(Window owner, string message, string caption = "", ButtonEnum buttonEnum = ButtonEnum.Ok, Icon icon = Icon.None)
 	{
 		return MessageBoxManager
-			.GetMessageBoxStandard(caption, message, buttons, icon, owner is null ? WindowStartupLocation.CenterScreen : WindowStartupLocation.CenterOwner)
+			.GetMessageBoxStandard(caption, message, buttonEnum, icon, owner is null ? WindowStartupLocation.CenterScreen : WindowStartupLocation.CenterOwner)
 			.ShowWindowDialogAsync(owner);
 	}
 

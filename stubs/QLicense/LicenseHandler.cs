@@ -9,6 +9,20 @@ namespace QLicense
         Success
     }
 
+    /// <summary>The kinds of licence; a refused licence has none.</summary>
+    public enum LicenseTypes
+    {
+        None
+    }
+
+    /// <summary>What a valid licence holds: its kind and its last day.</summary>
+    public class LicenseEntity
+    {
+        public DateTime StopDate { get; init; }
+
+        public LicenseTypes LicenseType { get; init; }
+    }
+
     public class LicenseValidationResult
     {
         public LicenseValidationResult(LicenseStatus status, string message)
@@ -20,6 +34,9 @@ namespace QLicense
         public LicenseStatus Status { get; }
 
         public string Message { get; }
+
+        /// <summary>The licence read; null when it was refused.</summary>
+        public LicenseEntity? Entity => null;
     }
 
     public static class LicenseHandler

@@ -9,7 +9,6 @@ using ReactiveUI;
 using Avalonia.Interactivity;
 using Avalonia.Input;
 using Studio.ViewModels;
-using UI.Avalonia.Helpers;
 using UI.Controls;
 using Avalonia.Controls;
 using Avalonia.Platform.Storage;
@@ -27,7 +26,7 @@ namespace Studio.Views
         /// Shows the activation window modally over the owning window and returns whether
         /// activation succeeded.
         /// </summary>
-        private async Task HandleShowActivationDialog(InteractionContext<ActivationViewModel, bool> context)
+        private async Task HandleShowActivationDialog(IInteractionContext<ActivationViewModel, bool> context)
         {
             var success = await new ActivationWindow
             {
@@ -40,7 +39,7 @@ namespace Studio.Views
         /// <summary>
         /// Only an explicit Yes confirms deletion; No or closing the box counts as refusal.
         /// </summary>
-        private async Task HandleConfirmLicenseDeletion(InteractionContext<Unit, bool> context)
+        private async Task HandleConfirmLicenseDeletion(IInteractionContext<Unit, bool> context)
         {
             var result = await MessageBoxes.ShowAsync(
                 this.GetWindow(),
@@ -56,7 +55,7 @@ namespace Studio.Views
         /// <summary>
         /// On failure the ViewModel's message is appended to the localized error prefix.
         /// </summary>
-        private async Task HandleShowDeletionResult(InteractionContext<(bool Success, string Message), Unit> context)
+        private async Task HandleShowDeletionResult(IInteractionContext<(bool Success, string Message), Unit> context)
         {
             var (success, message) = context.Input;
             if (success)
@@ -81,7 +80,7 @@ namespace Studio.Views
             context.SetOutput(Unit.Default);
         }
 
-        private async Task<IObservable<Unit>> ShowSaveFileDialog(InteractionContext<string, string> interaction)
+        private async Task<IObservable<Unit>> ShowSaveFileDialog(IInteractionContext<string, string> interaction)
         {
             var currentPath = interaction.Input; // obtains path from ViewModel via interaction model
             // The view may not be attached to a window yet; without a TopLevel no picker can open
@@ -135,16 +134,16 @@ namespace Studio.Views
             // stacks duplicate subscriptions.
             this.WhenActivated((d) =>
             {
-                ViewModel
-                .OneWayBind(vm => vm.ProductVersion, v => v.VersionContentTextBlock.Text)
+                this
+                .OneWayBind(ViewModel, vm => vm.ProductVersion, v => v.VersionContentTextBlock.Text)
                 .DisposeWith(d);
 
-                ViewModel
-                .OneWayBind(vm => vm.Guid, v => v.IDContentTextBlock.Text)
+                this
+                .OneWayBind(ViewModel, vm => vm.Guid, v => v.IDContentTextBlock.Text)
                 .DisposeWith(d);
 
-                ViewModel
-                .OneWayBind(vm => vm.LicenseInfo, v => v.LicenseContentTextBlock.Text, licenseInfo =>
+                this
+                .OneWayBind(ViewModel, vm => vm.LicenseInfo, v => v.LicenseContentTextBlock.Text, licenseInfo =>
                 { 
                     // Any status other than Success, including expired or invalid, shows demo
                     // mode, so Entity is only dereferenced for a verified licence.
@@ -156,8 +155,8 @@ namespace Studio.Views
                 )
                 .DisposeWith(d);
 
-                ViewModel
-                .OneWayBind(vm => vm.LicenseInfo, v => v.LicenseTypeTextBlock.Text, licenseInfo =>
+                this
+                .OneWayBind(ViewModel, vm => vm.LicenseInfo, v => v.LicenseTypeTextBlock.Text, licenseInfo =>
                     {
                         // Entity can be null here even though the status text above may still read
                         // it; a None type also yields empty text rather than "(None)".
@@ -166,24 +165,24 @@ namespace Studio.Views
                     )
                 .DisposeWith(d);
 
-                ViewModel
-                .BindCommand(vm => vm.CopyGuid, v => v.CopyIdButton)
+                this
+                .BindCommand(ViewModel, vm => vm.CopyGuid, v => v.CopyIdButton)
                 .DisposeWith(d);
 
-                ViewModel
-                .BindCommand(vm => vm.AddLicense, v => v.LicenseAddButton)
+                this
+                .BindCommand(ViewModel, vm => vm.AddLicense, v => v.LicenseAddButton)
                 .DisposeWith(d);
 
-                ViewModel
-                .OneWayBind(vm => vm.CanAddLicense, v => v.LicenseAddButton.IsVisible)
+                this
+                .OneWayBind(ViewModel, vm => vm.CanAddLicense, v => v.LicenseAddButton.IsVisible)
                 .DisposeWith(d);
 
-                ViewModel
-                .BindCommand(vm => vm.DeleteLicense, v => v.LicenseDeleteButton)
+                this
+                .BindCommand(ViewModel, vm => vm.DeleteLicense, v => v.LicenseDeleteButton)
                 .DisposeWith(d);
 
-                ViewModel
-                .OneWayBind(vm => vm.CanDeleteLicense, v => v.LicenseDeleteButton.IsVisible)
+                this
+                .OneWayBind(ViewModel, vm => vm.CanDeleteLicense, v => v.LicenseDeleteButton.IsVisible)
                 .DisposeWith(d);
 
                 // This handler is registered on a shared interaction rather than the ViewModel, so
@@ -194,8 +193,8 @@ namespace Studio.Views
 
                 this.BindInteraction(ViewModel, vm => vm.ShowDeletionResult, HandleShowDeletionResult).DisposeWith(d);
 
-                ViewModel
-                 .BindCommand(vm => vm.UnloadingLogsCommand, v => v.UnloadingLogsButton)
+                this
+                 .BindCommand(ViewModel, vm => vm.UnloadingLogsCommand, v => v.UnloadingLogsButton)
                  .DisposeWith(d);
 
                 this.BindInteraction(ViewModel, vm => vm.ShowSaveFileDialogInteraction, ShowSaveFileDialog)
@@ -215,8 +214,8 @@ namespace Studio.Views
                  .Subscribe(_ => KnowledgeBaseManager.OpenActivationInstructionsPage())
                  .DisposeWith(d);
 
-                ViewModel
-                .BindCommand(vm => vm.CloseViewCommand, v => v.CloseBtn)
+                this
+                .BindCommand(ViewModel, vm => vm.CloseViewCommand, v => v.CloseBtn)
                 .DisposeWith(d);
 
             });

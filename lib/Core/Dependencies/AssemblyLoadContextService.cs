@@ -40,6 +40,17 @@ namespace EvvivioRpa.Assemblies
             AssemblyResolver = Resolve;
         }
 
+        /// <summary>
+        /// Also lets the assemblies of the default context (the packages' among them) find the native libraries
+        /// registered in <paramref name="nativeLibraryManager"/>, when the system's own search does not.
+        /// </summary>
+        public AssemblyLoadContextService(INativeLibraryManager nativeLibraryManager)
+            : this()
+        {
+            AssemblyLoadContext.Default.ResolvingUnmanagedDll +=
+                (_, name) => nativeLibraryManager.TryLoad(name, out var handle) ? handle : IntPtr.Zero;
+        }
+
         public ResolveEventHandler AssemblyResolver { get; }
 
         public IReadOnlyCollection<Assembly> LoadedAssemblies

@@ -1,5 +1,4 @@
 using System.IO.Abstractions;
-using System.Runtime.InteropServices;
 using System.Xml;
 using BR.Dependencies;
 using BR.Dependencies.Services;
@@ -9,46 +8,66 @@ using Evvivio.Activities.Metadata;
 using Evvivio.SystemInformation.Abstractions;
 using EvvivioRpa.Assemblies;
 using NuGet.Configuration;
-using NuGet.Frameworks;
 using NuGet.Packaging;
 using NuGet.Packaging.Core;
+using Splat;
 
 namespace EvvivioRpa.Nuget
 {
     /// <summary>
     /// Loads the packages listed in a project's <c>packages.config</c> from disk only (no network): each is looked
     /// for, extracted, in the local dependency folder, then in the NuGet global packages folder, then as a
-    /// <c>.nupkg</c> in the local dependency folder (extracted there on first use). The assemblies of the best
-    /// <c>lib/&lt;framework&gt;</c> (or <c>runtimes/&lt;rid&gt;/lib/&lt;framework&gt;</c>) folder are loaded through
-    /// <see cref="IAssemblyLoadContextService"/>. A package that cannot be found or loaded is recorded in
-    /// <see cref="ILoadNugetErrorService"/> and the others still load.
+    /// <c>.nupkg</c> in the local dependency folder (extracted there on first use; <see cref="IGlobalCacheService"/>).
+    /// The assemblies of the best <c>lib/&lt;framework&gt;</c> (or <c>runtimes/&lt;rid&gt;/lib/&lt;framework&gt;</c>)
+    /// folder are loaded through <see cref="IAssemblyLoadContextService"/> (<see cref="ILocalDependencyService"/>).
+    /// A package that cannot be found or loaded is recorded in <see cref="ILoadNugetErrorService"/> and the others
+    /// still load.
     /// </summary>
     public class RpaPackageManager : IRpaPackageManager
     {
         /// <summary>The environment variable that moves the NuGet global packages folder.</summary>
         public const string GlobalPackagesVariable = "NUGET_PACKAGES";
 
-        private readonly IFileSystem _fileSystem;
-        private readonly INuGetFrameworkProvider _frameworkProvider;
         private readonly IPackagesConfigFactory _packagesConfigFactory;
-        private readonly ILocalDependencyFolderFactory _folderFactory;
-        private readonly IAssemblyLoadContextService _assemblyLoader;
+        private readonly IGlobalCacheService _globalCache;
+        private readonly IRobotizationNuGetProjectFactory _projectFactory;
         private readonly ILoadNugetErrorService _errors;
-        private readonly ILocalDependencyStore _store;
-        private readonly IRuntimeInformationProvider _runtime;
+        private readonly ILocalDependencyStore? _store;
 
+        /// <summary>The Runner's form: native libraries are left to the system's own search.</summary>
         public RpaPackageManager(IFileSystem fileSystem, INuGetFrameworkProvider frameworkProvider, IPackagesConfigFactory packagesConfigFactory,
             ILocalDependencyFolderFactory folderFactory, IAssemblyLoadContextService assemblyLoader, ILoadNugetErrorService errors,
             ILocalDependencyStore store, IRuntimeInformationProvider runtime)
         {
-            _fileSystem = fileSystem;
-            _frameworkProvider = frameworkProvider;
             _packagesConfigFactory = packagesConfigFactory;
-            _folderFactory = folderFactory;
-            _assemblyLoader = assemblyLoader;
+            _globalCache = new GlobalCacheService(frameworkProvider, fileSystem, folderFactory);
+            var localDependencyService = new LocalDependencyService(assemblyLoader, frameworkProvider, new RuntimeIdentifierHelper(runtime), errors);
+            _projectFactory = new RobotizationNuGetProjectFactory(localDependencyService, assemblyLoader, frameworkProvider, null, null, _globalCache);
             _errors = errors;
             _store = store;
-            _runtime = runtime;
+        }
+
+        /// <summary>
+        /// The Studio's form (its Splat registrations build it): the packages are found in
+        /// <paramref name="globalCache"/> and loaded by the projects of <paramref name="projectFactory"/>, which hold
+        /// the local dependency service and the native library searcher and manager (so this class does not call
+        /// <paramref name="localDependencyService"/>, <paramref name="nativeLibrarySearcher"/>,
+        /// <paramref name="nativeLibraryManager"/>, <paramref name="frameworkProvider"/> or
+        /// <paramref name="folderFactory"/> itself). A project's <c>packages.config</c> is read from
+        /// <paramref name="fileSystem"/>; what loads is added to the <see cref="ILocalDependencyStore"/> registered in
+        /// Splat when this is built, if there is one. A container that could fill both forms would find them
+        /// ambiguous (neither's parameters hold the other's), so this form is built by a factory, as the Studio's
+        /// Splat registrations do.
+        /// </summary>
+        public RpaPackageManager(IFileSystem fileSystem, INuGetFrameworkProvider frameworkProvider, IRobotizationNuGetProjectFactory projectFactory,
+            IGlobalCacheService globalCache, ILocalDependencyService localDependencyService, ILocalDependencyFolderFactory folderFactory,
+            ILoadNugetErrorService errors, INativeLibrarySearcher nativeLibrarySearcher, INativeLibraryManager nativeLibraryManager)
+        {
+            _packagesConfigFactory = new PackagesConfigFactory(fileSystem);
+            _globalCache = globalCache;
+            _projectFactory = projectFactory;
+            _errors = errors;
+            _store = Locator.Current.GetService<ILocalDependencyStore>();
         }
 
         /// <summary>
@@ -82,11 +101,12 @@ namespace EvvivioRpa.Nuget
         private IReadOnlyList<LocalDependency> LoadPackages(string projectDirectory, CancellationToken cancellationToken)
         {
             IReadOnlyList<PackageReference> references;
-            string localFolder;
+            IReadOnlyList<string> roots;
             try
             {
                 references = _packagesConfigFactory.Read(projectDirectory);
-                localFolder = _folderFactory.GetPackagesFolder();
+                // Creates the local dependency folder when it is missing.
+                roots = _globalCache.Roots;
             }
             catch (Exception e) when (e is PackagesConfigReaderException or XmlException or IOException or UnauthorizedAccessException)
             {
@@ -94,7 +114,7 @@ namespace EvvivioRpa.Nuget
                 return Array.Empty<LocalDependency>();
             }
 
-            var roots = new[] { localFolder, GetGlobalPackagesFolder() };
+            var project = _projectFactory.Create(projectDirectory);
             var loaded = new List<LocalDependency>();
             foreach (var reference in references)
             {
@@ -102,16 +122,14 @@ namespace EvvivioRpa.Nuget
                 var identity = reference.PackageIdentity;
                 try
                 {
-                    var installPath = FindExtracted(identity, roots) ?? ExtractFromNupkg(identity, localFolder);
-                    if (installPath == null)
+                    var load = project.LoadPackage(identity);
+                    if (load.InstallPath == null)
                     {
-                        AddError(identity, $"Not found in {roots[0]} or {roots[1]}.");
-                        continue;
+                        AddError(identity, $"Not found in {string.Join(" or ", roots)}.");
                     }
-
-                    if (LoadPackage(identity, installPath) is { } dependency)
+                    else if (load.Dependency is { } dependency)
                     {
-                        _store.Add(dependency);
+                        _store?.Add(dependency);
                         loaded.Add(dependency);
                     }
                 }
@@ -122,137 +140,6 @@ namespace EvvivioRpa.Nuget
             }
 
             return loaded;
-        }
-
-        /// <summary>The package's folder in the first root holding it extracted (its <c>id.nuspec</c> written); null if none.</summary>
-        private string? FindExtracted(PackageIdentity identity, IEnumerable<string> roots)
-        {
-            foreach (var root in roots)
-            {
-                var resolver = new VersionFolderPathResolver(root);
-                if (_fileSystem.File.Exists(resolver.GetManifestFilePath(identity.Id, identity.Version)))
-                {
-                    return resolver.GetInstallPath(identity.Id, identity.Version);
-                }
-            }
-
-            return null;
-        }
-
-        /// <summary>
-        /// Extracts <c>Id.Version.nupkg</c> (at the top of the local folder or in its <c>id/version</c> folder) into
-        /// <c>id/version</c> of the local folder, the manifest last so that a broken extraction is not taken as done.
-        /// </summary>
-        private string? ExtractFromNupkg(PackageIdentity identity, string localFolder)
-        {
-            var resolver = new VersionFolderPathResolver(localFolder);
-            var names = new[] { $"{identity.Id}.{identity.Version.ToNormalizedString()}.nupkg", $"{identity.Id}.{identity.Version.OriginalVersion}.nupkg" };
-            var nupkg = new[] { resolver.GetPackageFilePath(identity.Id, identity.Version) }
-                .Concat(_fileSystem.Directory.EnumerateFiles(localFolder, "*.nupkg")
-                    .Where(f => names.Contains(_fileSystem.Path.GetFileName(f), StringComparer.OrdinalIgnoreCase)))
-                .FirstOrDefault(_fileSystem.File.Exists);
-            if (nupkg == null)
-            {
-                return null;
-            }
-
-            using var reader = new PackageArchiveReader(_fileSystem.File.OpenRead(nupkg));
-            var found = reader.GetIdentity();
-            if (!found.Equals(identity))
-            {
-                throw new InvalidDataException($"{nupkg} holds {found}, not {identity}.");
-            }
-
-            var installPath = _fileSystem.Path.GetFullPath(resolver.GetInstallPath(identity.Id, identity.Version));
-            var nuspec = reader.GetNuspecFile();
-            foreach (var file in reader.GetFiles().Where(f => f != nuspec && PackageHelper.IsPackageFile(f, PackageSaveMode.Files)))
-            {
-                Copy(reader, file, InsideFolder(installPath, file));
-            }
-
-            Copy(reader, nuspec, resolver.GetManifestFilePath(identity.Id, identity.Version));
-            return installPath;
-        }
-
-        private void Copy(PackageArchiveReader reader, string file, string destination)
-        {
-            _fileSystem.Directory.CreateDirectory(_fileSystem.Path.GetDirectoryName(destination)!);
-            using var source = reader.GetStream(file);
-            using var target = _fileSystem.File.Create(destination);
-            source.CopyTo(target);
-        }
-
-        private string InsideFolder(string folder, string relativePath)
-        {
-            var path = _fileSystem.Path.GetFullPath(_fileSystem.Path.Combine(folder, relativePath));
-            return path.StartsWith(folder + _fileSystem.Path.DirectorySeparatorChar, StringComparison.Ordinal)
-                ? path
-                : throw new InvalidDataException($"The package entry {relativePath} points outside the package.");
-        }
-
-        /// <summary>Loads the package's assemblies; null (errors recorded) unless every one loaded.</summary>
-        private LocalDependency? LoadPackage(PackageIdentity identity, string installPath)
-        {
-            using var reader = new PackageFolderReader(installPath);
-            var libGroups = reader.GetLibItems().ToList();
-            var group = SelectRuntimeGroup(reader) ?? _frameworkProvider.GetNearest(libGroups);
-            if (group == null && libGroups.Count > 0)
-            {
-                AddError(identity, $"None of its lib folders ({string.Join(", ", libGroups.Select(g => g.TargetFramework.GetShortFolderName()))}) fits {_frameworkProvider.TargetFramework.GetShortFolderName()}.");
-                return null;
-            }
-
-            var assemblies = new List<System.Reflection.Assembly>();
-            var failed = false;
-            // Only the group folder's own .dll files: satellite resource assemblies in sub-folders are found by the runtime.
-            foreach (var item in group?.Items ?? Enumerable.Empty<string>())
-            {
-                var depth = item.StartsWith("runtimes/", StringComparison.Ordinal) ? 5 : 3;
-                if (!item.EndsWith(".dll", StringComparison.OrdinalIgnoreCase) || item.Split('/').Length != depth)
-                {
-                    continue;
-                }
-
-                try
-                {
-                    assemblies.Add(_assemblyLoader.LoadFromAssemblyPath(_fileSystem.Path.Combine(installPath, item.Replace('/', _fileSystem.Path.DirectorySeparatorChar))));
-                }
-                catch (Exception e) when (e is IOException or BadImageFormatException or UnauthorizedAccessException)
-                {
-                    AddError(identity, $"{item}: {e.Message}", e);
-                    failed = true;
-                }
-            }
-
-            return failed ? null : new LocalDependency(identity, installPath, assemblies);
-        }
-
-        /// <summary>
-        /// The best <c>runtimes/&lt;rid&gt;/lib/&lt;framework&gt;</c> group for this machine, trying the exact runtime
-        /// identifier, then its operating system alone, then <c>unix</c> off Windows (a short chain, not NuGet's runtime graph).
-        /// </summary>
-        private FrameworkSpecificGroup? SelectRuntimeGroup(PackageFolderReader reader)
-        {
-            var byRid = reader.GetFiles("runtimes")
-                .Select(f => f.Split('/'))
-                .Where(p => p.Length == 5 && p[2] == "lib")
-                .GroupBy(p => (Rid: p[1], Framework: p[3]))
-                .Select(g => (g.Key.Rid, Group: new FrameworkSpecificGroup(NuGetFramework.ParseFolder(g.Key.Framework), g.Select(p => string.Join('/', p)))))
-                .ToList();
-            if (byRid.Count == 0)
-            {
-                return null;
-            }
-
-            var rid = _runtime.RuntimeIdentifier;
-            var chain = new List<string> { rid, rid.Split('-')[0] };
-            if (!_runtime.IsOSPlatform(OSPlatform.Windows))
-            {
-                chain.Add("unix");
-            }
-
-            return chain.Select(r => _frameworkProvider.GetNearest(byRid.Where(g => string.Equals(g.Rid, r, StringComparison.OrdinalIgnoreCase)).Select(g => g.Group)))
-                .FirstOrDefault(g => g != null);
         }
 
         private void AddError(PackageIdentity identity, string message, Exception? exception = null)

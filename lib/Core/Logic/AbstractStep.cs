@@ -54,6 +54,24 @@ namespace BR.Logic
 
         public abstract string Representation { get; }
 
+        /// <summary>
+        /// The values the step gives its activity's properties (the Studio shows those that
+        /// <see cref="Representation"/> names as "[PropertyName]"); empty for a step that runs no
+        /// activity.
+        /// </summary>
+        public virtual IList<StepPropertyValue> PropertyValues => Array.Empty<StepPropertyValue>();
+
+        /// <summary>The value of the named property; throws when the step has no such property.</summary>
+        public virtual StepPropertyValue GetPropertyValue(string propertyName)
+            => PropertyValues.FirstOrDefault(v => v.PropertyName == propertyName)
+               ?? throw new PropertyException(propertyName, $"The step has no property {propertyName}.");
+
+        public void SetPropertyValue(string propertyName, object? value) => GetPropertyValue(propertyName).SetValue(value, true);
+
+        public void SetPropertyExpression(string propertyName, string? expression) => GetPropertyValue(propertyName).SetExpression(expression, true);
+
+        public void SetPropertyXPathSettings(string propertyName, BR.XPath.XPathSettings? xPathSettings) => GetPropertyValue(propertyName).SetXPathSettings(xPathSettings, true);
+
         public void Add(AbstractStep child, bool notify) => Insert(_childs.Count, new[] { child }, notify);
 
         public void Insert(int index, IEnumerable<AbstractStep> children, bool notify)

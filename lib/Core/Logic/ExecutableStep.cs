@@ -44,7 +44,7 @@ namespace BR.Logic
 
         public IList<Property> Properties { get; }
 
-        public IList<StepPropertyValue> PropertyValues { get; }
+        public override IList<StepPropertyValue> PropertyValues { get; }
 
         /// <summary>The values that are set on the activity before it runs.</summary>
         public IEnumerable<StepPropertyValue> InPropertyValues => PropertyValues.Where(v => v.Property.IsIn);
@@ -68,17 +68,11 @@ namespace BR.Logic
             }
         }
 
-        public StepPropertyValue GetPropertyValue(string propertyName)
+        public override StepPropertyValue GetPropertyValue(string propertyName)
             => PropertyValues.FirstOrDefault(v => v.PropertyName == propertyName)
                ?? throw new PropertyException(propertyName, $"{ActivityType.Name} has no property {propertyName}.");
 
-        public void SetPropertyValue(string propertyName, object? value) => GetPropertyValue(propertyName).SetValue(value, true);
-
         public void SetPropertyValue(Property property, object? value) => SetPropertyValue(property.Name, value);
-
-        public void SetPropertyExpression(string propertyName, string? expression) => GetPropertyValue(propertyName).SetExpression(expression, true);
-
-        public void SetPropertyXPathSettings(string propertyName, XPathSettings? xPathSettings) => GetPropertyValue(propertyName).SetXPathSettings(xPathSettings, true);
 
         internal void OnPropertyValueChanged(PropertyValueChangeEventArgs e, bool notify)
         {

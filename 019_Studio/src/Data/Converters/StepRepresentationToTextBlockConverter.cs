@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Reactive.Linq;
-using EVVIVIO.Activities;
 using BR.Logic;
 using Avalonia;
 using Avalonia.Controls;
@@ -16,7 +15,6 @@ using Avalonia.Controls.Documents;
 using Avalonia.Markup.Xaml;
 using Avalonia.Media;
 using Avalonia.Utilities;
-using Presentation;
 using Studio.Settings;
 using Studio.Views.ProjectScreen;
 

@@ -8,7 +8,6 @@ using DynamicData;
 using ReactiveUI;
 using Studio.Controls;
 using Studio.Extensions;
-using Studio.ManagerInterfaces.SettingsScreen;
 using Studio.Settings;
 using Studio.ViewModels.SettingsScreen;
 

@@ -81,7 +81,7 @@ namespace Studio.Views.SettingsScreen
             // Both close buttons run the same command, so they share its enabled state.
             this.BindCommand(ViewModel, vm => vm.ReturnToPreviousScreen, v => v.TopCloseButton).DisposeWith(d);
             this.BindCommand(ViewModel, vm => vm.ReturnToPreviousScreen, v => v.BottomCloseButton).DisposeWith(d);
-            this.BindInteraction(ViewModel, vm => vm.NotifyAboutLanguageChanges, aiv).DisposeWith(d);
+            this.BindInteraction(ViewModel, vm => vm.NotifyAboutLanguageChanges, CreateDefaultExitMessageBoxInteraction).DisposeWith(d);
             // Folder selection is requested by the view model and answered here with a picker
             // dialog. The chosen path then reaches the text boxes through the two-way bindings
             // below.

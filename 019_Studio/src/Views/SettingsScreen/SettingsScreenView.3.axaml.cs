@@ -51,7 +51,7 @@ namespace Studio.Views.SettingsScreen
         /// <summary>
         ///     Обработчик запроса пути к папке.
         /// </summary>
-        private async Task HandleSelectDirectoryInteraction(InteractionContext<Unit,
+        private async Task HandleSelectDirectoryInteraction(IInteractionContext<Unit,
             string?> context)
         {
             // Only one folder is accepted, since only the first entry is read back.
@@ -73,7 +73,7 @@ namespace Studio.Views.SettingsScreen
         #endregion
 
         #region Create DefaultExitMessageBox
-        private IObservable<Unit> CreateDefaultExitMessageBoxInteraction(InteractionContext<Unit, Unit> context)
+        private IObservable<Unit> CreateDefaultExitMessageBoxInteraction(IInteractionContext<Unit, Unit> context)
         {
             // Subscribing on the main-thread scheduler starts the dialog from the UI thread; the
             // button result is dropped and the interaction is completed with Unit once the dialog

@@ -64,10 +64,10 @@ public partial class SettingsScreenView : ReactiveUserControl<SettingsScreenView
         // Deferred entries are built on first lookup. FindStaticResource looks in this control's
         // resources first, so the template keys used later (LanguageItemTemplate and the two
         // extension templates) resolve from here; these must be added before those lookups run.
-        Resources.AddDeferred("LanguageIconTemplateSelector", XamlClosure_307.Build);
-        Resources.AddDeferred("LanguageItemTemplate", XamlClosure_308.Build);
-        Resources.AddDeferred("ExtensionDataTemplate", XamlClosure_311.Build);
-        Resources.AddDeferred("SeleniumExtensionDataTemplate", XamlClosure_313.Build);
+        ((ResourceDictionary)Resources).AddDeferred("LanguageIconTemplateSelector", _ => CreateLanguageIconTemplateSelector());
+        ((ResourceDictionary)Resources).AddDeferred("LanguageItemTemplate", _ => CreateLanguageItemTemplate());
+        ((ResourceDictionary)Resources).AddDeferred("ExtensionDataTemplate", _ => CreateExtensionTemplate());
+        ((ResourceDictionary)Resources).AddDeferred("SeleniumExtensionDataTemplate", _ => CreateSeleniumExtensionProviderTemplate());
 
         var rootGrid = new Grid();
         Content = rootGrid;
