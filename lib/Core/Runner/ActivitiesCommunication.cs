@@ -124,6 +124,15 @@ namespace Runner.ActivitiesCommunication
         /// <summary>Answers the waiting step; does nothing when none waits.</summary>
         public void Send(CommunicatorMessage message)
         {
+            if (!IsWaitingSend)
+            {
+                return;
+            }
+
+            // Raised before the step gets its answer, so the handlers are done before the robot
+            // can send its next prompt.
+            AnswerMessage?.Invoke(this, message);
+
             lock (_sync)
             {
                 if (_waiting == null)
@@ -145,8 +154,6 @@ namespace Runner.ActivitiesCommunication
                 _defaultReply?.Cancel();
                 _answered?.TrySetResult();
             }
-
-            AnswerMessage?.Invoke(this, message);
         }
 
         /// <summary>
