@@ -6,6 +6,8 @@ using Splat;
 namespace Tests.InteractiveRunner;
 
 /// <summary>The prompts project run by the engine, with the Runner's pipe server answering.</summary>
+// The robots' prompts reach the Runner over one named pipe, so these tests do not run beside the Runner's.
+[Collection("Runner")]
 public class PromptTests : IDisposable
 {
     private static readonly string PromptsProject = Path.Combine(AppContext.BaseDirectory, "samples", "Prompts", "Prompts.pixproj");
