@@ -417,6 +417,7 @@ namespace Runner.Core.Contacts
 			}
 
 			contact.MasterIsFound = allContacts.OfType<MasterConnectionContact>().Any(x => x.Guid == contact.MasterConnectionGuid);
+			contact.MasterTaskImpactStatus = masterTaskImpactInfo.Status;
 			contact.BuildPaths();
 			VerifyOrThrow(contact);
 

@@ -1,6 +1,8 @@
+using System.Collections.Concurrent;
 using BR.Engine;
 using Robot.Core;
 using Runner.Core.Contacts;
+using Runner.Logging;
 
 namespace Runner.Core.Services;
 
@@ -12,6 +14,7 @@ public sealed class LicenseService : ILicenseService
 {
     private readonly IRobotExtended _robot;
     private readonly IRunnerConnectionsService _runnerConnectionsService;
+    private readonly ConcurrentDictionary<Guid, string> _poolLicenses = new();
 
     public LicenseService(IRobotExtended robot, IRunnerConnectionsService runnerConnectionsService)
     {
@@ -31,25 +34,56 @@ public sealed class LicenseService : ILicenseService
 
     /// <summary>
     /// Without a master: the local licence file's path when it passes the check, else null.
-    /// With a master: a licence from its pool; the master API has no pool call yet, so the pool
-    /// refuses (null) and the caller falls back to the local licence.
+    /// With a master: a licence from its pool, written to a file whose path is given; "" when
+    /// none is free, null when the master refuses or can't be asked.
     /// </summary>
-    public Task<string> GetLicense(ITaskContact contact)
+    public async Task<string> GetLicense(ITaskContact contact)
     {
         ArgumentNullException.ThrowIfNull(contact);
 
-        if (MasterConnected)
+        if (!MasterConnected)
         {
-            return Task.FromResult<string>(null!);
+            return HaveLocalLicense ? Validate.LicensePath : null!;
         }
 
-        return Task.FromResult(HaveLocalLicense ? Validate.LicensePath : null!);
+        string? license;
+        try
+        {
+            license = await _runnerConnectionsService.MasterConnector.MasterApi.TakeLicenseAsync();
+        }
+        catch (HttpRequestException exception)
+        {
+            RunnerLogger.Error(exception.Message);
+            return null!;
+        }
+
+        if (string.IsNullOrEmpty(license))
+        {
+            return license!;
+        }
+
+        string path = Path.Combine(Path.GetTempPath(), $"evvivio-master-license-{contact.Guid}.lic");
+        await File.WriteAllTextAsync(path, license);
+        _poolLicenses[contact.Guid] = path;
+        return path;
     }
 
-    /// <summary>
-    /// Gives back the contact's pool licence. No pool licence is ever taken (see
-    /// <see cref="GetLicense"/>), so there is nothing to give back, and the local licence is not
-    /// held by a run.
-    /// </summary>
-    public Task ReleaseLicense(ITaskContact contact) => Task.CompletedTask;
+    /// <summary>Gives the contact's pool licence back to the master, if it holds one.</summary>
+    public async Task ReleaseLicense(ITaskContact contact)
+    {
+        if (!_poolLicenses.TryRemove(contact.Guid, out string? path))
+        {
+            return;
+        }
+
+        File.Delete(path);
+        try
+        {
+            await _runnerConnectionsService.MasterConnector.MasterApi.ReleaseLicenseAsync();
+        }
+        catch (HttpRequestException exception)
+        {
+            RunnerLogger.Error(exception.Message);
+        }
+    }
 }

@@ -14,14 +14,8 @@ namespace Runner.Core.Statuses
 		Connecting,
 		/// <summary>The master answered and the session is open.</summary>
 		Connected,
-		/// <summary>Signed in; raised when a master is joined.</summary>
+		/// <summary>Signed in: what the connection event tells when a master is joined (NotLogged when it is left).</summary>
 		Logged,
-		/// <summary>At least one master is connected (the value the connection event is compared with).</summary>
-		IsConnected,
-		/// <summary>The master is reachable and its remote tasks can be read.</summary>
-		Online,
-		/// <summary>The last connection step succeeded; tasks can be loaded.</summary>
-		Success,
 		/// <summary>A disconnection is under way.</summary>
 		Disconnecting,
 		/// <summary>The contact's settings could not be loaded.</summary>

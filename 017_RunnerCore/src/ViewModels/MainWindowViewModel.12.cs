@@ -14,7 +14,7 @@ public partial class MainWindowViewModel
 
     private bool RunnerContactHasConnectionContacts() => Contacts.Any(x => x is ConnectionContactViewModel);
 
-    private bool RunnerContactHasNoConnections() => !Contacts.OfType<ConnectionContactViewModel>().Any(x => x.ConnectionStatus == ConnectionStatus.IsConnected);
+    private bool RunnerContactHasNoConnections() => !Contacts.OfType<ConnectionContactViewModel>().Any(x => x.ConnectionStatus == ConnectionStatus.Connected);
 
     /// <summary>A master task contact of the connection the master projects are picked from.</summary>
     private bool IsContactPersonalTaskWithSelectedConnection(IContact contact)

@@ -166,7 +166,7 @@ namespace Runner.Core.ViewModels
             var atLeastOneMasterIsConnected = Observable.FromEventPattern<ConnectionStatus>(
                     handler => CommandExecutionService.ConnectionStatusChanged += handler,
                     handler => CommandExecutionService.ConnectionStatusChanged -= handler)
-                .Select(x => x.EventArgs == ConnectionStatus.IsConnected)
+                .Select(x => x.EventArgs == ConnectionStatus.Logged)
                 .DistinctUntilChanged()
                 .ObserveOn(RxApp.MainThreadScheduler);
 

@@ -190,11 +190,11 @@ public partial class MainWindowViewModel : ViewModelBase, IActivatableViewModel
     private async Task UpdateMasterTaskImpactContactInformationAsync(MasterTaskImpactContactViewModel masterTaskImpactContactViewModel)
     {
         // The task name is only refreshed when this impact's own master connection is shown and
-        // Online. Each early return below leaves the stored name unchanged.
+        // Connected. Each early return below leaves the stored name unchanged.
         var masterConnection = Contacts
             .FirstOrDefault(x => x is MasterConnectionContactViewModel masterConnectionContactViewModel &&
                                  masterConnectionContactViewModel.ContactGuid == masterTaskImpactContactViewModel.Contact.MasterConnectionGuid &&
-                                 masterConnectionContactViewModel.ConnectionStatus == ConnectionStatus.Online);
+                                 masterConnectionContactViewModel.ConnectionStatus == ConnectionStatus.Connected);
 
         if (masterConnection is null)
         {

@@ -237,17 +237,15 @@ namespace Runner.Core.ViewModels
             // thread after the ConfigureAwait(false) awaits below.
             _ = Scheduler.Schedule(RxApp.MainThreadScheduler, () => ChatMessage = string.Empty);
 
-            // Custom contacts get no command parsing; the text is only added to their chat as a
-            // message from the local user.
+            // Custom contacts get no command parsing; the text is added to their chat as a message
+            // from the local user and handed to the contact, which re-enables the send button.
             if (SelectedContactViewModel is CustomContactViewModel customContactViewModel)
             {
                 IsSendMessageButtonEnabled = false;
-                // The message is added on a pool thread without awaiting it, so the send button is
-                // re-enabled before the message is actually added.
-                _ = Task.Run(() => ActiveChatViewModel.AddMessage(chatMessage,
-                MessageSenderViewModel.CreateSelfUser()));
+                await ActiveChatViewModel.AddMessage(chatMessage,
+                MessageSenderViewModel.CreateSelfUser());
 
-                _ = Scheduler.Schedule(RxApp.MainThreadScheduler, () => IsSendMessageButtonEnabled = true);
+                await SendMessageToCustomContact(customContactViewModel, chatMessage);
                 return;
             }
 
@@ -490,7 +488,7 @@ namespace Runner.Core.ViewModels
                 if (command is LoadTasksCommand loadTasksCommand)
                 {
                     var contact = _contactListOutput?
-                        .FirstOrDefault(x => x is MasterConnectionContactViewModel { ConnectionStatus: ConnectionStatus.Success });
+                        .FirstOrDefault(x => x is MasterConnectionContactViewModel { ConnectionStatus: ConnectionStatus.Connected });
 
                     if (contact is not null)
                     {

@@ -25,6 +25,7 @@ public sealed class UserConnection : IMasterConnection, IMasterProjects, INotify
 {
     private readonly object _lock = new();
     private HttpClient? _client;
+    private MasterApi? _api;
     private int _attempt;
     private MasterConnectionStatus _status;
     private Uri? _address;
@@ -69,13 +70,15 @@ public sealed class UserConnection : IMasterConnection, IMasterProjects, INotify
             attempt = ++_attempt;
             _client?.Dispose();
             _client = null;
+            _api = null;
         }
 
         Set(MasterConnectionStatus.Connecting, baseAddress, login, null);
         try
         {
             // The sign-in puts the token into the client's headers, for the calls after it.
-            var version = await new MasterApi(client, login, password).SignInAsync(cancellationToken).ConfigureAwait(false);
+            var api = new MasterApi(client, login, password);
+            var version = await api.SignInAsync(cancellationToken).ConfigureAwait(false);
             lock (_lock)
             {
                 if (attempt != _attempt)
@@ -85,6 +88,7 @@ public sealed class UserConnection : IMasterConnection, IMasterProjects, INotify
                 }
 
                 _client = client;
+                _api = api;
             }
 
             Set(MasterConnectionStatus.Connected, baseAddress, login, version);
@@ -113,13 +117,14 @@ public sealed class UserConnection : IMasterConnection, IMasterProjects, INotify
             _attempt++;
             _client?.Dispose();
             _client = null;
+            _api = null;
         }
 
         Set(MasterConnectionStatus.Disconnected, null, null, null);
     }
 
     public async Task<IReadOnlyList<MasterProject>> GetProjectsAsync(CancellationToken cancellationToken = default)
-        => await Client().GetFromJsonAsync<MasterProject[]>("api/projects", cancellationToken).ConfigureAwait(false) ?? [];
+        => await Api().GetProjectsAsync(cancellationToken).ConfigureAwait(false);
 
     public async Task<MasterProject> CreateProjectAsync(string name, string description, CancellationToken cancellationToken = default)
     {
@@ -146,15 +151,8 @@ public sealed class UserConnection : IMasterConnection, IMasterProjects, INotify
         response.EnsureSuccessStatusCode();
     }
 
-    public async Task DownloadVersionAsync(long projectId, string? version, Stream destination, CancellationToken cancellationToken = default)
-    {
-        ArgumentNullException.ThrowIfNull(destination);
-        var which = string.IsNullOrWhiteSpace(version) ? "current" : Uri.EscapeDataString(version);
-        using var response = await Client().GetAsync($"api/projects/{projectId}/versions/{which}/archive", HttpCompletionOption.ResponseHeadersRead, cancellationToken)
-            .ConfigureAwait(false);
-        response.EnsureSuccessStatusCode();
-        await response.Content.CopyToAsync(destination, cancellationToken).ConfigureAwait(false);
-    }
+    public Task DownloadVersionAsync(long projectId, string? version, Stream destination, CancellationToken cancellationToken = default)
+        => Api().DownloadVersionAsync(projectId, version, destination, cancellationToken);
 
     public void Dispose() => Disconnect();
 
@@ -163,6 +161,14 @@ public sealed class UserConnection : IMasterConnection, IMasterProjects, INotify
         lock (_lock)
         {
             return _client ?? throw new InvalidOperationException("The Studio is not connected to the master.");
+        }
+    }
+
+    private MasterApi Api()
+    {
+        lock (_lock)
+        {
+            return _api ?? throw new InvalidOperationException("The Studio is not connected to the master.");
         }
     }
 

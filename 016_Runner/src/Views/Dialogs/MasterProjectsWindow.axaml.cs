@@ -1,61 +1,99 @@
 using Avalonia.Controls;
+using BR.Master.Projects;
 using ReactiveUI;
 using Runner.Core.ViewModels.Contacts.Tasks;
+using Runner.Logging;
 
 namespace Runner.Views.Dialogs;
 
 /// <summary>
 /// The master projects window over a <see cref="MasterTasksViewModel"/>: the projects of the
-/// connected master that are master task contacts, each with a box to tick. OK marks the ticked
-/// ones <see cref="MasterProjectFinalInfo.Edited"/> (the view model then refreshes them);
-/// Cancel leaves every entry as it came.
+/// connected master, each with a box to tick; those already taken as master task contacts say so.
+/// OK downloads the ticked projects through the view model, which makes or updates their contacts
+/// and marks them <see cref="MasterProjectFinalInfo.Edited"/>; Cancel changes nothing.
 /// </summary>
 public partial class MasterProjectsWindow : Window
 {
+    private readonly MasterTasksViewModel? _viewModel;
     private readonly List<ProjectRow> _rows = new();
 
     public MasterProjectsWindow()
     {
         InitializeComponent();
-        okButton.Click += (_, _) => Accept();
+        okButton.Click += async (_, _) => await AcceptAsync();
         cancelButton.Click += (_, _) => Close(false);
     }
 
     public MasterProjectsWindow(MasterTasksViewModel viewModel) : this()
     {
+        _viewModel = viewModel;
         connectionText.Text = viewModel.ConnectedContact.DisplayName;
-        _rows.AddRange(viewModel.MasterProjectsFinalInfo.Select(info => new ProjectRow(info)));
-        projectsList.ItemsSource = _rows;
-        emptyText.IsVisible = _rows.Count == 0;
+        emptyText.IsVisible = false;
+        Opened += async (_, _) => await LoadProjectsAsync();
     }
 
-    private void Accept()
+    private async Task LoadProjectsAsync()
     {
-        foreach (var row in _rows)
-            row.Info.Edited = row.IsChecked;
-        Close(true);
+        try
+        {
+            _rows.AddRange((await _viewModel!.GetMasterProjectsAsync()).Select(project => new ProjectRow(project,
+                _viewModel.MasterProjectsFinalInfo.FirstOrDefault(x => x.MasterTaskContact.StoredMasterProjectId == project.Id))));
+            projectsList.ItemsSource = _rows;
+            emptyText.IsVisible = _rows.Count == 0;
+        }
+        catch (Exception exception)
+        {
+            ShowError(exception);
+        }
     }
 
-    /// <summary>One line of the list: a project and whether it is ticked.</summary>
+    private async Task AcceptAsync()
+    {
+        okButton.IsEnabled = false;
+        try
+        {
+            foreach (var row in _rows.Where(x => x.IsChecked))
+                await _viewModel!.AddMasterProjectAsync(row.Project);
+            Close(true);
+        }
+        catch (Exception exception)
+        {
+            ShowError(exception);
+            okButton.IsEnabled = true;
+        }
+    }
+
+    private void ShowError(Exception exception)
+    {
+        RunnerLogger.Error(exception.Message);
+        emptyText.Text = exception.Message;
+        emptyText.IsVisible = true;
+    }
+
+    /// <summary>One line of the list: a project of the master and whether it is ticked.</summary>
     public sealed class ProjectRow : ReactiveObject
     {
         private bool _isChecked;
 
-        public ProjectRow(MasterProjectFinalInfo info)
+        public ProjectRow(MasterProject project, MasterProjectFinalInfo? taken)
         {
-            Info = info;
-            _isChecked = info.Edited;
+            Project = project;
+            Taken = taken;
         }
 
-        internal MasterProjectFinalInfo Info { get; }
+        internal MasterProject Project { get; }
 
-        public string Name => string.IsNullOrWhiteSpace(Info.MasterTaskContact.StoredMasterProjectName)
-            ? Info.MasterTaskContact.DisplayStyle.DisplayName
-            : Info.MasterTaskContact.StoredMasterProjectName;
+        /// <summary>The master task contact already made of the project, if any.</summary>
+        internal MasterProjectFinalInfo? Taken { get; }
 
-        public string Details => string.IsNullOrWhiteSpace(Info.MasterTaskContact.Version)
-            ? Info.MasterTaskContact.DisplayStyle.DisplayName
-            : $"{Info.MasterTaskContact.DisplayStyle.DisplayName}  v{Info.MasterTaskContact.Version}";
+        public string Name => Project.Name;
+
+        public string Details => string.Join("  ", new[]
+        {
+            Project.Version is null ? null : $"v{Project.Version}",
+            Taken is null ? null : $"{Taken.MasterTaskContact.DisplayStyle.DisplayName} v{Taken.MasterTaskContact.Version}",
+            Project.Description
+        }.Where(x => !string.IsNullOrWhiteSpace(x)));
 
         public bool IsChecked
         {

@@ -1,3 +1,5 @@
+using Runner.Core.Statuses;
+
 namespace Runner.Core.Contacts.Impacts
 {
 	/// <summary>
@@ -12,5 +14,17 @@ namespace Runner.Core.Contacts.Impacts
 		public Guid MasterGuid { get; set; }
 
 		public string TaskName { get; set; } = string.Empty;
+
+		/// <summary>The state of the task's last run on the master.</summary>
+		public MasterTaskImpactStatus Status { get; set; }
+
+		/// <summary>A run's state as the master names it: Available, Waiting, Working or Finished.</summary>
+		public static MasterTaskImpactStatus StatusOf(string? masterStatus) => masterStatus switch
+		{
+			"Waiting" => MasterTaskImpactStatus.Waiting,
+			"Working" => MasterTaskImpactStatus.Working,
+			"Finished" => MasterTaskImpactStatus.TaskFinished,
+			_ => MasterTaskImpactStatus.Available
+		};
 	}
 }

@@ -27,6 +27,8 @@ public abstract partial class ContactViewModel : ViewModelBase
 
         Contact = contact;
         IsVisible = true;
+        // Its icon from the start; the window sets it anew where the style may have changed.
+        _contactIcon = contact.DisplayStyle is { } style ? IconHelper.GetIcon(style) : [];
 
         FollowDisplayStyle();
         if (contact is INotifyPropertyChanged notifyingContact)

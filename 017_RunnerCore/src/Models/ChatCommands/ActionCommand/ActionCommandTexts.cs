@@ -18,8 +18,9 @@ internal static class ActionCommandTexts
     public const string NoConnectionContact = "There is no master connection by that name.";
     public const string NoConnectionService = "The master connection service is not available.";
     public static string AlreadyConnected(string name) => $"\"{name}\" is already connected or busy.";
-    public static string Connecting(string address) => $"Connecting to {address}…";
+    public static string Connecting(string address) => $"Connecting to the master at {address}";
     public static string Connected(string address, string login) => $"Connected to {address} as {login}.";
+    public static string WrongLoginOrPassword(string address, string login) => $"The master at {address} refused the login \"{login}\": wrong login or password.";
     public static string ConnectFailed(string address, string error) => $"Could not connect to {address}: {error}";
     public static string NotConnected(string name) => $"\"{name}\" is not connected.";
     public static string Disconnected(string address) => $"Disconnected from {address}.";
@@ -30,5 +31,5 @@ internal static class ActionCommandTexts
     public const string NoImpactContact = "There is no remote task by that name.";
     public static string CannotStartImpact(string name) => $"The remote task \"{name}\" cannot be started now.";
     public static string CannotCancelImpact(string name) => $"The remote task \"{name}\" has no run to cancel.";
-    public const string NoRemoteTaskCalls = "This master connection cannot start or cancel remote tasks: the master API has no such call.";
+    public static string ImpactCallFailed(string name, string error) => $"The master did not take the request for the remote task \"{name}\": {error}";
 }

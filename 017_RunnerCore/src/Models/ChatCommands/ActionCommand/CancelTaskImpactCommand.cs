@@ -1,10 +1,7 @@
+using BR.Master.Tasks;
 using EvvivioRpa.MasterConnection.MasterConnectors;
 using Runner.Core.Arguments;
-using Runner.Core.Models.Messages.MessagesManagement;
-using Runner.Core.Services;
-using Runner.Core.Services.CommandExecutionService;
 using Runner.Core.ViewModels.Contacts.Impacts;
-using Splat;
 
 namespace Runner.Core.Models.ChatCommands.ActionCommand;
 
@@ -12,7 +9,7 @@ namespace Runner.Core.Models.ChatCommands.ActionCommand;
 /// Asks the master to cancel the waiting or running run of a remote task (task impact). The task's chat is told
 /// of each status change by the impact contact manager.
 /// </summary>
-public class CancelTaskImpactCommand : ChatActionCommandBase<CancelTaskImpactArgs>
+public class CancelTaskImpactCommand : TaskImpactCommandBase<CancelTaskImpactArgs>
 {
     private static readonly CommandTemplate[] Templates =
     [
@@ -29,35 +26,11 @@ public class CancelTaskImpactCommand : ChatActionCommandBase<CancelTaskImpactArg
     protected override string Verb => "cancel";
 
     /// <inheritdoc />
-    public override async Task Execute(ICommandExecutionService commandExecutionService)
-    {
-        MessagesManager messagesManager = commandExecutionService.Managers.MessagesManager;
-        MasterTaskImpactContactViewModel? target =
-            FindContact<MasterTaskImpactContactViewModel>(commandExecutionService, Args.TargetContactGuid);
+    protected override bool CanAct(MasterTaskImpactContactViewModel target) => target.CanCancelTask;
 
-        await EchoAsync(commandExecutionService, target);
-        if (target is null)
-        {
-            await messagesManager.MakeAndSendErrorMessage(ActionCommandTexts.NoImpactContact);
-            return;
-        }
+    /// <inheritdoc />
+    protected override string CannotAct(string name) => ActionCommandTexts.CannotCancelImpact(name);
 
-        if (!target.CanCancelTask)
-        {
-            await messagesManager.MakeAndSendRunnerMessage(ActionCommandTexts.CannotCancelImpact(target.DisplayName));
-            return;
-        }
-
-        MasterConnector? connector = Locator.Current.GetService<IRunnerConnectionsService>()?.MasterConnector;
-        if (connector?.MasterVersion is null)
-        {
-            await messagesManager.MakeAndSendRunnerMessage(ActionCommandTexts.NotConnected(target.DisplayName));
-            return;
-        }
-
-        RaiseUserInterfaceStateChanged(false);
-
-        // The master API of this build offers no call to cancel a remote task run.
-        await messagesManager.MakeAndSendErrorMessage(ActionCommandTexts.NoRemoteTaskCalls);
-    }
+    /// <inheritdoc />
+    protected override Task<GetTaskListResponse> CallMasterAsync(MasterApi masterApi, long taskId) => masterApi.CancelTaskAsync(taskId);
 }

@@ -3,6 +3,7 @@ using ReactiveUI;
 using Runner.Core.Arguments;
 using Runner.Core.Contacts;
 using Runner.Core.InterfaceOptions;
+using Runner.Core.Models.Messages;
 using Runner.Core.Models.Messages.MessagesManagement;
 using Runner.Core.Services.CommandExecutionService;
 using Runner.Core.ViewModels.Contacts;
@@ -100,6 +101,12 @@ public abstract class ChatActionCommandBase<TArgs> : IChatActionCommand
             ? messagesManager.MakeAndSendCommandExecutionMessage(text, MessageReceiverContactType.Current)
             : messagesManager.MakeAndSendUserMessage(text, MessageReceiverContactType.Current);
     }
+
+    /// <summary>A Runner message to the contact's own chat and history, whichever contact is selected.</summary>
+    protected static Task SendToContactAsync(ICommandExecutionService commandExecutionService, ContactViewModel contact, string text,
+                                             MessageType type = MessageType.Plain)
+        => commandExecutionService.Managers.MessagesManager.MakeAndSendContactMessage(text, contact.Contact,
+            commandExecutionService.Services.ContactSearchingService.GetChat(contact.ContactGuid), type);
 
     /// <summary>Asks the window to show (true) or hide (false) the commands panel.</summary>
     protected void RaiseUserInterfaceStateChanged(bool areVisibleCommands)

@@ -1,7 +1,9 @@
+using System.Net;
 using ReactiveUI;
 using Runner.Core.Arguments;
 using Runner.Core.Contacts.Custom;
 using Runner.Core.Localization;
+using Runner.Core.Models.Messages;
 using Runner.Core.Models.Messages.MessagesManagement;
 using Runner.Core.Services;
 using Runner.Core.Services.CommandExecutionService;
@@ -15,7 +17,7 @@ namespace Runner.Core.Models.ChatCommands.ActionCommand;
 
 /// <summary>
 /// Connects a master connection contact to its master: signs in with the stored login and
-/// password, drops the task impacts the new connection does not keep, tells the custom contacts
+/// password (the contact's own chat tells how it goes), drops the task impacts the new connection does not keep, tells the custom contacts
 /// and loads the master's remote tasks. The Runner holds one master connection at a time.
 /// </summary>
 public class ConnectCommand : ChatActionCommandBase<ConnectArgs>
@@ -86,7 +88,7 @@ public class ConnectCommand : ChatActionCommandBase<ConnectArgs>
 
             target.ConnectionStatus = ConnectionStatus.Connecting;
         });
-        await messagesManager.MakeAndSendBaseConnectionMessage(ActionCommandTexts.Connecting(address));
+        await SendToContactAsync(commandExecutionService, target, ActionCommandTexts.Connecting(address));
 
         try
         {
@@ -97,7 +99,9 @@ public class ConnectCommand : ChatActionCommandBase<ConnectArgs>
         {
             RunnerLogger.Error(exception.Message);
             await OnMainThread(() => target.ConnectionStatus = ConnectionStatus.NotLogged);
-            await messagesManager.MakeAndSendErrorMessage(ActionCommandTexts.ConnectFailed(address, exception.Message));
+            await SendToContactAsync(commandExecutionService, target, exception is HttpRequestException { StatusCode: HttpStatusCode.Unauthorized }
+                ? ActionCommandTexts.WrongLoginOrPassword(address, login)
+                : ActionCommandTexts.ConnectFailed(address, exception.Message), MessageType.Error);
             return;
         }
 
@@ -109,7 +113,7 @@ public class ConnectCommand : ChatActionCommandBase<ConnectArgs>
         MessageBus.Current.SendMessage(CustomContactEnvironmentData.GetInstance());
         commandExecutionService.Managers.MasterManager.UpdateMasterTaskImpactContacts();
         RunnerLogger.Info($"Connected to master {address}");
-        await messagesManager.MakeAndSendBaseConnectionMessage(ActionCommandTexts.Connected(address, login));
+        await SendToContactAsync(commandExecutionService, target, ActionCommandTexts.Connected(address, login));
 
         await LoadTasksCommand.LoadTaskImpactsAsync(commandExecutionService, target, connections.MasterConnector);
     }

@@ -2,17 +2,19 @@ using ReactiveUI;
 using Runner.Core.Arguments;
 using Runner.Core.Contacts.Custom;
 using Runner.Core.Models.Messages.MessagesManagement;
+using Runner.Core.Services;
 using Runner.Core.Services.CommandExecutionService;
 using Runner.Core.Statuses;
 using Runner.Core.ViewModels.Contacts.Connections;
 using Runner.Logging;
+using Splat;
 using static Runner.Core.Extensions.MainThread;
 
 namespace Runner.Core.Models.ChatCommands.ActionCommand;
 
 /// <summary>
-/// Leaves the master of a connected master connection contact: the contact goes idle, the custom
-/// contacts are told, and its task impacts can no longer be started.
+/// Leaves the master of a connected master connection contact: the connector signs out, the
+/// contact goes idle, the custom contacts are told, and its task impacts can no longer be started.
 /// </summary>
 public class DisconnectCommand : ChatActionCommandBase<DisconnectArgs>
 {
@@ -52,12 +54,13 @@ public class DisconnectCommand : ChatActionCommandBase<DisconnectArgs>
         RaiseUserInterfaceStateChanged(false);
 
         await OnMainThread(() => target.ConnectionStatus = ConnectionStatus.Disconnecting);
+        Locator.Current.GetService<IRunnerConnectionsService>()?.MasterConnector?.Disconnect();
         await OnMainThread(() => target.ConnectionStatus = ConnectionStatus.NotLogged);
 
         commandExecutionService.CallDisconnectedFromMasterEvent();
         MessageBus.Current.SendMessage(CustomContactEnvironmentData.GetInstance());
         commandExecutionService.Managers.MasterManager.UpdateMasterTaskImpactContacts();
         RunnerLogger.Info($"Disconnected from master {target.Contact.Address}");
-        await messagesManager.MakeAndSendBaseConnectionMessage(ActionCommandTexts.Disconnected(target.Contact.Address));
+        await SendToContactAsync(commandExecutionService, target, ActionCommandTexts.Disconnected(target.Contact.Address));
     }
 }

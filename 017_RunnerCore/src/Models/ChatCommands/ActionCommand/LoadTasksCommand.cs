@@ -2,10 +2,13 @@ using EvvivioRpa.MasterConnection.MasterConnectors;
 using MasterApiVersions;
 using Runner.Core.Arguments;
 using Runner.Core.Contacts.Impacts;
+using Runner.Core.Models.Messages;
 using Runner.Core.Models.Messages.MessagesManagement;
 using Runner.Core.Services;
 using Runner.Core.Services.CommandExecutionService;
+using Runner.Core.ViewModels;
 using Runner.Core.ViewModels.Contacts.Connections;
+using Runner.Core.ViewModels.Contacts.Impacts;
 using Runner.Logging;
 using Splat;
 using static Runner.Core.Extensions.MainThread;
@@ -14,7 +17,7 @@ namespace Runner.Core.Models.ChatCommands.ActionCommand;
 
 /// <summary>
 /// Reads the remote tasks of a connected master and has the window bring its task impact
-/// contacts up to date with them.
+/// contacts up to date with them, with the states of their runs.
 /// </summary>
 public class LoadTasksCommand : ChatActionCommandBase<LoadTasksArgs>
 {
@@ -63,7 +66,7 @@ public class LoadTasksCommand : ChatActionCommandBase<LoadTasksArgs>
 
     /// <summary>
     /// Reads the master's remote tasks and passes them on as <see cref="MasterTaskImpactInfo"/> of
-    /// the connection; tells the chat how many there are. Masters older than
+    /// the connection; tells the connection's chat how many there are. Masters older than
     /// <see cref="ApiVersions.RemoteTask"/> have none.
     /// </summary>
     internal static async Task LoadTaskImpactsAsync(ICommandExecutionService commandExecutionService,
@@ -73,7 +76,7 @@ public class LoadTasksCommand : ChatActionCommandBase<LoadTasksArgs>
         MessagesManager messagesManager = commandExecutionService.Managers.MessagesManager;
         if (connector.MasterVersion is null || connector.MasterVersion < ApiVersions.RemoteTask)
         {
-            await messagesManager.MakeAndSendBaseConnectionMessage(ActionCommandTexts.NoRemoteTasks(connector.MasterVersion));
+            await SendToContactAsync(commandExecutionService, connection, ActionCommandTexts.NoRemoteTasks(connector.MasterVersion));
             return;
         }
 
@@ -82,16 +85,33 @@ public class LoadTasksCommand : ChatActionCommandBase<LoadTasksArgs>
         {
             BR.Master.Tasks.GetTaskListResponse[] tasks = await connector.MasterApi.GetTaskList();
             List<MasterTaskImpactInfo> infos = tasks
-                .Select(x => new MasterTaskImpactInfo { TaskId = x.Id, MasterGuid = connection.ContactGuid, TaskName = x.Name ?? string.Empty })
+                .Select(x => new MasterTaskImpactInfo
+                {
+                    TaskId = x.Id, MasterGuid = connection.ContactGuid, TaskName = x.Name ?? string.Empty,
+                    Status = MasterTaskImpactInfo.StatusOf(x.Status)
+                })
                 .ToList();
 
-            await OnMainThread(() => commandExecutionService.UpdateTaskImpactContacts(infos));
-            await messagesManager.MakeAndSendBaseConnectionMessage(ActionCommandTexts.TasksLoaded(infos.Count));
+            // The contacts there are take their runs' states here; new ones are made with theirs.
+            await OnMainThread(() =>
+            {
+                foreach (MasterTaskImpactContactViewModel impact in commandExecutionService.Services.ContactSearchingService
+                             .GetAllContacts<MasterTaskImpactContactViewModel>())
+                {
+                    if (infos.FirstOrDefault(x => MainWindowViewModel.IsImpactInfoOfContact(x, impact.Contact)) is { } info)
+                    {
+                        impact.Contact.MasterTaskImpactStatus = info.Status;
+                    }
+                }
+
+                commandExecutionService.UpdateTaskImpactContacts(infos);
+            });
+            await SendToContactAsync(commandExecutionService, connection, ActionCommandTexts.TasksLoaded(infos.Count));
         }
         catch (Exception exception)
         {
             RunnerLogger.Error(exception.Message);
-            await messagesManager.MakeAndSendErrorMessage(ActionCommandTexts.TasksLoadFailed(exception.Message));
+            await SendToContactAsync(commandExecutionService, connection, ActionCommandTexts.TasksLoadFailed(exception.Message), MessageType.Error);
         }
         finally
         {

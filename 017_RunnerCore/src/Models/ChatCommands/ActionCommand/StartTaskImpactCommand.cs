@@ -1,10 +1,7 @@
+using BR.Master.Tasks;
 using EvvivioRpa.MasterConnection.MasterConnectors;
 using Runner.Core.Arguments;
-using Runner.Core.Models.Messages.MessagesManagement;
-using Runner.Core.Services;
-using Runner.Core.Services.CommandExecutionService;
 using Runner.Core.ViewModels.Contacts.Impacts;
-using Splat;
 
 namespace Runner.Core.Models.ChatCommands.ActionCommand;
 
@@ -12,7 +9,7 @@ namespace Runner.Core.Models.ChatCommands.ActionCommand;
 /// Asks the master to run a remote task (task impact) of a connected master connection. The task's chat is told
 /// of each status change by the impact contact manager.
 /// </summary>
-public class StartTaskImpactCommand : ChatActionCommandBase<StartTaskImpactArgs>
+public class StartTaskImpactCommand : TaskImpactCommandBase<StartTaskImpactArgs>
 {
     private static readonly CommandTemplate[] Templates =
     [
@@ -29,35 +26,11 @@ public class StartTaskImpactCommand : ChatActionCommandBase<StartTaskImpactArgs>
     protected override string Verb => "start";
 
     /// <inheritdoc />
-    public override async Task Execute(ICommandExecutionService commandExecutionService)
-    {
-        MessagesManager messagesManager = commandExecutionService.Managers.MessagesManager;
-        MasterTaskImpactContactViewModel? target =
-            FindContact<MasterTaskImpactContactViewModel>(commandExecutionService, Args.TargetContactGuid);
+    protected override bool CanAct(MasterTaskImpactContactViewModel target) => target.CanStartTask;
 
-        await EchoAsync(commandExecutionService, target);
-        if (target is null)
-        {
-            await messagesManager.MakeAndSendErrorMessage(ActionCommandTexts.NoImpactContact);
-            return;
-        }
+    /// <inheritdoc />
+    protected override string CannotAct(string name) => ActionCommandTexts.CannotStartImpact(name);
 
-        if (!target.CanStartTask)
-        {
-            await messagesManager.MakeAndSendRunnerMessage(ActionCommandTexts.CannotStartImpact(target.DisplayName));
-            return;
-        }
-
-        MasterConnector? connector = Locator.Current.GetService<IRunnerConnectionsService>()?.MasterConnector;
-        if (connector?.MasterVersion is null)
-        {
-            await messagesManager.MakeAndSendRunnerMessage(ActionCommandTexts.NotConnected(target.DisplayName));
-            return;
-        }
-
-        RaiseUserInterfaceStateChanged(false);
-
-        // The master API of this build offers no call to start a remote task run.
-        await messagesManager.MakeAndSendErrorMessage(ActionCommandTexts.NoRemoteTaskCalls);
-    }
+    /// <inheritdoc />
+    protected override Task<GetTaskListResponse> CallMasterAsync(MasterApi masterApi, long taskId) => masterApi.StartTaskAsync(taskId);
 }

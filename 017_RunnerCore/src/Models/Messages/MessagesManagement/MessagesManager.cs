@@ -339,10 +339,22 @@ public class MessagesManager
         return SendAsync(RunnerMessage(text), ReceiversOfType(MessageReceiverContactType.Current));
     }
 
-    /// <summary>A Runner message to one contact (a task impact contact, say), to all its receivers.</summary>
+    /// <summary>A Runner message to one contact (a task impact or master connection, say), to all its receivers.</summary>
     public Task MakeAndSendContactMessage(string text, Guid contactGuid)
     {
         return SendAsync(RunnerMessage(text), ReceiversOfContact(contactGuid));
+    }
+
+    /// <summary>A Runner message to the contact's chat (which the manager may not know yet) and history.</summary>
+    public Task MakeAndSendContactMessage(string text, IContact contact, ChatViewModel? chatViewModel, MessageType type = MessageType.Plain)
+    {
+        ArgumentNullException.ThrowIfNull(contact);
+        if (chatViewModel is not null)
+        {
+            Remember(chatViewModel, contact);
+        }
+
+        return SendAsync(RunnerMessage(text, type), ReceiversOfContact(contact.Guid));
     }
 
     #endregion

@@ -24,9 +24,9 @@ public abstract partial class ConnectionContactViewModel : ContactViewModel
         IObservable<ConnectionStatus> status = this.WhenAnyValue(x => x.ConnectionStatus);
         _canConnect = status.Select(x => x is ConnectionStatus.NotLogged)
                             .ToProperty(this, x => x.CanConnect, initialValue: true);
-        _canDisconnect = status.Select(IsSignedIn)
+        _canDisconnect = status.Select(x => x is ConnectionStatus.Connected)
                                .ToProperty(this, x => x.CanDisconnect, initialValue: false);
-        _canLoadTasks = status.Select(IsSignedIn)
+        _canLoadTasks = status.Select(x => x is ConnectionStatus.Connected)
                               .ToProperty(this, x => x.CanLoadTasks, initialValue: false);
     }
 
@@ -48,10 +48,4 @@ public abstract partial class ConnectionContactViewModel : ContactViewModel
 
     /// <summary>Whether the contact is connected, so the master's tasks can be loaded.</summary>
     public bool CanLoadTasks => _canLoadTasks.Value;
-
-    private static bool IsSignedIn(ConnectionStatus status) => status is ConnectionStatus.Connected
-                                                                      or ConnectionStatus.Logged
-                                                                      or ConnectionStatus.IsConnected
-                                                                      or ConnectionStatus.Online
-                                                                      or ConnectionStatus.Success;
 }

@@ -1,4 +1,6 @@
 using System.Collections.ObjectModel;
+using BR.Master.Projects;
+using EvvivioRpa.MasterConnection.MasterConnectors;
 using Runner.Core.Contacts;
 using Runner.Core.Contacts.Tasks;
 using Runner.Core.Services;
@@ -8,8 +10,8 @@ using Splat;
 namespace Runner.Core.ViewModels.Contacts.Tasks;
 
 /// <summary>
-/// The master projects window: the master tasks already taken through the connected master
-/// connection, to which projects of that master are added. A project already taken gets its new
+/// The master projects window: the projects of the connected master and the master tasks already
+/// taken through that connection. A project picked is downloaded: one already taken gets its new
 /// version; another becomes a new master task contact. The window's result is
 /// <see cref="MasterProjectsFinalInfo"/>, where the tasks made or updated are marked Edited.
 /// </summary>
@@ -39,6 +41,34 @@ public class MasterTasksViewModel : ViewModelBase
 
     /// <summary>The master tasks of the connection, those made or updated here marked Edited.</summary>
     public ObservableCollection<MasterProjectFinalInfo> MasterProjectsFinalInfo { get; } = new();
+
+    /// <summary>The projects of the connected master.</summary>
+    public async Task<IReadOnlyList<MasterProject>> GetMasterProjectsAsync()
+        => await Connector().MasterApi.GetProjectsAsync();
+
+    /// <summary>
+    /// Downloads the current version of a project of the master and takes it (see
+    /// <see cref="AddMasterProjectAsync(MasterTaskInfo)"/>); a project with no version is taken without a file.
+    /// </summary>
+    public async Task<MasterTaskContact> AddMasterProjectAsync(MasterProject project)
+    {
+        ArgumentNullException.ThrowIfNull(project);
+        byte[]? archive = null;
+        if (project.Version is not null)
+        {
+            using var stream = new MemoryStream();
+            await Connector().MasterApi.DownloadVersionAsync(project.Id, null, stream);
+            archive = stream.ToArray();
+        }
+
+        return await AddMasterProjectAsync(new MasterTaskInfo
+        {
+            ProjectId = project.Id,
+            ProjectName = project.Name,
+            Version = project.Version,
+            Project = archive
+        });
+    }
 
     /// <summary>
     /// Takes a project of the master: updates the task already made from it (same project id)
@@ -89,4 +119,9 @@ public class MasterTasksViewModel : ViewModelBase
         MasterProjectsFinalInfo.Add(new MasterProjectFinalInfo(contact, true));
         return contact;
     }
+
+    private static MasterConnector Connector()
+        => Locator.Current.GetService<IRunnerConnectionsService>()?.MasterConnector is { MasterVersion: not null } connector
+            ? connector
+            : throw new InvalidOperationException(Localization.Resources.MainWindowViewModel_NoConnectionToEvvivioMaster);
 }
