@@ -8,6 +8,7 @@ using Splat;
 using MasterServer;
 using Runner.Core.Contacts.Connections;
 using Runner.Core.Contacts.Custom;
+using Runner.Core.Localization;
 using Runner.Core.Services;
 using Runner.Core.Statuses;
 using Runner.Core.ViewModels;
@@ -123,6 +124,8 @@ public class RunnerMasterTests
         await Task.Delay(1000);
         await runner.StartTaskReactiveCommand.Execute(runner.DefaultStartTaskArgs).ToTask();
         await WaitUntilAsync(() => Shows(host, "Hello, World! See you on 2026-12-24."), 60);
+        // The master's pool refuses, and the run goes on under the master, as its licence message says.
+        Assert.True(Shows(host, string.Format(Resources.MessagesManager_LicenseMaster, task.DisplayName)));
     }
 
     [AvaloniaFact]
