@@ -1,3 +1,4 @@
+using System.Reactive.Linq;
 using System.Reactive.Threading.Tasks;
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
@@ -39,7 +40,9 @@ public class RunnerMasterTests
     private static async Task<MasterConnectionContactViewModel> AddConnectionAsync(RunnerHost host, string address, string password = "secret", bool autoConnect = false)
     {
         var runner = host.ViewModel;
+        // Once the contacts are loaded: the loading ends by selecting the Runner contact.
         await WaitUntilAsync(() => runner.Contacts.Count > 0);
+        await runner.LoadAllContactsReactiveCommand.IsExecuting.FirstAsync(x => !x).ToTask();
         var before = runner.Contacts.OfType<MasterConnectionContactViewModel>().ToList();
         var adding = runner.AddEvvivioMasterConnectionReactiveCommand.Execute().ToTask();
         var dialog = await host.DialogAsync<ContactEditWindow>();
@@ -49,7 +52,7 @@ public class RunnerMasterTests
         dialog.passwordBox.Text = password;
         dialog.autoConnectBox.IsChecked = autoConnect;
         Press(dialog, "okButton");
-        await adding;
+        await adding.WaitAsync(TimeSpan.FromSeconds(20));
         return runner.Contacts.OfType<MasterConnectionContactViewModel>().Except(before).Single();
     }
 
@@ -116,7 +119,7 @@ public class RunnerMasterTests
         Assert.Equal("Greeting", row.Name);
         row.IsChecked = true;
         Press(window, "okButton");
-        await picking;
+        await picking.WaitAsync(TimeSpan.FromSeconds(20));
 
         var task = runner.Contacts.OfType<MasterTaskContactViewModel>().Single(x => x.Contact.StoredMasterProjectName == "Greeting");
         Assert.Equal("1.0", task.Contact.Version);
