@@ -43,8 +43,9 @@ public partial class ActivationWindow : ReactiveWindow<ActivationViewModel>
             var demoButtonClicked = DemoButton.GetObservable(Button.ClickEvent)
                 .Select(_ => false);
 
-            // The same click that runs ActivateCommand also closes the window with true.
-            var activateButtonClicked = ActivateButton.GetObservable(Button.ClickEvent)
+            // The window closes with true once the click's ActivateCommand has loaded the file:
+            // closing on the click itself would unbind the command before the button runs it.
+            var activateButtonClicked = this.ViewModel!.ActivateCommand
                 .Select(_ => true);
 
             var buttonClicked = Observable.Merge(

@@ -2,14 +2,22 @@ using System.Reactive.Threading.Tasks;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
+using Avalonia.Interactivity;
+using BR.Engine;
 using Avalonia.Styling;
 using Microsoft.Extensions.DependencyInjection;
 using ReactiveUI;
+using Studio;
+using Studio.Assistive;
 using Studio.Controls;
+using Studio.Localization;
 using Studio.Settings;
 using Studio.ViewModels;
 using Studio.ViewModels.SettingsScreen;
+using Studio.Views;
 using Studio.Views.SettingsScreen;
+
+using Tests.Runner;
 
 namespace Tests.Studio;
 
@@ -42,5 +50,54 @@ public class StudioScreenTests
         Assert.IsType<AboutProductViewModel>(main.Router.GetCurrentViewModel());
         Application.Current.RequestedThemeVariant = ThemeVariant.Default;
         window.Close();
+    }
+
+    [AvaloniaFact]
+    public async Task About_shows_the_demo_mode_keeps_it_after_a_refused_licence_file_and_deletes_that_file()
+    {
+        Environment.SetEnvironmentVariable("EVVIVIO_STUDIO_DATA_DIR", Directory.CreateTempSubdirectory("studio-about-").FullName);
+        Application.Current!.Resources.MergedDictionaries.Add(new UiKitResources());
+        File.Delete(Validate.LicensePath);
+        ApplicationSettings.TryLoad(out var settings);
+        var main = new ServiceCollection().AddSingleton(settings).AddViewModels().BuildServiceProvider().GetRequiredService<MainViewModel>();
+        await main.ShowAboutCommand.Execute().ToTask();
+        var about = Assert.IsType<AboutProductViewModel>(main.Router.GetCurrentViewModel());
+        var view = new AboutProductView { ViewModel = about };
+        var window = new Window { Content = view };
+        window.Show();
+        await RunnerHost.WaitUntilAsync(() => view.FindControl<TextBlock>("LicenseContentTextBlock")!.Text == UIElements.AboutWindow_LicenseContentLabel_DemoMode);
+        Assert.False(view.FindControl<Control>("LicenseDeleteButton")!.IsVisible);
+
+        Click(view.FindControl<Button>("LicenseAddButton")!);
+        await RunnerHost.WaitUntilAsync(() => window.OwnedWindows.OfType<ActivationWindow>().Any());
+        var activation = window.OwnedWindows.OfType<ActivationWindow>().Single();
+        await RunnerHost.WaitUntilAsync(() => activation.FindControl<TextBox>("UidTextBox")!.Text == MachineFingerprint.Get());
+        var file = Path.Combine(Directory.CreateTempSubdirectory("studio-licence-").FullName, "studio.lic");
+        File.WriteAllText(file, "not a licence");
+        activation.ViewModel!.LicenseFilePath = file;
+        Click(activation.FindControl<Button>("ActivateButton")!);
+        await RunnerHost.WaitUntilAsync(() => view.FindControl<Control>("LicenseDeleteButton")!.IsVisible);
+        Assert.Equal(UIElements.AboutWindow_LicenseContentLabel_DemoMode, view.FindControl<TextBlock>("LicenseContentTextBlock")!.Text);
+
+        Click(view.FindControl<Button>("LicenseDeleteButton")!);
+        RunnerHost.Press(await OwnedAsync(window), "Yes");
+        RunnerHost.Press(await OwnedAsync(window), "OK");
+        await RunnerHost.WaitUntilAsync(() => !view.FindControl<Control>("LicenseDeleteButton")!.IsVisible);
+        Assert.False(File.Exists(Validate.LicensePath));
+        window.Close();
+    }
+
+    /// <summary>A user's click: the button's Click event, then its command.</summary>
+    private static void Click(Button button)
+    {
+        button.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+        button.Command?.Execute(button.CommandParameter);
+    }
+
+    /// <summary>The box the window shows now, once it is open.</summary>
+    private static async Task<Window> OwnedAsync(Window owner)
+    {
+        await RunnerHost.WaitUntilAsync(() => owner.OwnedWindows.Any(x => x.IsVisible));
+        return owner.OwnedWindows.Last(x => x.IsVisible);
     }
 }
