@@ -53,9 +53,10 @@ public class StudioScreenTests
     }
 
     [AvaloniaFact]
-    public async Task About_shows_the_demo_mode_keeps_it_after_a_refused_licence_file_and_deletes_that_file()
+    public async Task About_shows_the_demo_mode_keeps_it_after_a_refused_licence_file_deletes_that_file_and_exports_the_logs()
     {
-        Environment.SetEnvironmentVariable("EVVIVIO_STUDIO_DATA_DIR", Directory.CreateTempSubdirectory("studio-about-").FullName);
+        var data = Directory.CreateTempSubdirectory("studio-about-").FullName;
+        Environment.SetEnvironmentVariable("EVVIVIO_STUDIO_DATA_DIR", data);
         Application.Current!.Resources.MergedDictionaries.Add(new UiKitResources());
         File.Delete(Validate.LicensePath);
         ApplicationSettings.TryLoad(out var settings);
@@ -84,6 +85,18 @@ public class StudioScreenTests
         RunnerHost.Press(await OwnedAsync(window), "OK");
         await RunnerHost.WaitUntilAsync(() => !view.FindControl<Control>("LicenseDeleteButton")!.IsVisible);
         Assert.False(File.Exists(Validate.LicensePath));
+
+        // The logs go to the file the save dialog gives.
+        Directory.CreateDirectory(Path.Combine(data, "logs"));
+        File.WriteAllText(Path.Combine(data, "logs", "studio.log"), "started");
+        var export = Path.Combine(Path.GetDirectoryName(file)!, "logs.zip");
+        using (about.ShowSaveFileDialogInteraction.RegisterHandler(context => context.SetOutput(export)))
+        {
+            await about.UnloadingLogsCommand.Execute().ToTask();
+        }
+
+        using var zip = System.IO.Compression.ZipFile.OpenRead(export);
+        Assert.Contains(zip.Entries, entry => entry.Name == "studio.log");
         window.Close();
     }
 
