@@ -54,7 +54,11 @@ public class UiKitResources : ResourceDictionary
             new Setter(Layoutable.MarginProperty, new Thickness(0d, 4d, 0d, 0d))));
         AddDeferred("EvvivioUiKitCheckBoxTheme", _ => CreateTheme<CheckBox>());
         AddDeferred("StudioWindow", _ => CreateTheme<Window>());
-        AddDeferred("SettingsNumericUpDownTheme", _ => CreateTheme<NumericUpDown>());
+        // The settings screen's number fields are narrow: they show the number alone, changed by
+        // typing, the arrow keys or the wheel.
+        AddDeferred("SettingsNumericUpDownTheme", _ => CreateTheme<NumericUpDown>(
+            new Setter(NumericUpDown.ShowButtonSpinnerProperty, false),
+            new Setter(Layoutable.MinWidthProperty, 0d)));
         AddDeferred("PathIconButton", _ => CreateTheme<Button>(
             new Setter(TemplatedControl.BackgroundProperty, Brushes.Transparent),
             new Setter(TemplatedControl.BorderThicknessProperty, new Thickness(0d)),
