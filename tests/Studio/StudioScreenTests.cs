@@ -100,6 +100,32 @@ public class StudioScreenTests
         window.Close();
     }
 
+    [Fact]
+    public void The_settings_file_is_read_by_name_with_unknown_or_damaged_values_replaced_by_the_defaults_and_saved_back()
+    {
+        var data = Directory.CreateTempSubdirectory("studio-settings-file-").FullName;
+        Environment.SetEnvironmentVariable("EVVIVIO_STUDIO_DATA_DIR", data);
+        var file = Path.Combine(data, "settings.json");
+
+        File.WriteAllText(file, """{ "Language": "RUSSIAN", "AppTheme": "Dark" }""");
+        Assert.True(ApplicationSettings.TryLoad(out var named));
+        // The start-up takes the language as a Windows culture number.
+        Assert.Equal("ru-RU", new System.Globalization.CultureInfo((int)named.Language).Name);
+        Assert.Equal(AppTheme.Dark, named.AppTheme);
+
+        File.WriteAllText(file, """{ "Language": 7, "AppTheme": 9 }""");
+        Assert.True(ApplicationSettings.TryLoad(out var unknown));
+        Assert.Equal(new ApplicationSettings().Language, unknown.Language);
+        Assert.Equal(new ApplicationSettings().AppTheme, unknown.AppTheme);
+
+        File.WriteAllText(file, "{ damaged");
+        Assert.False(ApplicationSettings.TryLoad(out var damaged));
+        damaged.Language = Language.SPANISH;
+        damaged.Save();
+        Assert.True(ApplicationSettings.TryLoad(out var saved));
+        Assert.Equal(Language.SPANISH, saved.Language);
+    }
+
     /// <summary>A user's click: the button's Click event, then its command.</summary>
     private static void Click(Button button)
     {
