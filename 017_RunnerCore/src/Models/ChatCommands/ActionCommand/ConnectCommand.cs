@@ -17,8 +17,9 @@ namespace Runner.Core.Models.ChatCommands.ActionCommand;
 
 /// <summary>
 /// Connects a master connection contact to its master: signs in with the stored login and
-/// password (the contact's own chat tells how it goes), drops the task impacts the new connection does not keep, tells the custom contacts
-/// and loads the master's remote tasks. The Runner holds one master connection at a time.
+/// password (the contact's own chat tells how it goes), drops the task impacts the new
+/// connection does not keep, tells the custom contacts and loads the master's remote tasks. The
+/// Runner holds one master connection at a time.
 /// </summary>
 public class ConnectCommand : ChatActionCommandBase<ConnectArgs>
 {
