@@ -101,6 +101,22 @@ namespace BR.Logic.Savers
             File.WriteAllText(scriptPath, json.ToString(Formatting.Indented));
         }
 
+        /// <summary>The steps as the JSON text a script file keeps them in (the Studio's step clipboard).</summary>
+        public static string WriteStepsText(IEnumerable<AbstractStep> steps) => new JArray(steps.Select(WriteStep)).ToString(Formatting.None);
+
+        /// <summary>Steps read back from <see cref="WriteStepsText"/>, with new ids.</summary>
+        public static List<AbstractStep> ReadStepsText(string text)
+        {
+            var steps = ReadSteps(JArray.Parse(text)).ToList();
+            foreach (var step in steps.SelectMany(Flatten))
+            {
+                step.Id = Guid.NewGuid().ToString();
+            }
+            return steps;
+
+            static IEnumerable<AbstractStep> Flatten(AbstractStep step) => step.Childs.SelectMany(Flatten).Prepend(step);
+        }
+
         private static IEnumerable<AbstractStep> ReadSteps(JToken? steps)
             => (steps ?? new JArray()).OfType<JObject>().Select(ReadStep).ToList();
 

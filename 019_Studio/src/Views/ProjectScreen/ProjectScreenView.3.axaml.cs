@@ -29,7 +29,7 @@ public partial class ProjectScreenView : ReactiveUserControl<ProjectScreenViewMo
     /// null, so callers must treat null as "abort the close" rather than as false.
     /// </summary>
     private IObservable<System.Reactive.Unit> SaveChangesInClosingDocumentDialogHandler(
-      InteractionContext<string, bool?> context)
+      IInteractionContext<string, bool?> context)
     {
       return Observable.FromAsync(async () =>
       {
@@ -56,7 +56,7 @@ public partial class ProjectScreenView : ReactiveUserControl<ProjectScreenViewMo
     }
 
     private async Task HandleShowScriptRenameDialogInteraction(
-      InteractionContext<RenameFileViewModel, bool> context)
+      IInteractionContext<RenameFileViewModel, bool> context)
     {
       bool output = await new RenameFileView()
       {
@@ -66,7 +66,7 @@ public partial class ProjectScreenView : ReactiveUserControl<ProjectScreenViewMo
     }
 
     private IObservable<System.Reactive.Unit> CollapseMainWindowHandler(
-      InteractionContext<System.Reactive.Unit, System.Reactive.Unit> interaction)
+      IInteractionContext<System.Reactive.Unit, System.Reactive.Unit> interaction)
     {
       // Observable.Start on the main-thread scheduler runs the window call on the UI thread, since
       // the interaction may be raised from a background thread.
@@ -78,7 +78,7 @@ public partial class ProjectScreenView : ReactiveUserControl<ProjectScreenViewMo
     }
 
     private IObservable<System.Reactive.Unit> SaveChangesInCreateTemplateDialogHandler(
-      InteractionContext<System.Reactive.Unit, bool?> interaction)
+      IInteractionContext<System.Reactive.Unit, bool?> interaction)
     {
       return Observable.FromAsync(async () =>
       {
@@ -103,7 +103,7 @@ public partial class ProjectScreenView : ReactiveUserControl<ProjectScreenViewMo
     }
 
     private IObservable<System.Reactive.Unit> RestoreMainWindowHandler(
-      InteractionContext<System.Reactive.Unit, System.Reactive.Unit> interaction)
+      IInteractionContext<System.Reactive.Unit, System.Reactive.Unit> interaction)
     {
       return Observable.Start((Action) (() =>
       {
@@ -117,7 +117,7 @@ public partial class ProjectScreenView : ReactiveUserControl<ProjectScreenViewMo
     /// ICreateUserTemplateViewModel gets false as output without showing anything.
     /// </summary>
     private IObservable<System.Reactive.Unit> ShowCreateUserTemplateDialogHandler(
-      InteractionContext<ICreateUserTemplateViewModel, bool> interaction)
+      IInteractionContext<ICreateUserTemplateViewModel, bool> interaction)
     {
       return Observable.StartAsync((Func<Task>) (async () =>
       {
@@ -137,7 +137,7 @@ public partial class ProjectScreenView : ReactiveUserControl<ProjectScreenViewMo
     }
 
     private async Task ShowSearchDialogHandler(
-      InteractionContext<AdvancedSearchViewModel, bool> interaction)
+      IInteractionContext<AdvancedSearchViewModel, bool> interaction)
     {
       bool output = await new AdvancedSearchView()
       {

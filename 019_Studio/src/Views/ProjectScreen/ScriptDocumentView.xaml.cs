@@ -6,28 +6,14 @@ using Avalonia.Controls.Primitives;
 using Avalonia.Input;
 using Avalonia.Interactivity;
 using Avalonia.ReactiveUI;
-using CodeContractor;
-using EvvivioUI;
 using ReactiveUI;
 using Studio.Controls;
-using Studio.Converters.Json;
 using Studio.Extensions;
-using Studio.Input.TypedCondition;
 using Studio.Localization;
 using Studio.Project;
-using Studio.Project.Serialization;
-using Studio.ProjectItems;
-using Studio.Services;
 using Studio.Settings;
-using Studio.Solution;
-using Studio.Solution.Controls;
-using Studio.Solution.ProjectItems;
-using Studio.Solution.ProjectItems.Activities;
-using Studio.Utils;
 using Studio.ViewModels;
-using Studio.ViewModels.Document;
 using Studio.ViewModels.ProjectScreen;
-using TextMateSharp.Grammars;
 
 namespace Studio.Views.ProjectScreen;
 

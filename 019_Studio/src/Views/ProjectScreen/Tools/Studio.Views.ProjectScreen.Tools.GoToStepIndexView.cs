@@ -1,5 +1,6 @@
 using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Interactivity;
 using Avalonia.Controls.Primitives;
 using Avalonia.Data;
 using Avalonia.Layout;
@@ -17,17 +18,8 @@ using System.Reactive.Linq;
 
 namespace Studio.Views.ProjectScreen.Tools
 {
-    public class GoToStepIndexView : ReactiveWindow<GoToStepIndexViewModel>
+    public partial class GoToStepIndexView : ReactiveWindow<GoToStepIndexViewModel>
     {
-        /// <summary>
-        /// Fields are filled by name lookup in InitializeComponent and stay null if the markup
-        /// lacks that name.
-        /// </summary>
-        internal TextBlock goToHelpTextBlock;
-        internal NumericUpDown stepIndexUpDown;
-        internal Button confirmButton;
-        internal Button cancelButton;
-
         public GoToStepIndexView()
         {
             InitializeComponent();
@@ -72,16 +64,6 @@ namespace Studio.Views.ProjectScreen.Tools
                 // Focus on open so the user can type the number straight away.
                 stepIndexUpDown.Focus();
             });
-        }
-
-        public void InitializeComponent(bool loadXaml = true, bool attachDevTools = true)
-        {
-            if (loadXaml)
-                global::Avalonia.Markup.Xaml.AvaloniaXamlLoader.Load(this);
-            goToHelpTextBlock = this.FindNameScope()?.Find<global::Avalonia.Controls.TextBlock>("goToHelpTextBlock");
-            stepIndexUpDown = this.FindNameScope()?.Find<global::Avalonia.Controls.NumericUpDown>("stepIndexUpDown");
-            confirmButton = this.FindNameScope()?.Find<global::Avalonia.Controls.Button>("confirmButton");
-            cancelButton = this.FindNameScope()?.Find<global::Avalonia.Controls.Button>("cancelButton");
         }
     }
 }

@@ -1,0 +1,161 @@
+using System.Collections.ObjectModel;
+using System.Reactive;
+using System.Reactive.Linq;
+using BR.Logic;
+using BR.Logic.Savers;
+using BR.Logic.Scripting.Base;
+using System.Reactive.Subjects;
+using ReactiveUI;
+using Studio.Interactions;
+using Studio.ViewModels.ProjectScreen.Tools;
+using UI.Core;
+
+namespace Studio.ViewModels.ProjectScreen;
+
+/// <summary>
+/// An open script: its file, its step tree, the steps selected in its view, and the commands on
+/// them. Any change of the step tree marks it dirty until it is saved.
+/// </summary>
+public class ScriptDocumentViewModel : ViewModelBase
+{
+    private string _filePath;
+    private bool _isDirty;
+
+    public ScriptDocumentViewModel(string filePath, Script script)
+    {
+        _filePath = filePath;
+        Script = script;
+        script.Logic.StepManipulated += (_, _) => IsDirty = true;
+        this.WhenAnyValue(x => x.FilePath).Select(Path.GetFileNameWithoutExtension)
+            .ToProperty(this, x => x.Name, out _name);
+
+        var hasSelection = this.WhenAnyValue(x => x.SelectedSteps.Count).Select(count => count > 0);
+        ToggleStepsEnabled = ReactiveCommand.Create(() => Toggle(s => s.EnableStatus, (s, v) => s.EnableStatus = v), hasSelection);
+        ToggleStepsBreakpoints = ReactiveCommand.Create(() => Toggle(s => s.HaveBreakPoint, (s, v) => s.HaveBreakPoint = v), hasSelection);
+        Delete = ReactiveCommand.Create(() =>
+        {
+            Script.DeleteSteps(SelectedSteps.ToArray(), true);
+            SelectedSteps.Clear();
+        }, hasSelection);
+        CutOrCopy = ReactiveCommand.CreateFromTask<bool>(CutOrCopyAsync, hasSelection);
+        PasteSteps = ReactiveCommand.CreateFromTask(PasteStepsAsync);
+        GoToStep = ReactiveCommand.CreateFromTask(GoToStepAsync);
+    }
+
+    private readonly ObservableAsPropertyHelper<string?> _name;
+
+    /// <summary>The script's file.</summary>
+    public string FilePath
+    {
+        get => _filePath;
+        set => this.RaiseAndSetIfChanged(ref _filePath, value);
+    }
+
+    /// <summary>The file's name without its extension.</summary>
+    public string Name => _name.Value ?? string.Empty;
+
+    public Script Script { get; }
+
+    public bool IsDirty
+    {
+        get => _isDirty;
+        private set => this.RaiseAndSetIfChanged(ref _isDirty, value);
+    }
+
+    /// <summary>The steps selected in the document's view.</summary>
+    public ObservableCollection<AbstractStep> SelectedSteps { get; } = new();
+
+    /// <summary>Switches the selected steps on, or off when all of them are on.</summary>
+    public ReactiveCommand<Unit, Unit> ToggleStepsEnabled { get; }
+
+    /// <summary>Sets a breakpoint on the selected steps, or takes it off when all of them have one.</summary>
+    public ReactiveCommand<Unit, Unit> ToggleStepsBreakpoints { get; }
+
+    public ReactiveCommand<Unit, Unit> Delete { get; }
+
+    /// <summary>Copies the selected steps to the clipboard; with true, also takes them out.</summary>
+    public ReactiveCommand<bool, Unit> CutOrCopy { get; }
+
+    /// <summary>Inserts the steps on the clipboard after the last selected step, or at the end.</summary>
+    public ReactiveCommand<Unit, Unit> PasteSteps { get; }
+
+    /// <summary>Asks for a step number and selects that step.</summary>
+    public ReactiveCommand<Unit, Unit> GoToStep { get; }
+
+    public Interaction<GoToStepIndexViewModel, bool> ConfirmGoToStep { get; } = new();
+
+    /// <summary>The step that <see cref="GoToStep"/> went to, for the view to bring into sight.</summary>
+    public IObservable<AbstractStep> NavigatedStep => _navigatedStep;
+
+    private readonly Subject<AbstractStep> _navigatedStep = new();
+
+    /// <summary>Toggles the breakpoints of the selected steps (the screen's Ctrl+W).</summary>
+    public async Task ToggleFilesBreakpointsAsync() => await ToggleStepsBreakpoints.Execute();
+
+    /// <summary>Writes the script to its file.</summary>
+    public void Save()
+    {
+        new FileSaver(FilePath).SaveScript(Script, FilePath);
+        IsDirty = false;
+    }
+
+    private async Task CutOrCopyAsync(bool cut)
+    {
+        var steps = SelectedSteps.Where(s => !SelectedSteps.Contains(s.Parent!)).OrderBy(s => s.GlobalIndex).ToArray();
+        await SystemInteractions.CopyText.Handle(FileSaver.WriteStepsText(steps));
+        if (cut)
+        {
+            Script.DeleteSteps(steps, true);
+            SelectedSteps.Clear();
+        }
+    }
+
+    private async Task PasteStepsAsync()
+    {
+        var text = await SystemInteractions.GetClipboardText.Handle(Unit.Default);
+        List<AbstractStep> steps;
+        try
+        {
+            steps = FileSaver.ReadStepsText(text ?? string.Empty);
+        }
+        catch (Exception e) when (e is Newtonsoft.Json.JsonException or InvalidDataException)
+        {
+            return; // the clipboard holds no steps
+        }
+
+        var after = SelectedSteps.OrderBy(s => s.GlobalIndex).LastOrDefault();
+        var parent = after?.Parent ?? Script.Logic;
+        parent.Insert(after is null ? parent.Childs.Count : after.Index + 1, steps, true);
+        Script.Renumber();
+        SelectedSteps.Clear();
+        steps.ForEach(SelectedSteps.Add);
+    }
+
+    private async Task GoToStepAsync()
+    {
+        var steps = new ScriptWalker(Script).AllSteps;
+        if (steps.Count == 0)
+        {
+            return;
+        }
+
+        var dialog = new GoToStepIndexViewModel(1, steps.Count);
+        if (await ConfirmGoToStep.Handle(dialog) && dialog.Index is { } index)
+        {
+            var step = steps[index - 1];
+            SelectedSteps.Clear();
+            SelectedSteps.Add(step);
+            _navigatedStep.OnNext(step);
+        }
+    }
+
+    private void Toggle(Func<AbstractStep, bool> get, Action<AbstractStep, bool> set)
+    {
+        var value = !SelectedSteps.All(get);
+        foreach (var step in SelectedSteps)
+        {
+            set(step, value);
+        }
+        IsDirty = true;
+    }
+}
