@@ -6,6 +6,7 @@ using BR.Logic.Savers;
 using BR.Logic.Scripting.Base;
 using System.Reactive.Subjects;
 using ReactiveUI;
+using Studio.DragDrop;
 using Studio.Interactions;
 using Studio.ViewModels.ProjectScreen.Tools;
 using UI.Core;
@@ -98,6 +99,66 @@ public class ScriptDocumentViewModel : ViewModelBase
         new FileSaver(FilePath).SaveScript(Script, FilePath);
         IsDirty = false;
     }
+
+    /// <summary>
+    /// What a drop would do here: steps of this script move, other steps and activities are
+    /// copied, and nothing is dropped into one of the dragged steps themselves.
+    /// </summary>
+    public DropMode CheckDropDataEligibility(DropData dropData) => dropData switch
+    {
+        StepDropData { Steps.Count: > 0 } steps when steps.Target is { } target && steps.Steps.Any(s => IsSelfOrAncestor(s, target)) => DropMode.None,
+        StepDropData { Steps.Count: > 0 } steps => steps.Steps.All(s => RootOf(s) == Script.Logic) ? DropMode.Move : DropMode.Copy,
+        ActivityInfoDropData => DropMode.Copy,
+        FileDropData files => files.Paths.Any(p => p.EndsWith(FileSaver.ScriptExtension, StringComparison.OrdinalIgnoreCase)) ? DropMode.Copy : DropMode.None,
+        _ => DropMode.None,
+    };
+
+    /// <summary>Moves or copies the dropped steps to the drop's place.</summary>
+    public void HandleDrop(StepDropData dropData)
+    {
+        var mode = CheckDropDataEligibility(dropData);
+        if (mode == DropMode.None)
+        {
+            return;
+        }
+
+        var steps = dropData.Steps.Where(s => !dropData.Steps.Contains(s.Parent!)).OrderBy(s => s.GlobalIndex).ToList();
+        if (mode == DropMode.Move)
+        {
+            Script.DeleteSteps(steps.ToArray(), true);
+        }
+        else
+        {
+            steps = FileSaver.ReadStepsText(FileSaver.WriteStepsText(steps));
+        }
+        Insert(steps, dropData);
+    }
+
+    /// <summary>Adds a step of the dropped activity at the drop's place.</summary>
+    public void HandleDrop(ActivityInfoDropData dropData) => Insert(new[] { StepFactory.Create(dropData.ActivityInfo) }, dropData);
+
+    private void Insert(IReadOnlyCollection<AbstractStep> steps, DropData dropData)
+    {
+        var target = dropData.Target;
+        var (parent, index) = target switch
+        {
+            null => (Script.Logic, Script.Logic.Childs.Count),
+            _ when dropData.Position.HasFlag(DropPosition.Inside) && target.CanHasChilds => (target, target.Childs.Count),
+            _ when dropData.Position.HasFlag(DropPosition.Up) => (target.Parent!, target.Index),
+            _ => (target.Parent!, target.Index + 1),
+        };
+        parent.Insert(index, steps, true);
+        Script.Renumber();
+        SelectedSteps.Clear();
+        foreach (var step in steps)
+        {
+            SelectedSteps.Add(step);
+        }
+    }
+
+    private static bool IsSelfOrAncestor(AbstractStep step, AbstractStep? of) => of is not null && (of == step || IsSelfOrAncestor(step, of.Parent));
+
+    private static AbstractStep RootOf(AbstractStep step) => step.Parent is null ? step : RootOf(step.Parent);
 
     private async Task CutOrCopyAsync(bool cut)
     {

@@ -21,8 +21,6 @@ namespace Studio.Views.ProjectScreen
 {
     public partial class ScriptDocumentView : ReactiveUserControl<ScriptDocumentViewModel>
     {
-        public ScriptDocumentView() => InitializeComponent();
-
         /// <summary>
         /// Both templates leave DataType null, so choosing between vector and bitmap data rests on
         /// the selector.

@@ -31,7 +31,7 @@ public partial class ScriptDocumentView : ReactiveUserControl<ScriptDocumentView
     /// Only property-setting steps react to a link click. Any other step kind, or a sender that is
     /// not a step representation, is ignored.
     /// </summary>
-    private async void HandleExpressionTextBlockPointerPressedAsync(object? sender, Avalonia.Input.PointerReleasedEventArgs e)
+    private async void HandleStepRepresentationHyperlinkClickAsync(object? sender, Avalonia.Input.PointerReleasedEventArgs e)
     {
         if (sender is not FlowchartStepRepresentation { Step: PropertySet stepPropertySet })
         {
@@ -209,7 +209,7 @@ public partial class ScriptDocumentView : ReactiveUserControl<ScriptDocumentView
         Grid.SetRow(stepRepresentation, 1);
         Grid.SetColumn(stepRepresentation, 1);
         // Link clicks from the step text are routed to the view model through this handler.
-        stepRepresentation.HyperlinkClick += HandleExpressionTextBlockPointerPressedAsync;
+        stepRepresentation.HyperlinkClick += HandleStepRepresentationHyperlinkClickAsync;
         root.Children.Add(stepRepresentation);
 
         return root;

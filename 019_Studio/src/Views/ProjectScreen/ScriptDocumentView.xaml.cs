@@ -28,10 +28,4 @@ public partial class ScriptDocumentView : ReactiveUserControl<ScriptDocumentView
   /// Holds the enum's default value until something assigns it.
   /// </summary>
   private StringsDisplayMode _stringsDisplayModeLastValue;
-
-  public ScriptDocumentView()
-  {
-    // Loads the XAML layout; named controls are not available before this runs.
-    InitializeComponent();
-  }
 }
