@@ -30,13 +30,13 @@ public class ScriptDocumentViewModel : ViewModelBase
         this.WhenAnyValue(x => x.FilePath).Select(Path.GetFileNameWithoutExtension)
             .ToProperty(this, x => x.Name, out _name);
 
-        var hasSelection = this.WhenAnyValue(x => x.SelectedSteps.Count).Select(count => count > 0);
+        var hasSelection = this.WhenAnyValue(x => x.EditableSteps.Count).Select(count => count > 0);
         ToggleStepsEnabled = ReactiveCommand.Create(() => Toggle(s => s.EnableStatus, (s, v) => s.EnableStatus = v), hasSelection);
         ToggleStepsBreakpoints = ReactiveCommand.Create(() => Toggle(s => s.HaveBreakPoint, (s, v) => s.HaveBreakPoint = v), hasSelection);
         Delete = ReactiveCommand.Create(() =>
         {
-            Script.DeleteSteps(SelectedSteps.ToArray(), true);
-            SelectedSteps.Clear();
+            Script.DeleteSteps(EditableSteps.ToArray(), true);
+            EditableSteps.Clear();
         }, hasSelection);
         CutOrCopy = ReactiveCommand.CreateFromTask<bool>(CutOrCopyAsync, hasSelection);
         PasteSteps = ReactiveCommand.CreateFromTask(PasteStepsAsync);
@@ -64,7 +64,7 @@ public class ScriptDocumentViewModel : ViewModelBase
     }
 
     /// <summary>The steps selected in the document's view.</summary>
-    public ObservableCollection<AbstractStep> SelectedSteps { get; } = new();
+    public ObservableCollection<AbstractStep> EditableSteps { get; } = new();
 
     /// <summary>Switches the selected steps on, or off when all of them are on.</summary>
     public ReactiveCommand<Unit, Unit> ToggleStepsEnabled { get; }
@@ -149,10 +149,10 @@ public class ScriptDocumentViewModel : ViewModelBase
         };
         parent.Insert(index, steps, true);
         Script.Renumber();
-        SelectedSteps.Clear();
+        EditableSteps.Clear();
         foreach (var step in steps)
         {
-            SelectedSteps.Add(step);
+            EditableSteps.Add(step);
         }
     }
 
@@ -162,12 +162,12 @@ public class ScriptDocumentViewModel : ViewModelBase
 
     private async Task CutOrCopyAsync(bool cut)
     {
-        var steps = SelectedSteps.Where(s => !SelectedSteps.Contains(s.Parent!)).OrderBy(s => s.GlobalIndex).ToArray();
+        var steps = EditableSteps.Where(s => !EditableSteps.Contains(s.Parent!)).OrderBy(s => s.GlobalIndex).ToArray();
         await SystemInteractions.CopyText.Handle(FileSaver.WriteStepsText(steps));
         if (cut)
         {
             Script.DeleteSteps(steps, true);
-            SelectedSteps.Clear();
+            EditableSteps.Clear();
         }
     }
 
@@ -184,12 +184,12 @@ public class ScriptDocumentViewModel : ViewModelBase
             return; // the clipboard holds no steps
         }
 
-        var after = SelectedSteps.OrderBy(s => s.GlobalIndex).LastOrDefault();
+        var after = EditableSteps.OrderBy(s => s.GlobalIndex).LastOrDefault();
         var parent = after?.Parent ?? Script.Logic;
         parent.Insert(after is null ? parent.Childs.Count : after.Index + 1, steps, true);
         Script.Renumber();
-        SelectedSteps.Clear();
-        steps.ForEach(SelectedSteps.Add);
+        EditableSteps.Clear();
+        steps.ForEach(EditableSteps.Add);
     }
 
     private async Task GoToStepAsync()
@@ -204,16 +204,16 @@ public class ScriptDocumentViewModel : ViewModelBase
         if (await ConfirmGoToStep.Handle(dialog) && dialog.Index is { } index)
         {
             var step = steps[index - 1];
-            SelectedSteps.Clear();
-            SelectedSteps.Add(step);
+            EditableSteps.Clear();
+            EditableSteps.Add(step);
             _navigatedStep.OnNext(step);
         }
     }
 
     private void Toggle(Func<AbstractStep, bool> get, Action<AbstractStep, bool> set)
     {
-        var value = !SelectedSteps.All(get);
-        foreach (var step in SelectedSteps)
+        var value = !EditableSteps.All(get);
+        foreach (var step in EditableSteps)
         {
             set(step, value);
         }
