@@ -1,3 +1,4 @@
+using System.ComponentModel.DataAnnotations;
 using System.Reactive;
 using System.Reactive.Linq;
 using ReactiveUI;
@@ -8,7 +9,10 @@ namespace Studio.ViewModels.ProjectScreen.Tools.AdvancedSearch;
 /// <summary>Where a search looks: the active script or every open one.</summary>
 public enum SearchArea
 {
+    [Display(Name = "In the active script")]
     ActiveScript,
+
+    [Display(Name = "In the open scripts")]
     OpenScripts,
 }
 
