@@ -13,9 +13,14 @@ using Studio.Controls;
 using Studio.Localization;
 using Studio.Settings;
 using Studio.ViewModels;
+using Studio.ViewModels.ProjectScreen;
+using Studio.ViewModels.ProjectScreen.Panels;
 using Studio.ViewModels.SettingsScreen;
 using Studio.Views;
+using Studio.Views.ProjectScreen;
 using Studio.Views.SettingsScreen;
+using Avalonia.VisualTree;
+using Dock.Model.Avalonia.Controls;
 
 using Tests.Runner;
 
@@ -24,6 +29,38 @@ namespace Tests.Studio;
 /// <summary>The Studio's screens, shown by its main view model as its start-up joins them.</summary>
 public class StudioScreenTests
 {
+    [AvaloniaFact]
+    public async Task The_main_window_opens_on_the_project_screen_with_its_docked_panels()
+    {
+        Environment.SetEnvironmentVariable("EVVIVIO_STUDIO_DATA_DIR", Directory.CreateTempSubdirectory("studio-main-").FullName);
+        // As the Studio's start-up registers its views, and its App.axaml the dock's theme.
+        Splat.Locator.CurrentMutable.RegisterViewsForViewModels(typeof(App).Assembly);
+        if (!Application.Current!.Styles.OfType<Dock.Avalonia.Themes.Fluent.DockFluentTheme>().Any())
+        {
+            Application.Current.Styles.Add(new Dock.Avalonia.Themes.Fluent.DockFluentTheme());
+        }
+        ApplicationSettings.TryLoad(out var settings);
+        var services = new ServiceCollection().AddSingleton(settings).AddViewModels().BuildServiceProvider();
+        var window = new MainWindow { ViewModel = services.GetRequiredService<MainViewModel>() };
+        window.Show();
+
+        ProjectScreenView? screen = null;
+        await RunnerHost.WaitUntilAsync(() => (screen = window.GetVisualDescendants().OfType<ProjectScreenView>()
+            .FirstOrDefault(v => NameScope.GetNameScope(v)?.Find<StudioDockTool>("ActivitiesTool")?.Tag is not null)) is not null);
+        var names = NameScope.GetNameScope(screen!)!;
+        var project = Assert.IsType<ProjectScreenViewModel>(screen!.ViewModel);
+        Assert.Same(project.ActivityPanelViewModel, names.Find<StudioDockTool>("ActivitiesTool")!.Tag);
+        Assert.Same(project.ProjectTreePanelViewModel, names.Find<StudioDockTool>("ProjectTool")!.Tag);
+        Assert.Same(project.StepPropertiesPanelViewModel, names.Find<StudioDockTool>("StepPropertiesTool")!.Tag);
+        // The context and watch panels wait for a paused run.
+        var bottom = names.Find<ToolDock>("BottomToolDock")!;
+        Assert.DoesNotContain(names.Find<StudioDockTool>("ContextTool"), bottom.VisibleDockables!);
+        Assert.Contains(names.Find<StudioDockTool>("LogsTool"), bottom.VisibleDockables!);
+        await RunnerHost.WaitUntilAsync(() => window.GetVisualDescendants().OfType<TextBlock>()
+            .Any(t => t.Text == UIElements.ProjectWindow_TitleActivities && t.IsEffectivelyVisible));
+        window.Close();
+    }
+
     [AvaloniaFact]
     public async Task The_settings_screen_saves_and_applies_a_setting_and_goes_back_to_the_previous_screen()
     {

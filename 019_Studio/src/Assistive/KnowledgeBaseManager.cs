@@ -1,5 +1,3 @@
-using System.Diagnostics;
-
 namespace Studio.Assistive;
 
 /// <summary>
@@ -13,6 +11,9 @@ public static class KnowledgeBaseManager
     /// <summary>Opens the page that tells how to get and load a licence.</summary>
     public static void OpenActivationInstructionsPage() => OpenPage(ActivationInstructionsPage);
 
+    /// <summary>Opens the page of an activity, named by its type.</summary>
+    public static void OpenActivityPage(Type activityType) => OpenPage($"activities/{activityType.FullName}");
+
     private static void OpenPage(string page)
     {
         var address = Environment.GetEnvironmentVariable("EVVIVIO_KNOWLEDGE_BASE_URL");
@@ -21,10 +22,6 @@ public static class KnowledgeBaseManager
             return;
         }
 
-        var url = $"{address.TrimEnd('/')}/{page}";
-        var start = OperatingSystem.IsLinux()
-            ? new ProcessStartInfo("xdg-open") { ArgumentList = { url } }
-            : new ProcessStartInfo(url) { UseShellExecute = true };
-        Process.Start(start);
+        Helpers.OpenLinkHelper.Open($"{address.TrimEnd('/')}/{page}");
     }
 }

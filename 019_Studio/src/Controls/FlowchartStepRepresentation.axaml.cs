@@ -13,9 +13,7 @@ using Avalonia.Media;
 using BR.Logic;
 using DynamicData.Binding;
 using Microsoft.Extensions.DependencyInjection;
-using UI.Avalonia.Extensions;
 using ReactiveUI;
-using UI.ViewModels;
 
 namespace Studio.Controls;
 

@@ -7,9 +7,9 @@ using UI.Core;
 namespace Studio.ViewModels;
 
 /// <summary>
-/// The Studio's main window: the screen shown (through ReactiveUI routing) and the commands that
-/// open the settings and About screens. A screen goes back to the previous one through the
-/// router's back navigation.
+/// The Studio's main window: the screen shown (through ReactiveUI routing), first the project
+/// screen, and the commands that open the settings and About screens. A screen goes back to the
+/// previous one through the router's back navigation.
 /// </summary>
 public class MainViewModel : ViewModelBase, IScreen
 {
@@ -20,6 +20,7 @@ public class MainViewModel : ViewModelBase, IScreen
         _services = services;
         ShowSettingsCommand = ReactiveCommand.CreateFromObservable(() => NavigateTo<SettingsScreen.SettingsScreenViewModel>());
         ShowAboutCommand = ReactiveCommand.CreateFromObservable(() => NavigateTo<AboutProductViewModel>());
+        Router.NavigationStack.Add(ActivatorUtilities.CreateInstance<ProjectScreen.ProjectScreenViewModel>(services, this));
     }
 
     public RoutingState Router { get; } = new();

@@ -82,6 +82,46 @@ namespace BR.Core.Base
         public override string GetRepresentation(int? optionID) => "Default";
     }
 
+    /// <summary>Groups steps; they run in order.</summary>
+    public class Container : Activity, IContainerActivity
+    {
+        public override void Execute(int? optionID)
+        {
+        }
+
+        public override string GetRepresentation(int? optionID) => "Container";
+    }
+
+    /// <summary>
+    /// Runs its <see cref="Try"/> branch; when a step in it fails, runs its <see cref="Catch"/>
+    /// branch, where the variable <see cref="ExceptionVariable"/> holds the error.
+    /// </summary>
+    public class TryCatch : Activity, IContainerActivity
+    {
+        public const string ExceptionVariable = "exception";
+
+        public override void Execute(int? optionID)
+        {
+        }
+
+        public override string GetRepresentation(int? optionID) => "Try / catch";
+    }
+
+    public class Try : BranchActivity
+    {
+        public override bool IsChosen(Activity container) => true;
+
+        public override string GetRepresentation(int? optionID) => "Try";
+    }
+
+    /// <summary>Runs only when a step of the <see cref="Try"/> branch beside it failed.</summary>
+    public class Catch : BranchActivity
+    {
+        public override bool IsChosen(Activity container) => false;
+
+        public override string GetRepresentation(int? optionID) => "Catch";
+    }
+
     /// <summary>Leaves the container the step stands in; at the top of a script it ends the script.</summary>
     public class ReturnFromContainer : Activity
     {

@@ -205,6 +205,12 @@ namespace BR.Logic.Processor
         /// </summary>
         private void RunChildren(ExecutableStep step, Activity activity)
         {
+            if (activity is TryCatch)
+            {
+                RunTryCatch(step);
+                return;
+            }
+
             if (!step.Childs.Any(c => c is ExecutableStep e && typeof(BranchActivity).IsAssignableFrom(e.ActivityType)))
             {
                 RunBlock(step);
@@ -231,6 +237,27 @@ namespace BR.Logic.Processor
                     RunBlock(branch);
                     return;
                 }
+            }
+        }
+
+        /// <summary>Runs the try branch; when one of its steps fails, the catch branch, with the error in a variable.</summary>
+        private void RunTryCatch(ExecutableStep step)
+        {
+            var branches = step.Childs.OfType<ExecutableStep>().Where(c => c.EnableStatus).ToList();
+            var tryBranch = branches.FirstOrDefault(c => c.ActivityType == typeof(Try));
+            var catchBranch = branches.FirstOrDefault(c => c.ActivityType == typeof(Catch));
+            try
+            {
+                if (tryBranch is not null)
+                {
+                    RunBlock(tryBranch);
+                }
+            }
+            catch (StepExecutionException e) when (catchBranch is not null)
+            {
+                Context.Set(TryCatch.ExceptionVariable, typeof(Exception), e.InnerException);
+                StepStarted?.Invoke(this, new StepEventArgs(catchBranch));
+                RunBlock(catchBranch);
             }
         }
 

@@ -39,6 +39,9 @@ namespace BR.Logic
 
         public virtual bool CanHasChilds => false;
 
+        /// <summary>Whether the step can be dragged elsewhere (a branch stays in its container).</summary>
+        public virtual bool IsDragable => Parent is not null;
+
         public bool HaveBreakPoint
         {
             get => _haveBreakPoint;
@@ -60,6 +63,19 @@ namespace BR.Logic
         /// activity.
         /// </summary>
         public virtual IList<StepPropertyValue> PropertyValues => Array.Empty<StepPropertyValue>();
+
+        /// <summary>The properties of the step's activity; empty for a step that runs no activity.</summary>
+        public virtual IList<Property> Properties => Array.Empty<Property>();
+
+        /// <summary>The values that are set on the activity before it runs.</summary>
+        public IEnumerable<StepPropertyValue> InPropertyValues => PropertyValues.Where(v => v.Property.IsIn);
+
+        /// <summary>The option of the activity the step runs; null for none, and always for a step that runs no activity.</summary>
+        public virtual int? SelectedOptionId
+        {
+            get => null;
+            set { }
+        }
 
         /// <summary>The value of the named property; throws when the step has no such property.</summary>
         public virtual StepPropertyValue GetPropertyValue(string propertyName)

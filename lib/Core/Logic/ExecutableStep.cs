@@ -30,7 +30,46 @@ namespace BR.Logic
 
         public override bool CanHasChilds => typeof(IContainerActivity).IsAssignableFrom(ActivityType);
 
-        public int? SelectedOptionId
+        public override bool IsDragable => base.IsDragable && !typeof(BR.Core.Base.BranchActivity).IsAssignableFrom(ActivityType);
+
+        /// <summary>How the activity's icon is read (see <see cref="ImageData"/>); null when it has none.</summary>
+        public BR.Enums.ImageKind? ImageKind => ImageData switch
+        {
+            string => BR.Enums.ImageKind.Svg,
+            byte[] => BR.Enums.ImageKind.Bitmap,
+            _ => null,
+        };
+
+        /// <summary>
+        /// The activity's icon, the resource its <see cref="ImageAttribute"/> names: SVG text for an
+        /// .svg resource, else the bitmap's bytes; null when there is none.
+        /// </summary>
+        public object? ImageData => Images.GetOrAdd(ActivityType, ReadImage);
+
+        private static readonly System.Collections.Concurrent.ConcurrentDictionary<Type, object?> Images = new();
+
+        private static object? ReadImage(Type activityType)
+        {
+            if (activityType.GetCustomAttribute<ImageAttribute>() is not { } image
+                || image.Type.Assembly.GetManifestResourceStream(image.ResourceName) is not { } stream)
+            {
+                return null;
+            }
+
+            using (stream)
+            {
+                if (image.ResourceName.EndsWith(".svg", StringComparison.OrdinalIgnoreCase))
+                {
+                    return new StreamReader(stream).ReadToEnd();
+                }
+
+                using var bytes = new MemoryStream();
+                stream.CopyTo(bytes);
+                return bytes.ToArray();
+            }
+        }
+
+        public override int? SelectedOptionId
         {
             get => _selectedOptionId;
             set
@@ -42,12 +81,9 @@ namespace BR.Logic
             }
         }
 
-        public IList<Property> Properties { get; }
+        public override IList<Property> Properties { get; }
 
         public override IList<StepPropertyValue> PropertyValues { get; }
-
-        /// <summary>The values that are set on the activity before it runs.</summary>
-        public IEnumerable<StepPropertyValue> InPropertyValues => PropertyValues.Where(v => v.Property.IsIn);
 
         /// <summary>The id of the step a go-to jumps to, held by the go-to target property.</summary>
         public string? GoToTargetId
@@ -168,7 +204,14 @@ namespace BR.Logic
 
         public string PropertyName => Property.Name;
 
-        public object? Value { get; private set; }
+        /// <summary>The fixed value; setting it (as an editor does) is a change the script is told of.</summary>
+        public object? Value
+        {
+            get => _value;
+            set => SetValue(value, true);
+        }
+
+        private object? _value;
 
         public string? Expression { get; private set; }
 
@@ -176,12 +219,15 @@ namespace BR.Logic
 
         public string? ScreenShotBase64 => XPathSettings?.ScreenShotBase64;
 
+        /// <summary>Whether the value belongs to one of the activity's options (else it is one of its variables).</summary>
+        public bool IsOption => Property.Options.Count > 0;
+
         public string? ValueRepresentation => string.IsNullOrWhiteSpace(Expression) ? Value?.ToString() : Expression;
 
         public void SetValue(object? value, bool notify)
         {
             var e = NewChangeArgs();
-            Value = value;
+            _value = value;
             e.NewValue = value;
             _step.OnPropertyValueChanged(e, notify);
         }

@@ -1,13 +1,16 @@
 using System.Collections.ObjectModel;
 using System.Reactive;
 using System.Reactive.Linq;
+using BR.Core.Base;
 using BR.Logic;
 using BR.Logic.Savers;
 using BR.Logic.Scripting.Base;
 using System.Reactive.Subjects;
 using ReactiveUI;
+using Studio.Assistive;
 using Studio.DragDrop;
 using Studio.Interactions;
+using Studio.ViewModels.Creation;
 using Studio.ViewModels.ProjectScreen.Tools;
 using UI.Core;
 
@@ -17,15 +20,17 @@ namespace Studio.ViewModels.ProjectScreen;
 /// An open script: its file, its step tree, the steps selected in its view, and the commands on
 /// them. Any change of the step tree marks it dirty until it is saved.
 /// </summary>
-public class ScriptDocumentViewModel : ViewModelBase
+public class ScriptDocumentViewModel : ViewModelBase, IFileCreationHostInteractible
 {
     private string _filePath;
     private bool _isDirty;
+    private bool _isTrackingHover;
 
     public ScriptDocumentViewModel(string filePath, Script script)
     {
         _filePath = filePath;
         Script = script;
+        ContextManager = new ScriptContextManager(script);
         script.Logic.StepManipulated += (_, _) => IsDirty = true;
         this.WhenAnyValue(x => x.FilePath).Select(Path.GetFileNameWithoutExtension)
             .ToProperty(this, x => x.Name, out _name);
@@ -41,6 +46,32 @@ public class ScriptDocumentViewModel : ViewModelBase
         CutOrCopy = ReactiveCommand.CreateFromTask<bool>(CutOrCopyAsync, hasSelection);
         PasteSteps = ReactiveCommand.CreateFromTask(PasteStepsAsync);
         GoToStep = ReactiveCommand.CreateFromTask(GoToStepAsync);
+        CopyUID = ReactiveCommand.CreateFromObservable<bool, Unit>(
+            _ => SystemInteractions.CopyText.Handle(string.Join(Environment.NewLine, EditableSteps.Select(s => s.Id))), hasSelection);
+        GoToKnowledgeBase = ReactiveCommand.Create(
+            () => KnowledgeBaseManager.OpenActivityPage(((ExecutableStep)EditableSteps[0]).ActivityType),
+            this.WhenAnyValue(x => x.EditableSteps.Count).Select(_ => EditableSteps.FirstOrDefault() is ExecutableStep));
+        PropagateHoveredStepCommand = ReactiveCommand.Create<ExecutableStep, ExecutableStep>(step =>
+        {
+            IsTrackingHover = false;
+            return step;
+        });
+        WrapSelectedInContainer = ReactiveCommand.Create(() =>
+        {
+            var container = new ExecutableStep(typeof(Container));
+            Wrap(container, container);
+        }, hasSelection);
+        WrapSelectedInTryCatch = ReactiveCommand.Create(() =>
+        {
+            var tryCatch = new ExecutableStep(typeof(TryCatch));
+            var tryBranch = new ExecutableStep(typeof(Try));
+            tryCatch.Add(tryBranch, false);
+            tryCatch.Add(new ExecutableStep(typeof(Catch)), false);
+            Wrap(tryCatch, tryBranch);
+        }, hasSelection);
+        MoveSelectedToNewScript = ReactiveCommand.CreateFromTask(MoveSelectedToNewScriptAsync, hasSelection);
+        DropStepData = ReactiveCommand.Create<StepDropData>(HandleDrop);
+        DropFileData = ReactiveCommand.CreateFromTask<FileDropData>(HandleDropAsync);
     }
 
     private readonly ObservableAsPropertyHelper<string?> _name;
@@ -89,6 +120,84 @@ public class ScriptDocumentViewModel : ViewModelBase
     public IObservable<AbstractStep> NavigatedStep => _navigatedStep;
 
     private readonly Subject<AbstractStep> _navigatedStep = new();
+
+    /// <summary>Copies the ids of the selected steps, one a line; the flag is the copy flag of <see cref="CutOrCopy"/>.</summary>
+    public ReactiveCommand<bool, Unit> CopyUID { get; }
+
+    /// <summary>Opens the knowledge base's page of the selected step's activity.</summary>
+    public ReactiveCommand<Unit, Unit> GoToKnowledgeBase { get; }
+
+    /// <summary>
+    /// While true, a click on a step picks it (for a property that names a step, such as a go-to
+    /// target) instead of selecting it.
+    /// </summary>
+    public bool IsTrackingHover
+    {
+        get => _isTrackingHover;
+        set => this.RaiseAndSetIfChanged(ref _isTrackingHover, value);
+    }
+
+    /// <summary>Hands on the step picked while <see cref="IsTrackingHover"/>, and ends the picking.</summary>
+    public ReactiveCommand<ExecutableStep, ExecutableStep> PropagateHoveredStepCommand { get; }
+
+    /// <summary>Puts the selected steps into a new container, where the first of them stood.</summary>
+    public ReactiveCommand<Unit, Unit> WrapSelectedInContainer { get; }
+
+    /// <summary>Puts the selected steps into the try branch of a new try / catch, where the first of them stood.</summary>
+    public ReactiveCommand<Unit, Unit> WrapSelectedInTryCatch { get; }
+
+    /// <summary>Moves the selected steps to a new script file, with this script's namespaces and parameters.</summary>
+    public ReactiveCommand<Unit, Unit> MoveSelectedToNewScript { get; }
+
+    /// <summary>Asks where the new script of <see cref="MoveSelectedToNewScript"/> goes; null when cancelled.</summary>
+    public Interaction<Unit, string?> ShowNewScriptSavingDialog { get; } = new();
+
+    /// <summary>Asks for the new expression of a "set variable" step; null when cancelled.</summary>
+    public Interaction<PropertySet, string?> EditPropertySetExpression { get; } = new();
+
+    /// <summary>The variables the steps' expressions can use.</summary>
+    public ScriptContextManager ContextManager { get; }
+
+    /// <summary>Edits the expression of a "set variable" step whose text was clicked.</summary>
+    public async Task HandleExpressionTextBlockPointerPressedAsync(PropertySet step)
+    {
+        if (await EditPropertySetExpression.Handle(step) is { } expression)
+        {
+            step.Expression = expression;
+            IsDirty = true;
+        }
+    }
+
+    public ReactiveCommand<StepDropData, Unit> DropStepData { get; }
+
+    public ReactiveCommand<FileDropData, Unit> DropFileData { get; }
+
+    /// <summary>Adds a step of the dropped activity.</summary>
+    public Task AddAsync(ActivityInfoDropData dropData)
+    {
+        HandleDrop(dropData);
+        return Task.CompletedTask;
+    }
+
+    /// <summary>Opens the dropped scripts, each in a Studio window of its own.</summary>
+    public async Task HandleDropAsync(FileDropData dropData)
+    {
+        foreach (var path in dropData.Paths.Where(p => p.EndsWith(FileSaver.ScriptExtension, StringComparison.OrdinalIgnoreCase)))
+        {
+            await SystemInteractions.OpenInNewStudioWindow.Handle(path);
+        }
+    }
+
+    /// <summary>Tells the view that a dropped file is not a script, to suggest an activity for it.</summary>
+    public Interaction<Unit, Unit> SuggestActivity { get; } = new();
+
+    /// <summary>Asks the tree view to refresh its containers after the steps changed.</summary>
+    public Interaction<Unit, Unit> RefreshViewContainers { get; } = new();
+
+    /// <summary>Asks the flowchart to refresh the items it shows after the steps changed.</summary>
+    public Interaction<Unit, Unit> UpdateFlowchartDisplayedItemsInteraction { get; } = new();
+
+    public Interaction<FileCreationHostViewModel, bool> ShowFileCreationDialogInteraction { get; } = new();
 
     /// <summary>Toggles the breakpoints of the selected steps (the screen's Ctrl+W).</summary>
     public async Task ToggleFilesBreakpointsAsync() => await ToggleStepsBreakpoints.Execute();
@@ -160,9 +269,42 @@ public class ScriptDocumentViewModel : ViewModelBase
 
     private static AbstractStep RootOf(AbstractStep step) => step.Parent is null ? step : RootOf(step.Parent);
 
+    private List<AbstractStep> TopSelectedSteps()
+        => EditableSteps.Where(s => !EditableSteps.Contains(s.Parent!)).OrderBy(s => s.GlobalIndex).ToList();
+
+    /// <summary>Puts the selected steps into <paramref name="holder"/>, and the wrapper where the first of them stood.</summary>
+    private void Wrap(AbstractStep wrapper, AbstractStep holder)
+    {
+        var steps = TopSelectedSteps();
+        var (parent, index) = (steps[0].Parent!, steps[0].Index);
+        Script.DeleteSteps(steps.ToArray(), true);
+        holder.Insert(0, steps, false);
+        parent.Insert(Math.Min(index, parent.Childs.Count), new[] { wrapper }, true);
+        Script.Renumber();
+        EditableSteps.Clear();
+        EditableSteps.Add(wrapper);
+    }
+
+    private async Task MoveSelectedToNewScriptAsync()
+    {
+        if (await ShowNewScriptSavingDialog.Handle(Unit.Default) is not { } path)
+        {
+            return;
+        }
+
+        var steps = TopSelectedSteps();
+        var script = new Script();
+        script.Namespaces.AddRange(Script.Namespaces);
+        script.Parameters.AddRange(Script.Parameters);
+        Script.DeleteSteps(steps.ToArray(), true);
+        script.Logic.Insert(0, steps, false);
+        new FileSaver(path).SaveScript(script, path);
+        EditableSteps.Clear();
+    }
+
     private async Task CutOrCopyAsync(bool cut)
     {
-        var steps = EditableSteps.Where(s => !EditableSteps.Contains(s.Parent!)).OrderBy(s => s.GlobalIndex).ToArray();
+        var steps = TopSelectedSteps().ToArray();
         await SystemInteractions.CopyText.Handle(FileSaver.WriteStepsText(steps));
         if (cut)
         {

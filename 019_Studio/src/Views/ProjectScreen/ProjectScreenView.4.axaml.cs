@@ -28,7 +28,7 @@ namespace Studio.Views.ProjectScreen;
 public partial class ProjectScreenView : ReactiveUserControl<ProjectScreenViewModel>
 {
     /// <summary>
-    /// Loads the markup and then resolves every named control from this view's name scope. With
+    /// Builds the layout in code (BuildLayout) and then resolves every named control from this view's name scope. With
     /// loadXaml false nothing is loaded here, so the lookups only succeed if the tree was already
     /// built; any name missing from the scope leaves its field null rather than throwing. Each name
     /// must match the markup's Name exactly, including casing.
@@ -36,7 +36,7 @@ public partial class ProjectScreenView : ReactiveUserControl<ProjectScreenViewMo
     public void InitializeComponent(bool loadXaml = true)
     {
         if (loadXaml)
-            Avalonia.Markup.Xaml.AvaloniaXamlLoader.Load(this);
+            BuildLayout(null!, this);
 
         Loading = this.FindNameScope()?.Find<BusyIndicator>(nameof(Loading));
         LoadingMessage = this.FindNameScope()?.Find<TextBlock>(nameof(LoadingMessage));

@@ -177,18 +177,18 @@ public partial class ProjectScreenView : ReactiveUserControl<ProjectScreenViewMo
 
         var executionSeparator = CreateToolBarSeparator();
         // The separator after the run controls shows while at least one of them is visible and
-        // hides when all five are hidden. The ElementName bindings resolve through the name scope,
-        // so these names must match the registered button names exactly.
+        // hides when all five are hidden. The ElementName bindings resolve through the name scope
+        // they are given, so these names must match the registered button names exactly.
         executionSeparator.Bind(IsVisibleProperty, new MultiBinding
         {
             Converter = BoolConverters.Or,
             Bindings =
             {
-                new Binding { ElementName = "StartScriptButton", Path = "IsVisible" },
-                new Binding { ElementName = "StartDebugButton", Path = "IsVisible" },
-                new Binding { ElementName = "PauseExecutionButton", Path = "IsVisible" },
-                new Binding { ElementName = "StopExecutionButton", Path = "IsVisible" },
-                new Binding { ElementName = "ContinueExecutionButton", Path = "IsVisible" }
+                new Binding { ElementName = "StartScriptButton", Path = "IsVisible", NameScope = new(nameScope) },
+                new Binding { ElementName = "StartDebugButton", Path = "IsVisible", NameScope = new(nameScope) },
+                new Binding { ElementName = "PauseExecutionButton", Path = "IsVisible", NameScope = new(nameScope) },
+                new Binding { ElementName = "StopExecutionButton", Path = "IsVisible", NameScope = new(nameScope) },
+                new Binding { ElementName = "ContinueExecutionButton", Path = "IsVisible", NameScope = new(nameScope) }
             }
         });
         toolBar.Children.Add(executionSeparator);

@@ -18,6 +18,7 @@ using BR.Logic;
 using ReactiveUI;
 using Studio.Controls;
 using Studio.DragDrop;
+using Studio.ViewModels.DragDrop;
 using Studio.Helpers;
 using Studio.Settings;
 using Studio.ViewModels.ProjectScreen;
@@ -48,7 +49,7 @@ namespace Studio.Views.ProjectScreen
         internal async void HandleExpressionTextBlockPointerPressedAsync(object sender, PointerReleasedEventArgs e)
         {
             var contextMenu = (ContextMenu)Resources["OptionVariableContextMenu"];
-            var logicalResource = (LogicalArgument)((TextBlock)sender).DataContext;
+            var logicalResource = (StepPropertyValue)((TextBlock)sender).DataContext;
 
             var menuItems = contextMenu.Items.OfType<MenuItem>();
             foreach (var item in menuItems)

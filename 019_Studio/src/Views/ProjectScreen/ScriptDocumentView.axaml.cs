@@ -16,6 +16,7 @@ using Avalonia.Threading;
 using Avalonia.VisualTree;
 using Evvivio.Common;
 using BR.Logic;
+using BR.Logic.Scripting.Base;
 using DynamicData.Binding;
 using MsBox.Avalonia;
 using ReactiveUI;
@@ -123,16 +124,16 @@ public partial class ScriptDocumentView : ReactiveUserControl<ScriptDocumentView
 
                     // DoDragDrop completes when the drop ends; Switch drops the result of any
                     // earlier drag that has not completed when a new press arrives.
-                    return DragDrop.DoDragDrop(e, data, DragDropEffects.Move);
+                    return Avalonia.Input.DragDrop.DoDragDrop(e, data, DragDropEffects.Move);
                 })
                 .Switch()
                 .Subscribe()
                 .DisposeWith(d);
 
             // Handle drop event
-            this.AddDisposableHandler(DragDrop.DropEvent, Drop, RoutingStrategies.Direct | RoutingStrategies.Bubble).DisposeWith(d);
+            this.AddDisposableHandler(Avalonia.Input.DragDrop.DropEvent, Drop, RoutingStrategies.Direct | RoutingStrategies.Bubble).DisposeWith(d);
             // Handle DragOver event
-            this.AddDisposableHandler(DragDrop.DragOverEvent, DragOver, RoutingStrategies.Direct | RoutingStrategies.Bubble).DisposeWith(d);
+            this.AddDisposableHandler(Avalonia.Input.DragDrop.DragOverEvent, DragOver, RoutingStrategies.Direct | RoutingStrategies.Bubble).DisposeWith(d);
 
             #endregion
 

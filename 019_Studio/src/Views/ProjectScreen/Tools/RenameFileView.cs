@@ -4,7 +4,7 @@ using Studio.ViewModels.ProjectScreen.Tools;
 namespace Studio.Views.ProjectScreen.Tools;
 
 /// <summary>The rename dialog of a script file: closes with true once renamed.</summary>
-public class RenameFileView : NameDialogWindow<RenameFileViewModel>
+public class RenameFileView : TextInputWindow<RenameFileViewModel>
 {
     public RenameFileView()
         : base(UIElements.RenameFileView_Title, UIElements.RenameFileView_NewFileName, UIElements.RenameFileView_RenameFile,

@@ -1,0 +1,108 @@
+using System.Reactive;
+using System.Reactive.Disposables;
+using Avalonia.Controls;
+using Avalonia.Controls.Templates;
+using Avalonia.Platform.Storage;
+using Avalonia.ReactiveUI;
+using BR.Logic;
+using BR.Logic.Savers;
+using ReactiveUI;
+using Studio.Controls;
+using Studio.Localization;
+using Studio.ViewModels.ProjectScreen;
+using Studio.Views.ProjectScreen.Tools;
+
+namespace Studio.Views.ProjectScreen;
+
+// The named controls of the code-built layout (InitializeLayout) and the deferred resources it
+// asks for, made by the template builders of the other parts of this view.
+public partial class ScriptDocumentView : ReactiveUserControl<ScriptDocumentViewModel>
+{
+    internal ScriptDocumentView scriptDocumentViewUserControl = null!;
+    internal ScriptTreeView stepsView = null!;
+    internal Flowchart flowchart = null!;
+    internal MenuItem treeViewPasteStepsMenuItem = null!;
+
+    // The step context menu's items, filled by name from the menu (InitializeContextMenuItems).
+    private MenuItem toggleStepsEnabledMenuItem = null!;
+    private MenuItem toggleStepsBreakpointsMenuItem = null!;
+    private MenuItem wrapInContainerMenuItem = null!;
+    private MenuItem wrapInTryCatchMenuItem = null!;
+    private MenuItem moveToNewScriptMenuItem = null!;
+    private MenuItem cutSelectedStepsMenuItem = null!;
+    private MenuItem copySelectedStepsMenuItem = null!;
+    private MenuItem copySelectedStepUIDMenuItem = null!;
+    private MenuItem pasteStepsMenuItem = null!;
+    private MenuItem deleteSelectedStepsMenuItem = null!;
+    private MenuItem goToKnowledgeBaseMenuItem = null!;
+
+    private void InitializeComponent()
+    {
+        InitializeLayout();
+
+        // The dialogs of the document's own commands: the new script's file, and the expression
+        // of a "set variable" step.
+        this.WhenActivated(d =>
+        {
+            this.BindInteraction(ViewModel, vm => vm.ShowNewScriptSavingDialog, async context =>
+            {
+                var file = await this.GetWindow().StorageProvider.SaveFilePickerAsync(new FilePickerSaveOptions
+                {
+                    Title = UIElements.Command_MoveToNewScript,
+                    DefaultExtension = FileSaver.ScriptExtension.TrimStart('.'),
+                });
+                context.SetOutput(file?.TryGetLocalPath());
+            }).DisposeWith(d);
+            this.BindInteraction(ViewModel, vm => vm.EditPropertySetExpression, async context =>
+            {
+                var editor = new PropertySetExpressionViewModel(context.Input);
+                var accepted = await new PropertySetExpressionWindow { ViewModel = editor, Title = editor.Title }.ShowDialog<bool>(this.GetWindow());
+                context.SetOutput(accepted ? editor.Expression ?? string.Empty : null);
+            }).DisposeWith(d);
+        });
+    }
+
+    private object? BuildImageKindStepTemplateSelector(IServiceProvider? _) => CreateImageKindStepTemplateSelector();
+
+    private object? BuildStepContextFlyout(IServiceProvider? _) => CreateStepsContextFlyout(null!);
+
+    private object? BuildStringCommentStepTemplate(IServiceProvider? _) => CreateCommentStepTemplate();
+
+    private object? BuildStringUnresolvedStepTemplate(IServiceProvider? _) => CreateUnresolvedStepTemplate();
+
+    private object? BuildStringExecutableStepTemplate(IServiceProvider? _)
+        => CreateDataTemplate(typeof(ExecutableStep), () => BuildStepHeader(new NameScope()));
+
+    private object? BuildSingleNodeHeader(IServiceProvider? _) => BuildNodeHeader();
+
+    private object? BuildContainerNodeHeader(IServiceProvider? _) => BuildNodeHeader();
+
+    private object? BuildUnresolvedStepHeader(IServiceProvider? _) => new TemplateResult<Control>(CreateUnresolvedStepView(), new NameScope());
+
+    private TemplateResult<Control> BuildNodeHeader()
+    {
+        var nameScope = new NameScope();
+        return new TemplateResult<Control>(BuildStepTemplate(null, nameScope), nameScope);
+    }
+
+    private static Control CreateUnresolvedStepView() => new UnresolvedStepView();
+
+    /// <summary>The expression a "set variable" step gives its variable, while it is edited.</summary>
+    private sealed class PropertySetExpressionViewModel(PropertySet step) : ReactiveObject
+    {
+        private string? _expression = step.Expression;
+
+        public string Title => step.VariableName ?? string.Empty;
+
+        public string? Expression
+        {
+            get => _expression;
+            set => this.RaiseAndSetIfChanged(ref _expression, value);
+        }
+
+        public ReactiveCommand<Unit, Unit> Accept { get; } = ReactiveCommand.Create(() => { });
+    }
+
+    private sealed class PropertySetExpressionWindow() : TextInputWindow<PropertySetExpressionViewModel>(
+        UIElements.ProjectWindow_TitleProperties, UIElements.ProjectWindow_TitleVariables, UIElements.OkButton, vm => vm.Expression, vm => vm.Accept);
+}
