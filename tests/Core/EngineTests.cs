@@ -241,6 +241,35 @@ public class EngineTests
     }
 
     [Fact]
+    public void A_failing_step_in_a_try_runs_the_catch_branch_with_the_error_and_without_one_the_error_is_reported()
+    {
+        static ExecutableStep TryCatchOf(AbstractStep tried, bool withCatch)
+        {
+            var tryCatch = StepFactory.Create(typeof(TryCatch));
+            var tryBranch = StepFactory.Create(typeof(Try));
+            tryBranch.Insert(0, new[] { tried, Set("after", "1") }, false);
+            tryCatch.Add(tryBranch, false);
+            if (withCatch)
+            {
+                var catchBranch = StepFactory.Create(typeof(Catch));
+                catchBranch.Add(Set("caught", "exception.GetType().Name"), false);
+                tryCatch.Add(catchBranch, false);
+            }
+            return (ExecutableStep)tryCatch;
+        }
+
+        var context = Run(NewScript(TryCatchOf(Set("a", "int.Parse(\"x\")"), true), Set("b", "1"))).Context;
+        Assert.Equal(nameof(FormatException), context.Get("caught"));
+        Assert.False(context.Contains("after"));
+        Assert.Equal(1, context.Get("b"));
+
+        context = Run(NewScript(TryCatchOf(Set("a", "1"), true))).Context;
+        Assert.False(context.Contains("caught"));
+
+        Assert.Throws<StepExecutionException>(() => Run(NewScript(TryCatchOf(Set("a", "int.Parse(\"x\")"), false))));
+    }
+
+    [Fact]
     public async Task Debug_run_pauses_at_a_breakpoint_until_resumed()
     {
         var stop = Set("a", "2");

@@ -4,6 +4,8 @@ using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
 using Avalonia.Interactivity;
 using BR.Engine;
+using BR.Logic;
+using Studio.DragDrop;
 using Avalonia.Styling;
 using Microsoft.Extensions.DependencyInjection;
 using ReactiveUI;
@@ -161,6 +163,41 @@ public class StudioScreenTests
         damaged.Save();
         Assert.True(ApplicationSettings.TryLoad(out var saved));
         Assert.Equal(Language.SPANISH, saved.Language);
+    }
+
+    [Fact]
+    public async Task Steps_dropped_on_a_script_move_within_it_copy_from_another_never_go_into_themselves_and_wrap_where_they_stood()
+    {
+        static PropertySet Set(string variable) => new() { VariableName = variable, Expression = "1" };
+        var (a, b, c) = (Set("a"), Set("b"), Set("c"));
+        var container = StepFactory.Create(typeof(BR.Core.Base.Container));
+        var script = new Script();
+        script.Logic.Insert(0, new AbstractStep[] { a, b, container, c }, false);
+        var document = new ScriptDocumentViewModel("main.pix", script);
+
+        Assert.Equal(DropMode.None, document.CheckDropDataEligibility(new StepDropData([container], container, DropPosition.Inside, true)));
+        document.HandleDrop(new StepDropData([a], container, DropPosition.Down | DropPosition.Inside, true));
+        Assert.Equal([b, container, c], script.Logic.Childs);
+        Assert.Same(container, a.Parent);
+        Assert.True(document.IsDirty);
+
+        var other = new Script();
+        var foreign = Set("d");
+        other.Logic.Add(foreign, false);
+        Assert.Equal(DropMode.Copy, document.CheckDropDataEligibility(new StepDropData([foreign], c, DropPosition.Up, false)));
+        document.HandleDrop(new StepDropData([foreign], c, DropPosition.Up, false));
+        Assert.Same(foreign, other.Logic.Childs.Single());
+        var copy = Assert.IsType<PropertySet>(script.Logic.Childs[2]);
+        Assert.Equal("d", copy.VariableName);
+        Assert.NotEqual(foreign.Id, copy.Id);
+
+        document.EditableSteps.Clear();
+        document.EditableSteps.Add(b);
+        document.EditableSteps.Add(c);
+        await document.WrapSelectedInContainer.Execute().ToTask();
+        var wrapper = Assert.IsType<ExecutableStep>(script.Logic.Childs[0]);
+        Assert.Equal(typeof(BR.Core.Base.Container), wrapper.ActivityType);
+        Assert.Equal([b, c], wrapper.Childs);
     }
 
     /// <summary>A user's click: the button's Click event, then its command.</summary>
