@@ -27,24 +27,7 @@ public class LinuxDesktopTests(DesktopSession session)
     private const uint Checked = 4;
     private const uint Focused = 12;
 
-    // The element API waits synchronously on D-Bus calls whose continuations would otherwise queue
-    // on xunit's synchronization context, which a full parallel run can keep busy for ever: these
-    // tests run off it, as the element API's callers outside a UI thread do. The highlighter's test
-    // stays on Avalonia's UI thread.
-    private readonly bool _offTestContext = LeaveSynchronizationContext();
-
     private LinuxVisualProvider Provider => session.Provider;
-
-    private static bool LeaveSynchronizationContext()
-    {
-        if (SynchronizationContext.Current is AvaloniaSynchronizationContext)
-        {
-            return false;
-        }
-
-        SynchronizationContext.SetSynchronizationContext(null);
-        return true;
-    }
 
     private async Task<LinuxUIElement[]> FindAsync(string xpath)
         => (await Provider.GetElementsByXPathAsync(App + xpath)).Cast<LinuxUIElement>().ToArray();
