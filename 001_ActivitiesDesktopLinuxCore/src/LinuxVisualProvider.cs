@@ -475,7 +475,9 @@ public class LinuxVisualProvider : IVisualProviderXPath, IVisualProvider, IVisua
         var appName = await GetAppByPath(appPath, connection).GetNameAsync().ConfigureAwait(false);
 
         var window = GetWindow(pid, appName);
-        var app = await LinuxApplication.CreateAsync(appPath, pid, window, connection).ConfigureAwait(false);
+        // The XPath below is walked with the navigator's blocking calls, so it goes on off the bus
+        // thread, where they would wait for ever.
+        var app = await LinuxApplication.CreateAsync(appPath, pid, window, connection).OffBusThread().ConfigureAwait(false);
 
         if (app is null)
         {
