@@ -79,8 +79,8 @@ namespace Runner.ActivitiesCommunication
     /// </summary>
     public class CommunicatorActivityServer : IDisposable
     {
-        private readonly CancellationTokenSource _listening = new();
         private readonly object _sync = new();
+        private bool _disposed;
         private NamedPipeServerStream? _waiting;
         private TaskCompletionSource? _answered;
         private CancellationTokenSource? _defaultReply;
@@ -89,7 +89,6 @@ namespace Runner.ActivitiesCommunication
         {
             ContactTaskGuid = contactTaskGuid;
             ContactSourceGuid = contactSourceGuid;
-            _ = Task.Run(ListenAsync);
         }
 
         /// <summary>A step sent a prompt.</summary>
@@ -212,9 +211,9 @@ namespace Runner.ActivitiesCommunication
 
         public void Dispose()
         {
-            _listening.Cancel();
             lock (_sync)
             {
+                _disposed = true;
                 _defaultReply?.Cancel();
                 _waiting?.Dispose();
                 _waiting = null;
@@ -224,42 +223,27 @@ namespace Runner.ActivitiesCommunication
             GC.SuppressFinalize(this);
         }
 
-        private async Task ListenAsync()
+        /// <summary>
+        /// Takes a prompt read from the pipe and tells it; the result completes once it is
+        /// answered, or at once when this server is closed.
+        /// </summary>
+        internal Task ReceiveAsync(NamedPipeServerStream pipe, CommunicatorMessage message)
         {
-            while (!_listening.IsCancellationRequested)
+            var answered = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
+            lock (_sync)
             {
-                // The server of the previous run may still be closing, so more than one instance is allowed.
-                var pipe = new NamedPipeServerStream(ActivitiesCommunicator.PipeServerName, PipeDirection.InOut,
-                    NamedPipeServerStream.MaxAllowedServerInstances, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
-                CommunicatorMessage? message;
-                try
+                if (_disposed)
                 {
-                    await pipe.WaitForConnectionAsync(_listening.Token);
-                    var line = await new StreamReader(pipe, leaveOpen: true).ReadLineAsync(_listening.Token);
-                    message = line == null ? null : JsonSerializer.Deserialize<CommunicatorMessage>(line);
-                }
-                catch (Exception e) when (e is OperationCanceledException or IOException or JsonException)
-                {
-                    await pipe.DisposeAsync();
-                    continue;
+                    pipe.Dispose();
+                    return Task.CompletedTask;
                 }
 
-                if (message == null)
-                {
-                    await pipe.DisposeAsync();
-                    continue;
-                }
-
-                var answered = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
-                lock (_sync)
-                {
-                    _waiting = pipe;
-                    _answered = answered;
-                }
-
-                RecieveMessage?.Invoke(this, message);
-                await answered.Task;
+                _waiting = pipe;
+                _answered = answered;
             }
+
+            RecieveMessage?.Invoke(this, message);
+            return answered.Task;
         }
     }
 
@@ -268,6 +252,11 @@ namespace Runner.ActivitiesCommunication
     {
         private static CommunicatorActivityServer? _current;
 
+        // One listener for the process, started with the first server: each prompt goes to the
+        // server that is current when it arrives. When each server had its own listener, a
+        // closing one could take the robot's connection from the new one and lose the prompt.
+        private static readonly Lazy<Task> Listener = new(() => Task.Run(ListenAsync));
+
         /// <summary>The current server; null before the first run.</summary>
         public static CommunicatorActivityServer? GetServer() => _current;
 
@@ -275,7 +264,38 @@ namespace Runner.ActivitiesCommunication
         public static CommunicatorActivityServer GetServer(Guid taskGuid, Guid sourceGuid)
         {
             _current?.Dispose();
-            return _current = new CommunicatorActivityServer(taskGuid, sourceGuid);
+            _current = new CommunicatorActivityServer(taskGuid, sourceGuid);
+            _ = Listener.Value;
+            return _current;
+        }
+
+        private static async Task ListenAsync()
+        {
+            while (true)
+            {
+                var pipe = new NamedPipeServerStream(ActivitiesCommunicator.PipeServerName, PipeDirection.InOut,
+                    NamedPipeServerStream.MaxAllowedServerInstances, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
+                CommunicatorMessage? message;
+                try
+                {
+                    await pipe.WaitForConnectionAsync();
+                    var line = await new StreamReader(pipe, leaveOpen: true).ReadLineAsync();
+                    message = line == null ? null : JsonSerializer.Deserialize<CommunicatorMessage>(line);
+                }
+                catch (Exception e) when (e is IOException or JsonException)
+                {
+                    await pipe.DisposeAsync();
+                    continue;
+                }
+
+                if (message == null || _current is not { } server)
+                {
+                    await pipe.DisposeAsync();
+                    continue;
+                }
+
+                await server.ReceiveAsync(pipe, message);
+            }
         }
     }
 }
