@@ -231,7 +231,7 @@ public class ScriptDocumentViewModel : ViewModelBase, IFileCreationHostInteracti
             return;
         }
 
-        var steps = dropData.Steps.Where(s => !dropData.Steps.Contains(s.Parent!)).OrderBy(s => s.GlobalIndex).ToList();
+        var steps = TopSteps(dropData.Steps);
         if (mode == DropMode.Move)
         {
             Script.DeleteSteps(steps.ToArray(), true);
@@ -269,8 +269,11 @@ public class ScriptDocumentViewModel : ViewModelBase, IFileCreationHostInteracti
 
     private static AbstractStep RootOf(AbstractStep step) => step.Parent is null ? step : RootOf(step.Parent);
 
-    private List<AbstractStep> TopSelectedSteps()
-        => EditableSteps.Where(s => !EditableSteps.Contains(s.Parent!)).OrderBy(s => s.GlobalIndex).ToList();
+    private List<AbstractStep> TopSelectedSteps() => TopSteps(EditableSteps);
+
+    /// <summary>The steps that are not inside another of them, in script order.</summary>
+    private static List<AbstractStep> TopSteps(IReadOnlyCollection<AbstractStep> steps)
+        => steps.Where(s => !steps.Contains(s.Parent!)).OrderBy(s => s.GlobalIndex).ToList();
 
     /// <summary>Puts the selected steps into <paramref name="holder"/>, and the wrapper where the first of them stood.</summary>
     private void Wrap(AbstractStep wrapper, AbstractStep holder)
