@@ -18,7 +18,7 @@ namespace Studio.ViewModels.ProjectScreen;
 /// the dock panels, and the toolbar's commands. Closing a changed document asks whether to save
 /// it first.
 /// </summary>
-public class ProjectScreenViewModel : ViewModelBase, IRoutableViewModel, IFileCreationHostInteractible
+public partial class ProjectScreenViewModel : ViewModelBase, IRoutableViewModel, IFileCreationHostInteractible
 {
     private ScriptDocumentViewModel? _activeDocument;
     private bool _isLoading;
@@ -38,15 +38,12 @@ public class ProjectScreenViewModel : ViewModelBase, IRoutableViewModel, IFileCr
             }
         });
 
-        // The run, the editing history and the tools are joined by the script editor; until
-        // then their buttons stay disabled.
-        StartScript = Unavailable();
-        StartDebug = Unavailable();
-        StartByStep = ReactiveCommand.Create<object>(_ => { }, Observable.Return(false));
-        PauseExecution = Unavailable();
-        StopExecution = Unavailable();
-        ContinueExecution = Unavailable();
-        NextStep = Unavailable();
+        InitializeExecution();
+        this.WhenAnyValue(x => x.ActiveDocument).Subscribe(document =>
+        {
+            StepPropertiesPanelViewModel.Document = document;
+            ScriptParametersPanelViewModel.Document = document;
+        });
         Undo = Unavailable();
         Redo = Unavailable();
         StartWebRecorder = Unavailable();
@@ -108,13 +105,13 @@ public class ProjectScreenViewModel : ViewModelBase, IRoutableViewModel, IFileCr
 
     public ReactiveCommand<ScriptDocumentViewModel, Unit> CloseDocument { get; }
 
-    public ReactiveCommand<Unit, Unit> StartScript { get; }
-    public ReactiveCommand<Unit, Unit> StartDebug { get; }
-    public ReactiveCommand<object, Unit> StartByStep { get; }
-    public ReactiveCommand<Unit, Unit> PauseExecution { get; }
-    public ReactiveCommand<Unit, Unit> StopExecution { get; }
-    public ReactiveCommand<Unit, Unit> ContinueExecution { get; }
-    public ReactiveCommand<Unit, Unit> NextStep { get; }
+    public ReactiveCommand<Unit, Unit> StartScript { get; private set; } = null!;
+    public ReactiveCommand<Unit, Unit> StartDebug { get; private set; } = null!;
+    public ReactiveCommand<object, Unit> StartByStep { get; private set; } = null!;
+    public ReactiveCommand<Unit, Unit> PauseExecution { get; private set; } = null!;
+    public ReactiveCommand<Unit, Unit> StopExecution { get; private set; } = null!;
+    public ReactiveCommand<Unit, Unit> ContinueExecution { get; private set; } = null!;
+    public ReactiveCommand<Unit, Unit> NextStep { get; private set; } = null!;
     public ReactiveCommand<Unit, Unit> Undo { get; }
     public ReactiveCommand<Unit, Unit> Redo { get; }
     public ReactiveCommand<Unit, Unit> StartWebRecorder { get; }

@@ -16,11 +16,6 @@ public class ProjectTreePanelViewModel : ViewModelBase
 {
 }
 
-/// <summary>The properties of the selected step.</summary>
-public class StepPropertiesPanelViewModel : ViewModelBase
-{
-}
-
 /// <summary>The variables the active script's steps can use.</summary>
 public class VariablesPanelViewModel : ViewModelBase
 {
@@ -30,12 +25,6 @@ public class VariablesPanelViewModel : ViewModelBase
 /// <summary>The namespaces of the active script's expressions.</summary>
 public class NamespacesPanelViewModel : ViewModelBase
 {
-}
-
-/// <summary>The active script's parameters.</summary>
-public class ScriptParametersPanelViewModel : ViewModelBase
-{
-    public int ParametersCount => 0;
 }
 
 /// <summary>The user's own variables.</summary>
@@ -48,33 +37,6 @@ public class UserVariablesViewModel : ViewModelBase
 public class ErrorPanelViewModel : ViewModelBase
 {
     public ObservableCollection<object> Exceptions { get; } = new();
-}
-
-/// <summary>The log of the runs.</summary>
-public class LogPanelViewModel : ViewModelBase
-{
-}
-
-/// <summary>The breakpoints of the project's scripts.</summary>
-public class BreakpointsPanelViewModel : ViewModelBase
-{
-    public int BreakpointsCount => 0;
-}
-
-/// <summary>The variables of a paused run; shown while a run is paused.</summary>
-public class ContextVariablesPanelViewModel : ViewModelBase
-{
-    public bool IsValid => false;
-
-    public ObservableCollection<object> Variables { get; } = new();
-}
-
-/// <summary>The watched expressions of a paused run; shown while a run is paused.</summary>
-public class WatchPanelViewModel : ViewModelBase
-{
-    public bool IsValid => false;
-
-    public ObservableCollection<object> Items { get; } = new();
 }
 
 /// <summary>What the last search found.</summary>
