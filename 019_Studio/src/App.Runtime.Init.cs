@@ -542,10 +542,17 @@ public class App : Application
         {
             // The view model is resolved here, after Initialize has built the provider and set the
             // culture, so localized strings in it use the chosen language.
+            var mainViewModel = _serviceProvider.GetRequiredService<MainViewModel>();
             desktop.MainWindow = new MainWindow
             {
-                ViewModel = _serviceProvider.GetRequiredService<MainViewModel>(),
+                ViewModel = mainViewModel,
             };
+
+            // The files the Studio is started with, such as the one a new Studio window is opened on.
+            foreach (var path in desktop.Args ?? Array.Empty<string>())
+            {
+                _ = mainViewModel.ProjectScreen.OpenFileAsync(path);
+            }
         }
 
         base.OnFrameworkInitializationCompleted();

@@ -20,10 +20,14 @@ public class MainViewModel : ViewModelBase, IScreen
         _services = services;
         ShowSettingsCommand = ReactiveCommand.CreateFromObservable(() => NavigateTo<SettingsScreen.SettingsScreenViewModel>());
         ShowAboutCommand = ReactiveCommand.CreateFromObservable(() => NavigateTo<AboutProductViewModel>());
-        Router.NavigationStack.Add(ActivatorUtilities.CreateInstance<ProjectScreen.ProjectScreenViewModel>(services, this));
+        ProjectScreen = ActivatorUtilities.CreateInstance<ProjectScreen.ProjectScreenViewModel>(services, this);
+        Router.NavigationStack.Add(ProjectScreen);
     }
 
     public RoutingState Router { get; } = new();
+
+    /// <summary>The first screen; the toolbar's file commands are its own.</summary>
+    public ProjectScreen.ProjectScreenViewModel ProjectScreen { get; }
 
     public string Title => App.Title;
 

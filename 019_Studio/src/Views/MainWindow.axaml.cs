@@ -17,6 +17,10 @@ public partial class MainWindow : ReactiveWindow<MainViewModel>
         this.WhenActivated(disposables =>
         {
             this.OneWayBind(ViewModel, vm => vm.Router, v => v.screenHost.Router).DisposeWith(disposables);
+            this.BindCommand(ViewModel, vm => vm.ProjectScreen.CreateFile, v => v.newButton).DisposeWith(disposables);
+            this.BindCommand(ViewModel, vm => vm.ProjectScreen.OpenFiles, v => v.openButton).DisposeWith(disposables);
+            this.BindCommand(ViewModel, vm => vm.ProjectScreen.SaveDocument, v => v.saveButton).DisposeWith(disposables);
+            this.BindCommand(ViewModel, vm => vm.ProjectScreen.SaveDocumentAs, v => v.saveAsButton).DisposeWith(disposables);
             this.BindCommand(ViewModel, vm => vm.ShowSettingsCommand, v => v.settingsButton).DisposeWith(disposables);
             this.BindCommand(ViewModel, vm => vm.ShowAboutCommand, v => v.aboutButton).DisposeWith(disposables);
         });

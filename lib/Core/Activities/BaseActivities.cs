@@ -27,7 +27,7 @@ namespace BR.Core.Base
         {
         }
 
-        public override string GetRepresentation(int? optionID) => "If";
+        public override string GetRepresentation(int? optionID) => "If [Condition]";
     }
 
     public class IfTrue : BranchActivity
@@ -44,7 +44,7 @@ namespace BR.Core.Base
 
         public override bool IsChosen(Activity container) => Condition;
 
-        public override string GetRepresentation(int? optionID) => "Else if";
+        public override string GetRepresentation(int? optionID) => "Else if [Condition]";
     }
 
     public class IfFalse : BranchActivity
@@ -149,7 +149,7 @@ namespace BR.BaseActivities
         {
         }
 
-        public override string GetRepresentation(int? optionID) => "Go to";
+        public override string GetRepresentation(int? optionID) => "Go to [GUID]";
     }
 
     /// <summary>Jumps to the step whose id is <see cref="GoToStep.GUID"/> when <see cref="Condition"/> holds.</summary>
@@ -160,6 +160,6 @@ namespace BR.BaseActivities
 
         public override bool IsJumpTaken => Condition;
 
-        public override string GetRepresentation(int? optionID) => "Go to if";
+        public override string GetRepresentation(int? optionID) => "Go to [GUID] if [Condition]";
     }
 }

@@ -119,7 +119,20 @@ namespace BR.Logic
             }
         }
 
-        public void RaiseRepresentationChanged() => OnPropertyChanged(nameof(Representation));
+        public void RaiseRepresentationChanged()
+        {
+            OnPropertyChanged(nameof(Representation));
+            OnPropertyChanged(nameof(HaveErrors));
+            OnPropertyChanged(nameof(ErrorString));
+        }
+
+        /// <summary>The step's name above its <see cref="Representation"/>: its activity's name.</summary>
+        public virtual string Title => string.Empty;
+
+        /// <summary>Why the step can't run as it is, one line a fault; empty when it can.</summary>
+        public virtual string ErrorString => string.Empty;
+
+        public bool HaveErrors => ErrorString.Length > 0;
 
         protected internal void RaiseStepManipulated(StepManipulationEventArgs e)
         {
@@ -230,5 +243,7 @@ namespace BR.Logic
         }
 
         public override string Representation => $"{VariableName} = {Expression}";
+
+        public override string ErrorString => string.IsNullOrWhiteSpace(VariableName) ? $"{nameof(VariableName)} is not set." : string.Empty;
     }
 }

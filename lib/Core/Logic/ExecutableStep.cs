@@ -28,6 +28,14 @@ namespace BR.Logic
         public string ActivityScreenName
             => ActivityType.GetCustomAttribute<LocalizableScreenNameAttribute>()?.Value ?? ActivityType.Name;
 
+        public override string Title => ActivityScreenName;
+
+        /// <summary>The required properties of the selected option that have neither a value nor an expression.</summary>
+        public override string ErrorString => string.Join(Environment.NewLine, PropertyValues
+            .Where(v => v.Property.IsRequired && v.Property.IsIn && v.Property.IsUsedIn(SelectedOptionId)
+                        && v.Value is null && string.IsNullOrWhiteSpace(v.Expression) && v.XPathSettings is null)
+            .Select(v => $"{v.Property.ScreenName} is required."));
+
         public override bool CanHasChilds => typeof(IContainerActivity).IsAssignableFrom(ActivityType);
 
         public override bool IsDragable => base.IsDragable && !typeof(BR.Core.Base.BranchActivity).IsAssignableFrom(ActivityType);

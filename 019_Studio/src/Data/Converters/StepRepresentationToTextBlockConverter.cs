@@ -62,7 +62,8 @@ public sealed class StepRepresentationToTextBlockConverter : IMultiValueConverte
 
         // Line breaks must become LineBreak elements before parsing, because a raw newline inside
         // the XAML TextBlock content would not render as a break.
-        representation = representation.Replace("\n", "<LineBreak/>");
+        // The text is XAML content, so its own markup characters ("<" of a condition) are escaped.
+        representation = System.Security.SecurityElement.Escape(representation).Replace("\n", "<LineBreak/>");
         foreach (var propertyValue in step.PropertyValues)
         {
             var contentToReplace = "<InlineUIContainer>" + string.Format(HyperlinkFormat, propertyValue.PropertyName) + "</InlineUIContainer>";

@@ -1,7 +1,10 @@
 using System.Collections.ObjectModel;
 using System.Reactive;
 using System.Reactive.Linq;
+using BR.Engine.Helper;
 using ReactiveUI;
+using Studio.Project;
+using Studio.Settings;
 using Studio.Interactions;
 using Studio.ViewModels.Creation;
 using Studio.ViewModels.ProjectScreen.Panels;
@@ -24,9 +27,16 @@ public partial class ProjectScreenViewModel : ViewModelBase, IRoutableViewModel,
     private bool _isLoading;
     private string _loadingMessage = string.Empty;
 
-    public ProjectScreenViewModel(IScreen hostScreen)
+    public ProjectScreenViewModel(IScreen hostScreen, IScriptTemplateManager scriptTemplates, IProjectTemplateManager projectTemplates,
+        ApplicationSettings settings, IActivityLoader activityLoader)
     {
         HostScreen = hostScreen;
+        _scriptTemplates = scriptTemplates;
+        _projectTemplates = projectTemplates;
+        _settings = settings;
+        ActivityPanelViewModel = new ActivityPanelViewModel(activityLoader);
+        ProjectTreePanelViewModel = new ProjectTreePanelViewModel(this);
+        InitializeFiles();
 
         ClosingDocument = ReactiveCommand.CreateFromTask<ScriptDocumentViewModel, bool>(ConfirmClosingAsync);
         CloseDocument = ReactiveCommand.Create<ScriptDocumentViewModel>(document =>
@@ -43,6 +53,7 @@ public partial class ProjectScreenViewModel : ViewModelBase, IRoutableViewModel,
         {
             StepPropertiesPanelViewModel.Document = document;
             ScriptParametersPanelViewModel.Document = document;
+            NamespacesPanelViewModel.Document = document;
         });
         Undo = Unavailable();
         Redo = Unavailable();
@@ -86,8 +97,8 @@ public partial class ProjectScreenViewModel : ViewModelBase, IRoutableViewModel,
     public ExecutionManager ExecutionManager { get; } = new();
 
     public NotificationPanelViewModel NotificationPanelViewModel { get; } = new();
-    public ActivityPanelViewModel ActivityPanelViewModel { get; } = new();
-    public ProjectTreePanelViewModel ProjectTreePanelViewModel { get; } = new();
+    public ActivityPanelViewModel ActivityPanelViewModel { get; }
+    public ProjectTreePanelViewModel ProjectTreePanelViewModel { get; }
     public StepPropertiesPanelViewModel StepPropertiesPanelViewModel { get; } = new();
     public VariablesPanelViewModel VariablesPanelViewModel { get; } = new();
     public NamespacesPanelViewModel NamespacesPanelViewModel { get; } = new();

@@ -91,7 +91,7 @@ public class ScriptDocumentViewModel : ViewModelBase, IFileCreationHostInteracti
     public bool IsDirty
     {
         get => _isDirty;
-        private set => this.RaiseAndSetIfChanged(ref _isDirty, value);
+        set => this.RaiseAndSetIfChanged(ref _isDirty, value);
     }
 
     /// <summary>The steps selected in the document's view.</summary>

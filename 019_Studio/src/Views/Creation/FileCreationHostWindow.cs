@@ -78,7 +78,7 @@ public partial class FileCreationHostWindow : ReactiveWindow<FileCreationHostVie
         });
     }
 
-    private async Task HandleSelectDirectoryInteraction(InteractionContext<Unit, string?> context)
+    private async Task HandleSelectDirectoryInteraction(IInteractionContext<Unit, string?> context)
     {
         var options = new FolderPickerOpenOptions
         {

@@ -8,6 +8,7 @@ using BR.Logic;
 using BR.Logic.Savers;
 using ReactiveUI;
 using Studio.Controls;
+using Studio.Data.Converters;
 using Studio.Localization;
 using Studio.ViewModels.ProjectScreen;
 using Studio.Views.ProjectScreen.Tools;
@@ -39,6 +40,7 @@ public partial class ScriptDocumentView : ReactiveUserControl<ScriptDocumentView
     private void InitializeComponent()
     {
         InitializeLayout();
+        ((ResourceDictionary)Resources).AddDeferred("StepRepresentationToTextBlockConverter", _ => new StepRepresentationToTextBlockConverter());
 
         // The dialogs of the document's own commands: the new script's file, and the expression
         // of a "set variable" step.
@@ -71,7 +73,7 @@ public partial class ScriptDocumentView : ReactiveUserControl<ScriptDocumentView
     private object? BuildStringUnresolvedStepTemplate(IServiceProvider? _) => CreateUnresolvedStepTemplate();
 
     private object? BuildStringExecutableStepTemplate(IServiceProvider? _)
-        => CreateDataTemplate(typeof(ExecutableStep), () => BuildStepHeader(new NameScope()));
+        => CreateDataTemplate(typeof(AbstractStep), () => BuildStepHeader(new NameScope()));
 
     private object? BuildSingleNodeHeader(IServiceProvider? _) => BuildNodeHeader();
 

@@ -1,19 +1,199 @@
 using System.Collections.ObjectModel;
+using System.Reactive;
+using System.Reactive.Concurrency;
+using System.Reactive.Linq;
+using BR.Core.Attributes;
+using BR.Engine.Helper;
+using BR.Logic;
+using ReactiveUI;
+using Studio.ViewModels.ProjectScreen.Panels.Activities;
 using UI.Core;
 
 namespace Studio.ViewModels.ProjectScreen.Panels;
 
 // The project screen's dock panels, each shown through the view registered for it. The screen
-// reads the counts below for the panels' titles; the script editor fills them.
+// reads the counts below for the panels' titles.
 
-/// <summary>The steps of the step libraries, to drag into a script.</summary>
+/// <summary>
+/// The steps of the step libraries, to drag into a script: the activities the loader finds,
+/// grouped by the first part of their path ("Group > Name"), and filtered by <see cref="SearchText"/>.
+/// </summary>
 public class ActivityPanelViewModel : ViewModelBase
 {
+    private readonly IActivityLoader _loader;
+    private string _searchText = string.Empty;
+    private IReadOnlyList<ActivityTreeItemViewModel>? _all;
+
+    public ActivityPanelViewModel(IActivityLoader loader)
+    {
+        _loader = loader;
+        loader.ActivitiesChanged += (_, _) => RxApp.MainThreadScheduler.Schedule(() =>
+        {
+            _all = null;
+            Refresh();
+        });
+        this.WhenAnyValue(x => x.SearchText).Subscribe(_ => Refresh());
+    }
+
+    public ObservableCollection<ActivityGroupViewModel> Groups { get; } = new();
+
+    public string SearchText { get => _searchText; set => this.RaiseAndSetIfChanged(ref _searchText, value); }
+
+    private void Refresh()
+    {
+        _all ??= _loader.GetActivityTypes().Select(t => new ActivityTreeItemViewModel(t)).ToList();
+        Groups.Clear();
+        var found = _all.Where(a => a.Name.Contains(SearchText.Trim(), StringComparison.CurrentCultureIgnoreCase));
+        foreach (var group in found.GroupBy(a => a.Group).OrderBy(g => g.Key, StringComparer.CurrentCulture))
+        {
+            Groups.Add(new ActivityGroupViewModel(group.Key, group.OrderBy(a => a.Name, StringComparer.CurrentCulture).ToList()));
+        }
+    }
 }
 
-/// <summary>The files of the open project; with none open, it offers to create one.</summary>
+/// <summary>A group of the activities panel.</summary>
+public class ActivityGroupViewModel : ViewModelBase
+{
+    public ActivityGroupViewModel(string name, IReadOnlyList<ActivityTreeItemViewModel> activities)
+    {
+        Name = name;
+        Activities = activities;
+    }
+
+    public string Name { get; }
+
+    public IReadOnlyList<ActivityTreeItemViewModel> Activities { get; }
+}
+
+/// <summary>
+/// The files of the open project, each opened by a double click or renamed from its menu; with
+/// no project open, it offers to create one (<see cref="EmptyContent"/>).
+/// </summary>
 public class ProjectTreePanelViewModel : ViewModelBase
 {
+    private readonly ProjectScreenViewModel _screen;
+    private string? _projectFilePath;
+    private string? _projectName;
+
+    public ProjectTreePanelViewModel(ProjectScreenViewModel screen)
+    {
+        _screen = screen;
+        EmptyContent = new ProjectTreeEmptyContentViewModel(screen);
+        OpenItem = ReactiveCommand.CreateFromTask<ProjectFileItemViewModel>(item => screen.OpenFileAsync(item.FullPath));
+        RenameItem = ReactiveCommand.CreateFromTask<ProjectFileItemViewModel>(RenameAsync);
+        SetAsMain = ReactiveCommand.Create<ProjectFileItemViewModel>(item =>
+        {
+            UpdateProject(project =>
+            {
+                foreach (var file in project.Files)
+                {
+                    file.IsMain = Full(file.Path) == item.FullPath;
+                }
+            });
+        });
+    }
+
+    /// <summary>The project file, when a project is open.</summary>
+    public string? ProjectFilePath { get => _projectFilePath; private set => this.RaiseAndSetIfChanged(ref _projectFilePath, value); }
+
+    public string? ProjectName { get => _projectName; private set => this.RaiseAndSetIfChanged(ref _projectName, value); }
+
+    public ObservableCollection<ProjectFileItemViewModel> Files { get; } = new();
+
+    public ProjectTreeEmptyContentViewModel EmptyContent { get; }
+
+    public ReactiveCommand<ProjectFileItemViewModel, Unit> OpenItem { get; }
+
+    public ReactiveCommand<ProjectFileItemViewModel, Unit> RenameItem { get; }
+
+    public ReactiveCommand<ProjectFileItemViewModel, Unit> SetAsMain { get; }
+
+    /// <summary>Shows the project's files.</summary>
+    public void Open(string projectFilePath, BR.Logic.Project project)
+    {
+        ProjectFilePath = projectFilePath;
+        ProjectName = project.Name;
+        Files.Clear();
+        foreach (var file in project.Files)
+        {
+            Files.Add(new ProjectFileItemViewModel(Full(file.Path), file.IsMain));
+        }
+    }
+
+    /// <summary>Follows a file of the project to its new name, in the project file too.</summary>
+    public void RenameFile(string oldPath, string newPath)
+    {
+        if (Files.All(f => f.FullPath != oldPath))
+        {
+            return;
+        }
+
+        var relative = Path.GetRelativePath(Path.GetDirectoryName(ProjectFilePath)!, newPath).Replace('\\', '/');
+        UpdateProject(project =>
+        {
+            foreach (var file in project.Files.Where(f => Full(f.Path) == oldPath))
+            {
+                file.Path = relative;
+            }
+        });
+    }
+
+    private async Task RenameAsync(ProjectFileItemViewModel item)
+    {
+        var document = _screen.ScriptDocuments.FirstOrDefault(d => d.FilePath == item.FullPath);
+        if (document is null)
+        {
+            await _screen.OpenFileAsync(item.FullPath);
+            document = _screen.ScriptDocuments.FirstOrDefault(d => d.FilePath == item.FullPath);
+        }
+
+        if (document is not null)
+        {
+            await _screen.RenameDocument.Execute(document);
+        }
+    }
+
+    private void UpdateProject(Action<BR.Logic.Project> change)
+    {
+        var saver = new BR.Logic.Savers.FileSaver(ProjectFilePath!);
+        Exception? error = null;
+        var project = saver.ReadProject(ref error) ?? throw error!;
+        change(project);
+        saver.SaveProject(project);
+        Open(ProjectFilePath!, project);
+    }
+
+    private string Full(string relative) => Path.GetFullPath(Path.Combine(Path.GetDirectoryName(ProjectFilePath)!, relative));
+}
+
+/// <summary>A file of the project panel.</summary>
+public class ProjectFileItemViewModel : ViewModelBase
+{
+    public ProjectFileItemViewModel(string fullPath, bool isMain)
+    {
+        FullPath = fullPath;
+        IsMain = isMain;
+    }
+
+    public string FullPath { get; }
+
+    public string Name => Path.GetFileName(FullPath);
+
+    public bool IsMain { get; }
+}
+
+/// <summary>The project panel with no project open: a button that creates one through the wizard.</summary>
+public class ProjectTreeEmptyContentViewModel : ViewModelBase, Creation.IFileCreationHostInteractible
+{
+    public ProjectTreeEmptyContentViewModel(ProjectScreenViewModel screen)
+    {
+        CreateProject = ReactiveCommand.CreateFromObservable(() => screen.CreateFile.Execute());
+    }
+
+    public ReactiveCommand<Unit, Unit> CreateProject { get; }
+
+    // The screen's own wizard interaction shows the window; this panel hands its command on to it.
+    public Interaction<Creation.FileCreationHostViewModel, bool> ShowFileCreationDialogInteraction { get; } = new();
 }
 
 /// <summary>The variables the active script's steps can use.</summary>
@@ -22,9 +202,58 @@ public class VariablesPanelViewModel : ViewModelBase
     public ObservableCollection<object> Variables { get; } = new();
 }
 
-/// <summary>The namespaces of the active script's expressions.</summary>
+/// <summary>The namespaces of the active script's expressions: added and deleted here.</summary>
 public class NamespacesPanelViewModel : ViewModelBase
 {
+    private ScriptDocumentViewModel? _document;
+    private string _newNamespace = string.Empty;
+    private string? _selectedNamespace;
+
+    public NamespacesPanelViewModel()
+    {
+        var hasDocument = this.WhenAnyValue(x => x.Document).Select(d => d is not null);
+        AddNamespace = ReactiveCommand.Create(() =>
+        {
+            var name = NewNamespace.Trim();
+            if (!Document!.Script.Namespaces.Contains(name))
+            {
+                Document.Script.Namespaces.Add(name);
+                Namespaces.Add(name);
+                Document.IsDirty = true;
+            }
+            NewNamespace = string.Empty;
+        }, this.WhenAnyValue(x => x.Document, x => x.NewNamespace, (d, n) => d is not null && IsNamespaceName(n)));
+        DeleteNamespace = ReactiveCommand.Create(() =>
+        {
+            Document!.Script.Namespaces.Remove(SelectedNamespace!);
+            Namespaces.Remove(SelectedNamespace!);
+            Document.IsDirty = true;
+        }, this.WhenAnyValue(x => x.Document, x => x.SelectedNamespace, (d, n) => d is not null && n is not null));
+        this.WhenAnyValue(x => x.Document).Subscribe(document =>
+        {
+            Namespaces.Clear();
+            foreach (var name in document?.Script.Namespaces ?? Enumerable.Empty<string>())
+            {
+                Namespaces.Add(name);
+            }
+        });
+    }
+
+    public ScriptDocumentViewModel? Document { get => _document; set => this.RaiseAndSetIfChanged(ref _document, value); }
+
+    public ObservableCollection<string> Namespaces { get; } = new();
+
+    public string NewNamespace { get => _newNamespace; set => this.RaiseAndSetIfChanged(ref _newNamespace, value); }
+
+    public string? SelectedNamespace { get => _selectedNamespace; set => this.RaiseAndSetIfChanged(ref _selectedNamespace, value); }
+
+    public ReactiveCommand<Unit, Unit> AddNamespace { get; }
+
+    public ReactiveCommand<Unit, Unit> DeleteNamespace { get; }
+
+    private static bool IsNamespaceName(string text)
+        => text.Trim() is { Length: > 0 } name && name.Split('.').All(part => part.Length > 0
+            && (char.IsLetter(part[0]) || part[0] == '_') && part.All(c => char.IsLetterOrDigit(c) || c == '_'));
 }
 
 /// <summary>The user's own variables.</summary>
@@ -33,10 +262,74 @@ public class UserVariablesViewModel : ViewModelBase
     public ObservableCollection<object> UserVariables { get; } = new();
 }
 
-/// <summary>The errors and warnings of the last analysis or run.</summary>
+/// <summary>
+/// The errors and warnings of the runs: each with its script and step, shown when its kind is
+/// checked; a double click goes to the step.
+/// </summary>
 public class ErrorPanelViewModel : ViewModelBase
 {
-    public ObservableCollection<object> Exceptions { get; } = new();
+    private readonly List<ErrorItemViewModel> _all = new();
+    private ErrorItemViewModel? _selectedItem;
+    private bool? _showErrors = true;
+    private bool? _showWarnings = true;
+
+    public ErrorPanelViewModel()
+    {
+        this.WhenAnyValue(x => x.ShowErrors, x => x.ShowWarnings).Subscribe(_ => Filter());
+    }
+
+    public ObservableCollection<ErrorItemViewModel> Exceptions { get; } = new();
+
+    public ErrorItemViewModel? SelectedItem { get => _selectedItem; set => this.RaiseAndSetIfChanged(ref _selectedItem, value); }
+
+    public bool? ShowErrors { get => _showErrors; set => this.RaiseAndSetIfChanged(ref _showErrors, value); }
+
+    public bool? ShowWarnings { get => _showWarnings; set => this.RaiseAndSetIfChanged(ref _showWarnings, value); }
+
+    /// <summary>Adds an error of a script's step; a go-to of the step selects it in its document.</summary>
+    public void Add(ErrorKind kind, string text, ScriptDocumentViewModel script, AbstractStep? step, Action<AbstractStep>? goToStep)
+    {
+        _all.Add(new ErrorItemViewModel(new ErrorInfo(kind, script, text), step, goToStep));
+        Filter();
+    }
+
+    public void Clear()
+    {
+        _all.Clear();
+        Filter();
+    }
+
+    private void Filter()
+    {
+        Exceptions.Clear();
+        foreach (var item in _all.Where(i => i.Error.ExceptionType == ErrorKind.Error ? ShowErrors == true : ShowWarnings == true))
+        {
+            Exceptions.Add(item);
+        }
+    }
+}
+
+public enum ErrorKind
+{
+    Error,
+    Warning
+}
+
+/// <summary>An error: its kind, the script it is in and its text.</summary>
+public record ErrorInfo(ErrorKind ExceptionType, ScriptDocumentViewModel Script, string Text);
+
+/// <summary>A row of the errors panel.</summary>
+public class ErrorItemViewModel : ViewModelBase
+{
+    public ErrorItemViewModel(ErrorInfo error, AbstractStep? step, Action<AbstractStep>? goToStep)
+    {
+        Error = error;
+        NavigateToStep = ReactiveCommand.Create(() => goToStep!(step!), Observable.Return(step is not null && goToStep is not null));
+    }
+
+    public ErrorInfo Error { get; }
+
+    public ReactiveCommand<Unit, Unit> NavigateToStep { get; }
 }
 
 /// <summary>What the last search found.</summary>

@@ -1,3 +1,5 @@
+using System.Reflection;
+using BR.Core.Attributes;
 using BR.Enums;
 using BR.Logic;
 using UI.Core;
@@ -13,11 +15,18 @@ public class ActivityTreeItemViewModel : ViewModelBase
     {
         ActivityType = activityType;
         _sample = new ExecutableStep(activityType);
+        // The path is "Group > Name"; an activity without one is grouped by its namespace.
+        Group = activityType.GetCustomAttribute<LocalizablePathAttribute>()?.Value?.Split('>')[0].Trim() is { Length: > 0 } group
+            ? group
+            : activityType.Namespace ?? string.Empty;
     }
 
     public Type ActivityType { get; }
 
     public string Name => _sample.ActivityScreenName;
+
+    /// <summary>The group of the activities panel the activity is listed in.</summary>
+    public string Group { get; }
 
     public ImageKind? ImageKind => _sample.ImageKind;
 

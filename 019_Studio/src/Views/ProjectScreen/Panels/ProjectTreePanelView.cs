@@ -1,0 +1,66 @@
+using System.Reactive.Disposables;
+using System.Reactive.Linq;
+using Avalonia.Controls;
+using Avalonia.Controls.Templates;
+using Avalonia.Data;
+using Avalonia.Input;
+using Avalonia.Interactivity;
+using Avalonia.ReactiveUI;
+using ReactiveUI;
+using Studio.Localization;
+using Studio.ViewModels.ProjectScreen.Panels;
+
+namespace Studio.Views.ProjectScreen.Panels;
+
+/// <summary>
+/// The project panel, built in code like the screen around it: the project's files, opened by a
+/// double click and renamed or made the main script from their menu; with no project open, the
+/// button that creates one.
+/// </summary>
+public class ProjectTreePanelView : ReactiveUserControl<ProjectTreePanelViewModel>
+{
+    private readonly ListBox _files = new();
+    private readonly TextBlock _projectName = new() { Margin = new Avalonia.Thickness(6d, 4d), FontWeight = Avalonia.Media.FontWeight.SemiBold };
+    private readonly ViewModelViewHost _empty = new();
+    private readonly DockPanel _project = new();
+    private readonly MenuItem _open = new() { Header = UIElements.Controls_ProjectTree_ItemContextMenu_Open };
+    private readonly MenuItem _rename = new() { Header = UIElements.Controls_ProjectTree_ItemContextMenu_RenameFile };
+    private readonly MenuItem _setAsMain = new() { Header = UIElements.Controls_ProjectTree_ItemContextMenu_SetAsMain };
+
+    public ProjectTreePanelView()
+    {
+        _files.ItemTemplate = new FuncDataTemplate<ProjectFileItemViewModel>((_, _) => new TextBlock
+        {
+            [!TextBlock.TextProperty] = new Binding(nameof(ProjectFileItemViewModel.Name)),
+            [!TextBlock.FontWeightProperty] = new Binding(nameof(ProjectFileItemViewModel.IsMain))
+            {
+                Converter = new Avalonia.Data.Converters.FuncValueConverter<bool, Avalonia.Media.FontWeight>(
+                    isMain => isMain ? Avalonia.Media.FontWeight.Bold : Avalonia.Media.FontWeight.Normal)
+            }
+        });
+        _files.ContextMenu = new ContextMenu { ItemsSource = new[] { _open, _rename, _setAsMain } };
+        DockPanel.SetDock(_projectName, Avalonia.Controls.Dock.Top);
+        _project.Children.Add(_projectName);
+        _project.Children.Add(_files);
+        var panel = new Panel();
+        panel.Children.Add(_empty);
+        panel.Children.Add(_project);
+        Content = panel;
+
+        this.WhenActivated(d =>
+        {
+            this.OneWayBind(ViewModel, vm => vm.Files, v => v._files.ItemsSource).DisposeWith(d);
+            this.OneWayBind(ViewModel, vm => vm.ProjectName, v => v._projectName.Text).DisposeWith(d);
+            this.OneWayBind(ViewModel, vm => vm.EmptyContent, v => v._empty.ViewModel).DisposeWith(d);
+            this.OneWayBind(ViewModel, vm => vm.ProjectFilePath, v => v._project.IsVisible, path => path is not null).DisposeWith(d);
+            this.OneWayBind(ViewModel, vm => vm.ProjectFilePath, v => v._empty.IsVisible, path => path is null).DisposeWith(d);
+
+            var selected = this.WhenAnyValue(v => v._files.SelectedItem).Select(item => item as ProjectFileItemViewModel);
+            _files.GetObservable(DoubleTappedEvent).Select(_ => _files.SelectedItem).OfType<ProjectFileItemViewModel>()
+                .InvokeCommand(this, v => v.ViewModel!.OpenItem).DisposeWith(d);
+            this.BindCommand(ViewModel, vm => vm.OpenItem, v => v._open, selected).DisposeWith(d);
+            this.BindCommand(ViewModel, vm => vm.RenameItem, v => v._rename, selected).DisposeWith(d);
+            this.BindCommand(ViewModel, vm => vm.SetAsMain, v => v._setAsMain, selected).DisposeWith(d);
+        });
+    }
+}
