@@ -5,6 +5,9 @@ using Avalonia.Headless.XUnit;
 using Avalonia.Interactivity;
 using BR.Engine;
 using BR.Logic;
+using BR.Engine.Helper;
+using Evvivio.Activities.Metadata;
+using Studio.Project;
 using Studio.DragDrop;
 using Avalonia.Styling;
 using Microsoft.Extensions.DependencyInjection;
@@ -42,7 +45,7 @@ public class StudioScreenTests
             Application.Current.Styles.Add(new Dock.Avalonia.Themes.Fluent.DockFluentTheme());
         }
         ApplicationSettings.TryLoad(out var settings);
-        var services = new ServiceCollection().AddSingleton(settings).AddViewModels().BuildServiceProvider();
+        var services = StudioServices(settings);
         var window = new MainWindow { ViewModel = services.GetRequiredService<MainViewModel>() };
         window.Show();
 
@@ -70,7 +73,7 @@ public class StudioScreenTests
         // As the Studio's App.axaml merges them: the settings screen builds itself from them.
         Application.Current!.Resources.MergedDictionaries.Add(new UiKitResources());
         ApplicationSettings.TryLoad(out var settings);
-        var services = new ServiceCollection().AddSingleton(settings).AddViewModels().BuildServiceProvider();
+        var services = StudioServices(settings);
         var main = services.GetRequiredService<MainViewModel>();
 
         await main.ShowAboutCommand.Execute().ToTask();
@@ -99,7 +102,7 @@ public class StudioScreenTests
         Application.Current!.Resources.MergedDictionaries.Add(new UiKitResources());
         File.Delete(Validate.LicensePath);
         ApplicationSettings.TryLoad(out var settings);
-        var main = new ServiceCollection().AddSingleton(settings).AddViewModels().BuildServiceProvider().GetRequiredService<MainViewModel>();
+        var main = StudioServices(settings).GetRequiredService<MainViewModel>();
         await main.ShowAboutCommand.Execute().ToTask();
         var about = Assert.IsType<AboutProductViewModel>(main.Router.GetCurrentViewModel());
         var view = new AboutProductView { ViewModel = about };
@@ -198,6 +201,17 @@ public class StudioScreenTests
         var wrapper = Assert.IsType<ExecutableStep>(script.Logic.Childs[0]);
         Assert.Equal(typeof(BR.Core.Base.Container), wrapper.ActivityType);
         Assert.Equal([b, c], wrapper.Childs);
+    }
+
+    /// <summary>The services the Studio's view models take, as its start-up registers them, with templates in a folder of their own.</summary>
+    internal static ServiceProvider StudioServices(ApplicationSettings settings)
+    {
+        var templates = Directory.CreateTempSubdirectory("studio-templates-").FullName;
+        return new ServiceCollection().AddSingleton(settings)
+            .AddSingleton<IScriptTemplateManager>(new ScriptTemplateManager(templates))
+            .AddSingleton<IProjectTemplateManager>(new ProjectTemplateManager(templates))
+            .AddSingleton<IActivityLoader>(new ActivityLoader(new MetadataLocalDependencyStore()))
+            .AddViewModels().BuildServiceProvider();
     }
 
     /// <summary>A user's click: the button's Click event, then its command.</summary>

@@ -1,0 +1,136 @@
+using System.Reactive;
+using System.Reactive.Linq;
+using System.Reactive.Threading.Tasks;
+using Avalonia.Headless.XUnit;
+using BR.Logic;
+using BR.Logic.Savers;
+using Microsoft.Extensions.DependencyInjection;
+using ReactiveUI;
+using Studio.Interactions;
+using Studio.Settings;
+using Studio.ViewModels;
+using Studio.ViewModels.Creation;
+using Studio.ViewModels.ProjectScreen;
+
+using Tests.Runner;
+
+namespace Tests.Studio;
+
+/// <summary>The project screen's files and panels, through its view models as the Studio joins them.</summary>
+public class StudioDocumentTests
+{
+    [AvaloniaFact]
+    public async Task A_project_made_with_the_wizard_opens_with_its_main_script_which_saves_as_and_renames()
+    {
+        var folder = Directory.CreateTempSubdirectory("studio-files-").FullName;
+        var screen = Screen();
+        screen.ShowFileCreationDialogInteraction.RegisterHandler(async context =>
+        {
+            var intro = Assert.IsType<CreationIntroPageViewModel>(context.Input.Router.GetCurrentViewModel());
+            await intro.CreateProject.Execute().ToTask();
+            var page = Assert.IsType<ProjectCreationPageViewModel>(context.Input.Router.GetCurrentViewModel());
+            await RunnerHost.WaitUntilAsync(() => page.SelectedTemplate is not null);
+            page.Name = "Demo";
+            page.Location = folder;
+            await page.CreateCommand.Execute().ToTask();
+            context.SetOutput(true);
+        });
+
+        await screen.CreateFile.Execute().ToTask();
+        var project = Path.Combine(folder, "Demo", "Demo" + FileSaver.ProjectExtension);
+        Assert.Equal(project, screen.ProjectTreePanelViewModel.ProjectFilePath);
+        var main = Assert.Single(screen.ProjectTreePanelViewModel.Files);
+        Assert.Equal(main.FullPath, screen.ActiveDocument!.FilePath);
+
+        // A changed script saved under another name stands for the new file; opening it again
+        // finds the open document.
+        screen.ActiveDocument.Script.Logic.Add(new PropertySet { VariableName = "x", Expression = "1" }, true);
+        var copy = Path.Combine(folder, "Copy.pix");
+        screen.ShowFileSavingDialog.RegisterHandler(context => context.SetOutput(copy));
+        await screen.SaveDocumentAs.Execute().ToTask();
+        Assert.False(screen.ActiveDocument.IsDirty);
+        Assert.Equal("x", Assert.IsType<PropertySet>(new FileSaver(copy).ReadScript(copy).Logic.Childs.Single()).VariableName);
+        await screen.OpenFileAsync(copy);
+        Assert.Single(screen.ScriptDocuments);
+
+        // A script of the project renamed from its panel is renamed in the project file too.
+        screen.ShowFileRenameDialog.RegisterHandler(context =>
+        {
+            context.Input.Name = "Start";
+            context.SetOutput(true);
+        });
+        await screen.ProjectTreePanelViewModel.RenameItem.Execute(main).ToTask();
+        var renamed = Path.Combine(folder, "Demo", "Start.pix");
+        Assert.True(File.Exists(renamed));
+        Exception? error = null;
+        Assert.Equal("Start.pix", new FileSaver(project).ReadProject(ref error)!.Files.Single(f => f.IsMain).Path);
+        Assert.Equal(renamed, screen.ActiveDocument.FilePath);
+    }
+
+    [AvaloniaFact]
+    public async Task The_activities_panel_lists_the_step_libraries_and_a_dropped_activity_becomes_a_step()
+    {
+        var screen = Screen();
+        var activities = screen.ActivityPanelViewModel;
+        var all = activities.Groups.SelectMany(g => g.Activities).Select(a => a.ActivityType).ToList();
+        Assert.Contains(typeof(Activities.Web.ClickElement), all);
+        Assert.Contains(typeof(Activities.Interactive.SimpleMessageBox), all);
+
+        activities.SearchText = "click";
+        var found = activities.Groups.SelectMany(g => g.Activities).ToList();
+        Assert.NotEmpty(found);
+        Assert.All(found, a => Assert.Contains("click", a.Name, StringComparison.OrdinalIgnoreCase));
+
+        var script = Path.Combine(Directory.CreateTempSubdirectory("studio-drop-").FullName, "Main.pix");
+        new FileSaver(script).SaveScript(new Script(), script);
+        await screen.OpenFileAsync(script);
+        var document = screen.ActiveDocument!;
+        document.HandleDrop(new global::Studio.DragDrop.ActivityInfoDropData(found[0].ActivityType));
+        var step = Assert.IsType<ExecutableStep>(document.Script.Logic.Childs.Single());
+        Assert.Equal(found[0].ActivityType, step.ActivityType);
+        Assert.True(document.IsDirty);
+    }
+
+    [AvaloniaFact]
+    public async Task Cut_steps_paste_back_after_the_selection_and_a_step_missing_a_required_value_shows_the_error()
+    {
+        var screen = Screen();
+        var script = Path.Combine(Directory.CreateTempSubdirectory("studio-clipboard-").FullName, "Main.pix");
+        var saved = new Script();
+        saved.Logic.Insert(0, new AbstractStep[]
+        {
+            new PropertySet { VariableName = "a", Expression = "1" },
+            new PropertySet { VariableName = "b", Expression = "2" },
+            new PropertySet { VariableName = "c", Expression = "3" }
+        }, false);
+        new FileSaver(script).SaveScript(saved, script);
+        await screen.OpenFileAsync(script);
+        var document = screen.ActiveDocument!;
+        var steps = document.Script.Logic.Childs;
+
+        string? clipboard = null;
+        using var copy = SystemInteractions.CopyText.RegisterHandler(context =>
+        {
+            clipboard = context.Input;
+            context.SetOutput(Unit.Default);
+        });
+        using var read = SystemInteractions.GetClipboardText.RegisterHandler(context => context.SetOutput(clipboard));
+        document.EditableSteps.Add(steps[0]);
+        await document.CutOrCopy.Execute(true).ToTask();
+        Assert.Equal(["b", "c"], steps.Cast<PropertySet>().Select(s => s.VariableName));
+        document.EditableSteps.Add(steps[1]);
+        await document.PasteSteps.Execute().ToTask();
+        Assert.Equal(["b", "c", "a"], steps.Cast<PropertySet>().Select(s => s.VariableName));
+
+        var click = new ExecutableStep(typeof(Activities.Web.ClickElement));
+        Assert.True(click.HaveErrors);
+        Assert.False(steps[0].HaveErrors);
+    }
+
+    private static ProjectScreenViewModel Screen()
+    {
+        Environment.SetEnvironmentVariable("EVVIVIO_STUDIO_DATA_DIR", Directory.CreateTempSubdirectory("studio-documents-").FullName);
+        ApplicationSettings.TryLoad(out var settings);
+        return StudioScreenTests.StudioServices(settings).GetRequiredService<MainViewModel>().ProjectScreen;
+    }
+}
