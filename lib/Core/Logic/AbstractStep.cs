@@ -11,7 +11,7 @@ namespace BR.Logic
     /// </summary>
     public abstract class AbstractStep : INotifyPropertyChanged
     {
-        private readonly List<AbstractStep> _childs = new();
+        private readonly System.Collections.ObjectModel.ObservableCollection<AbstractStep> _childs = new();
         private bool _haveBreakPoint;
         private bool _enableStatus = true;
         private int _globalIndex;

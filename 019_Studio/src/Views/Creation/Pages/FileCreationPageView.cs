@@ -1,9 +1,12 @@
 using System.Reactive.Disposables;
 using Avalonia.Controls;
+using Avalonia.Controls.Templates;
+using Avalonia.Data;
 using Avalonia.Layout;
 using Avalonia.ReactiveUI;
 using ReactiveUI;
 using Studio.Localization;
+using Studio.Project;
 using Studio.ViewModels.Creation;
 
 namespace Studio.Views.Creation;
@@ -25,6 +28,14 @@ public abstract class FileCreationPageView<TViewModel> : ReactiveUserControl<TVi
     protected FileCreationPageView(string title, string templateLabel, string nameLabel)
     {
         _create.Content = title;
+        _templates.ItemTemplate = new FuncDataTemplate<FileTemplate>((_, _) => new TextBlock
+        {
+            [!TextBlock.TextProperty] = new MultiBinding
+            {
+                StringFormat = "{0} — {1}",
+                Bindings = { new Binding(nameof(FileTemplate.Name)), new Binding(nameof(FileTemplate.Description)) }
+            }
+        });
         Form = new StackPanel { Spacing = 6d, Margin = new Avalonia.Thickness(24d) };
         Form.Children.Add(new TextBlock { Text = title, FontSize = 20d });
         Form.Children.Add(new TextBlock { Text = templateLabel });

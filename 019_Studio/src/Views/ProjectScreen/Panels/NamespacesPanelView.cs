@@ -1,5 +1,7 @@
 using System.Reactive.Disposables;
 using Avalonia.Controls;
+using Avalonia.Controls.Templates;
+using Avalonia.Data;
 using Avalonia.ReactiveUI;
 using ReactiveUI;
 using Studio.Localization;
@@ -20,6 +22,7 @@ public class NamespacesPanelView : ReactiveUserControl<NamespacesPanelViewModel>
 
     public NamespacesPanelView()
     {
+        _namespaces.ItemTemplate = new FuncDataTemplate<string>((_, _) => new TextBlock { [!TextBlock.TextProperty] = new Binding(".") });
         ToolTip.SetTip(_add, UIElements.NamespacesPanelView_AddButton_ToolTip);
         var bar = new DockPanel { Margin = new Avalonia.Thickness(4d), LastChildFill = true };
         DockPanel.SetDock(_delete, Avalonia.Controls.Dock.Right);
