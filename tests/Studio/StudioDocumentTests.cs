@@ -92,7 +92,7 @@ public class StudioDocumentTests
     }
 
     [AvaloniaFact]
-    public async Task Cut_steps_paste_back_after_the_selection_and_a_step_missing_a_required_value_shows_the_error()
+    public async Task Cut_steps_paste_back_after_the_selection_undo_and_redo_take_each_change_and_a_step_missing_a_required_value_shows_the_error()
     {
         var screen = Screen();
         var script = Path.Combine(Directory.CreateTempSubdirectory("studio-clipboard-").FullName, "Main.pix");
@@ -121,6 +121,15 @@ public class StudioDocumentTests
         document.EditableSteps.Add(steps[1]);
         await document.PasteSteps.Execute().ToTask();
         Assert.Equal(["b", "c", "a"], steps.Cast<PropertySet>().Select(s => s.VariableName));
+
+        // The toolbar's undo takes the paste, then the cut, back; redo makes the cut again.
+        await screen.Undo.Execute().ToTask();
+        await screen.Undo.Execute().ToTask();
+        Assert.Equal(["a", "b", "c"], steps.Cast<PropertySet>().Select(s => s.VariableName));
+        Assert.Equal(saved.Logic.Childs.Select(s => s.Id), steps.Select(s => s.Id));
+        await screen.Redo.Execute().ToTask();
+        Assert.Equal(["b", "c"], steps.Cast<PropertySet>().Select(s => s.VariableName));
+        Assert.True(document.IsDirty);
 
         var click = new ExecutableStep(typeof(Activities.Web.ClickElement));
         Assert.True(click.HaveErrors);

@@ -104,11 +104,11 @@ namespace BR.Logic.Savers
         /// <summary>The steps as the JSON text a script file keeps them in (the Studio's step clipboard).</summary>
         public static string WriteStepsText(IEnumerable<AbstractStep> steps) => new JArray(steps.Select(WriteStep)).ToString(Formatting.None);
 
-        /// <summary>Steps read back from <see cref="WriteStepsText"/>, with new ids.</summary>
-        public static List<AbstractStep> ReadStepsText(string text)
+        /// <summary>Steps read back from <see cref="WriteStepsText"/>, with new ids unless <paramref name="keepIds"/> (the Studio's undo).</summary>
+        public static List<AbstractStep> ReadStepsText(string text, bool keepIds = false)
         {
             var steps = ReadSteps(JArray.Parse(text)).ToList();
-            foreach (var step in steps.SelectMany(Flatten))
+            foreach (var step in steps.SelectMany(Flatten).Where(_ => !keepIds))
             {
                 step.Id = Guid.NewGuid().ToString();
             }

@@ -55,8 +55,8 @@ public partial class ProjectScreenViewModel : ViewModelBase, IRoutableViewModel,
             ScriptParametersPanelViewModel.Document = document;
             NamespacesPanelViewModel.Document = document;
         });
-        Undo = Unavailable();
-        Redo = Unavailable();
+        Undo = ReactiveCommand.Create(() => ActiveDocument!.Undo(), DocumentCan(d => d.WhenAnyValue(x => x.CanUndo)));
+        Redo = ReactiveCommand.Create(() => ActiveDocument!.Redo(), DocumentCan(d => d.WhenAnyValue(x => x.CanRedo)));
         StartWebRecorder = Unavailable();
         StartScreenRecorder = Unavailable();
         RunScrapingDataMaster = Unavailable();
@@ -175,6 +175,10 @@ public partial class ProjectScreenViewModel : ViewModelBase, IRoutableViewModel,
                 return false;
         }
     }
+
+    /// <summary>Whether the active document, when there is one, can do a thing.</summary>
+    private IObservable<bool> DocumentCan(Func<ScriptDocumentViewModel, IObservable<bool>> can)
+        => this.WhenAnyValue(x => x.ActiveDocument).Select(d => d is null ? Observable.Return(false) : can(d)).Switch();
 
     private static ReactiveCommand<Unit, Unit> Unavailable()
         => ReactiveCommand.Create(() => { }, Observable.Return(false));

@@ -25,13 +25,29 @@ public class ScriptDocumentViewModel : ViewModelBase, IFileCreationHostInteracti
     private string _filePath;
     private bool _isDirty;
     private bool _isTrackingHover;
+    private readonly Stack<string> _undo = new();
+    private readonly Stack<string> _redo = new();
+    private string _snapshot;
+    private bool _restoring;
+    private bool _canUndo;
+    private bool _canRedo;
 
     public ScriptDocumentViewModel(string filePath, Script script)
     {
         _filePath = filePath;
         Script = script;
         ContextManager = new ScriptContextManager(script);
-        script.Logic.StepManipulated += (_, _) => IsDirty = true;
+        // Every change of the step tree (deletions are told by the script alone) marks the
+        // document changed and is a step of its editing history.
+        _snapshot = FileSaver.WriteStepsText(script.Logic.Childs);
+        script.OnLogicManipulation += (_, _) =>
+        {
+            IsDirty = true;
+            if (!_restoring)
+            {
+                Record();
+            }
+        };
         this.WhenAnyValue(x => x.FilePath).Select(Path.GetFileNameWithoutExtension)
             .ToProperty(this, x => x.Name, out _name);
 
@@ -201,6 +217,57 @@ public class ScriptDocumentViewModel : ViewModelBase, IFileCreationHostInteracti
 
     /// <summary>Toggles the breakpoints of the selected steps (the screen's Ctrl+W).</summary>
     public async Task ToggleFilesBreakpointsAsync() => await ToggleStepsBreakpoints.Execute();
+
+    public bool CanUndo
+    {
+        get => _canUndo;
+        private set => this.RaiseAndSetIfChanged(ref _canUndo, value);
+    }
+
+    public bool CanRedo
+    {
+        get => _canRedo;
+        private set => this.RaiseAndSetIfChanged(ref _canRedo, value);
+    }
+
+    /// <summary>Puts the steps back as they were before the last change.</summary>
+    public void Undo() => Restore(_undo, _redo);
+
+    /// <summary>Makes the last change that was undone again.</summary>
+    public void Redo() => Restore(_redo, _undo);
+
+    private void Record()
+    {
+        _undo.Push(_snapshot);
+        _redo.Clear();
+        _snapshot = FileSaver.WriteStepsText(Script.Logic.Childs);
+        (CanUndo, CanRedo) = (true, false);
+    }
+
+    private void Restore(Stack<string> from, Stack<string> to)
+    {
+        if (from.Count == 0)
+        {
+            return;
+        }
+
+        to.Push(_snapshot);
+        _snapshot = from.Pop();
+        _restoring = true;
+        try
+        {
+            EditableSteps.Clear();
+            Script.DeleteSteps(Script.Logic.Childs.ToArray(), false);
+            Script.Logic.Insert(0, FileSaver.ReadStepsText(_snapshot, true), false);
+            Script.Renumber();
+        }
+        finally
+        {
+            _restoring = false;
+        }
+        IsDirty = true;
+        (CanUndo, CanRedo) = (_undo.Count > 0, _redo.Count > 0);
+    }
 
     /// <summary>Writes the script to its file.</summary>
     public void Save()
