@@ -1,5 +1,6 @@
 using System.Reactive.Disposables;
 using Avalonia.ReactiveUI;
+using Avalonia.Threading;
 using ReactiveUI;
 using Studio.ViewModels;
 
@@ -10,10 +11,28 @@ namespace Studio.Views;
 /// </summary>
 public partial class MainWindow : ReactiveWindow<MainViewModel>
 {
+    private bool _confirmedExit;
+
     public MainWindow()
     {
         InitializeComponent();
         Title = App.Title;
+        // Changed documents are saved, left or kept open as the user answers; the window closes
+        // once the answer lets it.
+        Closing += async (_, e) =>
+        {
+            if (_confirmedExit || ViewModel is null || !ViewModel.ProjectScreen.ScriptDocuments.Any(d => d.IsDirty))
+            {
+                return;
+            }
+
+            e.Cancel = true;
+            if (await ViewModel.ProjectScreen.ConfirmExitAsync())
+            {
+                _confirmedExit = true;
+                Dispatcher.UIThread.Post(Close);
+            }
+        };
         this.WhenActivated(disposables =>
         {
             this.OneWayBind(ViewModel, vm => vm.Router, v => v.screenHost.Router).DisposeWith(disposables);

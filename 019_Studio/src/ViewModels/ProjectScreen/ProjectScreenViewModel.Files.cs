@@ -89,6 +89,33 @@ public partial class ProjectScreenViewModel
         }
     }
 
+    /// <summary>
+    /// Whether the Studio may close: with changed documents it asks whether to save them first
+    /// (yes saves them all, no leaves them, cancel keeps the Studio open).
+    /// </summary>
+    public async Task<bool> ConfirmExitAsync()
+    {
+        var changed = ScriptDocuments.Where(d => d.IsDirty).ToList();
+        if (changed.Count == 0)
+        {
+            return true;
+        }
+
+        switch (await SaveChangesInScriptsAndProjectDialog.Handle(Unit.Default))
+        {
+            case true:
+                foreach (var document in changed)
+                {
+                    await SaveAsync(document);
+                }
+                return changed.All(d => !d.IsDirty);
+            case false:
+                return true;
+            default:
+                return false;
+        }
+    }
+
     private async Task CreateFileAsync()
     {
         var wizard = new FileCreationHostViewModel(_scriptTemplates, _projectTemplates, _settings, ProjectTreePanelViewModel.ProjectFilePath);
