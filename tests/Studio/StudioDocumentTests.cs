@@ -89,6 +89,15 @@ public class StudioDocumentTests
         var step = Assert.IsType<ExecutableStep>(document.Script.Logic.Childs.Single());
         Assert.Equal(found[0].ActivityType, step.ActivityType);
         Assert.True(document.IsDirty);
+
+        // Its required element is not set yet: the analysis lists it in the errors panel, whose
+        // row goes to the step.
+        await screen.AnalyzeProject.Execute().ToTask();
+        var error = Assert.Single(screen.ErrorPanelViewModel.Exceptions);
+        Assert.Contains(step.ErrorString, error.Error.Text);
+        document.EditableSteps.Clear();
+        await error.NavigateToStep.Execute().ToTask();
+        Assert.Same(step, Assert.Single(document.EditableSteps));
     }
 
     [AvaloniaFact]

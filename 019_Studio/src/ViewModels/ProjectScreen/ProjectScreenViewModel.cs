@@ -61,7 +61,7 @@ public partial class ProjectScreenViewModel : ViewModelBase, IRoutableViewModel,
         StartScreenRecorder = Unavailable();
         RunScrapingDataMaster = Unavailable();
         Search = Unavailable();
-        AnalyzeProject = Unavailable();
+        AnalyzeProject = ReactiveCommand.Create(Analyze);
         OpenCatalog = Unavailable();
         OpenProjectLog = Unavailable();
         SaveAsTemplateCommand = Unavailable();
@@ -173,6 +173,23 @@ public partial class ProjectScreenViewModel : ViewModelBase, IRoutableViewModel,
                 return true;
             default:
                 return false;
+        }
+    }
+
+    /// <summary>Lists in the errors panel the steps of the open scripts that can't run as they are.</summary>
+    private void Analyze()
+    {
+        ErrorPanelViewModel.Clear();
+        foreach (var document in ScriptDocuments)
+        {
+            foreach (var step in new BR.Logic.Scripting.Base.ScriptWalker(document.Script).AllSteps.Where(s => s.HaveErrors))
+            {
+                ErrorPanelViewModel.Add(ErrorKind.Error, $"{step.GlobalIndex}. {step.Title}: {step.ErrorString}", document, step, s =>
+                {
+                    ActiveDocument = document;
+                    document.NavigateTo(s);
+                });
+            }
         }
     }
 

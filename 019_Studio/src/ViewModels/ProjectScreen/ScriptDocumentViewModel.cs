@@ -415,11 +415,16 @@ public class ScriptDocumentViewModel : ViewModelBase, IFileCreationHostInteracti
         var dialog = new GoToStepIndexViewModel(1, steps.Count);
         if (await ConfirmGoToStep.Handle(dialog) && dialog.Index is { } index)
         {
-            var step = steps[index - 1];
-            EditableSteps.Clear();
-            EditableSteps.Add(step);
-            _navigatedStep.OnNext(step);
+            NavigateTo(steps[index - 1]);
         }
+    }
+
+    /// <summary>Selects the step and brings it into view.</summary>
+    public void NavigateTo(AbstractStep step)
+    {
+        EditableSteps.Clear();
+        EditableSteps.Add(step);
+        _navigatedStep.OnNext(step);
     }
 
     private void Toggle(Func<AbstractStep, bool> get, Action<AbstractStep, bool> set)
