@@ -157,7 +157,7 @@ namespace Studio.Controls
                     var flagInt = Convert.ToInt32(mi.Tag);
                     // A member counts as checked only when all its bits are set, e.g. value 3
                     // checks items 1, 2 and 3, and value 1 does not check 3.
-                    MenuItemBehavior.SetIsChecked(mi, value: (newValueInt & flagInt) == flagInt);
+                    MenuItemBehavior.SetIsChecked(mi, parameter: (newValueInt & flagInt) == flagInt);
                 }
                 
                 // sync button-content

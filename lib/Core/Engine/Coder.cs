@@ -26,13 +26,7 @@ namespace BR.Engine
         /// </summary>
         public static object? ExecuteExpression(string code, IEnumerable<string>? namespaces, Context context)
         {
-            var declarations = string.Concat(context.Variables.Select(v =>
-                $"{TypeNames.CSharpName(v.Type)} {v.Name} = GetVariable<{TypeNames.CSharpName(v.Type)}>(\"{v.Name}\");\n"));
-            var imports = (namespaces ?? DefaultNamespaces).Distinct().OrderBy(n => n).ToList();
-            var source = declarations + "#line 1\n" + code;
-            var key = string.Join(";", imports) + "\n" + source;
-
-            var runner = Compiled.GetOrAdd(key, _ => Compile(source, imports));
+            var runner = GetRunner(code, namespaces, context);
             try
             {
                 return runner(new ExpressionGlobals(context)).GetAwaiter().GetResult();
@@ -43,12 +37,148 @@ namespace BR.Engine
             }
         }
 
-        private static ScriptRunner<object> Compile(string source, IEnumerable<string> imports)
+        /// <summary>
+        /// Compiles <paramref name="code"/> as <see cref="ExecuteExpression"/> would, without running
+        /// it. Throws <see cref="CompilationException"/> when it does not compile; the message gives
+        /// each error with its line and column in the code.
+        /// </summary>
+        public static void CheckExpression(string code, IEnumerable<string>? namespaces, Context context)
+            => GetRunner(code, namespaces, context);
+
+        /// <summary>
+        /// What can be written at <paramref name="caret"/> in <paramref name="text"/>: after a dot the
+        /// members of what stands before it (a variable's or an expression's instance members, a
+        /// type's static members, a namespace's types and namespaces), else every variable of the
+        /// context, type and namespace in scope. One item a name, sorted by name; empty when nothing
+        /// stands before the dot that has members.
+        /// </summary>
+        public static IReadOnlyList<CompletionSuggestion> GetComplitionList(string text, int caret, Context? context, IEnumerable<string>? namespaces)
+        {
+            text ??= string.Empty;
+            context ??= new Context();
+            caret = Math.Clamp(caret, 0, text.Length);
+            var start = caret;
+            while (start > 0 && (char.IsLetterOrDigit(text[start - 1]) || text[start - 1] == '_'))
+            {
+                start--;
+            }
+
+            var source = BuildSource(text, context, out var codeStart);
+            var script = CSharpScript.Create<object>(source, CreateOptions(Imports(namespaces)), typeof(ExpressionGlobals));
+            var compilation = script.GetCompilation();
+            var tree = compilation.SyntaxTrees.Single();
+            var model = compilation.GetSemanticModel(tree);
+            var position = codeStart + start;
+            var variables = context.Variables.Select(v => v.Name).ToHashSet();
+
+            var dot = start - 1;
+            while (dot >= 0 && char.IsWhiteSpace(text[dot]))
+            {
+                dot--;
+            }
+
+            IEnumerable<ISymbol> symbols;
+            if (dot >= 0 && text[dot] == '.')
+            {
+                var left = tree.GetRoot().FindToken(codeStart + dot).Parent switch
+                {
+                    Microsoft.CodeAnalysis.CSharp.Syntax.MemberAccessExpressionSyntax access => (SyntaxNode)access.Expression,
+                    Microsoft.CodeAnalysis.CSharp.Syntax.QualifiedNameSyntax name => name.Left,
+                    _ => null
+                };
+                if (left is null)
+                {
+                    return Array.Empty<CompletionSuggestion>();
+                }
+
+                var symbol = model.GetSymbolInfo(left).Symbol;
+                var type = model.GetTypeInfo(left).Type;
+                symbols = symbol switch
+                {
+                    INamespaceSymbol ns => model.LookupNamespacesAndTypes(position, ns),
+                    INamedTypeSymbol named when type is null || SymbolEqualityComparer.Default.Equals(named, type) && left is not Microsoft.CodeAnalysis.CSharp.Syntax.InvocationExpressionSyntax
+                        => model.LookupStaticMembers(position, named),
+                    _ when type is not null and not IErrorTypeSymbol
+                        => model.LookupSymbols(position, type, includeReducedExtensionMethods: true).Where(s => !s.IsStatic || s is IMethodSymbol { MethodKind: MethodKind.ReducedExtension }),
+                    _ => Enumerable.Empty<ISymbol>()
+                };
+            }
+            else
+            {
+                // The script's own class holds the variables; its other members (the globals'
+                // GetVariable) are the expression's plumbing, not its vocabulary.
+                symbols = model.LookupSymbols(position)
+                               .Where(s => s.ContainingType is not { IsScriptClass: true } || variables.Contains(s.Name))
+                               .Where(s => s.ContainingType?.Name != nameof(ExpressionGlobals));
+            }
+
+            return symbols.Where(s => s.CanBeReferencedByName && !s.IsImplicitlyDeclared)
+                          .GroupBy(s => s.Name)
+                          .Select(g => Suggest(g.First(), g.Count(), variables, model, position))
+                          .OrderBy(s => s.Text, StringComparer.OrdinalIgnoreCase)
+                          .ToList();
+        }
+
+        private static CompletionSuggestion Suggest(ISymbol symbol, int overloads, HashSet<string> variables, SemanticModel model, int position)
+        {
+            var kind = symbol switch
+            {
+                IFieldSymbol { ContainingType.IsScriptClass: true } when variables.Contains(symbol.Name) => CompletionKind.Variable,
+                INamespaceSymbol => CompletionKind.Namespace,
+                ITypeSymbol => CompletionKind.Type,
+                IMethodSymbol => CompletionKind.Method,
+                IPropertySymbol => CompletionKind.Property,
+                IFieldSymbol => CompletionKind.Field,
+                IEventSymbol => CompletionKind.Event,
+                _ => CompletionKind.Other
+            };
+            var description = symbol switch
+            {
+                IFieldSymbol { ContainingType.IsScriptClass: true } field => $"{field.Type.ToMinimalDisplayString(model, position)} {field.Name}",
+                _ => symbol.ToMinimalDisplayString(model, position, SymbolDisplayFormat.MinimallyQualifiedFormat)
+            };
+            if (overloads > 1)
+            {
+                description += $" (+{overloads - 1})";
+            }
+
+            return new CompletionSuggestion(symbol.Name, kind, description);
+        }
+
+        private static ScriptRunner<object> GetRunner(string code, IEnumerable<string>? namespaces, Context context)
+        {
+            var imports = Imports(namespaces);
+            var source = BuildSource(code, context, out _);
+            var key = string.Join(";", imports) + "\n" + source;
+            return Compiled.GetOrAdd(key, _ => Compile(source, imports));
+        }
+
+        private static List<string> Imports(IEnumerable<string>? namespaces)
+            => (namespaces ?? DefaultNamespaces).Distinct().OrderBy(n => n).ToList();
+
+        /// <summary>
+        /// The context's variables declared with their types, then the code, whose lines are
+        /// numbered from 1 (<paramref name="codeStart"/> is where it starts in the source).
+        /// </summary>
+        private static string BuildSource(string code, Context context, out int codeStart)
+        {
+            var declarations = string.Concat(context.Variables.Select(v =>
+                $"{TypeNames.CSharpName(v.Type)} {v.Name} = GetVariable<{TypeNames.CSharpName(v.Type)}>(\"{v.Name}\");\n"));
+            var prefix = declarations + "#line 1\n";
+            codeStart = prefix.Length;
+            return prefix + code;
+        }
+
+        private static ScriptOptions CreateOptions(IEnumerable<string> imports)
         {
             var references = AppDomain.CurrentDomain.GetAssemblies()
                                       .Where(a => !a.IsDynamic && !string.IsNullOrEmpty(a.Location));
-            var options = ScriptOptions.Default.WithReferences(references).WithImports(imports);
-            var script = CSharpScript.Create<object>(source, options, typeof(ExpressionGlobals));
+            return ScriptOptions.Default.WithReferences(references).WithImports(imports);
+        }
+
+        private static ScriptRunner<object> Compile(string source, IEnumerable<string> imports)
+        {
+            var script = CSharpScript.Create<object>(source, CreateOptions(imports), typeof(ExpressionGlobals));
             var errors = script.Compile().Where(d => d.Severity == DiagnosticSeverity.Error).ToList();
             if (errors.Count > 0)
             {
@@ -58,6 +188,25 @@ namespace BR.Engine
             return script.CreateDelegate();
         }
     }
+
+    /// <summary>What a name offered by <see cref="Coder.GetComplitionList"/> stands for.</summary>
+    public enum CompletionKind
+    {
+        Variable,
+        Namespace,
+        Type,
+        Method,
+        Property,
+        Field,
+        Event,
+        Other
+    }
+
+    /// <summary>
+    /// A name that can be written at the caret: <see cref="Text"/> is what is inserted,
+    /// <see cref="Description"/> its signature (with the number of further overloads).
+    /// </summary>
+    public sealed record CompletionSuggestion(string Text, CompletionKind Kind, string Description);
 
     /// <summary>What an expression sees besides its namespaces.</summary>
     public class ExpressionGlobals

@@ -57,6 +57,9 @@ namespace BR.Logic
 
         public abstract string Representation { get; }
 
+        /// <summary>What the step is, as editors and messages name it.</summary>
+        public virtual string Title => Representation;
+
         /// <summary>
         /// The values the step gives its activity's properties (the Studio shows those that
         /// <see cref="Representation"/> names as "[PropertyName]"); empty for a step that runs no

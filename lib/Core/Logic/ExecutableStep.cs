@@ -28,6 +28,8 @@ namespace BR.Logic
         public string ActivityScreenName
             => ActivityType.GetCustomAttribute<LocalizableScreenNameAttribute>()?.Value ?? ActivityType.Name;
 
+        public override string Title => ActivityScreenName;
+
         public override bool CanHasChilds => typeof(IContainerActivity).IsAssignableFrom(ActivityType);
 
         public override bool IsDragable => base.IsDragable && !typeof(BR.Core.Base.BranchActivity).IsAssignableFrom(ActivityType);
@@ -151,6 +153,9 @@ namespace BR.Logic
 
         public Type Type => Info.PropertyType;
 
+        /// <summary>The type as C# writes it without namespaces, as the editors show it.</summary>
+        public string TypeRepresentation => Evvivio.Common.TypeExtensions.Representation(Type);
+
         public bool IsOut { get; }
 
         /// <summary>Whether the property is set before the activity runs.</summary>
@@ -204,11 +209,21 @@ namespace BR.Logic
 
         public string PropertyName => Property.Name;
 
-        /// <summary>The fixed value; setting it (as an editor does) is a change the script is told of.</summary>
+        /// <summary>
+        /// The fixed value; setting it (as an editor does) is a change the script is told of. Setting
+        /// the value it already has changes nothing, so an editor that writes back what it shows
+        /// leaves the script unchanged.
+        /// </summary>
         public object? Value
         {
             get => _value;
-            set => SetValue(value, true);
+            set
+            {
+                if (!Equals(_value, value))
+                {
+                    SetValue(value, true);
+                }
+            }
         }
 
         private object? _value;

@@ -23,6 +23,7 @@ using Studio.Views.ProjectScreen.Tools;
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Reactive.Linq;
 using System.Reactive.Threading.Tasks;
 using System.Threading.Tasks;
 
@@ -172,7 +173,7 @@ public class CodeEditor : TextEditor
 
         if (change.Property == AppThemeProperty)
         {
-            UpdateAppTheme(change.NewValue.GetValueOrDefault<AppTheme>());
+            UpdateAppTheme(change.GetNewValue<AppTheme>());
         }
     }
 

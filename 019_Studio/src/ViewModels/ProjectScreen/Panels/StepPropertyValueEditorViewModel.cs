@@ -25,11 +25,39 @@ public class StepPropertyValueEditorViewModel : ViewModelBase
         ScriptDocument = scriptDocument;
         ScriptContext = scriptContext;
         PlatformOptions = platformOptions;
+        IsReadOnly = isReadOnly;
+        EditorKind = GetEditorKind(stepPropertyValue);
+        if (EditorKind is StepPropertyEditorKind.Enum or StepPropertyEditorKind.FlagsEnum && stepPropertyValue.Value is not Enum)
+        {
+            // The enum editors show the value the activity starts with until one is chosen.
+            stepPropertyValue.SetValue(GetActivityDefault(step, stepPropertyValue), false);
+        }
+
         _expression = stepPropertyValue.Expression ?? stepPropertyValue.ValueRepresentation;
+        // Text that is what the property already shows changes nothing.
         AcceptChangesCommand = ReactiveCommand.Create(
-            () => Step.SetPropertyExpression(StepPropertyValue.PropertyName, string.IsNullOrWhiteSpace(Expression) ? null : Expression),
+            () =>
+            {
+                if (Expression != (StepPropertyValue.Expression ?? StepPropertyValue.ValueRepresentation))
+                {
+                    Step.SetPropertyExpression(StepPropertyValue.PropertyName, string.IsNullOrWhiteSpace(Expression) ? null : Expression);
+                }
+            },
             Observable.Return(!isReadOnly));
     }
+
+    /// <summary>Which editor shows the property.</summary>
+    public StepPropertyEditorKind EditorKind { get; }
+
+    /// <summary>The contract of the view that edits the property in the properties panel; null for the expression editor.</summary>
+    public string? ViewContract => EditorKind switch
+    {
+        StepPropertyEditorKind.Enum => "EnumStepPropertyView",
+        StepPropertyEditorKind.FlagsEnum => "MultipleEnumStepPropertyView",
+        _ => null
+    };
+
+    public bool IsReadOnly { get; }
 
     public StepPropertyValue StepPropertyValue { get; }
 
@@ -52,4 +80,44 @@ public class StepPropertyValueEditorViewModel : ViewModelBase
     }
 
     public ReactiveCommand<Unit, Unit> AcceptChangesCommand { get; }
+
+    private static StepPropertyEditorKind GetEditorKind(StepPropertyValue value)
+    {
+        var type = value.Property.Type;
+        if (value.Property.IsIn && type.IsEnum)
+        {
+            return type.IsDefined(typeof(FlagsAttribute), false) ? StepPropertyEditorKind.FlagsEnum : StepPropertyEditorKind.Enum;
+        }
+
+        return value.XPathSettings is not null ? StepPropertyEditorKind.XPath : StepPropertyEditorKind.Expression;
+    }
+
+    private static object GetActivityDefault(AbstractStep step, StepPropertyValue value)
+    {
+        var type = value.Property.Type;
+        if (step is ExecutableStep executable
+            && executable.ActivityType.GetProperty(value.PropertyName) is { } property
+            && property.GetValue(Activator.CreateInstance(executable.ActivityType)) is Enum byDefault)
+        {
+            return byDefault;
+        }
+
+        return Enum.ToObject(type, 0);
+    }
+}
+
+/// <summary>The editors of a step's property.</summary>
+public enum StepPropertyEditorKind
+{
+    /// <summary>A C# expression (or, for an output, the variable that receives it).</summary>
+    Expression,
+
+    /// <summary>One member of an enumeration.</summary>
+    Enum,
+
+    /// <summary>Members of a [Flags] enumeration.</summary>
+    FlagsEnum,
+
+    /// <summary>An XPath, edited by its attributes.</summary>
+    XPath
 }

@@ -142,21 +142,21 @@ public partial class ExpressionPropertyEditorView : ReactiveUserControl<Expressi
     /// Completes the interaction as soon as the message box is shown, without waiting for the user
     /// to close it. The discarded task keeps the view model from blocking on the dialog.
     /// </summary>
-    private IObservable<Unit> ShowCodeEditorMessageHandler(InteractionContext<Unit, Unit> context)
+    private IObservable<Unit> ShowCodeEditorMessageHandler(IInteractionContext<Unit, Unit> context)
         => Observable.Start(() =>
         {
             _ = MessageBoxes.ShowAsync(VisualExtensions.GetWindow(this), Messages.MessageBox_PropertyEditor_CodeEditorMode_Code, Messages.MessageBox_PropertyEditor_CodeEditorMode_Attension, ButtonEnum.Ok, Icon.None);
             context.SetOutput(Unit.Default);
         }, RxApp.MainThreadScheduler);
 
-    private IObservable<Unit> ShowExpressionEditorMessageHandler(InteractionContext<Unit, Unit> context)
+    private IObservable<Unit> ShowExpressionEditorMessageHandler(IInteractionContext<Unit, Unit> context)
         => Observable.Start(() =>
         {
             _ = MessageBoxes.ShowAsync(VisualExtensions.GetWindow(this), Messages.MessageBox_PropertyEditor_CodeEditorMode_Expression, Messages.MessageBox_PropertyEditor_CodeEditorMode_Attension, ButtonEnum.Ok, Icon.None);
             context.SetOutput(Unit.Default);
         }, RxApp.MainThreadScheduler);
 
-    private IObservable<Unit> ShowXPathParseErrorHandler(InteractionContext<string, Unit> context)
+    private IObservable<Unit> ShowXPathParseErrorHandler(IInteractionContext<string, Unit> context)
         => Observable.Start(() =>
         {
             _ = MessageBoxes.ShowAsync(

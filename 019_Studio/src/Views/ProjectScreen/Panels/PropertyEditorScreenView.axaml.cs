@@ -21,7 +21,7 @@ public partial class PropertyEditorScreenView : ReactiveUserControl<PropertyEdit
     // the message boxes only target this window while the view is active.
     this.WhenActivated
     (
-      disposableRegistration: disposables =>
+      block: disposables =>
       {
         // Router binding
         this
@@ -47,8 +47,8 @@ public partial class PropertyEditorScreenView : ReactiveUserControl<PropertyEdit
           .BindCommand
           (
             viewModel: ViewModel,
-            property: vm => vm.SwitchEditorMode,
-            control: v => v.switchEditorButton
+            propertyName: vm => vm.SwitchEditorMode,
+            controlName: v => v.switchEditorButton
           )
           .DisposeWith(disposables);
 
@@ -58,8 +58,8 @@ public partial class PropertyEditorScreenView : ReactiveUserControl<PropertyEdit
           .BindCommand
           (
             viewModel: ViewModel,
-            property: vm => vm.AcceptChangesCommand,
-            control: v => v.okButton
+            propertyName: vm => vm.AcceptChangesCommand,
+            controlName: v => v.okButton
           )
           .DisposeWith(disposables);
 

@@ -11,7 +11,7 @@ public partial class XPathAttributeCellEditHostView : ReactiveUserControl<BR.XPa
     InitializeComponent();
     this.WhenActivated
     (
-      disposableRegistration: disposables =>
+      block: disposables =>
       {
         // The host gets the same attribute as its view model, so both editors edit this instance.
         this

@@ -13,7 +13,7 @@ namespace Studio.Views.ProjectScreen.Panels;
 /// <summary>
 ///  Компонент панели свойств для редактирования выражения XPath.
 /// </summary>
-[ViewContract(Contract = "XPathAttributeEditModeView")]
+[ViewContract("XPathAttributeEditModeView")]
 public partial class XPathAttributeEditModeView : ReactiveUserControl<XPathAttribute>
 {
     /// <summary>

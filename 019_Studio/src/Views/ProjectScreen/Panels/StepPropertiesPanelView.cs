@@ -1,0 +1,132 @@
+using System.Reactive;
+using System.Reactive.Disposables;
+using System.Reactive.Linq;
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Controls.Templates;
+using Avalonia.Input;
+using Avalonia.Interactivity;
+using Avalonia.Layout;
+using Avalonia.ReactiveUI;
+using ReactiveUI;
+using Studio.Localization;
+using Studio.ViewModels.Editors;
+using Studio.ViewModels.ProjectScreen.Panels;
+
+namespace Studio.Views.ProjectScreen.Panels;
+
+/// <summary>
+/// The step properties panel, built in code like the screen around it: a row for each property of
+/// the selected step, with the property's editor. An enum is chosen from a list, a [Flags] enum from
+/// a list of check items; any other property is written as a C# expression in a text box (Enter or
+/// leaving the box puts it on the step), and its "…" button opens the expression editor window.
+/// </summary>
+public class StepPropertiesPanelView : ReactiveUserControl<StepPropertiesPanelViewModel>
+{
+    private readonly ItemsControl _properties = new();
+
+    public StepPropertiesPanelView()
+    {
+        _properties.ItemTemplate = new FuncDataTemplate<StepPropertyValueEditorViewModel>((property, _) => property is null ? null : BuildRow(property));
+        Content = new ScrollViewer { Content = _properties, HorizontalScrollBarVisibility = Avalonia.Controls.Primitives.ScrollBarVisibility.Disabled };
+
+        this.WhenActivated(d =>
+        {
+            this.OneWayBind(ViewModel, vm => vm.Properties, v => v._properties.ItemsSource).DisposeWith(d);
+            this.BindInteraction(ViewModel, vm => vm.ShowPropertyEditor, ShowPropertyEditorHandler).DisposeWith(d);
+        });
+    }
+
+    private Control BuildRow(StepPropertyValueEditorViewModel property)
+    {
+        var label = new TextBlock
+        {
+            Text = property.StepPropertyValue.Property.ScreenName,
+            VerticalAlignment = VerticalAlignment.Center,
+            TextTrimming = Avalonia.Media.TextTrimming.CharacterEllipsis,
+            Margin = new Thickness(0d, 0d, 6d, 0d),
+        };
+        ToolTip.SetTip(label, property.StepPropertyValue.Property.ShortDescription ?? property.StepPropertyValue.Property.ScreenName);
+
+        Control editor = property.EditorKind switch
+        {
+            StepPropertyEditorKind.Enum => new EnumStepPropertyView { ViewModel = property },
+            StepPropertyEditorKind.FlagsEnum => new MultipleEnumStepPropertyView { ViewModel = property },
+            _ => BuildExpressionEditor(property),
+        };
+
+        var row = new Grid { ColumnDefinitions = new ColumnDefinitions("2*,3*"), Margin = new Thickness(6d, 2d) };
+        Grid.SetColumn(editor, 1);
+        row.Children.Add(label);
+        row.Children.Add(editor);
+        return row;
+    }
+
+    private Control BuildExpressionEditor(StepPropertyValueEditorViewModel property)
+    {
+        var isXPath = property.EditorKind == StepPropertyEditorKind.XPath;
+        var text = new TextBox
+        {
+            Text = isXPath ? property.StepPropertyValue.XPathSettings!.XPath : property.Expression,
+            IsReadOnly = isXPath || property.IsReadOnly,
+            Watermark = property.StepPropertyValue.Property.TypeRepresentation,
+        };
+        if (!text.IsReadOnly)
+        {
+            text.TextChanged += (_, _) => property.Expression = text.Text;
+            text.LostFocus += (_, _) => property.AcceptChangesCommand.Execute().Subscribe();
+            text.KeyDown += (_, e) =>
+            {
+                if (e.Key == Key.Enter)
+                {
+                    property.AcceptChangesCommand.Execute().Subscribe();
+                    e.Handled = true;
+                }
+            };
+        }
+
+        var open = new Button { Content = "…", Padding = new Thickness(6d, 0d), VerticalAlignment = VerticalAlignment.Stretch };
+        ToolTip.SetTip(open, UIElements.PropertyEditor_ChangeMode_Button);
+        open.Click += (_, _) => ViewModel?.EditProperty.Execute(property).Subscribe(_ => text.Text = isXPath
+            ? property.StepPropertyValue.XPathSettings?.XPath
+            : property.StepPropertyValue.Expression ?? property.StepPropertyValue.ValueRepresentation);
+
+        var panel = new DockPanel();
+        DockPanel.SetDock(open, Avalonia.Controls.Dock.Right);
+        panel.Children.Add(open);
+        panel.Children.Add(text);
+        return panel;
+    }
+
+    private IObservable<Unit> ShowPropertyEditorHandler(IInteractionContext<PropertyEditorScreenViewModel, Unit> interaction)
+        => Observable.FromAsync(async () =>
+        {
+            await PropertyEditorWindow.ShowAsync(TopLevel.GetTopLevel(this) as Window, interaction.Input);
+            interaction.SetOutput(Unit.Default);
+        }, RxApp.MainThreadScheduler);
+}
+
+/// <summary>The window of a step property's editor (PropertyEditorScreenView); it closes when the changes are accepted or on Escape.</summary>
+public static class PropertyEditorWindow
+{
+    public static Task ShowAsync(Window? owner, PropertyEditorScreenViewModel screen)
+    {
+        var window = new Window
+        {
+            Title = string.Format(UIElements.EditorWindow_Title_Template, string.Empty, screen.Editor.Name, screen.Editor.ScriptDocument.Name, screen.Editor.Step.GlobalIndex),
+            Content = new PropertyEditorScreenView { ViewModel = screen },
+            Width = 900d,
+            Height = 560d,
+            WindowStartupLocation = owner is null ? WindowStartupLocation.CenterScreen : WindowStartupLocation.CenterOwner,
+        };
+        if (owner is null)
+        {
+            var closed = new TaskCompletionSource();
+            window.Closed += (_, _) => closed.TrySetResult();
+            window.Show();
+            return closed.Task;
+        }
+
+        return window.ShowDialog(owner);
+    }
+}
