@@ -138,4 +138,16 @@ public class StudioPropertyEditorTests
         Assert.Contains(inScope, c => c.Text == "String" && c.Kind == CompletionKind.Type);
         Assert.DoesNotContain(inScope, c => c.Text == "GetVariable");
     }
+
+    [Fact]
+    public void The_type_browser_builds_a_parameters_generic_type_from_its_arguments_names()
+    {
+        var browser = new UI.ViewModels.TypeBrowser.TypeBrowserViewModel(ScriptParametersPanelViewModel.AllTypes) { SearchText = "Collections.Generic.Dictionary`2" };
+        browser.SelectedType = browser.FoundTypes.First(t => t == typeof(Dictionary<,>));
+        browser.GenericArgumentsText = "String, Int32, Double";
+        Assert.False(browser.CreateCommand.CanExecute.FirstAsync().Wait()); // a third argument is one too many
+        browser.GenericArgumentsText = "String, System.Int32";
+        browser.CreateCommand.Execute().Wait();
+        Assert.Equal(typeof(Dictionary<string, int>), browser.CreatedType);
+    }
 }

@@ -6,6 +6,7 @@ using System.Reactive.Linq;
 using System.Reactive.Threading.Tasks;
 using Avalonia.Controls;
 using Avalonia.Controls.Primitives;
+using Avalonia.Interactivity;
 using Avalonia.ReactiveUI;
 using BR.Logic;
 using ReactiveUI;
@@ -83,7 +84,7 @@ public partial class ScriptParameterTypeView : ReactiveUserControl<Parameter>
                     if (viewModel.CreatedType != null)
                     {
                         // Combobox might not update on time during this event loop turn
-                        return TypesManager.FindType(viewModel.CreatedType) ?? TypesManager.AddUserType(viewModel.CreatedType);
+                        return (object?)(TypesManager.FindType(viewModel.CreatedType) ?? TypesManager.AddUserType(viewModel.CreatedType));
                     }
 
                     // With no type created, the item replaced by "+" is set back, so the combobox
