@@ -94,8 +94,15 @@ public class StudioPropertyEditorTests
         Assert.Equal("count + 1", screen.Editor.Expression);
         await screen.SwitchEditorMode!.Execute().ToTask();
         Assert.Equal("return count + 1;", screen.Editor.Expression);
-        screen.Editor.Expression = "var twice = count * 2; return twice.ToString();";
+        var editorWindow = new Window { Content = new PropertyEditorScreenView { ViewModel = screen } };
+        editorWindow.Show();
+        CodeEditor? code = null;
+        await RunnerHost.WaitUntilAsync(() => (code = editorWindow.GetVisualDescendants().OfType<CodeEditor>().FirstOrDefault()) is { Text: "return count + 1;" });
+        Assert.Contains(editorWindow.GetVisualDescendants().OfType<VariablesControl>().Single().Items, v => v.Name == "count");
+        code!.Document.Text = "var twice = count * 2; return twice.ToString();";
+        Assert.Equal(code.Text, screen.Editor.Expression);
         await screen.AcceptChangesCommand.Execute().ToTask();
+        Assert.False(editorWindow.IsVisible); // accepting closes the editor's window
         Assert.Equal("var twice = count * 2; return twice.ToString();", step.GetPropertyValue(nameof(EditedActivity.Text)).Expression);
         window.Close();
     }

@@ -1,7 +1,7 @@
 using Avalonia.Controls;
-using ReactiveUI;
+using Studio.ViewModels.Editors;
 using Studio.ViewModels.ProjectScreen.Panels;
-using Studio.Views.ProjectScreen.Tools;
+using Studio.Views.ProjectScreen.Panels;
 
 namespace Studio.Extensions;
 
@@ -9,15 +9,5 @@ internal static class StepPropertyViewExtensions
 {
     /// <summary>Opens the expression editor of a step's property over the window.</summary>
     internal static async void ShowCodeEditorWindowHandler(Window owner, StepPropertyValueEditorViewModel viewModel)
-        => await new ExpressionEditorWindow
-        {
-            ViewModel = viewModel,
-            Title = viewModel.Title,
-            Label = viewModel.StepPropertyValue.Property.ShortDescription ?? viewModel.StepPropertyValue.Property.ScreenName,
-        }.ShowDialog<bool>(owner);
-
-    // Its own contract, so that the panels' property views stay the default ones.
-    [ViewContract(nameof(ExpressionEditorWindow))]
-    private sealed class ExpressionEditorWindow() : TextInputWindow<StepPropertyValueEditorViewModel>(
-        string.Empty, string.Empty, Localization.UIElements.OkButton, vm => vm.Expression, vm => vm.AcceptChangesCommand);
+        => await PropertyEditorWindow.ShowAsync(owner, new PropertyEditorScreenViewModel(viewModel));
 }
