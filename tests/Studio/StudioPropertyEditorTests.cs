@@ -7,7 +7,9 @@ using BR.Core;
 using BR.Engine;
 using BR.Logic;
 using CodeContractor.Exceptions;
+using ReactiveUI;
 using Studio.Controls;
+using Studio.Controls.Editors;
 using Studio.ViewModels.Editors;
 using Studio.ViewModels.ProjectScreen;
 using Studio.ViewModels.ProjectScreen.Panels;
@@ -36,6 +38,8 @@ public class StudioPropertyEditorTests
 
         public Access Rights { get; set; }
 
+        public string? Where { get; set; }
+
         public override void Execute(int? optionID)
         {
         }
@@ -56,7 +60,7 @@ public class StudioPropertyEditorTests
         var (document, step) = NewDocument();
         var panel = new StepPropertiesPanelViewModel { Document = document };
         document.EditableSteps.Add(step);
-        await RunnerHost.WaitUntilAsync(() => panel.Properties.Count == 3);
+        await RunnerHost.WaitUntilAsync(() => panel.Properties.Count == 4);
         Assert.Same(step, panel.Step);
         var text = panel.Properties.Single(p => p.StepPropertyValue.PropertyName == nameof(EditedActivity.Text));
         Assert.Equal(StepPropertyEditorKind.Expression, text.EditorKind);
@@ -113,7 +117,7 @@ public class StudioPropertyEditorTests
         var (document, step) = NewDocument();
         var panel = new StepPropertiesPanelViewModel { Document = document };
         document.EditableSteps.Add(step);
-        await RunnerHost.WaitUntilAsync(() => panel.Properties.Count == 3);
+        await RunnerHost.WaitUntilAsync(() => panel.Properties.Count == 4);
         var screen = new PropertyEditorScreenViewModel(panel.Properties.Single(p => p.StepPropertyValue.PropertyName == nameof(EditedActivity.Text)));
         var context = screen.Editor.ScriptContext;
 
@@ -156,5 +160,50 @@ public class StudioPropertyEditorTests
         browser.GenericArgumentsText = "String, System.Int32";
         browser.CreateCommand.Execute().Wait();
         Assert.Equal(typeof(Dictionary<string, int>), browser.CreatedType);
+    }
+
+    [AvaloniaFact]
+    public async Task An_xpath_is_edited_by_its_attributes_or_as_text_and_an_attribute_expression_that_does_not_compile_is_marked()
+    {
+        Splat.Locator.CurrentMutable.RegisterViewsForViewModels(typeof(global::Studio.App).Assembly);
+        Avalonia.Application.Current!.Resources.MergedDictionaries.Add(new UiKitResources());
+        var (document, step) = NewDocument();
+        step.SetPropertyXPathSettings(nameof(EditedActivity.Where), BR.XPath.XPathSettings.TryParse("/app[@Name = 'calc']/button[@Name = 'OK']", out _));
+        document.Save();
+        var panel = new StepPropertiesPanelViewModel { Document = document };
+        document.EditableSteps.Add(step);
+        await RunnerHost.WaitUntilAsync(() => panel.Properties.Count == 4);
+        var where = panel.Properties.Single(p => p.StepPropertyValue.PropertyName == nameof(EditedActivity.Where));
+        Assert.Equal(StepPropertyEditorKind.XPath, where.EditorKind);
+
+        var screen = new PropertyEditorScreenViewModel(where);
+        var xPath = screen.XPathEditor!;
+        Assert.Same(xPath, screen.Current);
+        var window = new Window { Content = new PropertyEditorScreenView { ViewModel = screen }, Width = 900, Height = 500 };
+        window.Show();
+        await RunnerHost.WaitUntilAsync(() => window.GetVisualDescendants().OfType<XPathAttributeCellPreviewView>().Any());
+
+        var name = xPath.XPathSettings.Nodes[1].Attributes[0];
+        name.IsCSharpExpression = true;
+        name.Value = "count +";
+        Assert.Same(name, Assert.Single(xPath.ContextAnalyzeErrors).Attribute);
+        Assert.False(await screen.AcceptChangesCommand.CanExecute.FirstAsync());
+        await RunnerHost.WaitUntilAsync(() => window.GetVisualDescendants().OfType<UI.Controls.ErrorIcon>().Any(i => i.IsVisible));
+        name.Value = "count.ToString()";
+        Assert.Empty(xPath.ContextAnalyzeErrors);
+
+        // Over to the text page and back: what is edited on one page is the other's.
+        xPath.XPathSettings.Nodes[0].IsEnabled = false;
+        await screen.SwitchEditorMode!.Execute().ToTask();
+        Assert.Same(screen.Editor, screen.Current);
+        Assert.Equal("//button[@Name = 'count.ToString()']", screen.Editor.Expression);
+        screen.Editor.Expression = "/app[@Name = 'calc']/button[@Name = 'Cancel']";
+        await screen.SwitchEditorMode!.Execute().ToTask();
+        Assert.Equal("Cancel", xPath.XPathSettings.Nodes[1].Attributes[0].Value);
+
+        await screen.AcceptChangesCommand.Execute().ToTask();
+        Assert.Equal("/app[@Name = 'calc']/button[@Name = 'Cancel']", step.GetPropertyValue(nameof(EditedActivity.Where)).XPathSettings!.XPath);
+        Assert.True(document.IsDirty);
+        window.Close();
     }
 }

@@ -1,5 +1,6 @@
 using System.Reactive;
 using System.Reactive.Linq;
+using BR.XPath;
 using ReactiveUI;
 using Studio.ViewModels.ProjectScreen.Panels;
 using UI.Core;
@@ -7,28 +8,79 @@ using UI.Core;
 namespace Studio.ViewModels.Editors;
 
 /// <summary>
-/// The editor window of a step's property: it shows the property's editor page, switches it
-/// between expression and code, and accepts its changes (which closes the window).
+/// The editor window of a step's property: it shows the property's editor page, switches the
+/// page's mode, and accepts its changes (which closes the window). An expression switches between
+/// one expression and code; an XPath between its steps and attributes and its text, and what is
+/// edited on one page goes over to the other (a text that does not parse stays on the text page).
 /// </summary>
 public class PropertyEditorScreenViewModel : ViewModelBase, IScreen
 {
+    private IEditorViewModel _current;
+
     public PropertyEditorScreenViewModel(StepPropertyValueEditorViewModel property)
     {
         Editor = new ExpressionPropertyEditorViewModel(property, this);
-        Router.Navigate.Execute(Editor).Subscribe();
-        SwitchEditorMode = Editor.CanSwitchToCodeEditor
-            ? ReactiveCommand.Create(() => { Editor.IsEditingCode = !Editor.IsEditingCode; })
-            : null;
+        if (property.EditorKind == StepPropertyEditorKind.XPath)
+        {
+            XPathEditor = new XPathPropertyEditorViewModel(property, this);
+            _current = XPathEditor;
+            SwitchEditorMode = ReactiveCommand.Create(SwitchXPathPage);
+        }
+        else
+        {
+            _current = Editor;
+            SwitchEditorMode = Editor.CanSwitchToCodeEditor
+                ? ReactiveCommand.Create(() => { Editor.IsEditingCode = !Editor.IsEditingCode; })
+                : null;
+        }
+
+        Router.Navigate.Execute((IRoutableViewModel)_current).Subscribe();
     }
 
     public RoutingState Router { get; } = new();
 
-    /// <summary>The page shown.</summary>
+    /// <summary>The expression (or XPath text) page.</summary>
     public ExpressionPropertyEditorViewModel Editor { get; }
 
-    /// <summary>Switches the page between expression and code; null when the property has only one mode.</summary>
+    /// <summary>The XPath page of an XPath property; null for others.</summary>
+    public XPathPropertyEditorViewModel? XPathEditor { get; }
+
+    /// <summary>The page shown.</summary>
+    public IEditorViewModel Current
+    {
+        get => _current;
+        private set
+        {
+            this.RaiseAndSetIfChanged(ref _current, value);
+            this.RaisePropertyChanged(nameof(AcceptChangesCommand));
+        }
+    }
+
+    /// <summary>Switches the page's mode; null when the property has only one.</summary>
     public ReactiveCommand<Unit, Unit>? SwitchEditorMode { get; }
 
-    /// <summary>The page's accept command, so that accepting on the page (Ctrl+D) closes the window too.</summary>
-    public ReactiveCommand<Unit, Unit> AcceptChangesCommand => Editor.AcceptChangesCommand;
+    /// <summary>The shown page's accept command, so that accepting on the page (Ctrl+D) closes the window too.</summary>
+    public ReactiveCommand<Unit, Unit> AcceptChangesCommand => Current.AcceptChangesCommand;
+
+    private void SwitchXPathPage()
+    {
+        if (Current == XPathEditor)
+        {
+            Editor.Expression = XPathEditor.XPathSettings.XPath;
+            Current = Editor;
+        }
+        else
+        {
+            if (XPathSettings.TryParse(Editor.Expression, out var message) is not { } parsed)
+            {
+                Editor.ShowXPathParseError.Handle(message).Catch(Observable.Return(Unit.Default)).Subscribe();
+                return;
+            }
+
+            XPathEditor!.Load(parsed);
+            Current = XPathEditor;
+        }
+
+        Router.NavigateAndReset.Execute((IRoutableViewModel)Current).Subscribe();
+    }
 }
