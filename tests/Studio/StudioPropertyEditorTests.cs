@@ -98,15 +98,16 @@ public class StudioPropertyEditorTests
         Assert.Equal("count + 1", screen.Editor.Expression);
         await screen.SwitchEditorMode!.Execute().ToTask();
         Assert.Equal("return count + 1;", screen.Editor.Expression);
-        var editorWindow = new Window { Content = new PropertyEditorScreenView { ViewModel = screen } };
+        var editorWindow = new PropertyEditorWindow { ViewModel = screen, Content = new PropertyEditorScreenView { ViewModel = screen } };
         editorWindow.Show();
         CodeEditor? code = null;
         await RunnerHost.WaitUntilAsync(() => (code = editorWindow.GetVisualDescendants().OfType<CodeEditor>().FirstOrDefault()) is { Text: "return count + 1;" });
         Assert.Contains(editorWindow.GetVisualDescendants().OfType<VariablesControl>().Single().Items, v => v.Name == "count");
         code!.Document.Text = "var twice = count * 2; return twice.ToString();";
         Assert.Equal(code.Text, screen.Editor.Expression);
+        Assert.StartsWith("* ", editorWindow.Title); // the window tells of the changes not on the step yet
         await screen.AcceptChangesCommand.Execute().ToTask();
-        Assert.False(editorWindow.IsVisible); // accepting closes the editor's window
+        await RunnerHost.WaitUntilAsync(() => !editorWindow.IsVisible); // accepting closes the editor's window
         Assert.Equal("var twice = count * 2; return twice.ToString();", step.GetPropertyValue(nameof(EditedActivity.Text)).Expression);
         window.Close();
     }

@@ -21,7 +21,7 @@ namespace Studio.ViewModels.Editors;
 public class ExpressionPropertyEditorViewModel : ViewModelBase, IEditorViewModel, IRoutableViewModel
 {
     private readonly StepPropertyValueEditorViewModel _source;
-    private readonly string _originalExpression;
+    private string _originalExpression;
     private string _expression;
     private bool _isEditingCode;
     private string? _compilationError;
@@ -133,6 +133,7 @@ public class ExpressionPropertyEditorViewModel : ViewModelBase, IEditorViewModel
             }
 
             Step.SetPropertyXPathSettings(StepPropertyValue.PropertyName, parsed);
+            MarkClean();
             return;
         }
 
@@ -152,6 +153,14 @@ public class ExpressionPropertyEditorViewModel : ViewModelBase, IEditorViewModel
 
         _source.Expression = Expression;
         _source.AcceptChangesCommand.Execute().Subscribe();
+        MarkClean();
+    }
+
+    /// <summary>What is on the step now is what the editor started from.</summary>
+    private void MarkClean()
+    {
+        _originalExpression = Expression;
+        this.RaisePropertyChanged(nameof(IsDirty));
     }
 
     /// <summary>An expression as code: a statement that returns it.</summary>

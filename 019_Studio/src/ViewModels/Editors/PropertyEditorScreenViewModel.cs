@@ -1,7 +1,9 @@
 using System.Reactive;
 using System.Reactive.Linq;
+using BR.Logic;
 using BR.XPath;
 using ReactiveUI;
+using Studio.ViewModels.ProjectScreen;
 using Studio.ViewModels.ProjectScreen.Panels;
 using UI.Core;
 
@@ -13,7 +15,7 @@ namespace Studio.ViewModels.Editors;
 /// one expression and code; an XPath between its steps and attributes and its text, and what is
 /// edited on one page goes over to the other (a text that does not parse stays on the text page).
 /// </summary>
-public class PropertyEditorScreenViewModel : ViewModelBase, IScreen
+public class PropertyEditorScreenViewModel : ViewModelBase, IScreen, IEditorViewModel
 {
     private IEditorViewModel _current;
 
@@ -35,7 +37,31 @@ public class PropertyEditorScreenViewModel : ViewModelBase, IScreen
         }
 
         Router.Navigate.Execute((IRoutableViewModel)_current).Subscribe();
+
+        // The window's title and its closing check follow the page shown.
+        this.WhenAnyValue(x => x.Current)
+            .Select(page => ((ReactiveObject)page).Changed.Where(e => e.PropertyName == nameof(IsDirty)).Select(_ => page.IsDirty).StartWith(page.IsDirty))
+            .Switch()
+            .Subscribe(_ => this.RaisePropertyChanged(nameof(IsDirty)));
     }
+
+    public string Name => Current.Name;
+
+    public AbstractStep? Step => Current.Step;
+
+    /// <summary>Whether the page shown holds changes that are not on the step.</summary>
+    public bool IsDirty => Current.IsDirty;
+
+    public bool CanSave => Current.CanSave;
+
+    public StepPropertyValue? StepPropertyValue => Current.StepPropertyValue;
+
+    public ScriptDocumentViewModel? ScriptDocument => Current.ScriptDocument;
+
+    /// <summary>Asks whether the window, with changes, may close.</summary>
+    public Interaction<IEditorViewModel, bool> ClosingEditorInteraction { get; } = new();
+
+    public Interaction<Unit, Unit> ForceCloseEditorWindowInteraction { get; } = new();
 
     public RoutingState Router { get; } = new();
 

@@ -38,7 +38,11 @@ public class XPathPropertyEditorViewModel : ViewModelBase, IEditorViewModel, IRo
         _isDirty = false;
 
         AcceptChangesCommand = ReactiveCommand.Create(
-            () => Step.SetPropertyXPathSettings(StepPropertyValue.PropertyName, XPathSettings),
+            () =>
+            {
+                Step.SetPropertyXPathSettings(StepPropertyValue.PropertyName, XPathSettings);
+                IsDirty = false;
+            },
             this.WhenAnyValue(x => x.ContextAnalyzeErrors).Select(errors => CanSave && errors.Count == 0));
     }
 

@@ -9,6 +9,7 @@ using Avalonia.Interactivity;
 using Avalonia.Layout;
 using Avalonia.ReactiveUI;
 using ReactiveUI;
+using Studio.Extensions;
 using Studio.Localization;
 using Studio.ViewModels.Editors;
 using Studio.ViewModels.ProjectScreen.Panels;
@@ -106,17 +107,40 @@ public class StepPropertiesPanelView : ReactiveUserControl<StepPropertiesPanelVi
         }, RxApp.MainThreadScheduler);
 }
 
-/// <summary>The window of a step property's editor (PropertyEditorScreenView); it closes when the changes are accepted or on Escape.</summary>
-public static class PropertyEditorWindow
+/// <summary>
+/// The window of a step property's editor (PropertyEditorScreenView): its title names the property,
+/// the script and the step (with "* " while there are changes); it closes when the changes are
+/// accepted, and closing it with changes asks whether to save them.
+/// </summary>
+public class PropertyEditorWindow : ReactiveWindow<PropertyEditorScreenViewModel>, IEditorView
 {
+    public PropertyEditorWindow()
+    {
+        Width = 900d;
+        Height = 560d;
+        this.WhenActivated(d =>
+        {
+            if (ViewModel is not { } screen)
+            {
+                return;
+            }
+
+            this.BindWindowTitleToEditorName(screen)?.DisposeWith(d);
+            this.BindClosingEditorWindowLogic(this, screen)?.DisposeWith(d);
+            this.BindClosingEditorDialogInteraction(screen)?.DisposeWith(d);
+            this.BindForceCloseEditorWindowInteraction(screen)?.DisposeWith(d);
+        });
+    }
+
+    public bool ForceClose { get; set; }
+
+    /// <summary>Shows the editor over <paramref name="owner"/> (or on its own when there is none) until it closes.</summary>
     public static Task ShowAsync(Window? owner, PropertyEditorScreenViewModel screen)
     {
-        var window = new Window
+        var window = new PropertyEditorWindow
         {
-            Title = string.Format(UIElements.EditorWindow_Title_Template, string.Empty, screen.Editor.Name, screen.Editor.ScriptDocument.Name, screen.Editor.Step.GlobalIndex),
+            ViewModel = screen,
             Content = new PropertyEditorScreenView { ViewModel = screen },
-            Width = 900d,
-            Height = 560d,
             WindowStartupLocation = owner is null ? WindowStartupLocation.CenterScreen : WindowStartupLocation.CenterOwner,
         };
         if (owner is null)
