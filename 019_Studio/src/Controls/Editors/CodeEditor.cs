@@ -139,6 +139,9 @@ public class CodeEditor : TextEditor
         _registryOptions = new TextMateSharp.Grammars.RegistryOptions(LightThemeName);
     }
 
+    /// <summary>Takes the editor's theme (AvaloniaEdit styles TextEditor only).</summary>
+    protected override Type StyleKeyOverride => typeof(TextEditor);
+
     protected override void OnLoaded(RoutedEventArgs e)
     {
         base.OnLoaded(e);
