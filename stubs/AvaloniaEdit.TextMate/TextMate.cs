@@ -4,6 +4,7 @@
 using Avalonia.Media;
 using AvaloniaEdit.Highlighting;
 using TextMateSharp.Registry;
+using Registry = TextMateSharp.Registry.Registry;
 using TextMateSharp.Themes;
 
 namespace AvaloniaEdit.TextMate;
@@ -53,7 +54,10 @@ public static class TextMate
         /// <summary>Takes the editor's background and foreground from the theme's colours.</summary>
         public void SetTheme(IRawTheme theme)
         {
-            var colors = theme.GetGuiColors()?.ToDictionary(c => c.Key, c => c.Value?.ToString()) ?? new();
+            // The registry merges the theme with the themes it includes (LightPlus takes its colours from light_vs).
+            var registry = new Registry(RegistryOptions);
+            registry.SetTheme(theme);
+            var colors = registry.GetTheme().GetGuiColorDictionary();
             if (colors.TryGetValue("editor.background", out var background) && Color.TryParse(background, out var back))
             {
                 _editor.Background = new SolidColorBrush(back);
