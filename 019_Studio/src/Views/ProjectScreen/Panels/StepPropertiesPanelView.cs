@@ -87,7 +87,7 @@ public class StepPropertiesPanelView : ReactiveUserControl<StepPropertiesPanelVi
         }
 
         var open = new Button { Content = "…", Padding = new Thickness(6d, 0d), VerticalAlignment = VerticalAlignment.Stretch };
-        ToolTip.SetTip(open, UIElements.PropertyEditor_ChangeMode_Button);
+        ToolTip.SetTip(open, UIElements.PropertiesPanelControl_EditButton);
         open.Click += (_, _) => ViewModel?.EditProperty.Execute(property).Subscribe(_ => text.Text = isXPath
             ? property.StepPropertyValue.XPathSettings?.XPath
             : property.StepPropertyValue.Expression ?? property.StepPropertyValue.ValueRepresentation);
