@@ -126,7 +126,7 @@ namespace BR.Logic
             OnPropertyChanged(nameof(ErrorString));
         }
 
-        /// <summary>The step's name above its <see cref="Representation"/>: its activity's name.</summary>
+        /// <summary>What the step is, as editors and messages name it, above its <see cref="Representation"/>: its activity's name.</summary>
         public virtual string Title => string.Empty;
 
         /// <summary>Why the step can't run as it is, one line a fault; empty when it can.</summary>

@@ -23,6 +23,7 @@ using Studio.Views.ProjectScreen.Tools;
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Reactive.Linq;
 using System.Reactive.Threading.Tasks;
 using System.Threading.Tasks;
 
@@ -138,6 +139,9 @@ public class CodeEditor : TextEditor
         _registryOptions = new TextMateSharp.Grammars.RegistryOptions(LightThemeName);
     }
 
+    /// <summary>Takes the editor's theme (AvaloniaEdit styles TextEditor only).</summary>
+    protected override Type StyleKeyOverride => typeof(TextEditor);
+
     protected override void OnLoaded(RoutedEventArgs e)
     {
         base.OnLoaded(e);
@@ -172,7 +176,7 @@ public class CodeEditor : TextEditor
 
         if (change.Property == AppThemeProperty)
         {
-            UpdateAppTheme(change.NewValue.GetValueOrDefault<AppTheme>());
+            UpdateAppTheme(change.GetNewValue<AppTheme>());
         }
     }
 
