@@ -17,6 +17,8 @@ using Tests.Runner;
 namespace Tests.Studio;
 
 /// <summary>The project screen's files and panels, through its view models as the Studio joins them.</summary>
+// The Studio reads its settings from the folder of a process-wide setting: these tests take turns.
+[Collection("Studio settings")]
 public class StudioDocumentTests
 {
     [AvaloniaFact]

@@ -32,6 +32,7 @@ using Tests.Runner;
 namespace Tests.Studio;
 
 /// <summary>The Studio's screens, shown by its main view model as its start-up joins them.</summary>
+[Collection("Studio settings")]
 public class StudioScreenTests
 {
     [AvaloniaFact]
