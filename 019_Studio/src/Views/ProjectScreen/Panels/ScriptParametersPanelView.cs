@@ -41,10 +41,20 @@ public class ScriptParametersPanelView : ReactiveUserControl<ScriptParametersPan
         });
     }
 
-    private static Control BuildRow(Parameter parameter)
+    private Control BuildRow(Parameter parameter)
     {
         var row = new Grid { ColumnDefinitions = new ColumnDefinitions("*,*"), Margin = new Thickness(6d, 2d) };
         var type = new ScriptParameterTypeView { ViewModel = parameter };
+        // A type the user picks is a change of the script.
+        var shown = parameter.Type;
+        type.TypesComboBox.SelectionChanged += (_, _) =>
+        {
+            if (parameter.Type != shown && ViewModel?.Document is { } document)
+            {
+                shown = parameter.Type;
+                document.IsDirty = true;
+            }
+        };
         Grid.SetColumn(type, 1);
         row.Children.Add(new TextBlock { Text = parameter.Name, VerticalAlignment = VerticalAlignment.Center });
         row.Children.Add(type);
