@@ -147,6 +147,38 @@ public class StudioDocumentTests
         Assert.False(steps[0].HaveErrors);
     }
 
+    [AvaloniaFact]
+    public async Task The_variables_panel_lists_the_script_s_variables_once_and_a_rename_reaches_every_use()
+    {
+        var screen = Screen();
+        var script = Path.Combine(Directory.CreateTempSubdirectory("studio-variables-").FullName, "Main.pix");
+        var saved = new Script();
+        saved.Parameters.Add(new Parameter { Name = "count", Type = typeof(int) });
+        saved.Logic.Insert(0, new AbstractStep[]
+        {
+            new PropertySet { VariableName = "total", Expression = "count + 1" },
+            new PropertySet { VariableName = "total", Expression = "total * count" }
+        }, false);
+        new FileSaver(script).SaveScript(saved, script);
+        await screen.OpenFileAsync(script);
+        var variables = screen.VariablesPanelViewModel;
+        Assert.Equal(["count", "total"], variables.Variables.Select(v => v.Name));
+        Assert.Equal("Int32", variables.Variables[0].TypeRepresentation);
+
+        variables.ShowVariableRenameDialog.RegisterHandler(context =>
+        {
+            context.Input.NewEntityName = "n";
+            context.SetOutput(true);
+        });
+        variables.SelectedArgument = variables.Variables[0];
+        await variables.RenameVariableCommand.Execute().ToTask();
+        var document = screen.ActiveDocument!;
+        Assert.Equal("n", document.Script.Parameters.Single().Name);
+        Assert.Equal(["n + 1", "total * n"], document.Script.Logic.Childs.Cast<PropertySet>().Select(s => s.Expression));
+        Assert.Equal(["n", "total"], variables.Variables.Select(v => v.Name));
+        Assert.True(document.IsDirty);
+    }
+
     private static ProjectScreenViewModel Screen()
     {
         Environment.SetEnvironmentVariable("EVVIVIO_STUDIO_DATA_DIR", Directory.CreateTempSubdirectory("studio-documents-").FullName);

@@ -54,6 +54,7 @@ public partial class ProjectScreenViewModel : ViewModelBase, IRoutableViewModel,
             StepPropertiesPanelViewModel.Document = document;
             ScriptParametersPanelViewModel.Document = document;
             NamespacesPanelViewModel.Document = document;
+            VariablesPanelViewModel.Document = document;
         });
         Undo = ReactiveCommand.Create(() => ActiveDocument!.Undo(), DocumentCan(d => d.WhenAnyValue(x => x.CanUndo)));
         Redo = ReactiveCommand.Create(() => ActiveDocument!.Redo(), DocumentCan(d => d.WhenAnyValue(x => x.CanRedo)));

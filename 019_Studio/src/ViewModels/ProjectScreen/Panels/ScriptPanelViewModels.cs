@@ -5,8 +5,13 @@ using System.Reactive.Linq;
 using BR.Core.Attributes;
 using BR.Engine.Helper;
 using BR.Logic;
+using BR.Logic.Scripting.Base;
+using BR.Logic.Steps.Events;
+using Evvivio.Common;
 using ReactiveUI;
+using Studio.Text;
 using Studio.ViewModels.ProjectScreen.Panels.Activities;
+using Studio.ViewModels.ProjectScreen.Tools;
 using UI.Core;
 
 namespace Studio.ViewModels.ProjectScreen.Panels;
@@ -196,10 +201,139 @@ public class ProjectTreeEmptyContentViewModel : ViewModelBase, Creation.IFileCre
     public Interaction<Creation.FileCreationHostViewModel, bool> ShowFileCreationDialogInteraction { get; } = new();
 }
 
-/// <summary>The variables the active script's steps can use.</summary>
+/// <summary>
+/// The variables the active script's steps can use: its parameters, and the variables its steps
+/// set (a "set variable" step, or an output property given a variable's name), each once, with
+/// the step around it as its scope. A variable renamed here is renamed wherever the script names it.
+/// </summary>
 public class VariablesPanelViewModel : ViewModelBase
 {
-    public ObservableCollection<object> Variables { get; } = new();
+    private readonly VariableSearchService _search = new();
+    private ScriptDocumentViewModel? _document;
+    private VariableItemViewModel? _selectedArgument;
+    private IDisposable? _documentChanges;
+
+    public VariablesPanelViewModel()
+    {
+        this.WhenAnyValue(x => x.Document).Subscribe(document =>
+        {
+            _documentChanges?.Dispose();
+            _documentChanges = document is null
+                ? null
+                : Observable.FromEventPattern<StepManipulationEventArgs>(h => document.Script.OnLogicManipulation += h, h => document.Script.OnLogicManipulation -= h)
+                    .Subscribe(_ => Refresh());
+            Refresh();
+        });
+        this.WhenAnyValue(x => x.Document).Select(d => d is null).ToProperty(this, x => x.IsContextDisabled, out _isContextDisabled);
+        RenameVariableCommand = ReactiveCommand.CreateFromTask(RenameAsync, this.WhenAnyValue(x => x.SelectedArgument).Select(v => v is not null));
+    }
+
+    private readonly ObservableAsPropertyHelper<bool> _isContextDisabled;
+
+    public ScriptDocumentViewModel? Document { get => _document; set => this.RaiseAndSetIfChanged(ref _document, value); }
+
+    public ObservableCollection<VariableItemViewModel> Variables { get; } = new();
+
+    /// <summary>With no script open there are no variables to show.</summary>
+    public bool IsContextDisabled => _isContextDisabled.Value;
+
+    public VariableItemViewModel? SelectedArgument { get => _selectedArgument; set => this.RaiseAndSetIfChanged(ref _selectedArgument, value); }
+
+    public ReactiveCommand<Unit, Unit> RenameVariableCommand { get; }
+
+    public Interaction<RenameVariableViewModel, bool> ShowVariableRenameDialog { get; } = new();
+
+    private void Refresh()
+    {
+        Variables.Clear();
+        if (Document?.Script is not { } script)
+        {
+            return;
+        }
+
+        foreach (var parameter in script.Parameters)
+        {
+            Variables.Add(new VariableItemViewModel(parameter.Name, parameter.Type.Representation(), script.Logic.Representation));
+        }
+        foreach (var step in new ScriptWalker(script).AllSteps)
+        {
+            var set = step is PropertySet { VariableName: { Length: > 0 } variable }
+                ? new[] { (variable, "var") }
+                : step.PropertyValues.Where(v => v.Property.IsOut && OutVariable(v) is not null)
+                    .Select(v => (OutVariable(v)!, v.Property.Type.Representation()));
+            foreach (var (name, type) in set.Where(v => Variables.All(known => known.Name != v.Item1)))
+            {
+                Variables.Add(new VariableItemViewModel(name, type, step.Parent?.Representation ?? script.Logic.Representation));
+            }
+        }
+    }
+
+    private static string? OutVariable(StepPropertyValue value)
+        => (string.IsNullOrWhiteSpace(value.Expression) ? value.Value as string : value.Expression.Trim()) is { Length: > 0 } name ? name : null;
+
+    private async Task RenameAsync()
+    {
+        var document = Document!;
+        var oldName = SelectedArgument!.Name;
+        var context = await document.ContextManager.GetStepContextAsync(document.Script.Logic, false);
+        context.Set(oldName, typeof(object), null);
+        foreach (var variable in Variables.Where(v => v.Name != oldName))
+        {
+            context.Set(variable.Name, typeof(object), null);
+        }
+
+        var rename = new RenameVariableViewModel(_search, document, context, null, oldName);
+        if (!await ShowVariableRenameDialog.Handle(rename) || rename.NewEntityName is not { } newName || newName == oldName)
+        {
+            return;
+        }
+
+        foreach (var parameter in document.Script.Parameters.Where(p => p.Name == oldName))
+        {
+            parameter.Name = newName;
+        }
+        foreach (var step in new ScriptWalker(document.Script).AllSteps)
+        {
+            if (step is PropertySet set)
+            {
+                set.VariableName = set.VariableName == oldName ? newName : set.VariableName;
+                set.Expression = set.Expression is null ? null : _search.ReplaceInText(set.Expression, oldName, newName);
+                continue;
+            }
+
+            foreach (var value in step.PropertyValues)
+            {
+                if (value.Property.IsOut && string.IsNullOrWhiteSpace(value.Expression) && value.Value as string == oldName)
+                {
+                    value.Value = newName;
+                }
+                else if (value.Expression is { } expression && _search.CountInText(expression, oldName) > 0)
+                {
+                    step.SetPropertyExpression(value.PropertyName, _search.ReplaceInText(expression, oldName, newName));
+                }
+            }
+        }
+
+        document.IsDirty = true;
+        Refresh();
+    }
+}
+
+/// <summary>A row of the variables panel.</summary>
+public class VariableItemViewModel : ViewModelBase
+{
+    public VariableItemViewModel(string name, string typeRepresentation, string scopeName)
+    {
+        Name = name;
+        TypeRepresentation = typeRepresentation;
+        ScopeName = scopeName;
+    }
+
+    public string Name { get; }
+
+    public string TypeRepresentation { get; }
+
+    public string ScopeName { get; }
 }
 
 /// <summary>The namespaces of the active script's expressions: added and deleted here.</summary>

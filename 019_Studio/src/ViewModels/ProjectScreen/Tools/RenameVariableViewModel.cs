@@ -23,7 +23,7 @@ public class RenameVariableViewModel : ViewModelBase
     private int _referencesCount;
 
     public RenameVariableViewModel(VariableSearchService searchService, ScriptDocumentViewModel scriptDocument, Context context,
-        StepPropertyValue stepPropertyValue, string name)
+        StepPropertyValue? stepPropertyValue, string name)
     {
         _searchService = searchService;
         _scriptDocument = scriptDocument;
@@ -36,8 +36,8 @@ public class RenameVariableViewModel : ViewModelBase
         Rename = ReactiveCommand.Create(() => { }, this.WhenAnyValue(x => x.NewEntityName).Select(IsValidNewName));
     }
 
-    /// <summary>The property whose expression the rename started from.</summary>
-    public StepPropertyValue StepPropertyValue { get; }
+    /// <summary>The property whose expression the rename started from; none from the variables panel.</summary>
+    public StepPropertyValue? StepPropertyValue { get; }
 
     public string? NameOfEntityToRename { get; }
 

@@ -46,7 +46,7 @@ public partial class ScriptVariablesPanelView : ReactiveUserControl<VariablesPan
         });
     }
     
-    private IObservable<Unit> RenameVariableDialogHandler(InteractionContext<RenameVariableViewModel, bool> interaction)
+    private IObservable<Unit> RenameVariableDialogHandler(IInteractionContext<RenameVariableViewModel, bool> interaction)
     {
         // Runs on the main thread because it creates and shows a window; the interaction stays
         // pending until the dialog closes.
