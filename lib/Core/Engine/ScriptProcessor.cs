@@ -15,6 +15,7 @@ namespace BR.Logic.Processor
         private readonly Script _script;
         private readonly ManualResetEventSlim _resumed = new(true);
         private CancellationToken _cancellationToken;
+        private volatile bool _pauseBeforeNextStep;
 
         public ScriptProcessor(Script script, Context? context = null)
         {
@@ -29,6 +30,13 @@ namespace BR.Logic.Processor
 
         public bool IsPaused => !_resumed.IsSet;
 
+        /// <summary>
+        /// When set, the run starts at this step of the script: the steps before it are skipped, and
+        /// the containers that hold it are gone into without running their own activities (of
+        /// branches, only the one that holds it runs).
+        /// </summary>
+        public AbstractStep? StartStep { get; set; }
+
         /// <summary>The step being run.</summary>
         public AbstractStep? CurrentStep { get; private set; }
 
@@ -42,6 +50,13 @@ namespace BR.Logic.Processor
         public void Pause() => _resumed.Reset();
 
         public void Resume() => _resumed.Set();
+
+        /// <summary>Resumes a paused run and pauses it again before its next step.</summary>
+        public void Step()
+        {
+            _pauseBeforeNextStep = true;
+            _resumed.Set();
+        }
 
         /// <summary>
         /// Runs the script to its end. Throws <see cref="OperationCanceledException"/> when the token
@@ -69,7 +84,14 @@ namespace BR.Logic.Processor
 
             try
             {
-                RunBlock(_script.Logic);
+                if (StartStep is null)
+                {
+                    RunBlock(_script.Logic);
+                }
+                else
+                {
+                    RunFrom(_script.Logic, PathTo(StartStep), 0);
+                }
             }
             catch (GoToSignal signal)
             {
@@ -83,11 +105,59 @@ namespace BR.Logic.Processor
 
         public object? Evaluate(string expression) => Coder.ExecuteExpression(expression, _script.AllNamespaces, Context);
 
-        /// <summary>Runs the children of <paramref name="container"/>; returns when one of them returns from it.</summary>
-        private void RunBlock(AbstractStep container)
+        /// <summary>The containers from the script's top down to <paramref name="step"/>, which ends the list.</summary>
+        private List<AbstractStep> PathTo(AbstractStep step)
+        {
+            var path = new List<AbstractStep>();
+            for (var s = step; s != _script.Logic; s = s.Parent)
+            {
+                if (s is null)
+                {
+                    throw new ArgumentException($"The step {step.Representation} is not a step of this script.", nameof(StartStep));
+                }
+
+                path.Insert(0, s);
+            }
+
+            return path;
+        }
+
+        /// <summary>
+        /// Runs the children of <paramref name="container"/> from the one on <paramref name="path"/>
+        /// at <paramref name="level"/>: into that one when it holds the start step, then, unless it
+        /// is a branch, the children after it.
+        /// </summary>
+        private void RunFrom(AbstractStep container, IReadOnlyList<AbstractStep> path, int level)
+        {
+            var next = path[level];
+            var index = container.Childs.IndexOf(next);
+            if (level == path.Count - 1)
+            {
+                RunBlock(container, index);
+                return;
+            }
+
+            try
+            {
+                RunFrom(next, path, level + 1);
+            }
+            catch (GoToSignal signal) when (IndexOf(container.Childs, signal.TargetId) is var target && target >= 0)
+            {
+                RunBlock(container, target);
+                return;
+            }
+
+            if (!(next is ExecutableStep e && typeof(BranchActivity).IsAssignableFrom(e.ActivityType)))
+            {
+                RunBlock(container, index + 1);
+            }
+        }
+
+        /// <summary>Runs the children of <paramref name="container"/> from the <paramref name="first"/>; returns when one of them returns from it.</summary>
+        private void RunBlock(AbstractStep container, int first = 0)
         {
             var steps = container.Childs;
-            var i = 0;
+            var i = first;
             while (i < steps.Count)
             {
                 try
@@ -127,8 +197,9 @@ namespace BR.Logic.Processor
                 return Flow.Next;
             }
 
-            if (IsDebug && step.HaveBreakPoint)
+            if ((IsDebug && step.HaveBreakPoint) || _pauseBeforeNextStep)
             {
+                _pauseBeforeNextStep = false;
                 Pause();
             }
 
