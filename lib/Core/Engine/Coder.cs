@@ -13,7 +13,7 @@ namespace BR.Engine
     /// </summary>
     public static class Coder
     {
-        private static readonly ConcurrentDictionary<string, ScriptRunner<object>> Compiled = new();
+        private static readonly ConcurrentDictionary<string, Script<object>> Compiled = new();
 
         public static IEnumerable<string> DefaultNamespaces { get; } = new[]
         {
@@ -21,8 +21,9 @@ namespace BR.Engine
         };
 
         /// <summary>
-        /// Evaluates <paramref name="code"/>. Throws <see cref="CompilationException"/> when it does
-        /// not compile; an exception thrown by the expression itself is passed on as it is.
+        /// Evaluates <paramref name="code"/>. A context variable the code assigns (as in "count = 5")
+        /// takes its new value. Throws <see cref="CompilationException"/> when it does not compile;
+        /// an exception thrown by the expression itself is passed on as it is.
         /// </summary>
         public static object? ExecuteExpression(string code, IEnumerable<string>? namespaces, Context context)
         {
@@ -32,18 +33,30 @@ namespace BR.Engine
             var source = declarations + "#line 1\n" + code;
             var key = string.Join(";", imports) + "\n" + source;
 
-            var runner = Compiled.GetOrAdd(key, _ => Compile(source, imports));
+            var script = Compiled.GetOrAdd(key, _ => Compile(source, imports));
+            var globals = new ExpressionGlobals(context);
+            ScriptState<object> state;
             try
             {
-                return runner(new ExpressionGlobals(context)).GetAwaiter().GetResult();
+                state = script.RunAsync(globals).GetAwaiter().GetResult();
             }
             catch (TargetInvocationException e) when (e.InnerException != null)
             {
                 throw e.InnerException;
             }
+
+            foreach (var variable in state.Variables)
+            {
+                if (globals.Read.TryGetValue(variable.Name, out var read) && !Equals(variable.Value, read))
+                {
+                    context.Set(variable.Name, variable.Type, variable.Value);
+                }
+            }
+
+            return state.ReturnValue;
         }
 
-        private static ScriptRunner<object> Compile(string source, IEnumerable<string> imports)
+        private static Script<object> Compile(string source, IEnumerable<string> imports)
         {
             var references = AppDomain.CurrentDomain.GetAssemblies()
                                       .Where(a => !a.IsDynamic && !string.IsNullOrEmpty(a.Location));
@@ -55,7 +68,7 @@ namespace BR.Engine
                 throw new CompilationException(string.Join(Environment.NewLine, errors.Select(e => e.ToString())));
             }
 
-            return script.CreateDelegate();
+            return script;
         }
     }
 
@@ -69,7 +82,15 @@ namespace BR.Engine
             _context = context;
         }
 
-        public T GetVariable<T>(string name) => _context.Get(name) is T value ? value : default!;
+        /// <summary>The values the expression's variables started with, by name.</summary>
+        internal Dictionary<string, object?> Read { get; } = new();
+
+        public T GetVariable<T>(string name)
+        {
+            var value = _context.Get(name) is T typed ? typed : default!;
+            Read[name] = value;
+            return value;
+        }
     }
 
     internal static class TypeNames
