@@ -1,5 +1,7 @@
 using System.Reactive;
 using System.Reactive.Linq;
+using BR.Logic;
+using BR.Logic.Processor;
 using ReactiveUI;
 
 namespace Studio.ViewModels.ProjectScreen;
@@ -9,12 +11,54 @@ public partial class ProjectScreenViewModel
 {
     private void InitializeExecution()
     {
-        StartScript = Unavailable();
-        StartDebug = Unavailable();
-        StartByStep = ReactiveCommand.Create<object>(_ => { }, Observable.Return(false));
-        PauseExecution = Unavailable();
-        StopExecution = Unavailable();
-        ContinueExecution = Unavailable();
-        NextStep = Unavailable();
+        var state = this.WhenAnyValue(x => x.ExecutionManager.State);
+        var canStart = this.WhenAnyValue(x => x.ActiveDocument, x => x.ExecutionManager.State,
+            (document, s) => document is not null && s == ExecutionState.Stopped);
+        StartScript = ReactiveCommand.Create(() => Start(false, null), canStart);
+        StartDebug = ReactiveCommand.Create(() => Start(true, null), canStart);
+        // A run from a step is a debug run, so that the breakpoints after the step stop it.
+        StartByStep = ReactiveCommand.Create<object>(step => Start(true, (AbstractStep)step), canStart);
+        PauseExecution = ReactiveCommand.Create(ExecutionManager.Pause, state.Select(s => s == ExecutionState.Running));
+        StopExecution = ReactiveCommand.Create(ExecutionManager.Stop, state.Select(s => s != ExecutionState.Stopped));
+        ContinueExecution = ReactiveCommand.Create(ExecutionManager.Continue, state.Select(s => s == ExecutionState.Paused));
+        NextStep = ReactiveCommand.Create(ExecutionManager.NextStep, state.Select(s => s == ExecutionState.Paused));
+
+        ExecutionManager.Log.Subscribe(e => LogPanelViewModel.Add(e.Step, e.Message));
+        ExecutionManager.Failed.Subscribe(e => LogPanelViewModel.Add((e as StepExecutionException)?.Step, e.Message));
+
+        // The variables and the watched expressions are shown only while the run is paused.
+        state.Subscribe(s =>
+        {
+            if (s == ExecutionState.Paused && ExecutionManager.Processor is { } processor)
+            {
+                ContextVariablesPanelViewModel.Show(processor.Context, ExecutionManager.Script?.AllNamespaces);
+                WatchPanelViewModel.Show(processor.Context, ExecutionManager.Script?.AllNamespaces);
+            }
+            else
+            {
+                ContextVariablesPanelViewModel.Clear();
+                WatchPanelViewModel.Clear();
+            }
+        });
+
+        // The breakpoints panel lists those of the open documents, again after each change of them.
+        BreakpointsPanelViewModel.Documents = ScriptDocuments;
+        ScriptDocuments.CollectionChanged += (_, e) =>
+        {
+            foreach (var document in e.NewItems?.OfType<ScriptDocumentViewModel>() ?? Enumerable.Empty<ScriptDocumentViewModel>())
+            {
+                document.ToggleStepsBreakpoints.Subscribe(_ => BreakpointsPanelViewModel.Refresh());
+                document.Script.Logic.StepManipulated += (_, _) => BreakpointsPanelViewModel.Refresh();
+            }
+
+            BreakpointsPanelViewModel.Refresh();
+        };
+    }
+
+    /// <summary>Runs the active document's script, from <paramref name="startStep"/> when one is given.</summary>
+    private void Start(bool isDebug, AbstractStep? startStep)
+    {
+        BreakpointsPanelViewModel.Refresh();
+        ExecutionManager.Start(ActiveDocument!.Script, isDebug, startStep);
     }
 }

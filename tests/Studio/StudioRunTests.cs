@@ -1,0 +1,129 @@
+using System.Reactive.Linq;
+using System.Reactive.Threading.Tasks;
+using Avalonia.Headless.XUnit;
+using BR.BaseActivities;
+using BR.Core.Base;
+using BR.Logic;
+using ReactiveUI;
+using Studio.ViewModels.ProjectScreen;
+using Tests.Core;
+using static Tests.Runner.RunnerHost;
+
+namespace Tests.Studio;
+
+/// <summary>The run and debug of the active script from the project screen, as its view models join them.</summary>
+public class StudioRunTests
+{
+    private sealed class Host : IScreen
+    {
+        public RoutingState Router { get; } = new();
+    }
+
+    private static ExecutableStep Say(string text)
+    {
+        var step = (ExecutableStep)StepFactory.Create(typeof(EngineTests.Say));
+        step.SetPropertyExpression("Text", text);
+        return step;
+    }
+
+    private static PropertySet Set(string variable, string expression) => new() { VariableName = variable, Expression = expression };
+
+    /// <summary>A project screen whose active document holds <paramref name="steps"/>.</summary>
+    private static ProjectScreenViewModel ScreenWith(params AbstractStep[] steps)
+    {
+        var script = new Script();
+        script.Logic.Insert(0, steps, false);
+        var screen = new ProjectScreenViewModel(new Host());
+        var document = new ScriptDocumentViewModel(Path.Combine(Path.GetTempPath(), "Main.pix"), script);
+        screen.ScriptDocuments.Add(document);
+        screen.ActiveDocument = document;
+        return screen;
+    }
+
+    private static async Task<List<string>> RunToEndAsync(ProjectScreenViewModel screen)
+    {
+        await screen.ExecutionManager.Completion.WaitAsync(TimeSpan.FromMinutes(1));
+        await WaitUntilAsync(() => screen.ExecutionManager.State == ExecutionState.Stopped);
+        return screen.LogPanelViewModel.Items.Select(i => i.Message).ToList();
+    }
+
+    [AvaloniaFact]
+    public async Task Debug_stops_at_the_breakpoint_shows_the_variables_takes_a_value_and_steps_on_to_the_end()
+    {
+        var stop = Set("count", "count + 1");
+        stop.HaveBreakPoint = true;
+        var last = Say("$\"then {count}\"");
+        var screen = ScreenWith(Set("count", "1"), Say("$\"count is {count}\""), stop, last);
+        Assert.Equal(1, screen.BreakpointsPanelViewModel.BreakpointsCount);
+        Assert.False(await screen.ContinueExecution.CanExecute.FirstAsync().ToTask());
+
+        await screen.StartDebug.Execute().ToTask();
+        await WaitUntilAsync(() => screen.ContextVariablesPanelViewModel.IsValid);
+        Assert.Equal(stop.Id, screen.ExecutionManager.CurrentStepId);
+        Assert.True(screen.WatchPanelViewModel.IsValid);
+        Assert.False(await screen.StartScript.CanExecute.FirstAsync().ToTask());
+        var count = Assert.Single(screen.ContextVariablesPanelViewModel.Variables);
+        Assert.Equal(("count", "Int32", 1), (count.Name, count.TypeRepresentation, count.Value));
+        count.Value = "count * 10";
+        Assert.Equal(10, count.Value);
+
+        await screen.NextStep.Execute().ToTask();
+        await WaitUntilAsync(() => screen.ContextVariablesPanelViewModel.IsValid && screen.ExecutionManager.CurrentStepId == last.Id);
+        Assert.Equal(11, Assert.Single(screen.ContextVariablesPanelViewModel.Variables).Value);
+        await screen.ContinueExecution.Execute().ToTask();
+
+        Assert.Equal(new[] { "count is 1", "then 11" }, await RunToEndAsync(screen));
+        Assert.False(screen.ContextVariablesPanelViewModel.IsValid);
+        Assert.Null(screen.ExecutionManager.CurrentStepId);
+    }
+
+    [AvaloniaFact]
+    public async Task Stop_cancels_a_running_script_without_an_error()
+    {
+        var again = Set("n", "n + 1");
+        var loop = (ExecutableStep)StepFactory.Create(new GoToStep { GUID = again.Id });
+        var screen = ScreenWith(Set("n", "0"), again, loop);
+
+        await screen.StartScript.Execute().ToTask();
+        await WaitUntilAsync(() => screen.ExecutionManager.CurrentStepId == loop.Id);
+        await screen.StopExecution.Execute().ToTask();
+
+        Assert.Empty(await RunToEndAsync(screen));
+        Assert.True(await screen.StartScript.CanExecute.FirstAsync().ToTask());
+    }
+
+    [AvaloniaFact]
+    public async Task A_run_from_a_step_skips_the_steps_before_it_and_goes_into_its_branch_only()
+    {
+        var from = Say("\"from\"");
+        var then = StepFactory.Create(typeof(IfTrue));
+        then.Add(from, false);
+        var otherwise = StepFactory.Create(typeof(IfFalse));
+        otherwise.Add(Say("\"else\""), false);
+        var ifStep = StepFactory.Create(typeof(If));
+        ifStep.SetPropertyExpression("Condition", "false");
+        ifStep.Insert(0, new[] { then, otherwise }, false);
+        var screen = ScreenWith(Say("\"before\""), ifStep, Say("\"after\""));
+
+        await screen.StartByStep.Execute(from).ToTask();
+
+        Assert.Equal(new[] { "from", "after" }, await RunToEndAsync(screen));
+    }
+
+    [AvaloniaFact]
+    public async Task A_disabled_step_neither_runs_nor_stops_and_a_failing_step_ends_the_run_in_the_log()
+    {
+        var disabled = Say("\"two\"");
+        disabled.EnableStatus = false;
+        disabled.HaveBreakPoint = true;
+        var failing = Set("x", "1 +* 2");
+        var screen = ScreenWith(Say("\"one\""), disabled, Say("\"three\""), failing, Say("\"four\""));
+
+        await screen.StartDebug.Execute().ToTask();
+
+        var log = await RunToEndAsync(screen);
+        Assert.Equal(new[] { "one", "three" }, log.Take(2));
+        Assert.StartsWith("Step 4 ", Assert.Single(log.Skip(2)));
+        Assert.Same(failing, screen.LogPanelViewModel.Items.Last().Step);
+    }
+}
