@@ -1,11 +1,19 @@
 using System.Reactive.Linq;
 using System.Reactive.Threading.Tasks;
+using Avalonia;
+using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
+using Avalonia.Markup.Xaml.Styling;
+using Avalonia.VisualTree;
 using BR.BaseActivities;
 using BR.Core.Base;
 using BR.Logic;
 using ReactiveUI;
+using Studio;
+using Studio.Controls;
 using Studio.ViewModels.ProjectScreen;
+using Studio.Views.ProjectScreen.Panels;
+using Studio.Views.ProjectScreen.Tools.ObjectBrowser;
 using Tests.Core;
 using static Tests.Runner.RunnerHost;
 
@@ -125,5 +133,34 @@ public class StudioRunTests
         Assert.Equal(new[] { "one", "three" }, log.Take(2));
         Assert.StartsWith("Step 4 ", Assert.Single(log.Skip(2)));
         Assert.Same(failing, screen.LogPanelViewModel.Items.Last().Step);
+    }
+
+    [AvaloniaFact]
+    public async Task The_context_panel_lists_a_paused_runs_variables_and_opens_the_object_browser_on_one()
+    {
+        // As the Studio's start-up registers its views, and its App.axaml the grid's theme and the kit's resources.
+        Splat.Locator.CurrentMutable.RegisterViewsForViewModels(typeof(App).Assembly);
+        Application.Current!.Resources.MergedDictionaries.Add(new UiKitResources());
+        Application.Current!.Styles.Add(new StyleInclude(new Uri("avares://Studio/")) { Source = new Uri("avares://Avalonia.Controls.DataGrid/Themes/Fluent.xaml") });
+        var stop = Say("\"done\"");
+        stop.HaveBreakPoint = true;
+        var screen = ScreenWith(Set("words", "new List<string> { \"a\", \"b\" }"), stop);
+        var window = new Window { Content = new ContextVariablesPanelView { ViewModel = screen.ContextVariablesPanelViewModel } };
+        window.Show();
+
+        await screen.StartDebug.Execute().ToTask();
+        await WaitUntilAsync(() => window.GetVisualDescendants().OfType<TextBlock>().Any(t => t.Text == "words"));
+        var words = Assert.Single(screen.ContextVariablesPanelViewModel.Variables);
+        Assert.Equal("List<String>", words.TypeRepresentation);
+        await words.ExploreValue.Execute().ToTask();
+
+        var browser = Assert.Single(window.OwnedWindows);
+        Assert.Equal("words (List<String>)", browser.Title);
+        await WaitUntilAsync(() => browser.GetVisualDescendants().OfType<ObjectPropertyBrowserView>().Any()
+            && browser.GetVisualDescendants().OfType<TextBlock>().Any(t => t.Text == "Count"));
+        browser.Close();
+        await screen.ContinueExecution.Execute().ToTask();
+        Assert.Equal(new[] { "done" }, await RunToEndAsync(screen));
+        window.Close();
     }
 }

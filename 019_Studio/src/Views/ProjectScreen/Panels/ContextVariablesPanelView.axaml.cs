@@ -4,7 +4,6 @@ using Avalonia.ReactiveUI;
 using BR;
 using CodeContractor.Exceptions;
 using ReactiveUI;
-using Studio.Controls.Editors;
 using Studio.Helpers;
 using Studio.Localization;
 using Studio.ViewModels.ProjectScreen.Panels;
@@ -50,7 +49,7 @@ public partial class ContextVariablesPanelView : ReactiveUserControl<ContextVari
     /// </summary>
     private void OnCodeEditorFocusLost(object? sender, RoutedEventArgs e)
     {
-        var element = (CodeEditor)sender!;
+        var element = (TextBox)sender!;
 
         if (element.DataContext is not ContextVariableViewModel parameter || element.Text == null)
             return;
@@ -61,7 +60,7 @@ public partial class ContextVariablesPanelView : ReactiveUserControl<ContextVari
             this.TryEnterValue(element, parameter);
     }
 
-    private void TryEnterValue(CodeEditor editor, ContextVariableViewModel parameter)
+    private void TryEnterValue(TextBox editor, ContextVariableViewModel parameter)
     {
         try
         {
@@ -75,7 +74,7 @@ public partial class ContextVariablesPanelView : ReactiveUserControl<ContextVari
         }
     }
 
-    private void EnterValue(CodeEditor editor, ContextVariableViewModel parameter)
+    private void EnterValue(TextBox editor, ContextVariableViewModel parameter)
     {
         // The text is spliced in as the right-hand side of an assignment, e.g. name "count" and
         // text "5 + 1" run "count = 5 + 1" against the view model's context and namespaces.

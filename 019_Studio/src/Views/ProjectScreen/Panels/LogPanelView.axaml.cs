@@ -1,0 +1,25 @@
+using System.Reactive.Disposables;
+using Avalonia.ReactiveUI;
+using ReactiveUI;
+using Studio.ViewModels.ProjectScreen.Panels;
+
+namespace Studio.Views.ProjectScreen.Panels
+{
+    /// <summary>The log panel: the lines of the runs, each with the number of the step that logged it.</summary>
+    public partial class LogPanelView : ReactiveUserControl<LogPanelViewModel>
+    {
+        public LogPanelView()
+        {
+            InitializeComponent();
+
+            this.WhenActivated(d =>
+            {
+                this.OneWayBind(ViewModel, vm => vm.Items, v => v.logDataGrid.ItemsSource)
+                    .DisposeWith(d);
+
+                this.BindCommand(ViewModel, vm => vm.Clear, v => v.clearButton)
+                    .DisposeWith(d);
+            });
+        }
+    }
+}
