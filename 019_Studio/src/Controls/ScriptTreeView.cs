@@ -7,6 +7,7 @@ using Avalonia.Controls;
 using Avalonia.Controls.Metadata;
 using Avalonia.Input;
 using Avalonia.LogicalTree;
+using Avalonia.Media;
 
 using BR.Logic;
 
@@ -26,6 +27,9 @@ public sealed class ScriptTreeView : TreeView
 	private bool _isTrackingHover;
 	private ScriptTreeViewItem? _hoveredItem;
 	private ScriptViewVariant _scriptViewVariant = ScriptViewVariant.Workflow;
+	private string? _currentExecutingStepId;
+
+	private static readonly IBrush ExecutingStepBrush = new SolidColorBrush(Colors.Gold, 0.45);
 
 	/// <summary>
 	/// Determines script view variant applied to the item containers created by this tree view.
@@ -47,6 +51,21 @@ public sealed class ScriptTreeView : TreeView
 		get => _hoveredItem;
 		set => SetAndRaise(HoveredItemProperty, ref _hoveredItem, value);
 	}
+
+	/// <summary>
+	/// The id of the step the run is at; its row is highlighted while it is realized.
+	/// </summary>
+	public string? CurrentExecutingStepId
+	{
+		get => _currentExecutingStepId;
+		set => SetAndRaise(CurrentExecutingStepIdProperty, ref _currentExecutingStepId, value);
+	}
+
+	public static readonly DirectProperty<ScriptTreeView, string?> CurrentExecutingStepIdProperty
+		= AvaloniaProperty.RegisterDirect<ScriptTreeView, string?>(
+			nameof(CurrentExecutingStepId),
+			o => o.CurrentExecutingStepId,
+			(o, v) => o.CurrentExecutingStepId = v);
 
 	public static readonly DirectProperty<ScriptTreeView, ScriptViewVariant> ScriptViewVariantProperty
 		= AvaloniaProperty.RegisterDirect<ScriptTreeView, ScriptViewVariant>(
@@ -114,6 +133,10 @@ public sealed class ScriptTreeView : TreeView
 		{
 			UpdateTrackingHover(change.NewValue as bool? ?? default);
 		}
+		else if (change.Property == CurrentExecutingStepIdProperty)
+		{
+			UpdateExecutingItem(change.NewValue as string);
+		}
 		else if (change.Property == HoveredItemProperty)
 		{
 			// A null hovered item leaves the existing highlight as it is.
@@ -169,6 +192,25 @@ public sealed class ScriptTreeView : TreeView
 		else
 		{
 			// ignore DeHoverAll since we don't want to DeHover currently hovered item if it is invalid for highlighting
+		}
+	}
+
+	/// <summary>
+	/// Gives the running step's row a see-through gold background, which reads on light and dark
+	/// themes, and takes it from the others; rows realized later show it from the next step on.
+	/// </summary>
+	private void UpdateExecutingItem(string? stepId)
+	{
+		foreach (var item in EnumerateItemsRecursively())
+		{
+			if (stepId is not null && item.DataContext is AbstractStep step && step.Id == stepId)
+			{
+				item.Background = ExecutingStepBrush;
+			}
+			else
+			{
+				item.ClearValue(BackgroundProperty);
+			}
 		}
 	}
 

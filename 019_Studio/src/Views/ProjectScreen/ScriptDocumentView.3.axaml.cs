@@ -72,6 +72,10 @@ namespace Studio.Views.ProjectScreen
                 Name = "stepsView",
             };
             nameScope.Register("stepsView", stepsView);
+            stepsView.Bind(ScriptTreeView.CurrentExecutingStepIdProperty, new Binding("ViewModel.ExecutionManager.CurrentStepId")
+            {
+                RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor) { AncestorType = typeof(ProjectScreenView) },
+            });
             // Auto-scrolling is turned off so that selecting a step does not move the tree's
             // scroll position.
             stepsView.AutoScrollToSelectedItem = false;
