@@ -86,7 +86,7 @@ public class StudioRunTests
     }
 
     [AvaloniaFact]
-    public async Task Stop_cancels_a_running_script_without_an_error()
+    public async Task Pause_stops_a_running_script_before_its_next_step_and_stop_cancels_the_paused_run_without_an_error()
     {
         var again = Set("n", "n + 1");
         var loop = (ExecutableStep)StepFactory.Create(new GoToStep { GUID = again.Id });
@@ -94,6 +94,11 @@ public class StudioRunTests
 
         await screen.StartScript.Execute().ToTask();
         await WaitUntilAsync(() => screen.ExecutionManager.CurrentStepId == loop.Id);
+        await screen.PauseExecution.Execute().ToTask();
+        await WaitUntilAsync(() => screen.ContextVariablesPanelViewModel.IsValid);
+        var n = (int)Assert.Single(screen.ContextVariablesPanelViewModel.Variables).Value!;
+        await Task.Delay(200);
+        Assert.Equal(n, screen.ExecutionManager.Processor!.Context.Get("n"));
         await screen.StopExecution.Execute().ToTask();
 
         Assert.Empty(await RunToEndAsync(screen));

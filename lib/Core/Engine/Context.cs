@@ -5,6 +5,9 @@ namespace BR.Engine
     {
         private readonly Dictionary<string, ContextVariable> _variables = new();
 
+        /// <summary>Raised after a variable is set, on the thread that set it.</summary>
+        public event EventHandler<ContextVariable>? VariableSet;
+
         public IEnumerable<ContextVariable> Variables
         {
             get
@@ -37,17 +40,20 @@ namespace BR.Engine
         /// <summary>Sets a variable, declaring it with <paramref name="type"/> when it is new.</summary>
         public void Set(string name, Type type, object? value)
         {
+            ContextVariable? variable;
             lock (_variables)
             {
-                if (_variables.TryGetValue(name, out var variable))
+                if (_variables.TryGetValue(name, out variable))
                 {
                     variable.Value = ValueConverter.Convert(value, variable.Type);
                 }
                 else
                 {
-                    _variables[name] = new ContextVariable(name, type, ValueConverter.Convert(value, type));
+                    _variables[name] = variable = new ContextVariable(name, type, ValueConverter.Convert(value, type));
                 }
             }
+
+            VariableSet?.Invoke(this, variable);
         }
     }
 

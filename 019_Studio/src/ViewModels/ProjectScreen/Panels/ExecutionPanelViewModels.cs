@@ -141,10 +141,12 @@ public class ContextVariablesPanelViewModel : ViewModelBase
     /// <summary>Asks the view to open the object browser on a variable's value.</summary>
     public Interaction<ContextVariableViewModel, Unit> ShowObjectExporer { get; } = new();
 
-    /// <summary>Shows the variables of a paused run.</summary>
+    /// <summary>Shows the variables of a paused run; a value set there, here or by the view, shows at once.</summary>
     public void Show(Context context, IEnumerable<string>? namespaces)
     {
+        Context.VariableSet -= OnVariableSet;
         Context = context;
+        Context.VariableSet += OnVariableSet;
         Namespaces = namespaces;
         Variables.Clear();
         foreach (var variable in context.Variables.OrderBy(v => v.Name))
@@ -160,8 +162,17 @@ public class ContextVariablesPanelViewModel : ViewModelBase
     {
         IsValid = false;
         Variables.Clear();
+        Context.VariableSet -= OnVariableSet;
         Context = new Context();
         Namespaces = null;
+    }
+
+    private void OnVariableSet(object? sender, ContextVariable variable)
+    {
+        foreach (var item in Variables.Where(v => v.Name == variable.Name))
+        {
+            item.RaisePropertyChanged(nameof(ContextVariableViewModel.Value));
+        }
     }
 }
 
@@ -194,11 +205,7 @@ public class ContextVariableViewModel : ReactiveObject
     public object? Value
     {
         get => _variable.Value;
-        set
-        {
-            Coder.ExecuteExpression(Name + " = " + value, _panel.Namespaces, _panel.Context);
-            this.RaisePropertyChanged();
-        }
+        set => Coder.ExecuteExpression(Name + " = " + value, _panel.Namespaces, _panel.Context);
     }
 
     /// <summary>Opens the object browser on the value; there is none to open for null.</summary>
