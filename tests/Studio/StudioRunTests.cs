@@ -74,10 +74,15 @@ public class StudioRunTests
         Assert.Equal(("count", "Int32", 1), (count.Name, count.TypeRepresentation, count.Value));
         count.Value = "count * 10";
         Assert.Equal(10, count.Value);
+        screen.WatchPanelViewModel.NewExpression = "count * 2";
+        await screen.WatchPanelViewModel.AddItem.Execute().ToTask();
+        var watch = Assert.Single(screen.WatchPanelViewModel.Items);
+        Assert.Equal(20, watch.Value);
 
         await screen.NextStep.Execute().ToTask();
         await WaitUntilAsync(() => screen.ContextVariablesPanelViewModel.IsValid && screen.ExecutionManager.CurrentStepId == last.Id);
         Assert.Equal(11, Assert.Single(screen.ContextVariablesPanelViewModel.Variables).Value);
+        Assert.Equal(22, watch.Value);
         await screen.ContinueExecution.Execute().ToTask();
 
         Assert.Equal(new[] { "count is 1", "then 11" }, await RunToEndAsync(screen));
