@@ -13,7 +13,7 @@ namespace BR.Engine
     /// </summary>
     public static class Coder
     {
-        private static readonly ConcurrentDictionary<string, ScriptRunner<object>> Compiled = new();
+        private static readonly ConcurrentDictionary<string, Script<object>> Compiled = new();
 
         public static IEnumerable<string> DefaultNamespaces { get; } = new[]
         {
@@ -21,20 +21,33 @@ namespace BR.Engine
         };
 
         /// <summary>
-        /// Evaluates <paramref name="code"/>. Throws <see cref="CompilationException"/> when it does
-        /// not compile; an exception thrown by the expression itself is passed on as it is.
+        /// Evaluates <paramref name="code"/>. A context variable the code assigns (as in "count = 5")
+        /// takes its new value. Throws <see cref="CompilationException"/> when it does not compile;
+        /// an exception thrown by the expression itself is passed on as it is.
         /// </summary>
         public static object? ExecuteExpression(string code, IEnumerable<string>? namespaces, Context context)
         {
-            var runner = GetRunner(code, namespaces, context);
+            var script = GetScript(code, namespaces, context);
+            var globals = new ExpressionGlobals(context);
+            ScriptState<object> state;
             try
             {
-                return runner(new ExpressionGlobals(context)).GetAwaiter().GetResult();
+                state = script.RunAsync(globals).GetAwaiter().GetResult();
             }
             catch (TargetInvocationException e) when (e.InnerException != null)
             {
                 throw e.InnerException;
             }
+
+            foreach (var variable in state.Variables)
+            {
+                if (globals.Read.TryGetValue(variable.Name, out var read) && !Equals(variable.Value, read))
+                {
+                    context.Set(variable.Name, variable.Type, variable.Value);
+                }
+            }
+
+            return state.ReturnValue;
         }
 
         /// <summary>
@@ -43,7 +56,7 @@ namespace BR.Engine
         /// each error with its line and column in the code.
         /// </summary>
         public static void CheckExpression(string code, IEnumerable<string>? namespaces, Context context)
-            => GetRunner(code, namespaces, context);
+            => GetScript(code, namespaces, context);
 
         /// <summary>
         /// What can be written at <paramref name="caret"/> in <paramref name="text"/>: after a dot the
@@ -145,7 +158,7 @@ namespace BR.Engine
             return new CompletionSuggestion(symbol.Name, kind, description);
         }
 
-        private static ScriptRunner<object> GetRunner(string code, IEnumerable<string>? namespaces, Context context)
+        private static Script<object> GetScript(string code, IEnumerable<string>? namespaces, Context context)
         {
             var imports = Imports(namespaces);
             var source = BuildSource(code, context, out _);
@@ -176,7 +189,7 @@ namespace BR.Engine
             return ScriptOptions.Default.WithReferences(references).WithImports(imports);
         }
 
-        private static ScriptRunner<object> Compile(string source, IEnumerable<string> imports)
+        private static Script<object> Compile(string source, IEnumerable<string> imports)
         {
             var script = CSharpScript.Create<object>(source, CreateOptions(imports), typeof(ExpressionGlobals));
             var errors = script.Compile().Where(d => d.Severity == DiagnosticSeverity.Error).ToList();
@@ -185,7 +198,7 @@ namespace BR.Engine
                 throw new CompilationException(string.Join(Environment.NewLine, errors.Select(e => e.ToString())));
             }
 
-            return script.CreateDelegate();
+            return script;
         }
     }
 
@@ -218,7 +231,15 @@ namespace BR.Engine
             _context = context;
         }
 
-        public T GetVariable<T>(string name) => _context.Get(name) is T value ? value : default!;
+        /// <summary>The values the expression's variables started with, by name.</summary>
+        internal Dictionary<string, object?> Read { get; } = new();
+
+        public T GetVariable<T>(string name)
+        {
+            var value = _context.Get(name) is T typed ? typed : default!;
+            Read[name] = value;
+            return value;
+        }
     }
 
     internal static class TypeNames

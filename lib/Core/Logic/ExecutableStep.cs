@@ -160,7 +160,7 @@ namespace BR.Logic
         public Type Type => Info.PropertyType;
 
         /// <summary>The type as C# writes it without namespaces, as the editors show it.</summary>
-        public string TypeRepresentation => Evvivio.Common.TypeExtensions.Representation(Type);
+        public string TypeRepresentation => Type.Representation();
 
         public bool IsOut { get; }
 

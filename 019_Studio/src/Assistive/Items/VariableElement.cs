@@ -16,7 +16,7 @@ public class VariableElement
     public Type Type { get; }
 
     /// <summary>The type as C# writes it, e.g. List&lt;String&gt;.</summary>
-    public string TypeRepresentation => Evvivio.Common.TypeExtensions.Representation(Type);
+    public string TypeRepresentation => BR.TypeExtensions.Representation(Type);
 
     /// <summary>What is inserted into an expression to use the variable: its name.</summary>
     public string SettableValue => Name;

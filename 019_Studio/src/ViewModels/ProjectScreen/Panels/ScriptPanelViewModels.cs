@@ -7,7 +7,7 @@ using BR.Engine.Helper;
 using BR.Logic;
 using BR.Logic.Scripting.Base;
 using BR.Logic.Steps.Events;
-using Evvivio.Common;
+using BR;
 using ReactiveUI;
 using Studio.Text;
 using Studio.ViewModels.ProjectScreen.Panels.Activities;
