@@ -4,6 +4,7 @@ using Avalonia.ReactiveUI;
 using BR;
 using CodeContractor.Exceptions;
 using ReactiveUI;
+using Studio.Controls.Editors;
 using Studio.Helpers;
 using Studio.Localization;
 using Studio.ViewModels.ProjectScreen.Panels;
@@ -49,7 +50,7 @@ public partial class ContextVariablesPanelView : ReactiveUserControl<ContextVari
     /// </summary>
     private void OnCodeEditorFocusLost(object? sender, RoutedEventArgs e)
     {
-        var element = (TextBox)sender!;
+        var element = (CodeEditor)sender!;
 
         if (element.DataContext is not ContextVariableViewModel parameter || element.Text == null)
             return;
@@ -60,7 +61,7 @@ public partial class ContextVariablesPanelView : ReactiveUserControl<ContextVari
             this.TryEnterValue(element, parameter);
     }
 
-    private void TryEnterValue(TextBox editor, ContextVariableViewModel parameter)
+    private void TryEnterValue(CodeEditor editor, ContextVariableViewModel parameter)
     {
         try
         {
@@ -74,7 +75,7 @@ public partial class ContextVariablesPanelView : ReactiveUserControl<ContextVari
         }
     }
 
-    private void EnterValue(TextBox editor, ContextVariableViewModel parameter)
+    private void EnterValue(CodeEditor editor, ContextVariableViewModel parameter)
     {
         // The text is spliced in as the right-hand side of an assignment, e.g. name "count" and
         // text "5 + 1" run "count = 5 + 1" against the view model's context and namespaces.
