@@ -127,7 +127,7 @@ public class StudioRunTests
     }
 
     [AvaloniaFact]
-    public async Task A_disabled_step_neither_runs_nor_stops_and_a_failing_step_ends_the_run_in_the_log()
+    public async Task A_disabled_step_neither_runs_nor_stops_and_a_failing_step_ends_the_run_in_the_log_and_the_errors()
     {
         var disabled = Say("\"two\"");
         disabled.EnableStatus = false;
@@ -141,6 +141,11 @@ public class StudioRunTests
         Assert.Equal(new[] { "one", "three" }, log.Take(2));
         Assert.StartsWith("Step 4 ", Assert.Single(log.Skip(2)));
         Assert.Same(failing, screen.LogPanelViewModel.Items.Last().Step);
+
+        // The error is also in the errors panel, and the log's line goes to the step.
+        Assert.StartsWith("Step 4 ", Assert.Single(screen.ErrorPanelViewModel.Exceptions).Error.Text);
+        await screen.LogPanelViewModel.NavigateToStep!.Execute(failing).ToTask();
+        Assert.Same(failing, Assert.Single(screen.ActiveDocument!.EditableSteps));
     }
 
     [AvaloniaFact]

@@ -3,12 +3,17 @@ using System.Reactive.Linq;
 using BR.Logic;
 using BR.Logic.Processor;
 using ReactiveUI;
+using Studio.Settings;
 
 namespace Studio.ViewModels.ProjectScreen;
 
 // The run of the active script through the engine, and the panels that show it.
 public partial class ProjectScreenViewModel
 {
+    private ScriptDocumentViewModel? _runDocument;
+    private bool _runIsDebug;
+    private bool _collapsed;
+
     private void InitializeExecution()
     {
         var state = this.WhenAnyValue(x => x.ExecutionManager.State);
@@ -24,7 +29,25 @@ public partial class ProjectScreenViewModel
         NextStep = ReactiveCommand.Create(ExecutionManager.NextStep, state.Select(s => s == ExecutionState.Paused));
 
         ExecutionManager.Log.Subscribe(e => LogPanelViewModel.Add(e.Step, e.Message));
-        ExecutionManager.Failed.Subscribe(e => LogPanelViewModel.Add((e as StepExecutionException)?.Step, e.Message));
+        ExecutionManager.Failed.Subscribe(e =>
+        {
+            var step = (e as StepExecutionException)?.Step;
+            LogPanelViewModel.Add(step, e.Message);
+            if (_runDocument is { } document)
+            {
+                ErrorPanelViewModel.Add(Panels.ErrorKind.Error, e.Message, document, step, GoToStep);
+            }
+        });
+        LogPanelViewModel.NavigateToStep = ReactiveCommand.Create<AbstractStep>(GoToStep);
+        BreakpointsPanelViewModel.NavigateToStep = LogPanelViewModel.NavigateToStep;
+
+        // The Studio is collapsed while a script runs, as the settings say, and restored after.
+        state.Select(s => s != ExecutionState.Stopped).DistinctUntilChanged().Skip(1).SelectMany(running =>
+            running && _settings.CollapseMode is CollapseMode.OnRunAndDebug || running && _settings.CollapseMode == CollapseMode.OnRun && !_runIsDebug
+                ? CollapseStudio.Handle(Unit.Default).Do(_ => _collapsed = true)
+                : !running && _collapsed
+                    ? RestoreStudio.Handle(Unit.Default).Do(_ => _collapsed = false)
+                    : Observable.Return(Unit.Default)).Subscribe();
 
         // The variables and the watched expressions are shown only while the run is paused.
         state.Subscribe(s =>
@@ -55,9 +78,25 @@ public partial class ProjectScreenViewModel
         };
     }
 
+    /// <summary>Shows the step in the open document that holds it.</summary>
+    private void GoToStep(AbstractStep step)
+    {
+        var document = ScriptDocuments.FirstOrDefault(d => new BR.Logic.Scripting.Base.ScriptWalker(d.Script).AllSteps.Contains(step));
+        if (document is not null)
+        {
+            ActiveDocument = document;
+            document.NavigateTo(step);
+        }
+    }
+
     /// <summary>Runs the active document's script, from <paramref name="startStep"/> when one is given.</summary>
     private void Start(bool isDebug, AbstractStep? startStep)
     {
+        (_runDocument, _runIsDebug) = (ActiveDocument, isDebug);
+        if (_settings.LogClearingMode == LogClearingMode.TurnOn)
+        {
+            LogPanelViewModel.Items.Clear();
+        }
         BreakpointsPanelViewModel.Refresh();
         ExecutionManager.Start(ActiveDocument!.Script, isDebug, startStep);
     }

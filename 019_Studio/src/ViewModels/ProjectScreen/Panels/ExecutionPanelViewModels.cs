@@ -27,6 +27,9 @@ public class LogPanelViewModel : ViewModelBase
 
     /// <summary>Adds a line that <paramref name="step"/> logged, or, without a step, one of the run itself.</summary>
     public void Add(AbstractStep? step, string message) => Items.Add(new LogItemViewModel(DateTime.Now, step, message));
+
+    /// <summary>Shows a line's step in its document.</summary>
+    public ReactiveCommand<AbstractStep, Unit>? NavigateToStep { get; set; }
 }
 
 /// <summary>A line of the log.</summary>
@@ -67,6 +70,9 @@ public class BreakpointsPanelViewModel : ViewModelBase
     public int BreakpointsCount => Breakpoints.Count;
 
     public ObservableCollection<BreakpointViewModel> Breakpoints { get; } = new();
+
+    /// <summary>Shows a breakpoint's step in its document.</summary>
+    public ReactiveCommand<AbstractStep, Unit>? NavigateToStep { get; set; }
 
     public ReactiveCommand<Unit, Unit> RemoveAll { get; }
 

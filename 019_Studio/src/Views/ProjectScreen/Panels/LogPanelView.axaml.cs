@@ -1,4 +1,6 @@
 using System.Reactive.Disposables;
+using System.Reactive.Linq;
+using Avalonia.Interactivity;
 using Avalonia.ReactiveUI;
 using ReactiveUI;
 using Studio.ViewModels.ProjectScreen.Panels;
@@ -14,6 +16,13 @@ namespace Studio.Views.ProjectScreen.Panels
 
             this.WhenActivated(d =>
             {
+                // A double click on a row shows its step.
+                logDataGrid.GetObservable(DoubleTappedEvent)
+                    .Select(_ => (logDataGrid.SelectedItem as LogItemViewModel)?.Step)
+                    .WhereNotNull()
+                    .Subscribe(step => ViewModel?.NavigateToStep?.Execute(step).Subscribe())
+                    .DisposeWith(d);
+
                 this.OneWayBind(ViewModel, vm => vm.Items, v => v.logDataGrid.ItemsSource)
                     .DisposeWith(d);
 

@@ -25,7 +25,7 @@ public class NotificationPanelView : ReactiveUserControl<NotificationPanelViewMo
         panel.Children.Add(_close);
         panel.Children.Add(_message);
         var border = new Border { Child = panel };
-        border.Bind(Border.BackgroundProperty, border.GetResourceObservable("SystemFillColorCautionBackgroundBrush"));
+        border.Bind(Border.BackgroundProperty, border.GetResourceObservable("SystemControlBackgroundBaseLowBrush"));
         Content = border;
 
         this.WhenActivated(d =>
