@@ -19,7 +19,7 @@ namespace Studio.Views.ProjectScreen.Panels;
 /// </summary>
 public class ActivityPanelView : ReactiveUserControl<ActivityPanelViewModel>
 {
-    private readonly TextBox _search = new() { Watermark = UIElements.FileCreationWindow_SearchWatermark, Margin = new Avalonia.Thickness(4d) };
+    private readonly TextBox _search = new() { Watermark = UIElements.SearchActivityTextBoxWatermark, Margin = new Avalonia.Thickness(4d) };
     private readonly TreeView _tree = new();
     private PointerPressedEventArgs? _pressed;
 
