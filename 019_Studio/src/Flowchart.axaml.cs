@@ -13,7 +13,7 @@ using UI.Flowchart.ViewModels.StepNodes.Containers;
 
 namespace Studio;
 
-internal static partial class Flowchart
+internal static partial class FlowchartThemes
 {
     /// <summary>
     /// Builds the control theme for ContainerNode. Every nested style targets template parts by

@@ -1,5 +1,6 @@
 using System;
 using System.Numerics;
+using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.ApplicationLifetimes;
 using UI.Flowchart.Services.CanvasShiftDirection;

@@ -5,6 +5,7 @@ using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Controls.Metadata;
 using Avalonia.Controls.Primitives;
 using Avalonia.Input;
 using Avalonia.Threading;
@@ -254,14 +255,14 @@ public abstract class FlowchartItem<T> : TemplatedControl, IFlowchartItem where 
     {
         // Screen coordinates are compared on release, so any pointer movement at all, including
         // dragging the item, cancels selection.
-        _mouseDownPos = PointToScreen(e.GetPosition(this)).ToPoint(1.0);
+        _mouseDownPos = this.PointToScreen(e.GetPosition(this)).ToPoint(1.0);
     }
 
     private async void HandleMouseLeftButtonUp(object? sender, PointerReleasedEventArgs e)
     {
         if (e.InitialPressMouseButton == MouseButton.Left &&
             ViewModel is not null &&
-            _mouseDownPos == PointToScreen(e.GetPosition(this)).ToPoint(1.0))
+            _mouseDownPos == this.PointToScreen(e.GetPosition(this)).ToPoint(1.0))
         {
             _flowchart?.Focus();
 

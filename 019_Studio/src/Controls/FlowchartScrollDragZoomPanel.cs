@@ -841,7 +841,7 @@ namespace Studio.Controls
         /// <summary>
         /// Sets the direction in which the canvas shifts.
         /// </summary>
-        public void SetCanvasShiftMode(CanvasShiftDirection.ShiftDirections shiftDirection)
+        public void SetCanvasShiftMode(ShiftDirections shiftDirection)
         {
             _canvasShiftService.SetCanvasShiftMode(shiftDirection);
         }

@@ -18,6 +18,7 @@ using Studio.ViewModels;
 using UI.Flowchart.Interfaces;
 using UI.Flowchart.Models;
 using UI.Flowchart.Services;
+using UI.Flowchart.Services.CanvasShiftDirection;
 using UI.Flowchart.ViewModels.StepNodes;
 
 namespace Studio.Controls
@@ -384,11 +385,11 @@ namespace Studio.Controls
                 // While dragging, the canvas shifts when the pointer reaches a corner. When the
                 // drag ends, the shift mode goes back to None, so the canvas does not keep
                 // scrolling after release.
-                _flowchart?.ScrollDragZoomPanel?.SetCanvasShiftMode(CanvasShiftDirection.ShiftDirections.Corners);
+                _flowchart?.ScrollDragZoomPanel?.SetCanvasShiftMode(ShiftDirections.Corners);
             }
             else
             {
-                _flowchart?.ScrollDragZoomPanel?.SetCanvasShiftMode(CanvasShiftDirection.ShiftDirections
+                _flowchart?.ScrollDragZoomPanel?.SetCanvasShiftMode(ShiftDirections
                     .None);
             }
         }

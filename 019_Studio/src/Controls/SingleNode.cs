@@ -249,7 +249,7 @@ public class SingleNode : Node<SingleNodeViewModel>
 		var width = Math.Clamp(Bounds.Width + e.Vector.X, MinWidth, MaxWidth);
 		var height = Math.Clamp(_bottom - y, MinHeight, MaxHeight);
 
-		RepositionBehavior.SetPosition(y: y);
+		RepositionBehavior.SetPosition(yValue: y);
 		Width = width;
 		Height = height;
 		UpdateLayout();
@@ -261,7 +261,7 @@ public class SingleNode : Node<SingleNodeViewModel>
 		var width = Math.Clamp(_right - x, MinWidth, MaxWidth);
 		var height = Math.Clamp(Bounds.Height + e.Vector.Y, MinHeight, MaxHeight);
 
-		RepositionBehavior.SetPosition(x: x);
+		RepositionBehavior.SetPosition(xValue: x);
 		Width = width;
 		Height = height;
 		UpdateLayout();
