@@ -15,6 +15,9 @@ namespace BR.Logic
         private bool _haveBreakPoint;
         private bool _enableStatus = true;
         private int _globalIndex;
+        private System.Numerics.Vector2? _positionOnFlowchart;
+        private float? _widthOnFlowchart;
+        private float? _heightOnFlowchart;
 
         public event PropertyChangedEventHandler? PropertyChanged;
 
@@ -41,6 +44,36 @@ namespace BR.Logic
 
         /// <summary>Whether the step can be dragged elsewhere (a branch stays in its container).</summary>
         public virtual bool IsDragable => Parent is not null;
+
+        /// <summary>Whether the step can be deleted from the script: every step but the root.</summary>
+        public virtual bool CanBeDeleted => Parent is not null;
+
+        /// <summary>The activity types a container takes as children; null when it takes any.</summary>
+        public virtual IEnumerable<Type>? AllowedChildren => null;
+
+        /// <summary>Where the flowchart shows the step, relative to the canvas; null until it is placed.</summary>
+        public System.Numerics.Vector2? PositionOnFlowchart
+        {
+            get => _positionOnFlowchart;
+            private set => SetField(ref _positionOnFlowchart, value);
+        }
+
+        /// <summary>The width of the step's box on the flowchart; null until it is sized.</summary>
+        public float? WidthOnFlowchart
+        {
+            get => _widthOnFlowchart;
+            private set => SetField(ref _widthOnFlowchart, value);
+        }
+
+        /// <summary>The height of the step's box on the flowchart; null until it is sized.</summary>
+        public float? HeightOnFlowchart
+        {
+            get => _heightOnFlowchart;
+            private set => SetField(ref _heightOnFlowchart, value);
+        }
+
+        /// <summary>The id of the step a go-to jumps to; null for a step that jumps nowhere.</summary>
+        public virtual string? GoToTargetId => null;
 
         public bool HaveBreakPoint
         {
@@ -110,6 +143,48 @@ namespace BR.Logic
                 RaiseStepManipulated(new AddStepsEventArgs { ManipulatedSteps = added.Select(s => new ManipulatedStep(s)).ToList() });
             }
         }
+
+        /// <summary>Places the step on the flowchart; with <paramref name="notifyScript"/> the move is reported as a drag.</summary>
+        public void SetFlowchartStepPosition(System.Numerics.Vector2 position, bool notifyScript)
+        {
+            var oldPosition = PositionOnFlowchart;
+            PositionOnFlowchart = position;
+            if (notifyScript && oldPosition != position)
+            {
+                RaiseFlowchartStepsDragged(new[]
+                {
+                    new FlowchartStepDragData
+                    {
+                        Step = this,
+                        OldLocalIndex = Index,
+                        NewLocalIndex = Index,
+                        OldParentStepID = Parent?.Id,
+                        NewParentStepID = Parent?.Id,
+                        OldPosition = oldPosition ?? position,
+                        NewPosition = position,
+                    },
+                });
+            }
+        }
+
+        /// <summary>Sizes the step's box on the flowchart; with <paramref name="notifyScript"/> the change is reported.</summary>
+        public void SetFlowchartStepSize(float width, float height, bool notifyScript)
+        {
+            var e = new FlowchartStepResizeEventArgs(this, WidthOnFlowchart, HeightOnFlowchart, width, height);
+            WidthOnFlowchart = width;
+            HeightOnFlowchart = height;
+            if (notifyScript && (e.OldWidth != width || e.OldHeight != height))
+            {
+                RaiseStepManipulated(e);
+            }
+        }
+
+        /// <summary>Reports steps moved on the flowchart (and maybe to another container) as one change.</summary>
+        public void RaiseFlowchartStepsDragged(IEnumerable<FlowchartStepDragData> stepsData)
+            => RaiseStepManipulated(new FlowchartStepsDragEventArgs(stepsData));
+
+        /// <summary>Reports changes already made with <c>notify</c> off as one change, undone as one.</summary>
+        public void RaiseComplexStepManipulationEvent(ComplexStepManipulationEventArgs e) => RaiseStepManipulated(e);
 
         internal void RemoveChild(AbstractStep child)
         {

@@ -38,6 +38,12 @@ namespace BR.Logic
 
         public override bool CanHasChilds => typeof(IContainerActivity).IsAssignableFrom(ActivityType);
 
+        /// <summary>The branches an <see cref="BR.Core.Base.If"/> or <see cref="BR.Core.Base.Switch"/> holds; null (any) for other containers.</summary>
+        public override IEnumerable<Type>? AllowedChildren
+            => ActivityType == typeof(BR.Core.Base.If) ? new[] { typeof(BR.Core.Base.IfTrue), typeof(BR.Core.Base.ElseIf), typeof(BR.Core.Base.IfFalse) }
+             : ActivityType == typeof(BR.Core.Base.Switch) ? new[] { typeof(BR.Core.Base.Case), typeof(BR.Core.Base.DefaultCase) }
+             : null;
+
         public override bool IsDragable => base.IsDragable && !typeof(BR.Core.Base.BranchActivity).IsAssignableFrom(ActivityType);
 
         /// <summary>How the activity's icon is read (see <see cref="ImageData"/>); null when it has none.</summary>
@@ -94,7 +100,7 @@ namespace BR.Logic
         public override IList<StepPropertyValue> PropertyValues { get; }
 
         /// <summary>The id of the step a go-to jumps to, held by the go-to target property.</summary>
-        public string? GoToTargetId
+        public override string? GoToTargetId
             => PropertyValues.FirstOrDefault(v => v.Property.IsGoToTargetSelector)?.Value as string;
 
         public override string Representation

@@ -166,6 +166,19 @@ namespace BR.Logic.Savers
             step.Id = (string?)json["Id"] ?? step.Id;
             step.EnableStatus = (bool?)json["Enabled"] ?? true;
             step.HaveBreakPoint = (bool?)json["Breakpoint"] ?? false;
+            if (json["Flowchart"] is JObject flowchart)
+            {
+                if ((float?)flowchart["X"] is float x && (float?)flowchart["Y"] is float y)
+                {
+                    step.SetFlowchartStepPosition(new System.Numerics.Vector2(x, y), false);
+                }
+
+                if ((float?)flowchart["Width"] is float width && (float?)flowchart["Height"] is float height)
+                {
+                    step.SetFlowchartStepSize(width, height, false);
+                }
+            }
+
             if (step.CanHasChilds)
             {
                 step.Insert(0, ReadSteps(json["Childs"]), false);
@@ -227,6 +240,24 @@ namespace BR.Logic.Savers
 
             json["Enabled"] = step.EnableStatus;
             json["Breakpoint"] = step.HaveBreakPoint;
+            if (step.PositionOnFlowchart is not null || step.WidthOnFlowchart is not null)
+            {
+                var flowchart = new JObject();
+                if (step.PositionOnFlowchart is { } position)
+                {
+                    flowchart["X"] = position.X;
+                    flowchart["Y"] = position.Y;
+                }
+
+                if (step.WidthOnFlowchart is { } width && step.HeightOnFlowchart is { } height)
+                {
+                    flowchart["Width"] = width;
+                    flowchart["Height"] = height;
+                }
+
+                json["Flowchart"] = flowchart;
+            }
+
             if (step.CanHasChilds)
             {
                 json["Childs"] = WriteSteps(step);

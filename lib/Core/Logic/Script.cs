@@ -197,6 +197,62 @@ namespace BR.Logic.Steps.Events
         public IReadOnlyList<StepManipulationEventArgs> Manipulations { get; }
     }
 
+    /// <summary>Steps moved on the flowchart, each with where it stood before and after.</summary>
+    public class FlowchartStepsDragEventArgs : StepManipulationEventArgs
+    {
+        public FlowchartStepsDragEventArgs(IEnumerable<FlowchartStepDragData> stepsData)
+        {
+            StepsData = stepsData.ToList();
+        }
+
+        public IReadOnlyList<FlowchartStepDragData> StepsData { get; }
+    }
+
+    /// <summary>One step's place before and after a flowchart drag; the maps hold a container's nested steps by id.</summary>
+    public class FlowchartStepDragData
+    {
+        public AbstractStep? Step { get; set; }
+
+        public int OldLocalIndex { get; set; }
+
+        public int NewLocalIndex { get; set; }
+
+        public string? OldParentStepID { get; set; }
+
+        public string? NewParentStepID { get; set; }
+
+        public System.Numerics.Vector2 OldPosition { get; set; }
+
+        public System.Numerics.Vector2 NewPosition { get; set; }
+
+        public Dictionary<string, System.Numerics.Vector2>? ChildStepsOldPositionMap { get; set; }
+
+        public Dictionary<string, System.Numerics.Vector2>? ChildStepsNewPositionMap { get; set; }
+    }
+
+    /// <summary>A step's box resized on the flowchart.</summary>
+    public class FlowchartStepResizeEventArgs : StepManipulationEventArgs
+    {
+        public FlowchartStepResizeEventArgs(AbstractStep step, float? oldWidth, float? oldHeight, float newWidth, float newHeight)
+        {
+            Step = step;
+            OldWidth = oldWidth;
+            OldHeight = oldHeight;
+            NewWidth = newWidth;
+            NewHeight = newHeight;
+        }
+
+        public AbstractStep Step { get; }
+
+        public float? OldWidth { get; }
+
+        public float? OldHeight { get; }
+
+        public float NewWidth { get; }
+
+        public float NewHeight { get; }
+    }
+
     public class PropertyValueChangeEventArgs : StepManipulationEventArgs
     {
         public AbstractStep? Step { get; set; }
