@@ -11,7 +11,7 @@ using DynamicData;
 using DynamicData.Binding;
 using Evvivio.Common.Extensions;
 using ReactiveUI;
-using ReactiveUI.Fody.Helpers;
+using ReactiveUI.SourceGenerators;
 using Splat;
 using UI.Flowchart.Enums;
 using UI.Flowchart.Interfaces;
@@ -24,7 +24,7 @@ using UI.Interfaces;
 
 namespace UI.Flowchart.ViewModels;
 
-public sealed class FlowchartViewModel : ReactiveObject, IActivatableViewModel
+public sealed partial class FlowchartViewModel : ReactiveObject, IActivatableViewModel
 {
     private readonly ISourceList<FlowchartItemViewModel> _itemsSource;
     private readonly IObservable<IChangeSet<FlowchartItemViewModel>> _itemsObservable;
@@ -34,6 +34,9 @@ public sealed class FlowchartViewModel : ReactiveObject, IActivatableViewModel
     private readonly ItemsToDisplayProvider _itemsToDisplayProvider;
     private readonly SemaphoreSlim _addOrRemoveItemOnFlowchartSemaphore;
     private readonly IUiSettings _uiSettings;
+    private ObservableAsPropertyHelper<bool>? _isAnyArrowConnectorDragging;
+    private ObservableAsPropertyHelper<bool>? _isAnyNodeDragging;
+    private ObservableAsPropertyHelper<bool>? _isAnyNodeDraggingOverContainer;
 
     public FlowchartViewModel()
     {
@@ -116,7 +119,7 @@ public sealed class FlowchartViewModel : ReactiveObject, IActivatableViewModel
 
     public ViewModelActivator Activator { get; }
 
-    [Reactive] public Script? Script { get; set; }
+    [Reactive] public partial Script? Script { get; set; }
 
     public ReadOnlyObservableCollection<FlowchartItemViewModel> Items => _itemsOutput;
 
@@ -126,17 +129,17 @@ public sealed class FlowchartViewModel : ReactiveObject, IActivatableViewModel
 
     // Features ----------------------------------
 
-    [Reactive] public bool IsDragOver { get; set; }
+    [Reactive] public partial bool IsDragOver { get; set; }
 
     // Canvas properties ------------------
 
-    [Reactive] public float Width { get; private set; }
+    [Reactive] public partial float Width { get; private set; }
 
-    [Reactive] public float Height { get; private set; }
+    [Reactive] public partial float Height { get; private set; }
 
-    [Reactive] public float NodesCanvasLeftOffset { get; private set; }
+    [Reactive] public partial float NodesCanvasLeftOffset { get; private set; }
 
-    [Reactive] public float NodesCanvasTopOffset { get; private set; }
+    [Reactive] public partial float NodesCanvasTopOffset { get; private set; }
 
     public float ScrollHorizontalOffset { get; set; }
 
@@ -164,13 +167,13 @@ public sealed class FlowchartViewModel : ReactiveObject, IActivatableViewModel
 
     internal IEnumerable<NodeViewModel> SelectedNodes => Nodes.Where(n => n.IsSelected);
 
-    [Reactive] internal ContainerNodeViewModel RootNode { get; set; } = null!;
+    [Reactive] internal partial ContainerNodeViewModel RootNode { get; set; }
 
-    [ObservableAsProperty] internal bool IsAnyArrowConnectorDragging { get; }
+    internal bool IsAnyArrowConnectorDragging => _isAnyArrowConnectorDragging?.Value ?? false;
 
-    [ObservableAsProperty] internal bool IsAnyNodeDragging { get; }
+    internal bool IsAnyNodeDragging => _isAnyNodeDragging?.Value ?? false;
 
-    [ObservableAsProperty] internal bool IsAnyNodeDraggingOverContainer { get; }
+    internal bool IsAnyNodeDraggingOverContainer => _isAnyNodeDraggingOverContainer?.Value ?? false;
 
     internal bool SuspendArrowsGeneration { get; set; }
 
@@ -308,7 +311,7 @@ public sealed class FlowchartViewModel : ReactiveObject, IActivatableViewModel
                         return arrow.IsDragging;
                     });
                 })
-            .ToPropertyEx(this, x => x.IsAnyArrowConnectorDragging)
+            .ToProperty(this, nameof(IsAnyArrowConnectorDragging), out _isAnyArrowConnectorDragging)
             .DisposeWith(d);
 
         _itemsObservable
@@ -325,7 +328,7 @@ public sealed class FlowchartViewModel : ReactiveObject, IActivatableViewModel
                     return true;
                 });
             })
-            .ToPropertyEx(this, x => x.IsAnyNodeDragging)
+            .ToProperty(this, nameof(IsAnyNodeDragging), out _isAnyNodeDragging)
             .DisposeWith(d);
 
         _itemsObservable
@@ -340,7 +343,7 @@ public sealed class FlowchartViewModel : ReactiveObject, IActivatableViewModel
                     return true;
                 });
             })
-            .ToPropertyEx(this, x => x.IsAnyNodeDraggingOverContainer)
+            .ToProperty(this, nameof(IsAnyNodeDraggingOverContainer), out _isAnyNodeDraggingOverContainer)
             .DisposeWith(d);
     }
 

@@ -1,15 +1,15 @@
 using System.Numerics;
-using ReactiveUI.Fody.Helpers;
-using Roy_T.AStar.Graphs;
+using ReactiveUI.SourceGenerators;
+using UI.Flowchart.Routing;
 using UI.Flowchart.Models;
 using UI.Flowchart.ViewModels.Connectors;
 
 namespace UI.Flowchart.ViewModels
 {
-    public sealed class PathGraphNodeViewModel : ConnectorViewModel
+    public sealed partial class PathGraphNodeViewModel : ConnectorViewModel
     {
         [Reactive]
-        public int ConnectionsCount { get; set; } = 0;
+        public partial int ConnectionsCount { get; set; }
 
         internal PathGraphNodeViewModel(Node pathGraphNode, FlowchartViewModel flowchart)
             : base(flowchart)

@@ -44,7 +44,7 @@ namespace UI.Flowchart.Services.ArrowsGenerators
             // WhenAnyValue emits the current GoToTargetId at once, so the go-to arrow is built on
             // activation and rebuilt on every retarget. Nothing subscribes when Step is null.
             _node.Step?
-                .WhenAnyValue(x => x.GoToTargetId, _ => this)
+                .WhenAnyValue(x => x.GoToTargetId).Select(_ => this)
                 .Subscribe(async x => await x.GenerateGoToConditionTrueArrowAsync())
                 .DisposeWith(_disposables);
 

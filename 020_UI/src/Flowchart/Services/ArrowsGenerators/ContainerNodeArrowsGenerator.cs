@@ -5,7 +5,6 @@ using DynamicData;
 using DynamicData.Binding;
 using UI.Flowchart.Models.EventArgs;
 using UI.Flowchart.ViewModels.Connectors.NodeConnectors;
-using UI.Flowchart.ViewModels.Connectors.NodeConnectors.Containers;
 using UI.Flowchart.ViewModels.StepNodes;
 using UI.Flowchart.ViewModels.StepNodes.Containers;
 

@@ -1,4 +1,3 @@
-using Evvivio.Activities;
 using System.Collections.ObjectModel;
 using System.Reactive.Disposables;
 using System.Threading.Tasks;

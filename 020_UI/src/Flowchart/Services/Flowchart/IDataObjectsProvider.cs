@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UI.Flowchart.ViewModels;
-using UI.Models;
 
 namespace UI.Flowchart.Services.Flowchart;
 

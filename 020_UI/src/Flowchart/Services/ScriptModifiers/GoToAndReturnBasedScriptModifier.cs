@@ -110,8 +110,8 @@ internal class GoToAndReturnBasedScriptModifier<TNodeConnectorViewModel> : NodeC
         // Appending at the parent's end, since the position lies past the last child.
         if (existingStep == null) // The Go to step is last, so create it
         {
-            AbstractStep goToStep = StepFactory.Create(new GoToStep { GUID = targetId });
-            AddStep(parentStep, goToStep);
+            AbstractStep lastGoToStep = StepFactory.Create(new GoToStep { GUID = targetId });
+            AddStep(parentStep, lastGoToStep);
             return;
         }
 

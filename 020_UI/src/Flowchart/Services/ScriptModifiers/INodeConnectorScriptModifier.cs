@@ -1,4 +1,3 @@
-using Evvivio.Activities;
 using System.Reactive.Disposables;
 using UI.Flowchart.Services.ArrowsGenerators;
 

@@ -2,6 +2,7 @@ using System;
 using System.Reactive.Disposables;
 using UI.Flowchart.Enums;
 using UI.Flowchart.Models;
+using UI.Flowchart.ViewModels;
 using UI.Flowchart.ViewModels.Connectors;
 using UI.Flowchart.ViewModels.Connectors.NodeConnectors;
 using UI.Flowchart.ViewModels.StepNodes;

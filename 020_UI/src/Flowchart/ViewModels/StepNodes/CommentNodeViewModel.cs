@@ -1,6 +1,5 @@
 using System.Reactive.Disposables;
 using ReactiveUI;
-using ReactiveUI.Fody.Helpers;
 using BR.Logic;
 using UI.Flowchart.ViewModels.StepNodes.Containers;
 
@@ -8,8 +7,13 @@ namespace UI.Flowchart.ViewModels.StepNodes
 {
     public class CommentNodeViewModel : SingleNodeViewModel
     {
-        [Reactive]
-        public override string? Comment { get; set; }
+        private string? _comment;
+
+        public override string? Comment
+        {
+            get => _comment;
+            set => this.RaiseAndSetIfChanged(ref _comment, value);
+        }
 
         public CommentNodeViewModel(ContainerNodeViewModel parentContainerNode, CommentStep step, FlowchartViewModel flowchart)
             : base(parentContainerNode, step, flowchart)

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using BR.Logic;
 using UI.Flowchart.Enums;
-using UI.Flowchart.Exceptions;
 using UI.Flowchart.ViewModels.Connectors;
 using UI.Flowchart.ViewModels.Connectors.NodeConnectors;
 using UI.Flowchart.ViewModels.Connectors.NodeConnectors.Conditional;
