@@ -144,6 +144,21 @@ namespace BR.Logic
             }
         }
 
+        /// <summary>
+        /// The step's nearest enclosing "first nesting level": the script's root or a
+        /// <see cref="BR.Core.Base.Container"/> group; a go-to links steps across such levels.
+        /// </summary>
+        public AbstractStep GetFirstNestingLevelParentStep()
+        {
+            var parent = Parent ?? this;
+            while (parent.Parent is not null && !(parent is ExecutableStep { ActivityType: var type } && type == typeof(BR.Core.Base.Container)))
+            {
+                parent = parent.Parent;
+            }
+
+            return parent;
+        }
+
         /// <summary>Places the step on the flowchart; with <paramref name="notifyScript"/> the move is reported as a drag.</summary>
         public void SetFlowchartStepPosition(System.Numerics.Vector2 position, bool notifyScript)
         {

@@ -7,8 +7,8 @@ using System.Threading.Tasks;
 using BR.Logic;
 using BR.Logic.Scripting.Base;
 using BR.Logic.Steps;
+using BR.Logic.Steps.Events;
 using ReactiveUI;
-using ReactiveUI.Fody.Helpers;
 using DynamicData;
 
 namespace UI.ViewModels.GoTo
@@ -25,6 +25,11 @@ namespace UI.ViewModels.GoTo
         private readonly int                                _sourceGlobalIndex;
         private readonly int?                               _targetGlobalIndex;
         private readonly AbstractStep                       _targetStep;
+        private readonly ObservableAsPropertyHelper<string> _sourceParentIdHelper;
+        private readonly ObservableAsPropertyHelper<string> _targetParentIdHelper;
+        private readonly ObservableAsPropertyHelper<int>    _sourceGlobalIndexHelper;
+        private readonly ObservableAsPropertyHelper<int?>   _targetGlobalIndexHelper;
+        private readonly ObservableAsPropertyHelper<AbstractStep> _targetStepHelper;
 
 
         public GoToDependencyViewModel(ExecutableStep sourceStep, ScriptWalker scriptWalker)
@@ -44,16 +49,16 @@ namespace UI.ViewModels.GoTo
 
             // SourceParentIdObservable
             sourceStepObservable.Select(x => x.SourceStep.GetFirstNestingLevelParentStep().Id)
-                                .ToPropertyEx(this, x => x.SourceParentId);
+                                .ToProperty(this, nameof(SourceParentId), out _sourceParentIdHelper);
 
             // TargetStepObservable
             sourceStepObservable.Select(x => x.ScriptWalker?.AllSteps.Find(step => step.Id == x.SourceStep.GoToTargetId))
-                                .ToPropertyEx(this, x => x.TargetStep);
+                                .ToProperty(this, nameof(TargetStep), out _targetStepHelper);
 
 
             // SourceGlobalIndexObservable
             sourceStepObservable.Select(x => x.SourceStep.GlobalIndex)
-                                .ToPropertyEx(this, x => x.SourceGlobalIndex);
+                                .ToProperty(this, nameof(SourceGlobalIndex), out _sourceGlobalIndexHelper);
 
 
             // create reactive TargetStepObservable which republish new TargetStep and its Index values when TargetStep.GlobalIndex is changed
@@ -64,11 +69,11 @@ namespace UI.ViewModels.GoTo
 
             // TargetParentIdObservable
             targetStepObservable.Select(x => x.step?.GetFirstNestingLevelParentStep().Id)
-                                .ToPropertyEx(this, x => x.TargetParentId);
+                                .ToProperty(this, nameof(TargetParentId), out _targetParentIdHelper);
 
             // TargetGlobalIndexObservable
             targetStepObservable.Select(x => x.Item2)
-                                .ToPropertyEx(this, x => x.TargetGlobalIndex);
+                                .ToProperty(this, nameof(TargetGlobalIndex), out _targetGlobalIndexHelper);
 
 
             // *** when Target step se unset, clear the TargetStepId property ***
@@ -115,33 +120,28 @@ namespace UI.ViewModels.GoTo
         /// <summary>
         /// Stores the stepId of the closest parent step (step from which the this step starts, MainScript or Group). Cascade parent update when the source step is moved in/out of a group.
         /// </summary>
-        [ObservableAsProperty]
-        public string               SourceParentId      { get; }
+        public string SourceParentId => _sourceParentIdHelper.Value;
         /// <summary>
         /// Parent of the target step at the first nesting level. It is null while TargetStep is
         /// null and follows the target when it moves in or out of a group.
         /// </summary>
-        [ObservableAsProperty]
-        public string               TargetParentId      { get; }
+        public string TargetParentId => _targetParentIdHelper.Value;
 
         /// <summary>
         /// Stores the GlobalIndex of the source step. Cascade update when the source step is moved.
         /// </summary>
-        [ObservableAsProperty]
-        public int                  SourceGlobalIndex   { get; }
+        public int SourceGlobalIndex => _sourceGlobalIndexHelper.Value;
         /// <summary>
         /// Null whenever TargetStep is null, so a missing target can be told apart from index 0.
         /// </summary>
-        [ObservableAsProperty]
-        public int?                 TargetGlobalIndex   { get; }
+        public int? TargetGlobalIndex => _targetGlobalIndexHelper.Value;
 
         public ExecutableStep       SourceStep          { get => _sourceStep; }
         /// <summary>
         /// Resolved by searching ScriptWalker.AllSteps for SourceStep.GoToTargetId. It is null when
         /// there is no walker or no match.
         /// </summary>
-        [ObservableAsProperty]
-        public AbstractStep         TargetStep          { get; }
+        public AbstractStep TargetStep => _targetStepHelper.Value;
         public string               SourceStepId        { get => _sourceStep.Id; }
         /// <summary>
         /// Null while TargetStep is unresolved, for example before activation or when no step has
