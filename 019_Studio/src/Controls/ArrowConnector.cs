@@ -100,8 +100,7 @@ namespace Studio.Controls
 
         private void SetPseudoClassesBindings(System.Reactive.Disposables.CompositeDisposable d)
         {
-            this.WhenAnyValue(x => x.ViewModel.Arrow.IsSelected)
-            .Subscribe(x =>
+            System.ObservableExtensions.Subscribe(this.WhenAnyValue(x => x.ViewModel.Arrow.IsSelected), x =>
             {
                 PseudoClasses.Set(PcArrowSelected, x);
             })

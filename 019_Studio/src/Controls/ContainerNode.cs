@@ -40,7 +40,7 @@ namespace Studio.Controls
         public ContainerNode()
         {
             // Lets steps be dropped into the container.
-            DragDrop.SetAllowDrop(this, true);
+            Avalonia.Input.DragDrop.SetAllowDrop(this, true);
         }
 
         #endregion

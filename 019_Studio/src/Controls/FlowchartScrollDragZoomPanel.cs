@@ -14,7 +14,6 @@ using Avalonia.Media;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
 using Studio.Extensions;
-using UI.Flowchart.Controls;
 using UI.Flowchart.Models;
 using UI.Flowchart.Services.CanvasShiftDirection;
 

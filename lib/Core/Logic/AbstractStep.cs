@@ -42,6 +42,9 @@ namespace BR.Logic
 
         public virtual bool CanHasChilds => false;
 
+        /// <summary>Whether the step runs its children over and over (the flowchart draws such a container as a loop); no step here does.</summary>
+        public virtual bool IsLoop => false;
+
         /// <summary>Whether the step can be dragged elsewhere (a branch stays in its container).</summary>
         public virtual bool IsDragable => Parent is not null;
 
