@@ -36,13 +36,13 @@ public sealed partial class FlowchartViewModel
         _stepNodes[script.Logic] = root;
         await AddItemToFlowchartAsync(root);
 
-        var start = new StartNodeViewModel(root, script.Logic, this);
+        var start = new StartNodeViewModel(root, this);
         root.InsertChildNode(0, start);
         await AddItemToFlowchartAsync(start);
         for (int i = 0; i < script.Logic.Childs.Count; i++)
             root.InsertChildNode(i + 1, await CreateNodeTreeAsync(root, script.Logic.Childs[i]));
 
-        var end = new EndNodeViewModel(root, script.Logic, this);
+        var end = new EndNodeViewModel(root, null!, this);
         root.InsertChildNode(root.ChildNodes.Count, end);
         await AddItemToFlowchartAsync(end);
 
@@ -53,9 +53,7 @@ public sealed partial class FlowchartViewModel
         FitContainers(root);
         Activator.Activate();
         ScriptLoaded = true;
-        foreach (var node in Nodes.ToList())
-            node.ArrowsGenerator?.Activate();
-
+        ActivateArrowsGenerators(Nodes.ToList());
         await UpdateAllArrowsAsync();
         UpdateCanvasMargins();
         script.OnLogicManipulation += HandleLogicManipulation;
@@ -105,7 +103,7 @@ public sealed partial class FlowchartViewModel
     /// <summary>Moves the node, and its children with it, to the position its step keeps, if any.</summary>
     private static void MoveToSavedPosition(NodeViewModel node)
     {
-        if (!node.SavesPositionToStep || node.Step.PositionOnFlowchart is not { } position)
+        if (!node.SavesPositionToStep || node.Step?.PositionOnFlowchart is not { } position)
             return;
 
         float dx = position.X - node.X, dy = position.Y - node.Y;
@@ -126,6 +124,26 @@ public sealed partial class FlowchartViewModel
         container.UpdateSize(false);
         foreach (var child in container.ChildNodes)
             child.SetMinPosRelativeToParent();
+    }
+
+    /// <summary>
+    /// Activates the generators with arrow generation held back: a generator that finds its nodes
+    /// already on the flowchart as it subscribes would otherwise add arrows before its own
+    /// subscription to the items is complete. The arrows are generated afterwards.
+    /// </summary>
+    private void ActivateArrowsGenerators(IEnumerable<NodeViewModel> nodes)
+    {
+        bool suspended = SuspendArrowsGeneration;
+        SuspendArrowsGeneration = true;
+        try
+        {
+            foreach (var node in nodes)
+                node.ArrowsGenerator?.Activate();
+        }
+        finally
+        {
+            SuspendArrowsGeneration = suspended;
+        }
     }
 
     private async Task UpdateAllArrowsAsync()
@@ -166,6 +184,10 @@ public sealed partial class FlowchartViewModel
         if (Script is null || RootNode is null)
             return;
 
+        // The node generators would otherwise answer each added or removed node with arrows of a
+        // half-synchronized tree; all arrows are generated once the tree is whole.
+        bool suspended = SuspendArrowsGeneration;
+        SuspendArrowsGeneration = true;
         var created = new List<NodeViewModel>();
         await SynchronizeChildNodesAsync(RootNode, created);
 
@@ -181,10 +203,10 @@ public sealed partial class FlowchartViewModel
         }
 
         foreach (var node in created)
-        {
             PlaceNewNode(node);
-            node.ArrowsGenerator?.Activate();
-        }
+
+        ActivateArrowsGenerators(created);
+        SuspendArrowsGeneration = suspended;
 
         await UpdateAllArrowsAsync();
         UpdateCanvasMargins();
@@ -193,7 +215,7 @@ public sealed partial class FlowchartViewModel
     private async Task SynchronizeChildNodesAsync(ContainerNodeViewModel container, List<NodeViewModel> created)
     {
         var step = container.Step;
-        foreach (var stale in container.ChildNodes.Where(n => n is not StartNodeViewModel and not EndNodeViewModel && n.Step.Parent != step).ToList())
+        foreach (var stale in container.ChildNodes.Where(n => n.Step is not null && n.Step.Parent != step).ToList())
             container.RemoveChildNode(stale);
 
         int offset = container.IsRoot ? 1 : 0;

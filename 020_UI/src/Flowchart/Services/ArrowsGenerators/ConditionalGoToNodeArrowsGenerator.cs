@@ -35,7 +35,7 @@ namespace UI.Flowchart.Services.ArrowsGenerators
                 {
                     // A go-to target added later gets its arrow here, but only when arrow updates
                     // are allowed.
-                    if (x is NodeViewModel flowchartNode && flowchartNode.Step?.Id == _node.Step?.GoToTargetId)
+                    if (x is NodeViewModel { Step: not null } flowchartNode && flowchartNode.Step.Id == _node.Step?.GoToTargetId)
                         await GenerateOutputArrowsIfAllowedAsync();
                 })
                 .Subscribe()

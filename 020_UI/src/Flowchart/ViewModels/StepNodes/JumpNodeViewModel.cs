@@ -30,7 +30,7 @@ public sealed class JumpNodeViewModel : SingleNodeViewModel
         var step = (ExecutableStep)Step;
         if (step.ActivityType == typeof(GoToStep))
         {
-            return Flowchart.Nodes.FirstOrDefault(n => n is not StartNodeViewModel && n != this && n.Step.Id == step.GoToTargetId)?.GetTargetNode();
+            return Flowchart.Nodes.FirstOrDefault(n => n is not StartNodeViewModel && n != this && n.Step?.Id == step.GoToTargetId)?.GetTargetNode();
         }
 
         // A return leaves the nearest container that is not a branch, and goes on after it.

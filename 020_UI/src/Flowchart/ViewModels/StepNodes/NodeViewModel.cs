@@ -67,10 +67,14 @@ public abstract class NodeViewModel : FlowchartItemViewModel, IStepProvider, INo
             foreach (var modifier in scriptModifiers)
                 modifier.Activate(d);
 
-            Step.PropertyChanged += HandleStepPropertyChanged;
+            if (Step is not null)
+                Step.PropertyChanged += HandleStepPropertyChanged;
+
             Disposable.Create(() =>
             {
-                Step.PropertyChanged -= HandleStepPropertyChanged;
+                if (Step is not null)
+                    Step.PropertyChanged -= HandleStepPropertyChanged;
+
                 foreach (var modifier in scriptModifiers)
                     modifier.Deactivate();
                 ArrowsGenerator?.Deactivate();
@@ -85,6 +89,7 @@ public abstract class NodeViewModel : FlowchartItemViewModel, IStepProvider, INo
 
     internal event EventHandler<ParentChangedEventArgs>? ParentChanged;
 
+    /// <summary>The node's step; null for the start and end nodes, which stand for no step.</summary>
     public AbstractStep Step { get; }
 
     public float X => _x;
@@ -110,15 +115,15 @@ public abstract class NodeViewModel : FlowchartItemViewModel, IStepProvider, INo
     /// <summary>The node's place among its container's child nodes.</summary>
     public int Index => ParentContainerNode?.ChildNodes.IndexOf(this) ?? 0;
 
-    public int GlobalIndex => Step.GlobalIndex;
+    public int GlobalIndex => Step?.GlobalIndex ?? 0;
 
     /// <summary>Whether the shown node and its ancestors are expanded; a hidden (go-to) node overrides it.</summary>
     public override bool Display => ParentContainerNode is null || (ParentContainerNode.Display && ParentContainerNode.IsExpanded);
 
-    public virtual bool AllowDrag => Step.IsDragable;
+    public virtual bool AllowDrag => Step?.IsDragable ?? false;
 
     /// <summary>Whether the node can be dropped into another container (with Ctrl held).</summary>
-    public virtual bool AllowDragOverContainer => Step.IsDragable;
+    public virtual bool AllowDragOverContainer => Step?.IsDragable ?? false;
 
     public bool IsDragging
     {
@@ -132,9 +137,9 @@ public abstract class NodeViewModel : FlowchartItemViewModel, IStepProvider, INo
         set => this.RaiseAndSetIfChanged(ref _isBeingDropped, value);
     }
 
-    public bool IsEffectivelyEnabled => EnumerateParents(true).All(n => n.Step.EnableStatus);
+    public bool IsEffectivelyEnabled => EnumerateParents(true).All(n => n.Step?.EnableStatus != false);
 
-    public bool HasErrors => Step.HaveErrors;
+    public bool HasErrors => Step?.HaveErrors ?? false;
 
     /// <summary>A step that cannot be resolved runs with a failure; its node is marked.</summary>
     public bool HasWarnings => Step is UnresolvedStep;
@@ -146,7 +151,7 @@ public abstract class NodeViewModel : FlowchartItemViewModel, IStepProvider, INo
         internal set => this.RaiseAndSetIfChanged(ref _isAnyConnectorAttachingToStep, value);
     }
 
-    public bool IsAnyNestedChildHasBreakpoint => EnumerateNestedChildItems().OfType<NodeViewModel>().Any(n => n.Step.HaveBreakPoint);
+    public bool IsAnyNestedChildHasBreakpoint => EnumerateNestedChildItems().OfType<NodeViewModel>().Any(n => n.Step?.HaveBreakPoint == true);
 
     public bool IsAnyNestedChildHasError => EnumerateNestedChildItems().OfType<NodeViewModel>().Any(n => n.HasErrors);
 
@@ -155,8 +160,8 @@ public abstract class NodeViewModel : FlowchartItemViewModel, IStepProvider, INo
 
     public bool IsWithinContainer => ParentContainerNode is not null;
 
-    /// <summary>Whether the node keeps its position in its step; the root step (of the root, start and end nodes) keeps none.</summary>
-    internal virtual bool SavesPositionToStep => Step.Parent is not null;
+    /// <summary>Whether the node keeps its position in its step; the root, start and end nodes keep none.</summary>
+    internal virtual bool SavesPositionToStep => Step?.Parent is not null;
 
     public ContainerNodeViewModel? ParentContainerNode => _parentContainerNode;
 
@@ -301,11 +306,11 @@ public abstract class NodeViewModel : FlowchartItemViewModel, IStepProvider, INo
 
     /// <summary>
     /// An arrow drawn from the bottom connector becomes a go-to or return step after the node's
-    /// step; the start and end nodes, which stand for the root step, edit nothing.
+    /// step; the start and end nodes, which have no step, and the root edit nothing.
     /// </summary>
     private protected virtual void CreateScriptModifiers(List<INodeConnectorScriptModifier> scriptModifiers)
     {
-        if (Step.Parent is not null)
+        if (Step?.Parent is not null)
             scriptModifiers.Add(new GoToAndReturnBasedScriptModifier<NodeConnectorViewModel>(this));
     }
 

@@ -22,8 +22,8 @@ public class SingleNodeViewModel : NodeViewModel
         : base(parentContainerNode, step, flowchart)
     {
         SetSizeCore(
-            Math.Clamp(step.WidthOnFlowchart ?? (float)flowchart.Settings.StepInitialWidth, MinWidth, MaxWidth),
-            Math.Max(step.HeightOnFlowchart ?? InitialHeight, MinHeight));
+            Math.Clamp(step?.WidthOnFlowchart ?? (float)flowchart.Settings.StepInitialWidth, MinWidth, MaxWidth),
+            Math.Max(step?.HeightOnFlowchart ?? InitialHeight, MinHeight));
 
         var sizeSynchronizationService = new SizeSynchronizationService(this);
         this.WhenActivated(d =>
