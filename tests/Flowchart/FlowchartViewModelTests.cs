@@ -34,10 +34,15 @@ public class FlowchartViewModelTests
         var y = Add(loop, Set("y"));
         var b = Add(script.Logic, Set("b"));
         Add(script.Logic, StepFactory.Create(new GoToStep { GUID = a.Id }));
+        var condition = Add(loop, StepFactory.Create(typeof(If)));
+        var then = Add(condition, StepFactory.Create(typeof(IfTrue)));
+        var t = Add(then, Set("t"));
+        Add(then, StepFactory.Create(new ReturnFromContainer()));
+        var otherwise = Add(condition, StepFactory.Create(typeof(IfFalse)));
         var flowchart = await LoadAsync(script);
 
         var loopNode = Assert.IsType<ContainerNodeViewModel>(flowchart.FindStepNode(loop));
-        Assert.Equal([x, y], loopNode.ChildNodes.Select(n => n.Step));
+        Assert.Equal([x, y, condition], loopNode.ChildNodes.Select(n => n.Step));
         Assert.All(loopNode.ChildNodes, n => Assert.True(n.Y > loopNode.Y + loopNode.HeaderHeight && n.Y + n.Height < loopNode.Y + loopNode.Height));
         var start = flowchart.Items.OfType<StartNodeViewModel>().Single();
         Assert.True(HasArrow(flowchart, start, Node(flowchart, a)));
@@ -47,7 +52,13 @@ public class FlowchartViewModelTests
         Assert.True(HasArrow(flowchart, loopNode, Node(flowchart, b)));
         // The go-to is no box: the arrow from the step before it leads to its target.
         Assert.True(HasArrow(flowchart, Node(flowchart, b), Node(flowchart, a)));
-        Assert.DoesNotContain(flowchart.Items.OfType<ArrowViewModel>(), arrow => arrow.StartArrowConnector.AttachedNode == Node(flowchart, y));
+        Assert.True(HasArrow(flowchart, Node(flowchart, y), Node(flowchart, condition)));
+        // An "if" has no header arrow and its branches none between them; a branch leads to its
+        // first step, and a return in it leaves the branch and what ends with it: here the group.
+        Assert.DoesNotContain(flowchart.Items.OfType<ArrowViewModel>(), arrow => arrow.StartArrowConnector.AttachedNode is { } start
+            && (start == Node(flowchart, condition) || start == Node(flowchart, then) || start == Node(flowchart, otherwise)) && arrow.SourceNodeConnector is not InternalContainerHeaderConnectorViewModel);
+        Assert.True(HasArrow(flowchart, Node(flowchart, then), Node(flowchart, t), typeof(InternalContainerHeaderConnectorViewModel)));
+        Assert.True(HasArrow(flowchart, Node(flowchart, t), Node(flowchart, b)));
         var routed = flowchart.Items.OfType<ArrowViewModel>().First(arrow => arrow.EndArrowConnector.AttachedNode == Node(flowchart, a) && arrow.StartArrowConnector.AttachedNode != start);
         Assert.Equal(routed.StartArrowConnector.CenterPosOnCanvas, routed.Path.First());
         Assert.Equal(routed.EndArrowConnector.CenterPosOnCanvas, routed.Path.Last());

@@ -19,6 +19,7 @@ public sealed class ArrowViewModel : FlowchartItemViewModel
 {
     private IReadOnlyList<Vector2> _path = [];
     private IReadOnlyList<PathGraphNodeViewModel> _pathGraphNodes = [];
+    private IReadOnlyList<Node> _routeNodes = [];
     private NodeConnectorViewModel _sourceNodeConnector;
     private NodeViewModel? _startNode;
     private NodeViewModel? _endNode;
@@ -173,8 +174,6 @@ public sealed class ArrowViewModel : FlowchartItemViewModel
         UpdatePathGraphNodes();
         RaisePathChanged(oldBounds);
     }
-
-    private IReadOnlyList<Node> _routeNodes = [];
 
     private void UpdatePathGraphNodes()
     {
