@@ -1,0 +1,176 @@
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Headless;
+using Avalonia.Headless.XUnit;
+using Avalonia.Input;
+using Avalonia.Markup.Xaml.Styling;
+using Avalonia.VisualTree;
+using BR.Core.Base;
+using BR.Logic;
+using Splat;
+using Studio.Controls;
+using Studio.Core;
+using Studio.Data.Converters;
+using Studio.Settings;
+using Studio.ViewModels.ProjectScreen;
+using Studio.Views.ProjectScreen;
+using UI.Flowchart.ViewModels;
+using UI.Flowchart.ViewModels.StepNodes;
+using UI.Interfaces;
+using static Tests.Runner.RunnerHost;
+
+namespace Tests.Studio;
+
+/// <summary>A script document shown as a flowchart, as the Studio shows it when its setting asks for the flowchart.</summary>
+[Collection("Studio settings")]
+public class StudioFlowchartTests
+{
+    private static PropertySet Set(string variable) => new() { VariableName = variable, Expression = "1" };
+
+    /// <summary>The document's view in a window, with the flowchart variant set as the Settings screen sets it, and the App's flowchart styles.</summary>
+    private static async Task<(Window Window, global::Studio.Controls.Flowchart Flowchart, ScriptDocumentViewModel Document)> ShowAsync(Script script)
+    {
+        // As the Studio's start-up registers the platform options the document's view reads and the settings it and the
+        // flowchart's view models read, and its App.axaml the converters the document's
+        // templates take and the flowchart's styles.
+        if (Locator.Current.GetService<IStudioPlatformOptions>() is null)
+        {
+            Locator.CurrentMutable.RegisterStudioPlatformOptions();
+        }
+        if (Locator.Current.GetService<IUiSettings>() is null)
+        {
+            Locator.CurrentMutable.RegisterConstant<IUiSettings>(ApplicationSettings.Default);
+            Locator.CurrentMutable.RegisterConstant<IApplicationSettings>(ApplicationSettings.Default);
+        }
+        foreach (var (key, converter) in new (string, object)[]
+                 {
+                     ("SubstractValueConverter", new SubstractValueConverter()), ("CommentHeightConverter", new CommentHeightConverter()),
+                     ("BoolToTextConverter", new BoolToTextConverter()),
+                 })
+        {
+            Application.Current!.Resources[key] = converter;
+        }
+        if (!Application.Current!.Styles.OfType<StyleInclude>().Any(s => s.Source?.ToString() == "avares://Studio/Styles/Flowchart.axaml"))
+        {
+            Application.Current.Styles.Add(new StyleInclude(new Uri("avares://Studio/")) { Source = new Uri("avares://Studio/Styles/Flowchart.axaml") });
+        }
+        var variant = ApplicationSettings.Default.ScriptViewVariant;
+        ApplicationSettings.Default.ScriptViewVariant = ScriptViewVariant.Flowchart;
+
+        var document = new ScriptDocumentViewModel("main.pix", script);
+        var view = new ScriptDocumentView { ViewModel = document };
+        var window = new Window { Width = 1000, Height = 900, Content = view };
+        window.Show();
+        var flowchart = window.GetVisualDescendants().OfType<global::Studio.Controls.Flowchart>().Single();
+        try
+        {
+            // Every step's node is shown once the view, activated, switched to the flowchart, the view model has them
+            // all and the canvas has realized them.
+            await WaitUntilAsync(() => flowchart.ViewModel is { ScriptLoaded: true } viewModel
+                && viewModel.Items.OfType<NodeViewModel>().Where(n => n.Display).All(n => n.IsDisplayed));
+        }
+        finally
+        {
+            ApplicationSettings.Default.ScriptViewVariant = variant;
+        }
+        return (window, flowchart, document);
+    }
+
+    private static IEnumerable<Control> Shown(Window window) => window.GetVisualDescendants().OfType<Control>().Where(c => c is IFlowchartItem && c.IsVisible);
+
+    /// <summary>The box of the step (the start and end boxes stand for the script's root step).</summary>
+    private static Control NodeOf(Window window, AbstractStep step) =>
+        Shown(window).Single(c => c is SingleNode or ContainerNode
+            && ((IFlowchartItem)c).CurrentViewModel is NodeViewModel node and not StartNodeViewModel and not EndNodeViewModel && node.Step == step);
+
+    [AvaloniaFact]
+    public async Task A_script_shows_a_box_for_each_step_a_frame_for_its_container_with_start_end_and_comment_and_arrows_between_them()
+    {
+        var script = new Script();
+        var a = Set("a");
+        var comment = new CommentStep { Text = "the sum" };
+        var loop = StepFactory.Create(typeof(Container));
+        var x = Set("x");
+        var b = Set("b");
+        script.Logic.Insert(0, new[] { a, comment, loop, b }, false);
+        loop.Add(x, false);
+
+        var (window, flowchart, _) = await ShowAsync(script);
+
+        Assert.IsType<SingleNode>(NodeOf(window, a));
+        Assert.IsType<SingleNode>(NodeOf(window, x));
+        Assert.IsType<SingleNode>(NodeOf(window, b));
+        Assert.IsType<ContainerNode>(NodeOf(window, loop));
+        Assert.Equal("the sum", window.GetVisualDescendants().OfType<CommentNode>().Single().GetVisualDescendants().OfType<TextBox>().Single().Text);
+        Assert.Single(Shown(window).OfType<StartNode>());
+        // The child's box lies inside its container's frame.
+        var loopBox = NodeOf(window, loop).GetTransformedBounds()!.Value.Clip;
+        Assert.True(loopBox.Contains(NodeOf(window, x).GetTransformedBounds()!.Value.Clip));
+
+        // An arrow from each step to the next, drawn through its path.
+        var arrows = Shown(window).OfType<FlowchartArrow>().ToList();
+        var pairs = arrows.Select(arrow => (IFlowchartItem)arrow).Select(item => (ArrowViewModel)item.CurrentViewModel!)
+            .Select(arrow => (From: (arrow.StartArrowConnector.AttachedNode as IStepProvider)?.Step, To: (arrow.EndArrowConnector.AttachedNode as IStepProvider)?.Step)).ToList();
+        Assert.Contains((a, comment), pairs);
+        Assert.Contains((comment, loop), pairs);
+        Assert.Contains((loop, x), pairs);
+        Assert.Contains((loop, b), pairs);
+        Assert.All(arrows, arrow => Assert.True(arrow.GetVisualDescendants().OfType<global::Studio.Shapes.Arrow>().Single().Points!.Count >= 2));
+        window.Close();
+    }
+
+    [AvaloniaFact]
+    public async Task A_click_on_a_box_selects_its_step_in_the_document_and_a_click_on_the_canvas_deselects_it()
+    {
+        var script = new Script();
+        var a = Set("a");
+        var b = Set("b");
+        script.Logic.Insert(0, new AbstractStep[] { a, b }, false);
+        var (window, flowchart, document) = await ShowAsync(script);
+
+        var box = NodeOf(window, b);
+        var centre = box.TranslatePoint(new Point(box.Bounds.Width / 2, 10), window)!.Value;
+        window.MouseDown(centre, MouseButton.Left);
+        window.MouseUp(centre, MouseButton.Left);
+        await WaitUntilAsync(() => document.EditableSteps.Count == 1);
+        Assert.Same(b, document.EditableSteps.Single());
+        Assert.Contains(":selected", box.Classes);
+
+        // The document's selection goes the other way too.
+        document.EditableSteps.Clear();
+        document.EditableSteps.Add(a);
+        await WaitUntilAsync(() => NodeOf(window, a).Classes.Contains(":selected"));
+        Assert.DoesNotContain(":selected", box.Classes);
+
+        var empty = flowchart.TranslatePoint(new Point(flowchart.Bounds.Width - 40, flowchart.Bounds.Height - 40), window)!.Value;
+        window.MouseDown(empty, MouseButton.Left);
+        window.MouseUp(empty, MouseButton.Left);
+        await WaitUntilAsync(() => document.EditableSteps.Count == 0);
+        window.Close();
+    }
+
+    [AvaloniaFact]
+    public async Task Ctrl_and_the_wheel_zoom_the_canvas_in_steps_and_the_running_step_is_highlighted()
+    {
+        var script = new Script();
+        var a = Set("a");
+        script.Logic.Add(a, false);
+        var (window, flowchart, _) = await ShowAsync(script);
+        var panel = flowchart.ScrollDragZoomPanel!;
+        var presenter = panel.GetVisualDescendants().OfType<Avalonia.Controls.Presenters.ContentPresenter>().Single(p => p.Name == "PART_ContentPresenter" && p.TemplatedParent == panel);
+        var over = panel.TranslatePoint(new Point(100, 100), window)!.Value;
+
+        window.KeyPressQwerty(PhysicalKey.ControlLeft, RawInputModifiers.Control);
+        window.MouseWheel(over, new Avalonia.Vector(0, 1), RawInputModifiers.Control);
+        window.KeyReleaseQwerty(PhysicalKey.ControlLeft, RawInputModifiers.None);
+
+        Assert.Equal(1.1, panel.ZoomLevel, 3);
+        var scale = Assert.IsType<Avalonia.Media.ScaleTransform>(((Avalonia.Media.TransformGroup)presenter.RenderTransform!).Children[0]);
+        Assert.Equal(1.1, scale.ScaleX, 3);
+        Assert.Equal(1.1f, flowchart.ViewModel!.ScrollZoomLevel, 3);
+
+        flowchart.CurrentExecutingStepId = a.Id;
+        Assert.Contains(":step-executing", NodeOf(window, a).Classes);
+        window.Close();
+    }
+}
