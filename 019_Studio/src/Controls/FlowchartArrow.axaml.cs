@@ -103,6 +103,18 @@ public sealed class FlowchartArrow : FlowchartItem<ArrowViewModel>
         // points.
         var distinctPath = arrowPath.Distinct().ToList();
 
+        // A point in the middle of a straight run is no corner: the shape rounds every inner
+        // point, and a corner of zero angle has no arc to round it with.
+        for (int i = distinctPath.Count - 2; i > 0; i--)
+        {
+            var before = distinctPath[i] - distinctPath[i - 1];
+            var after = distinctPath[i + 1] - distinctPath[i];
+            if (MathF.Abs((before.X * after.Y) - (before.Y * after.X)) < 0.001f && Vector2.Dot(before, after) > 0)
+            {
+                distinctPath.RemoveAt(i);
+            }
+        }
+
         _arrow.Points.Clear();
 
         foreach (var point in distinctPath)

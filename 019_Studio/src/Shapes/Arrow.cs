@@ -562,8 +562,9 @@ public sealed class Arrow : Control
         var triangleSide =
             GeometryHelper.GetTriangleSide(angle / 2, 90, cornerRadius);
         // A negative result would give an invalid arc size, so it is clamped to zero and the
-        // corner becomes a sharp bend.
-        if (triangleSide < 0) triangleSide = 0;
+        // corner becomes a sharp bend. So is an infinite one: legs that go straight on (angle 0)
+        // have no corner to round, and an infinite arc would keep the whole body from drawing.
+        if (triangleSide < 0 || !float.IsFinite(triangleSide)) triangleSide = 0;
 
         var size = new Size(triangleSide, triangleSide);
 
