@@ -142,6 +142,15 @@ public class StudioFlowchartTests
         await WaitUntilAsync(() => NodeOf(window, a).Classes.Contains(":selected"));
         Assert.DoesNotContain(":selected", box.Classes);
 
+        // The script's frame (the root container) is canvas too.
+        var root = Shown(window).OfType<ContainerNode>().Single(c => c.ViewModel!.IsRoot);
+        var inFrame = root.TranslatePoint(new Point(root.Bounds.Width - 5, root.Bounds.Height - 5), window)!.Value;
+        window.MouseDown(inFrame, MouseButton.Left);
+        window.MouseUp(inFrame, MouseButton.Left);
+        await WaitUntilAsync(() => document.EditableSteps.Count == 0);
+        Assert.DoesNotContain(flowchart.ViewModel!.Items, i => i.IsSelected);
+
+        document.EditableSteps.Add(b);
         var empty = flowchart.TranslatePoint(new Point(flowchart.Bounds.Width - 40, flowchart.Bounds.Height - 40), window)!.Value;
         window.MouseDown(empty, MouseButton.Left);
         window.MouseUp(empty, MouseButton.Left);
