@@ -337,6 +337,8 @@ namespace BR.Logic
 
         public override string Representation => $"{VariableName} = {Expression}";
 
+        public override string Title => "Set variable";
+
         public override string ErrorString => string.IsNullOrWhiteSpace(VariableName) ? $"{nameof(VariableName)} is not set." : string.Empty;
     }
 }
