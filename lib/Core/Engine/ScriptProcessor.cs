@@ -247,8 +247,7 @@ namespace BR.Logic.Processor
             }
             foreach (var value in step.PropertyValues.Where(v => v.Property.IsOut && v.Property.IsUsedIn(step.SelectedOptionId)))
             {
-                var variable = string.IsNullOrWhiteSpace(value.Expression) ? value.Value as string : value.Expression.Trim();
-                if (!string.IsNullOrWhiteSpace(variable))
+                if (value.OutVariableName is { } variable)
                 {
                     Context.Set(variable, value.Property.Type, value.Property.Info.GetValue(activity));
                 }

@@ -249,6 +249,10 @@ namespace BR.Logic
         /// <summary>Whether the value belongs to one of the activity's options (else it is one of its variables).</summary>
         public bool IsOption => Property.Options.Count > 0;
 
+        /// <summary>For an output, the variable that receives it: the expression, else the value, as a name; null when neither names one.</summary>
+        public string? OutVariableName
+            => (string.IsNullOrWhiteSpace(Expression) ? Value as string : Expression.Trim()) is { } name && !string.IsNullOrWhiteSpace(name) ? name : null;
+
         public string? ValueRepresentation => string.IsNullOrWhiteSpace(Expression) ? Value?.ToString() : Expression;
 
         public void SetValue(object? value, bool notify)

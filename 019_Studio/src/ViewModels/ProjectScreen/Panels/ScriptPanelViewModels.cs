@@ -259,17 +259,14 @@ public class VariablesPanelViewModel : ViewModelBase
         {
             var set = step is PropertySet { VariableName: { Length: > 0 } variable }
                 ? new[] { (variable, "var") }
-                : step.PropertyValues.Where(v => v.Property.IsOut && OutVariable(v) is not null)
-                    .Select(v => (OutVariable(v)!, v.Property.Type.Representation()));
+                : step.PropertyValues.Where(v => v.Property.IsOut && v.OutVariableName is not null)
+                    .Select(v => (v.OutVariableName!, v.Property.Type.Representation()));
             foreach (var (name, type) in set.Where(v => Variables.All(known => known.Name != v.Item1)))
             {
                 Variables.Add(new VariableItemViewModel(name, type, step.Parent?.Representation ?? script.Logic.Representation));
             }
         }
     }
-
-    private static string? OutVariable(StepPropertyValue value)
-        => (string.IsNullOrWhiteSpace(value.Expression) ? value.Value as string : value.Expression.Trim()) is { Length: > 0 } name ? name : null;
 
     private async Task RenameAsync()
     {
