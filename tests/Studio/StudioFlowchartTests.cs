@@ -107,10 +107,17 @@ public class StudioFlowchartTests
         var loopBox = NodeOf(window, loop).GetTransformedBounds()!.Value.Clip;
         Assert.True(loopBox.Contains(NodeOf(window, x).GetTransformedBounds()!.Value.Clip));
 
-        // An arrow from each step to the next, drawn through its path.
-        var arrows = Shown(window).OfType<FlowchartArrow>().ToList();
-        var pairs = arrows.Select(arrow => (IFlowchartItem)arrow).Select(item => (ArrowViewModel)item.CurrentViewModel!)
-            .Select(arrow => (From: (arrow.StartArrowConnector.AttachedNode as IStepProvider)?.Step, To: (arrow.EndArrowConnector.AttachedNode as IStepProvider)?.Step)).ToList();
+        // An arrow from each step to the next, drawn through its path; the arrows are generated
+        // after the nodes, so they are waited for.
+        List<FlowchartArrow> arrows = new();
+        List<(AbstractStep? From, AbstractStep? To)> pairs = new();
+        await WaitUntilAsync(() =>
+        {
+            arrows = Shown(window).OfType<FlowchartArrow>().ToList();
+            pairs = arrows.Select(arrow => (IFlowchartItem)arrow).Select(item => (ArrowViewModel)item.CurrentViewModel!)
+                .Select(arrow => ((arrow.StartArrowConnector.AttachedNode as IStepProvider)?.Step, (arrow.EndArrowConnector.AttachedNode as IStepProvider)?.Step)).ToList();
+            return new (AbstractStep?, AbstractStep?)[] { (a, comment), (comment, loop), (loop, x), (loop, b) }.All(pairs.Contains);
+        });
         Assert.Contains((a, comment), pairs);
         Assert.Contains((comment, loop), pairs);
         Assert.Contains((loop, x), pairs);
