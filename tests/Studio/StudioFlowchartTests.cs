@@ -189,4 +189,42 @@ public class StudioFlowchartTests
         Assert.Contains(":step-executing", NodeOf(window, a).Classes);
         window.Close();
     }
+
+    [AvaloniaFact]
+    public async Task A_double_click_toggles_a_steps_breakpoint_or_edits_a_comment_and_the_run_button_runs_from_the_step()
+    {
+        var script = new Script();
+        var a = Set("a");
+        var comment = new CommentStep { Text = "sum" };
+        script.Logic.Insert(0, new AbstractStep[] { a, comment }, false);
+        var (window, flowchart, document) = await ShowAsync(script);
+        AbstractStep? startedBy = null;
+        flowchart.StartByStepCommand = ReactiveUI.ReactiveCommand.Create<AbstractStep>(step => startedBy = step);
+
+        var box = NodeOf(window, a);
+        var point = box.TranslatePoint(new Point(box.Bounds.Width / 2, 10), window)!.Value;
+        window.MouseDown(point, MouseButton.Left);
+        window.MouseUp(point, MouseButton.Left);
+        await WaitUntilAsync(() => document.EditableSteps.Count == 1);
+        window.MouseDown(point, MouseButton.Left);
+        window.MouseUp(point, MouseButton.Left);
+        Assert.True(a.HaveBreakPoint);
+
+        var run = box.GetVisualDescendants().OfType<Button>().Single(b => b.Name == "PART_DebugButton");
+        run.RaiseEvent(new Avalonia.Interactivity.RoutedEventArgs(Button.ClickEvent));
+        Assert.Same(a, startedBy);
+
+        // The comment's text box takes the focus and the typed text goes to the comment step.
+        var note = window.GetVisualDescendants().OfType<CommentNode>().Single();
+        point = note.TranslatePoint(new Point(note.Bounds.Width / 2, 10), window)!.Value;
+        window.MouseDown(point, MouseButton.Left);
+        window.MouseUp(point, MouseButton.Left);
+        window.MouseDown(point, MouseButton.Left);
+        window.MouseUp(point, MouseButton.Left);
+        Assert.True(note.GetVisualDescendants().OfType<TextBox>().Single().IsFocused);
+        window.KeyPressQwerty(PhysicalKey.End, RawInputModifiers.Control);
+        window.KeyTextInput(" total");
+        await WaitUntilAsync(() => comment.Text == "sum total");
+        window.Close();
+    }
 }

@@ -264,7 +264,11 @@ public abstract class FlowchartItem<T> : TemplatedControl, IFlowchartItem where 
             ViewModel is not null &&
             _mouseDownPos == this.PointToScreen(e.GetPosition(this)).ToPoint(1.0))
         {
-            _flowchart?.Focus();
+            // A comment's text box that a double click has just focused keeps the focus.
+            if (!IsKeyboardFocusWithin)
+            {
+                _flowchart?.Focus();
+            }
 
             // Holding Ctrl is passed to the select command as true, which adds to the selection
             // instead of replacing it.
