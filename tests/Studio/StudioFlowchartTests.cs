@@ -227,4 +227,40 @@ public class StudioFlowchartTests
         await WaitUntilAsync(() => comment.Text == "sum total");
         window.Close();
     }
+
+    [AvaloniaFact]
+    public async Task A_step_or_activity_dropped_on_the_flowchart_goes_into_the_frame_under_the_pointer_before_the_box_below_it()
+    {
+        var script = new Script();
+        var a = Set("a");
+        var loop = StepFactory.Create(typeof(Container));
+        var x = Set("x");
+        script.Logic.Insert(0, new[] { a, loop }, false);
+        loop.Add(x, false);
+        var (window, flowchart, document) = await ShowAsync(script);
+        var view = window.GetVisualDescendants().OfType<ScriptDocumentView>().Single();
+
+        void Drop(object dragged, Control over, double y)
+        {
+            var data = new DataObject();
+            data.Set(ScriptDocumentView.StepDragFormat, dragged);
+            var point = over.TranslatePoint(new Point(over.Bounds.Width / 2, y), view)!.Value;
+            view.RaiseEvent(new DragEventArgs(DragDrop.DropEvent, data, view, point, KeyModifiers.None));
+        }
+
+        // Below the loop's only box, inside its frame: the activity's step ends the loop.
+        var loopBox = NodeOf(window, loop);
+        Drop(new global::Studio.ViewModels.DragDrop.ActivityInfoDragData(typeof(If)), loopBox, loopBox.Bounds.Height - 10);
+        Assert.Equal(2, loop.Childs.Count);
+        Assert.Equal(typeof(If), ((ExecutableStep)loop.Childs[1]).ActivityType);
+        // Its box stands where it was dropped, under the loop's first box.
+        await WaitUntilAsync(() => flowchart.ViewModel!.FindStepNode(loop.Childs[1]) is { } node && node.Y == loop.Childs[1].PositionOnFlowchart?.Y);
+        Assert.True(loop.Childs[1].PositionOnFlowchart!.Value.Y > flowchart.ViewModel!.FindStepNode(x)!.Y + 50);
+
+        // Above the first box, on the script's frame: the dragged step moves before it.
+        var aBox = NodeOf(window, a);
+        Drop(new UI.DragDrop.StepDragData(new[] { x }, document), aBox, -15);
+        Assert.Equal(new AbstractStep[] { x, a, loop }, script.Logic.Childs);
+        window.Close();
+    }
 }

@@ -133,12 +133,16 @@ namespace Studio.Views.ProjectScreen
             if (e.Data.Contains(StepDragFormat) && e.Data.Get(StepDragFormat) is ActivityInfoDragData activityInfoDragData)
             {
                 var dropData = GetDropData(activityInfoDragData, e);
+                var position = GetFlowchartDropInfo(e)?.Point;
                 ViewModel.HandleDrop(dropData);
+                PlaceDroppedStepOnFlowchart(position);
             }
             else if (ViewModel is not null && e.Data.Contains(StepDragFormat) && e.Data.Get(StepDragFormat) is StepDragData stepsDragData)
             {
                 var dropData = GetDropData(stepsDragData, e);
+                stepsDragData.DropPositionOnFlowchart = GetFlowchartDropInfo(e)?.Point;
                 ViewModel.HandleDrop(dropData);
+                PlaceDroppedStepOnFlowchart(stepsDragData.DropPositionOnFlowchart);
             }
             else if (ViewModel is not null && e.Data.Contains(DataFormats.Files))
             {
@@ -153,6 +157,11 @@ namespace Studio.Views.ProjectScreen
 
         private StepDropData GetDropData(StepDragData dragData, DragEventArgs e)
         {
+            if (GetFlowchartDropInfo(e) is { } place)
+            {
+                return new StepDropData(dragData.Steps, place.Target, place.Position, true);
+            }
+
             // The drop target is resolved to the enclosing TreeViewItem. If that item's
             // DataContext is not an AbstractStep, the drop carries no target, position or
             // direct-over flag.
@@ -167,10 +176,36 @@ namespace Studio.Views.ProjectScreen
         /// </summary>
         private ActivityInfoDropData GetDropData(ActivityInfoDragData dragData, DragEventArgs e)
         {
+            if (GetFlowchartDropInfo(e) is { } place)
+            {
+                return new ActivityInfoDropData(dragData.ActivityInfo, place.Target, place.Position, true);
+            }
+
+
             var dropInfo = DragDropHelper.GetDropInfo(this, e, element => element.FindAncestorOfType<TreeViewItem>());
             return dropInfo.DropTarget is not StyledElement { DataContext: AbstractStep dropTargetAbstractStep }
                 ? new ActivityInfoDropData(dragData.ActivityInfo)
                 : new ActivityInfoDropData(dragData.ActivityInfo, dropTargetAbstractStep, dropInfo.Position, dropInfo.IsDirectlyOver);
+        }
+
+        /// <summary>
+        /// On the flowchart, a drop goes before the box below the pointer in the frame under it, or
+        /// inside that frame after its last step.
+        /// </summary>
+        private (AbstractStep Target, DropPosition Position, System.Numerics.Vector2 Point)? GetFlowchartDropInfo(DragEventArgs e)
+            => ViewMode != ScriptViewVariant.Flowchart || flowchart.GetDropPlace(e) is not { } place ? null
+                : place.Before is { } before ? (before, DropPosition.Up, place.Position) : (place.Container, DropPosition.Inside, place.Position);
+
+        /// <summary>
+        /// The first step a drop on the flowchart made (the drop selects what it made) stands where
+        /// it was dropped; the flowchart puts the others under it.
+        /// </summary>
+        private void PlaceDroppedStepOnFlowchart(System.Numerics.Vector2? position)
+        {
+            if (position is { } point && ViewModel?.EditableSteps.FirstOrDefault() is { } step)
+            {
+                step.SetFlowchartStepPosition(point, false);
+            }
         }
 
         /// <summary>
