@@ -33,6 +33,10 @@ namespace Studio.Behaviors
                 return default;
             }
 
+            // The pointer may have been over the flowchart before this provider was made, so it
+            // never entered it, and panels may have moved it since; its place is taken afresh.
+            UpdateFlowchartMainWindowPosition();
+
             //  ________________________________________________________________________________________Studio
             // | |         *Flowchart                         <==Mouse pos              X----FlowchartCanvas(Main)|
             //
@@ -62,7 +66,9 @@ namespace Studio.Behaviors
             return new Point(xBlockCoordinateSpace, yBlockCoordinateSpace);
         }
 
-        private void HandleFlowchartMouseEnter(object? sender, PointerEventArgs e)
+        private void HandleFlowchartMouseEnter(object? sender, PointerEventArgs e) => UpdateFlowchartMainWindowPosition();
+
+        private void UpdateFlowchartMainWindowPosition()
         {
             if (Application.Current?.ApplicationLifetime is IClassicDesktopStyleApplicationLifetime c
                 && c.MainWindow is { } mainWindow)
