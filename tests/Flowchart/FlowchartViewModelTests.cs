@@ -44,6 +44,7 @@ public class FlowchartViewModelTests
         var loopNode = Assert.IsType<ContainerNodeViewModel>(flowchart.FindStepNode(loop));
         Assert.Equal([x, y, condition], loopNode.ChildNodes.Select(n => n.Step));
         Assert.All(loopNode.ChildNodes, n => Assert.True(n.Y > loopNode.Y + loopNode.HeaderHeight && n.Y + n.Height < loopNode.Y + loopNode.Height));
+        Assert.All(loopNode.ChildNodes, n => Assert.True(n.ZIndex > loopNode.ZIndex && loopNode.ZIndex > 0));
         var start = flowchart.Items.OfType<StartNodeViewModel>().Single();
         Assert.True(HasArrow(flowchart, start, Node(flowchart, a)));
         Assert.True(HasArrow(flowchart, Node(flowchart, a), loopNode));

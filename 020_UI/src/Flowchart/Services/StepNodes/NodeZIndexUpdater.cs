@@ -16,6 +16,8 @@ internal sealed class NodeZIndexUpdater(NodeViewModel node)
     internal void Activate()
     {
         _node.PropertyChanged += HandleNodePropertyChanged;
+        // The first z-order follows the step's global index too, so a nested node starts above its frame.
+        SetZIndexAsGlobalIndex(_node);
     }
     internal void Deactivate()
     {
