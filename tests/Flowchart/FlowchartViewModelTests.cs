@@ -209,15 +209,38 @@ public class FlowchartViewModelTests
         Assert.Same(script.Logic, a.Parent);
         Assert.Equal((oldX, oldY), (aNode.X, aNode.Y));
 
-        // A container takes it after its steps, with a return before it so x's flow is kept.
+        // Dropped below x, a container takes it after its steps, with a return before it so x's flow is kept.
         var loopNode = (ContainerNodeViewModel)Node(flowchart, loop);
-        await DropAsync(aNode, loopNode.X + 30, loopNode.Y + 60);
+        await DropAsync(aNode, loopNode.X + 30, loopNode.Y + 100);
         Assert.Same(loop, a.Parent);
         Assert.Equal(x, loop.Childs[0]);
         Assert.Equal(typeof(ReturnFromContainer), Assert.IsType<ExecutableStep>(loop.Childs[1]).ActivityType);
         Assert.Same(a, loop.Childs[2]);
         Assert.Same(loopNode, aNode.ParentContainerNode);
         Assert.True(aNode.Y + aNode.Height < loopNode.Y + loopNode.Height);
+    }
+
+    [AvaloniaFact]
+    public async Task A_step_dropped_with_its_middle_between_two_steps_of_a_container_goes_in_between_as_one_change()
+    {
+        var script = new Script();
+        var loop = Add(script.Logic, StepFactory.Create(typeof(Container)));
+        var x = Add(loop, Set("x"));
+        var y = Add(loop, Set("y"));
+        var c = Add(script.Logic, Set("c"));
+        var flowchart = await LoadAsync(script);
+        foreach (var item in flowchart.Items)
+            item.IsDisplayed = true;
+        var events = new List<StepManipulationEventArgs>();
+        script.OnLogicManipulation += (_, e) => events.Add(e);
+
+        // The box sticks out left of the frame, but its middle is over it, between x and y.
+        var (xNode, yNode) = (Node(flowchart, x), Node(flowchart, y));
+        await DropAsync(Node(flowchart, c), xNode.X - 100, (xNode.Y + yNode.Y) / 2);
+
+        Assert.Equal([x, c, y], loop.Childs);
+        var drop = Assert.IsType<ComplexStepManipulationEventArgs>(Assert.Single(events));
+        Assert.Equal(1, Assert.IsType<FlowchartStepsDragEventArgs>(Assert.Single(drop.Manipulations)).StepsData.Single().NewLocalIndex);
     }
 
     private static async Task<FlowchartViewModel> LoadAsync(Script script)

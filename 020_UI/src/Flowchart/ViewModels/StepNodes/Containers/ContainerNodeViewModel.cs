@@ -82,11 +82,11 @@ public class ContainerNodeViewModel : NodeViewModel
 
     /// <summary>
     /// Whether the pointer that drags nodes over containers is over the frame. The pointer holds the
-    /// dragged box near its top left corner, so that corner, inside the padding, stands for it.
+    /// dragged box anywhere inside it, so the box's middle stands for it.
     /// </summary>
     public bool IsMouseWithinBounds
         => Flowchart.Nodes.FirstOrDefault(n => n.IsDraggingOverContainer) is { } dragged
-           && BoundsContains(new Vector2(dragged.X + Padding, dragged.Y + Padding), 0);
+           && BoundsContains(new Vector2(dragged.X + (dragged.Width / 2), dragged.Y + (dragged.Height / 2)), 0);
 
     public float HeaderHeight => IsRoot ? 0 : DefaultHeaderHeight;
 
@@ -104,33 +104,39 @@ public class ContainerNodeViewModel : NodeViewModel
 
     public bool BoundsContains(Vector2 point, float margin) => GetBounds().Contains(point, margin);
 
-    /// <summary>Moves a dragged node into this frame, after the last of its children; its step follows with <see cref="DropSteps"/>.</summary>
+    /// <summary>
+    /// Moves a dragged node into this frame, before the first shown child whose box is below it (or
+    /// last, before the end node); its step follows with <see cref="DropSteps"/>.
+    /// </summary>
     public void AddNodeBeingDropped(NodeViewModel node)
     {
         node.ParentContainerNode?.RemoveChildNode(node);
-        var end = _childNodes.OfType<EndNodeViewModel>().FirstOrDefault();
-        InsertChildNode(end is null ? _childNodes.Count : _childNodes.IndexOf(end), node);
+        var next = _childNodes.FirstOrDefault(c => c is EndNodeViewModel || (c.Display && c.Step is not null && c.Y > node.Y));
+        InsertChildNode(next is null ? _childNodes.Count : _childNodes.IndexOf(next), node);
         node.SetMinPosRelativeToParent();
         UpdateSize(true);
     }
 
     /// <summary>
-    /// Appends the steps to this container's step. A box dropped into a frame joins no flow: when
-    /// the container's last step would fall through to the dropped one, a "return from container"
-    /// step is put before them, and returned in <paramref name="precedingReturnSteps"/>.
+    /// Puts the steps into this container's step where <see cref="AddNodeBeingDropped"/> put the
+    /// first one's node: before the step of the next child node, or last. A box dropped last joins no
+    /// flow: when the container's last step would fall through to the dropped one, a "return from
+    /// container" step is put before them, and returned in <paramref name="precedingReturnSteps"/>.
     /// </summary>
     public void DropSteps(IEnumerable<AbstractStep> steps, out List<AbstractStep>? precedingReturnSteps)
     {
         precedingReturnSteps = null;
         var stepsToDrop = steps.ToList();
-        if (Step.Childs.LastOrDefault() is { } last && !JumpNodeViewModel.IsJumpStep(last))
+        int index = _childNodes.SkipWhile(c => c.Step != stepsToDrop[0]).Skip(1).FirstOrDefault(c => c.Step is not null)?.Step.Index ?? Step.Childs.Count;
+        if (index == Step.Childs.Count && Step.Childs.LastOrDefault() is { } last && !JumpNodeViewModel.IsJumpStep(last))
         {
             var returnStep = StepFactory.Create(new ReturnFromContainer());
             Step.Add(returnStep, false);
             precedingReturnSteps = [returnStep];
+            index++;
         }
 
-        Step.Insert(Step.Childs.Count, stepsToDrop, false);
+        Step.Insert(index, stepsToDrop, false);
     }
 
     /// <summary>Lays the children out top to bottom, each container laying out its own, and fits the frames.</summary>
