@@ -243,6 +243,33 @@ public class FlowchartViewModelTests
         Assert.Equal(1, Assert.IsType<FlowchartStepsDragEventArgs>(Assert.Single(drop.Manipulations)).StepsData.Single().NewLocalIndex);
     }
 
+    [AvaloniaFact]
+    public async Task Align_lays_a_messed_up_layout_out_again_in_collapsed_containers_too_and_saves_it_as_one_drag()
+    {
+        var script = new Script();
+        var loop = Add(script.Logic, StepFactory.Create(typeof(Container)));
+        var inner = Add(loop, StepFactory.Create(typeof(Container)));
+        var x = Add(inner, Set("x"));
+        var b = Add(script.Logic, Set("b"));
+        var aligned = await LoadAsync(script);
+        var expected = new[] { loop, inner, x }.Select(s => (Node(aligned, s).X, Node(aligned, s).Y, Node(aligned, s).Height)).ToList();
+        aligned.UnloadScript();
+        loop.SetFlowchartStepPosition(new Vector2(300, 500), false);
+        b.SetFlowchartStepPosition(new Vector2(40, 20), false);
+        var flowchart = await LoadAsync(script);
+        var loopNode = (ContainerNodeViewModel)Node(flowchart, loop);
+        loopNode.IsExpanded = false;
+        var drags = new List<StepManipulationEventArgs>();
+        script.OnLogicManipulation += (_, e) => drags.Add(e);
+
+        await flowchart.AlignStepsCommand.Execute().ToTask();
+        loopNode.IsExpanded = true;
+
+        Assert.Equal(expected, new[] { loop, inner, x }.Select(s => (Node(flowchart, s).X, Node(flowchart, s).Y, Node(flowchart, s).Height)));
+        Assert.Equal(new Vector2(Node(flowchart, x).X, Node(flowchart, x).Y), x.PositionOnFlowchart);
+        Assert.Equal(new Vector2(40, 20), Assert.IsType<FlowchartStepsDragEventArgs>(Assert.Single(drags)).StepsData.Single(d => d.Step == b).OldPosition);
+    }
+
     private static async Task<FlowchartViewModel> LoadAsync(Script script)
     {
         if (Locator.Current.GetService<IUiSettings>() is null)

@@ -139,12 +139,15 @@ public class ContainerNodeViewModel : NodeViewModel
         Step.Insert(index, stepsToDrop, false);
     }
 
-    /// <summary>Lays the children out top to bottom, each container laying out its own, and fits the frames.</summary>
+    /// <summary>
+    /// Lays the children out top to bottom, each container laying out its own (a collapsed one too,
+    /// so its children are in place when it expands), and fits the frames.
+    /// </summary>
     public void RepositionChildNodesRecursive(bool animate)
     {
         float x = X + Padding;
         float y = Y + HeaderHeight + Padding;
-        foreach (var child in _childNodes.Where(c => c.Display))
+        foreach (var child in _childNodes.Where(c => c is not JumpNodeViewModel))
         {
             child.RemoveMinPos();
             float dx = x - child.X, dy = y - child.Y;
@@ -161,10 +164,13 @@ public class ContainerNodeViewModel : NodeViewModel
         UpdateSize(false);
     }
 
-    /// <summary>Fits the frame to its shown children; with <paramref name="isRecursive"/> its containers too.</summary>
+    /// <summary>
+    /// Fits the frame to its children (none while it is collapsed; a frame inside a collapsed one
+    /// keeps its size); with <paramref name="isRecursive"/> its containers too.
+    /// </summary>
     public void UpdateSize(bool isRecursive)
     {
-        var children = _childNodes.Where(c => c.Display).ToList();
+        var children = _childNodes.Where(c => IsExpanded && c is not JumpNodeViewModel).ToList();
         float minWidth = IsRoot ? 0 : (float)Flowchart.Settings.StepInitialWidth;
         float width = children.Count == 0 ? minWidth : MathF.Max(minWidth, children.Max(c => c.X + c.Width) + Padding - X);
         float height = !IsExpanded ? HeaderHeight
