@@ -270,6 +270,55 @@ public class FlowchartViewModelTests
         Assert.Equal(new Vector2(40, 20), Assert.IsType<FlowchartStepsDragEventArgs>(Assert.Single(drags)).StepsData.Single(d => d.Step == b).OldPosition);
     }
 
+    [AvaloniaFact]
+    public async Task A_resized_box_keeps_to_its_limits_its_size_reaches_the_step_and_follows_the_step()
+    {
+        var script = new Script();
+        var loop = Add(script.Logic, StepFactory.Create(typeof(Container)));
+        var x = Add(loop, Set("x"));
+        var flowchart = await LoadAsync(script);
+        var events = new List<StepManipulationEventArgs>();
+        script.OnLogicManipulation += (_, e) => events.Add(e);
+        var xNode = Assert.IsType<SingleNodeViewModel>(Node(flowchart, x));
+
+        xNode.IsResizing = true;
+        xNode.SetBounds(xNode.X, xNode.Y, 1500, 20);
+        xNode.IsResizing = false;
+
+        Assert.Equal((1000f, 50f), (xNode.Width, xNode.Height));
+        Assert.Equal(((float?)1000, (float?)50), (x.WidthOnFlowchart, x.HeightOnFlowchart));
+        Assert.IsType<FlowchartStepResizeEventArgs>(Assert.Single(events));
+        Assert.Equal(xNode.X + 1000 + ContainerNodeViewModel.Padding, Node(flowchart, loop).X + Node(flowchart, loop).Width);
+        // An undo sets the step's size back.
+        x.SetFlowchartStepSize(300, 90, false);
+        Assert.Equal((300f, 90f), (xNode.Width, xNode.Height));
+    }
+
+    [AvaloniaFact]
+    public async Task A_collapsed_container_hides_its_steps_shrinks_to_its_header_and_tells_of_a_breakpoint_inside()
+    {
+        var script = new Script();
+        var loop = Add(script.Logic, StepFactory.Create(typeof(Container)));
+        var x = Add(loop, Set("x"));
+        var flowchart = await LoadAsync(script);
+        var loopNode = (ContainerNodeViewModel)Node(flowchart, loop);
+        var height = loopNode.Height;
+        var changed = new List<string?>();
+        loopNode.PropertyChanged += (_, e) => changed.Add(e.PropertyName);
+
+        loopNode.IsExpanded = false;
+        Assert.Equal(loopNode.HeaderHeight, loopNode.Height);
+        Assert.DoesNotContain(flowchart.ItemsToDisplayProvider.GetAllDataObjects(), o => o == Node(flowchart, x)
+            || (o is ArrowViewModel arrow && arrow.EndArrowConnector.AttachedNode == Node(flowchart, x)));
+        x.HaveBreakPoint = true;
+        Assert.Contains(nameof(NodeViewModel.IsAnyNestedChildHasBreakpoint), changed);
+        Assert.True(loopNode.IsAnyNestedChildHasBreakpoint);
+
+        loopNode.IsExpanded = true;
+        Assert.Equal(height, loopNode.Height);
+        Assert.Contains(Node(flowchart, x), flowchart.ItemsToDisplayProvider.GetAllDataObjects());
+    }
+
     private static async Task<FlowchartViewModel> LoadAsync(Script script)
     {
         if (Locator.Current.GetService<IUiSettings>() is null)
