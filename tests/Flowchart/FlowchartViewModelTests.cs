@@ -319,6 +319,24 @@ public class FlowchartViewModelTests
         Assert.Contains(Node(flowchart, x), flowchart.ItemsToDisplayProvider.GetAllDataObjects());
     }
 
+    [AvaloniaFact]
+    public async Task The_arrow_from_a_container_header_moved_to_its_second_step_puts_a_go_to_first_in_it()
+    {
+        var script = new Script();
+        var loop = Add(script.Logic, StepFactory.Create(typeof(Container)));
+        var x = Add(loop, Set("x"));
+        var y = Add(loop, Set("y"));
+        var flowchart = await LoadAsync(script);
+        var loopNode = Node(flowchart, loop);
+
+        await DragEndAsync(Single(flowchart, loopNode, Node(flowchart, x)), Node(flowchart, y));
+
+        var goTo = Assert.IsType<ExecutableStep>(loop.Childs[0]);
+        Assert.Equal((typeof(GoToStep), y.Id), (goTo.ActivityType, goTo.GoToTargetId));
+        Assert.Equal([goTo, x, y], loop.Childs);
+        Assert.True(HasArrow(flowchart, loopNode, Node(flowchart, y), typeof(InternalContainerHeaderConnectorViewModel)));
+    }
+
     private static async Task<FlowchartViewModel> LoadAsync(Script script)
     {
         if (Locator.Current.GetService<IUiSettings>() is null)
