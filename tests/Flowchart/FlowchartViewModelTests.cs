@@ -337,6 +337,22 @@ public class FlowchartViewModelTests
         Assert.True(HasArrow(flowchart, loopNode, Node(flowchart, y), typeof(InternalContainerHeaderConnectorViewModel)));
     }
 
+    [AvaloniaFact]
+    public async Task Deleting_the_go_to_arrow_of_a_last_step_deletes_the_go_to()
+    {
+        var script = new Script();
+        var a = Add(script.Logic, Set("a"));
+        var b = Add(script.Logic, Set("b"));
+        Add(script.Logic, StepFactory.Create(new GoToStep { GUID = a.Id }));
+        var flowchart = await LoadAsync(script);
+
+        await Single(flowchart, Node(flowchart, b), Node(flowchart, a)).SelectCommand.Execute(false).ToTask();
+        await flowchart.DeleteSelectedStepsAndArrowsCommand.Execute().ToTask();
+
+        Assert.Equal([a, b], script.Logic.Childs);
+        Assert.True(HasArrow(flowchart, Node(flowchart, b), flowchart.Items.OfType<EndNodeViewModel>().Single()));
+    }
+
     private static async Task<FlowchartViewModel> LoadAsync(Script script)
     {
         if (Locator.Current.GetService<IUiSettings>() is null)

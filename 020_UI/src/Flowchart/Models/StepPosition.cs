@@ -15,8 +15,8 @@ internal sealed class StepPosition
 
 
     /// <summary>
-    /// ChildIndex equal to Childs.Count means the position after the last child, e.g. index 3 with
-    /// three children; an empty parent always counts as last.
+    /// Whether the step at the position, if any, is the parent's last child: index 2 or 3 with three
+    /// children; an empty parent always counts as last.
     /// </summary>
-    internal bool IsLastInParent => ChildIndex == ParentStep.Childs.Count || ParentStep.Childs.Count == 0;
+    internal bool IsLastInParent => ChildIndex >= ParentStep.Childs.Count - 1;
 }

@@ -42,9 +42,6 @@ internal class GoToAndReturnBasedScriptModifier<TNodeConnectorViewModel> : NodeC
                 if (stepPosition.IsLastInParent && startNode!.OutputConnections.Count == 0)
                 {
                     DeleteNextGoToOrReturnStep(stepPosition);
-                    // Returns early, so removals made here are never raised as a complex
-                    // manipulation event.
-                    return;
                 }
                 else
                 {
