@@ -119,6 +119,32 @@ public class FlowchartViewModelTests
     }
 
     [AvaloniaFact]
+    public async Task Dragging_one_of_two_selected_steps_moves_both_inside_their_container_and_reports_both_as_one_drag()
+    {
+        var script = new Script();
+        var loop = Add(script.Logic, StepFactory.Create(typeof(Container)));
+        var x = Add(loop, Set("x"));
+        var y = Add(loop, Set("y"));
+        var flowchart = await LoadAsync(script);
+        var (loopNode, xNode, yNode) = (Node(flowchart, loop), Node(flowchart, x), Node(flowchart, y));
+        await xNode.SelectCommand.Execute(false).ToTask();
+        await yNode.SelectCommand.Execute(true).ToTask();
+        var drags = new List<StepManipulationEventArgs>();
+        script.OnLogicManipulation += (_, e) => drags.Add(e);
+        var (left, yY) = (xNode.X, yNode.Y);
+
+        // Dragged left past the frame, the boxes stop at its padding; dragged down, the frame grows.
+        xNode.IsDragging = true;
+        xNode.SetPosition(xNode.X - 100, xNode.Y + 300);
+        xNode.IsDragging = false;
+
+        Assert.Equal((left, yY + 300), (yNode.X, yNode.Y));
+        Assert.Equal(yNode.Y + yNode.Height + ContainerNodeViewModel.Padding, loopNode.Y + loopNode.Height);
+        Assert.Equal([x, y], Assert.IsType<FlowchartStepsDragEventArgs>(Assert.Single(drags)).StepsData.Select(d => d.Step));
+        Assert.Equal(new Vector2(yNode.X, yNode.Y), y.PositionOnFlowchart);
+    }
+
+    [AvaloniaFact]
     public async Task An_arrow_drawn_to_another_step_inserts_a_go_to_and_deleting_it_leaves_a_return()
     {
         var script = new Script();
