@@ -44,6 +44,7 @@ public class FlowchartViewModelTests
         var loopNode = Assert.IsType<ContainerNodeViewModel>(flowchart.FindStepNode(loop));
         Assert.Equal([x, y, condition], loopNode.ChildNodes.Select(n => n.Step));
         Assert.All(loopNode.ChildNodes, n => Assert.True(n.Y > loopNode.Y + loopNode.HeaderHeight && n.Y + n.Height < loopNode.Y + loopNode.Height));
+        Assert.All(loopNode.ChildNodes, n => Assert.True(n.ZIndex > loopNode.ZIndex && loopNode.ZIndex > 0));
         var start = flowchart.Items.OfType<StartNodeViewModel>().Single();
         Assert.True(HasArrow(flowchart, start, Node(flowchart, a)));
         Assert.True(HasArrow(flowchart, Node(flowchart, a), loopNode));
@@ -115,6 +116,32 @@ public class FlowchartViewModelTests
         Assert.Equal(x.PositionOnFlowchart, copy.Childs.Single().PositionOnFlowchart);
         var reloaded = await LoadAsync(script);
         Assert.Equal(xNode.X, Node(reloaded, x).X);
+    }
+
+    [AvaloniaFact]
+    public async Task Dragging_one_of_two_selected_steps_moves_both_inside_their_container_and_reports_both_as_one_drag()
+    {
+        var script = new Script();
+        var loop = Add(script.Logic, StepFactory.Create(typeof(Container)));
+        var x = Add(loop, Set("x"));
+        var y = Add(loop, Set("y"));
+        var flowchart = await LoadAsync(script);
+        var (loopNode, xNode, yNode) = (Node(flowchart, loop), Node(flowchart, x), Node(flowchart, y));
+        await xNode.SelectCommand.Execute(false).ToTask();
+        await yNode.SelectCommand.Execute(true).ToTask();
+        var drags = new List<StepManipulationEventArgs>();
+        script.OnLogicManipulation += (_, e) => drags.Add(e);
+        var (left, yY) = (xNode.X, yNode.Y);
+
+        // Dragged left past the frame, the boxes stop at its padding; dragged down, the frame grows.
+        xNode.IsDragging = true;
+        xNode.SetPosition(xNode.X - 100, xNode.Y + 300);
+        xNode.IsDragging = false;
+
+        Assert.Equal((left, yY + 300), (yNode.X, yNode.Y));
+        Assert.Equal(yNode.Y + yNode.Height + ContainerNodeViewModel.Padding, loopNode.Y + loopNode.Height);
+        Assert.Equal([x, y], Assert.IsType<FlowchartStepsDragEventArgs>(Assert.Single(drags)).StepsData.Select(d => d.Step));
+        Assert.Equal(new Vector2(yNode.X, yNode.Y), y.PositionOnFlowchart);
     }
 
     [AvaloniaFact]
@@ -208,15 +235,148 @@ public class FlowchartViewModelTests
         Assert.Same(script.Logic, a.Parent);
         Assert.Equal((oldX, oldY), (aNode.X, aNode.Y));
 
-        // A container takes it after its steps, with a return before it so x's flow is kept.
+        // Dropped below x, a container takes it after its steps, with a return before it so x's flow is kept.
         var loopNode = (ContainerNodeViewModel)Node(flowchart, loop);
-        await DropAsync(aNode, loopNode.X + 30, loopNode.Y + 60);
+        await DropAsync(aNode, loopNode.X + 30, loopNode.Y + 100);
         Assert.Same(loop, a.Parent);
         Assert.Equal(x, loop.Childs[0]);
         Assert.Equal(typeof(ReturnFromContainer), Assert.IsType<ExecutableStep>(loop.Childs[1]).ActivityType);
         Assert.Same(a, loop.Childs[2]);
         Assert.Same(loopNode, aNode.ParentContainerNode);
         Assert.True(aNode.Y + aNode.Height < loopNode.Y + loopNode.Height);
+    }
+
+    [AvaloniaFact]
+    public async Task A_step_dropped_with_its_middle_between_two_steps_of_a_container_goes_in_between_as_one_change()
+    {
+        var script = new Script();
+        var loop = Add(script.Logic, StepFactory.Create(typeof(Container)));
+        var x = Add(loop, Set("x"));
+        var y = Add(loop, Set("y"));
+        var c = Add(script.Logic, Set("c"));
+        var flowchart = await LoadAsync(script);
+        foreach (var item in flowchart.Items)
+            item.IsDisplayed = true;
+        var events = new List<StepManipulationEventArgs>();
+        script.OnLogicManipulation += (_, e) => events.Add(e);
+
+        // The box sticks out left of the frame, but its middle is over it, between x and y.
+        var (xNode, yNode) = (Node(flowchart, x), Node(flowchart, y));
+        await DropAsync(Node(flowchart, c), xNode.X - 100, (xNode.Y + yNode.Y) / 2);
+
+        Assert.Equal([x, c, y], loop.Childs);
+        var drop = Assert.IsType<ComplexStepManipulationEventArgs>(Assert.Single(events));
+        Assert.Equal(1, Assert.IsType<FlowchartStepsDragEventArgs>(Assert.Single(drop.Manipulations)).StepsData.Single().NewLocalIndex);
+    }
+
+    [AvaloniaFact]
+    public async Task Align_lays_a_messed_up_layout_out_again_in_collapsed_containers_too_and_saves_it_as_one_drag()
+    {
+        var script = new Script();
+        var loop = Add(script.Logic, StepFactory.Create(typeof(Container)));
+        var inner = Add(loop, StepFactory.Create(typeof(Container)));
+        var x = Add(inner, Set("x"));
+        var b = Add(script.Logic, Set("b"));
+        var aligned = await LoadAsync(script);
+        var expected = new[] { loop, inner, x }.Select(s => (Node(aligned, s).X, Node(aligned, s).Y, Node(aligned, s).Height)).ToList();
+        aligned.UnloadScript();
+        loop.SetFlowchartStepPosition(new Vector2(300, 500), false);
+        b.SetFlowchartStepPosition(new Vector2(40, 20), false);
+        var flowchart = await LoadAsync(script);
+        var loopNode = (ContainerNodeViewModel)Node(flowchart, loop);
+        loopNode.IsExpanded = false;
+        var drags = new List<StepManipulationEventArgs>();
+        script.OnLogicManipulation += (_, e) => drags.Add(e);
+
+        await flowchart.AlignStepsCommand.Execute().ToTask();
+        loopNode.IsExpanded = true;
+
+        Assert.Equal(expected, new[] { loop, inner, x }.Select(s => (Node(flowchart, s).X, Node(flowchart, s).Y, Node(flowchart, s).Height)));
+        Assert.Equal(new Vector2(Node(flowchart, x).X, Node(flowchart, x).Y), x.PositionOnFlowchart);
+        Assert.Equal(new Vector2(40, 20), Assert.IsType<FlowchartStepsDragEventArgs>(Assert.Single(drags)).StepsData.Single(d => d.Step == b).OldPosition);
+    }
+
+    [AvaloniaFact]
+    public async Task A_resized_box_keeps_to_its_limits_its_size_reaches_the_step_and_follows_the_step()
+    {
+        var script = new Script();
+        var loop = Add(script.Logic, StepFactory.Create(typeof(Container)));
+        var x = Add(loop, Set("x"));
+        var flowchart = await LoadAsync(script);
+        var events = new List<StepManipulationEventArgs>();
+        script.OnLogicManipulation += (_, e) => events.Add(e);
+        var xNode = Assert.IsType<SingleNodeViewModel>(Node(flowchart, x));
+
+        xNode.IsResizing = true;
+        xNode.SetBounds(xNode.X, xNode.Y, 1500, 20);
+        xNode.IsResizing = false;
+
+        Assert.Equal((1000f, 50f), (xNode.Width, xNode.Height));
+        Assert.Equal(((float?)1000, (float?)50), (x.WidthOnFlowchart, x.HeightOnFlowchart));
+        Assert.IsType<FlowchartStepResizeEventArgs>(Assert.Single(events));
+        Assert.Equal(xNode.X + 1000 + ContainerNodeViewModel.Padding, Node(flowchart, loop).X + Node(flowchart, loop).Width);
+        // An undo sets the step's size back.
+        x.SetFlowchartStepSize(300, 90, false);
+        Assert.Equal((300f, 90f), (xNode.Width, xNode.Height));
+    }
+
+    [AvaloniaFact]
+    public async Task A_collapsed_container_hides_its_steps_shrinks_to_its_header_and_tells_of_a_breakpoint_inside()
+    {
+        var script = new Script();
+        var loop = Add(script.Logic, StepFactory.Create(typeof(Container)));
+        var x = Add(loop, Set("x"));
+        var flowchart = await LoadAsync(script);
+        var loopNode = (ContainerNodeViewModel)Node(flowchart, loop);
+        var height = loopNode.Height;
+        var changed = new List<string?>();
+        loopNode.PropertyChanged += (_, e) => changed.Add(e.PropertyName);
+
+        loopNode.IsExpanded = false;
+        Assert.Equal(loopNode.HeaderHeight, loopNode.Height);
+        Assert.DoesNotContain(flowchart.ItemsToDisplayProvider.GetAllDataObjects(), o => o == Node(flowchart, x)
+            || (o is ArrowViewModel arrow && arrow.EndArrowConnector.AttachedNode == Node(flowchart, x)));
+        x.HaveBreakPoint = true;
+        Assert.Contains(nameof(NodeViewModel.IsAnyNestedChildHasBreakpoint), changed);
+        Assert.True(loopNode.IsAnyNestedChildHasBreakpoint);
+
+        loopNode.IsExpanded = true;
+        Assert.Equal(height, loopNode.Height);
+        Assert.Contains(Node(flowchart, x), flowchart.ItemsToDisplayProvider.GetAllDataObjects());
+    }
+
+    [AvaloniaFact]
+    public async Task The_arrow_from_a_container_header_moved_to_its_second_step_puts_a_go_to_first_in_it()
+    {
+        var script = new Script();
+        var loop = Add(script.Logic, StepFactory.Create(typeof(Container)));
+        var x = Add(loop, Set("x"));
+        var y = Add(loop, Set("y"));
+        var flowchart = await LoadAsync(script);
+        var loopNode = Node(flowchart, loop);
+
+        await DragEndAsync(Single(flowchart, loopNode, Node(flowchart, x)), Node(flowchart, y));
+
+        var goTo = Assert.IsType<ExecutableStep>(loop.Childs[0]);
+        Assert.Equal((typeof(GoToStep), y.Id), (goTo.ActivityType, goTo.GoToTargetId));
+        Assert.Equal([goTo, x, y], loop.Childs);
+        Assert.True(HasArrow(flowchart, loopNode, Node(flowchart, y), typeof(InternalContainerHeaderConnectorViewModel)));
+    }
+
+    [AvaloniaFact]
+    public async Task Deleting_the_go_to_arrow_of_a_last_step_deletes_the_go_to()
+    {
+        var script = new Script();
+        var a = Add(script.Logic, Set("a"));
+        var b = Add(script.Logic, Set("b"));
+        Add(script.Logic, StepFactory.Create(new GoToStep { GUID = a.Id }));
+        var flowchart = await LoadAsync(script);
+
+        await Single(flowchart, Node(flowchart, b), Node(flowchart, a)).SelectCommand.Execute(false).ToTask();
+        await flowchart.DeleteSelectedStepsAndArrowsCommand.Execute().ToTask();
+
+        Assert.Equal([a, b], script.Logic.Childs);
+        Assert.True(HasArrow(flowchart, Node(flowchart, b), flowchart.Items.OfType<EndNodeViewModel>().Single()));
     }
 
     private static async Task<FlowchartViewModel> LoadAsync(Script script)
