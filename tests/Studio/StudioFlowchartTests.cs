@@ -92,10 +92,16 @@ public class StudioFlowchartTests
         var loop = StepFactory.Create(typeof(Container));
         var x = Set("x");
         var b = Set("b");
-        script.Logic.Insert(0, new[] { a, comment, loop, b }, false);
+        var jump = StepFactory.Create(typeof(BR.BaseActivities.ConditionalGoTo));
+        jump.GetPropertyValue(nameof(BR.BaseActivities.ConditionalGoTo.Condition)).SetExpression("i < 3", false);
+        script.Logic.Insert(0, new[] { a, comment, loop, b, jump }, false);
         loop.Add(x, false);
 
         var (window, flowchart, _) = await ShowAsync(script);
+        // A step's caption names its values, each a link.
+        var caption = NodeOf(window, jump).GetVisualDescendants().OfType<FlowchartStepRepresentation>().Single().MainTextBlock!;
+        Assert.Contains(caption.Inlines!.OfType<Avalonia.Controls.Documents.Run>(), run => run.Text == "Condition: ");
+        Assert.Contains(caption.Inlines!.OfType<Avalonia.Controls.Documents.InlineUIContainer>(), link => link.Child is TextBlock text && text.Classes.Contains("link") && ((Avalonia.Controls.Documents.Run)text.Inlines![0]).Text == "i < 3");
 
         Assert.IsType<SingleNode>(NodeOf(window, a));
         Assert.IsType<SingleNode>(NodeOf(window, x));
