@@ -2,6 +2,7 @@ using System.Reactive;
 using System.Reactive.Linq;
 using BR.Enums;
 using PluginInstaller.InstallableExtension;
+using PluginInstaller.InstallableExtension.SeleniumExtensionProvider;
 using PluginInstaller.Resources;
 using ReactiveUI;
 using ReactiveUI.SourceGenerators;
@@ -40,6 +41,13 @@ public partial class ExtensionViewModel : ReactiveObject
 
     public bool ForceShowLongVersionDesc { get; }
 
+    /// <summary>Whether a driver newer than the installed one is published.</summary>
+    [Reactive]
+    public partial bool IsUpdateAvailable { get; private set; }
+
+    /// <summary>The folder the extension is installed into, for the user to open; empty when not known.</summary>
+    public string InstallationDirectory { get; init; } = string.Empty;
+
     public ReactiveCommand<Unit, InstallationResult> InstallExtensionCommand { get; }
 
     /// <summary>Asks the view to show the result of an install and waits until it has been seen.</summary>
@@ -62,6 +70,33 @@ public partial class ExtensionViewModel : ReactiveObject
         ShortVersionDesc = installed ? Messages.Extension_Installed : Messages.Extension_NotInstalled;
     }
 
+    /// <summary>Installs in the background; the result is shown through <see cref="ShowMessageInteraction"/>.</summary>
+    public void Install() => InstallExtensionCommand.Execute().Subscribe(_ => { }, _ => { });
+
+    /// <summary>Installs the newest driver over the installed one.</summary>
+    public void UpdateDriver() => Install();
+
+    /// <summary>Removes an installed driver.</summary>
+    public void Uninstall()
+    {
+        (_provider as SeleniumExtensionProviderBase)?.Uninstall();
+        IsUpdateAvailable = false;
+        _ = CheckIsExtensionInstalledAsync();
+    }
+
+    /// <summary>Compares an installed driver with the one now published; a failure to learn it counts as no update.</summary>
+    public async Task CheckIsUpdateAvailableAsync()
+    {
+        try
+        {
+            IsUpdateAvailable = _provider is SeleniumExtensionProviderBase driver && await driver.IsUpdateAvailableAsync();
+        }
+        catch (Exception e) when (e is HttpRequestException or IOException or UnauthorizedAccessException or Newtonsoft.Json.JsonException)
+        {
+            IsUpdateAvailable = false;
+        }
+    }
+
     private async Task<InstallationResult> InstallAsync()
     {
         var caption = Type.GetDisplayValue();
@@ -70,6 +105,7 @@ public partial class ExtensionViewModel : ReactiveObject
             : await Task.Run(_provider.TryInstallExtensionAsync);
 
         await CheckIsExtensionInstalledAsync();
+        IsUpdateAvailable &= !result.IsInstalled;
         await ShowMessageInteraction.Handle(result);
         return result;
     }

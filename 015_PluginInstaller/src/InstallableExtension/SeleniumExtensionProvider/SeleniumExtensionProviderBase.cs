@@ -33,14 +33,30 @@ namespace PluginInstaller.InstallableExtension.SeleniumExtensionProvider
 
         public override string Description => string.Format(Messages.Driver_Description, AppDirectories.PathToWebDriver);
 
+        /// <summary>Beside the driver: the address it was downloaded from, to tell a newer one.</summary>
+        private string SourcePath => DriverPath + ".source";
+
         public override Task<bool> IsInstalledAsync() => Task.FromResult(FileSystem.File.Exists(DriverPath));
+
+        /// <summary>Whether the installed driver came from another address than the one now published.</summary>
+        public async Task<bool> IsUpdateAvailableAsync()
+            => FileSystem.File.Exists(DriverPath) && await Task.Run(GetUrl) is { Length: > 0 } url
+               && (!FileSystem.File.Exists(SourcePath) || FileSystem.File.ReadAllText(SourcePath) != url);
+
+        public void Uninstall()
+        {
+            FileSystem.File.Delete(DriverPath);
+            FileSystem.File.Delete(SourcePath);
+        }
+
+        private string GetUrl() => RuntimeInformation.OSArchitecture == Architecture.X86 ? GetUrl32() : GetUrl64();
 
         public override async Task<InstallationResult> TryInstallExtensionAsync()
         {
             try
             {
                 // The links may block on the network, so they are looked up off the caller's thread.
-                var url = await Task.Run(() => RuntimeInformation.OSArchitecture == Architecture.X86 ? GetUrl32() : GetUrl64());
+                var url = await Task.Run(GetUrl);
                 if (string.IsNullOrEmpty(url))
                     return new InstallationResult(false, string.Format(Messages.Driver_NotPublished, GetName()), Caption);
 
@@ -50,6 +66,7 @@ namespace PluginInstaller.InstallableExtension.SeleniumExtensionProvider
 
                 FileSystem.Directory.CreateDirectory(AppDirectories.PathToWebDriver);
                 FileSystem.File.WriteAllBytes(DriverPath, driver);
+                FileSystem.File.WriteAllText(SourcePath, url);
                 if (!OperatingSystem.IsWindows())
                 {
                     FileSystem.File.SetUnixFileMode(DriverPath, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute

@@ -12,8 +12,8 @@ namespace Studio.ViewModels.SettingsScreen;
 /// <summary>
 /// The web-driver panel of the settings screen: the Selenium drivers that can be installed on this
 /// system, each through the PluginInstaller's own <see cref="ExtensionViewModel"/>. The panel is
-/// installed when any driver is; its long description has a line for each driver, with the
-/// reason of a failed install. Installing installs (or updates) every driver.
+/// installed when any driver is; its long description has a line for each driver. Its command
+/// opens the web-driver manager, where a driver is installed, updated or removed.
 /// </summary>
 public class SeleniumExtensionProviderViewModel : ViewModelBase
 {
@@ -27,9 +27,6 @@ public class SeleniumExtensionProviderViewModel : ViewModelBase
         ExtensionTypes.SeleniumEdge,
         ExtensionTypes.SeleniumInternetExplorer,
     ];
-
-    /// <summary>The last failed install of each driver, until it installs.</summary>
-    private readonly Dictionary<ExtensionTypes, InstallationResult> _failures = new();
 
     private readonly IReadOnlyList<ExtensionViewModel> _drivers;
 
@@ -45,37 +42,19 @@ public class SeleniumExtensionProviderViewModel : ViewModelBase
             .Select(type => new ExtensionViewModel(type))
             .ToList();
 
-        foreach (var driver in _drivers)
-        {
-            // The driver's result is shown here, in the long description, not in a box of its own.
-            driver.ShowMessageInteraction.RegisterHandler(context =>
-            {
-                if (context.Input.IsInstalled)
-                {
-                    _failures.Remove(driver.Type);
-                }
-                else
-                {
-                    _failures[driver.Type] = context.Input;
-                }
-
-                context.SetOutput(Unit.Default);
-            });
-
-            // An install that throws, rather than returning a failed result, is recorded where it
-            // is awaited (InstallAsync); taking the command's errors here keeps them from reaching
-            // ReactiveUI's default handler, which would end the Studio.
-            driver.InstallExtensionCommand.ThrownExceptions.Subscribe(_ => { });
-        }
-
         _drivers
             .Select(driver => driver.WhenAnyValue(x => x.IsInstalled, x => x.ShortVersionDesc))
             .Merge()
             .Subscribe(_ => UpdateState());
 
-        InstallExtensionCommand = ReactiveCommand.CreateFromTask(InstallAsync);
+        // The drivers' states are read again once the manager is closed.
+        InstallExtensionCommand = ReactiveCommand.CreateFromTask(async () =>
+        {
+            await ShowWebDriverManager.Handle(Unit.Default);
+            await CheckDriversAsync();
+        });
 
-        _ = Task.WhenAll(_drivers.Select(driver => driver.CheckIsExtensionInstalledAsync()));
+        _ = CheckDriversAsync();
     }
 
     /// <summary>Whether any driver is installed.</summary>
@@ -92,33 +71,20 @@ public class SeleniumExtensionProviderViewModel : ViewModelBase
         private set => this.RaiseAndSetIfChanged(ref _shortVersionDesc, value);
     }
 
-    /// <summary>A line for each driver: its name and state, or why its last install failed.</summary>
+    /// <summary>A line for each driver: its name and state.</summary>
     public string LongVersionDesc
     {
         get => _longVersionDesc;
         private set => this.RaiseAndSetIfChanged(ref _longVersionDesc, value);
     }
 
-    /// <summary>Installs every driver, one after another.</summary>
+    /// <summary>Opens the web-driver manager.</summary>
     public ReactiveCommand<Unit, Unit> InstallExtensionCommand { get; }
 
-    private async Task InstallAsync()
-    {
-        foreach (var driver in _drivers)
-        {
-            try
-            {
-                await driver.InstallExtensionCommand.Execute();
-            }
-            catch (Exception exception)
-            {
-                // Whatever the installer throws fails this driver only.
-                _failures[driver.Type] = new InstallationResult(false, exception.GetBaseException().Message, null);
-            }
+    /// <summary>Asks the view to show the web-driver manager and waits until it is closed.</summary>
+    public Interaction<Unit, Unit> ShowWebDriverManager { get; } = new();
 
-            UpdateState();
-        }
-    }
+    private Task CheckDriversAsync() => Task.WhenAll(_drivers.Select(driver => driver.CheckIsExtensionInstalledAsync()));
 
     private void UpdateState()
     {
@@ -128,7 +94,6 @@ public class SeleniumExtensionProviderViewModel : ViewModelBase
             : UIElements.WebDriverManager_StatusNotInstalled;
         LongVersionDesc = string.Join(
             Environment.NewLine,
-            _drivers.Select(driver => $"{driver.Type.GetDisplayValue()}: "
-                                     + (_failures.TryGetValue(driver.Type, out var failure) ? failure.Message : driver.ShortVersionDesc)));
+            _drivers.Select(driver => $"{driver.Type.GetDisplayValue()}: {driver.ShortVersionDesc}"));
     }
 }

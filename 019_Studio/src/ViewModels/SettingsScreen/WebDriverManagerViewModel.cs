@@ -52,6 +52,11 @@ public class WebDriverManagerViewModel : ViewModelBase
 		// must watch the property rather than the instance.
 		var extensionCreator = new WebDriverExtensionCreator();
 		WebDrivers = extensionCreator.GetDrivers(ConfigurationManager.PlaywrigthtBinariesDir);
+		// A driver's install result reaches the window through the manager's own interaction.
+		foreach (var driver in WebDrivers)
+		{
+			driver.ShowMessageInteraction.RegisterHandler(async context => context.SetOutput(await ShowMessageInteraction.Handle(context.Input)));
+		}
 		// Last() throws if no drivers are found; setting the selection here fires the subscription
 		// above, so Install, Uninstall and Update exist once construction ends.
 		SelectedDriver = WebDrivers.Last();
@@ -123,5 +128,5 @@ public class WebDriverManagerViewModel : ViewModelBase
 	/// Carries an installation result to the view, which picks an info or error message box from
 	/// it.
 	/// </summary>
-	public Interaction<InstallableExtension.InstallationResult, Unit> ShowMessageInteraction { get; } = new();
+	public Interaction<PluginInstaller.InstallableExtension.InstallationResult, Unit> ShowMessageInteraction { get; } = new();
 }

@@ -17,7 +17,8 @@ public partial class SeleniumExtensionView : ReactiveUserControl<SeleniumExtensi
 {
     /// <summary>
     /// Same panel bindings as the browser extension view, but title and ForceShowLongVersionDesc
-    /// are fixed in markup, and there is no message interaction.
+    /// are fixed in markup, and there is no message interaction: the panel opens the web-driver
+    /// manager, which shows the results.
     /// </summary>
     public SeleniumExtensionView()
     {
@@ -48,6 +49,14 @@ public partial class SeleniumExtensionView : ReactiveUserControl<SeleniumExtensi
                 .DisposeWith(d);
             
             this.OneWayBind(ViewModel, vm => vm.InstallExtensionCommand, v => v.ExtensionPanel.Command)
+                .DisposeWith(d);
+
+            // The panel opens the web-driver manager over the Studio's window.
+            this.BindInteraction(ViewModel, vm => vm.ShowWebDriverManager, async context =>
+                {
+                    await new WebDriverManagerWindow().ShowDialog(this.GetWindow()!);
+                    context.SetOutput(System.Reactive.Unit.Default);
+                })
                 .DisposeWith(d);
         });
     }

@@ -19,7 +19,6 @@ using ReactiveUI;
 using Studio.Interactions;
 using Studio.ViewModels.SettingsScreen;
 using UI.Core;
-using UI.Core.Converters;
 
 public partial class WebDriverManagerWindow : ReactiveWindow<WebDriverManagerViewModel>
 {
