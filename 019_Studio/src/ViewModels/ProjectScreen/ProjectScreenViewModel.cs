@@ -58,7 +58,7 @@ public partial class ProjectScreenViewModel : ViewModelBase, IRoutableViewModel,
         });
         Undo = ReactiveCommand.Create(() => ActiveDocument!.Undo(), DocumentCan(d => d.WhenAnyValue(x => x.CanUndo)));
         Redo = ReactiveCommand.Create(() => ActiveDocument!.Redo(), DocumentCan(d => d.WhenAnyValue(x => x.CanRedo)));
-        StartWebRecorder = Unavailable();
+        StartWebRecorder = ReactiveCommand.CreateFromTask(RecordWebAsync, this.WhenAnyValue(x => x.ActiveDocument).Select(d => d is not null));
         StartScreenRecorder = Unavailable();
         RunScrapingDataMaster = Unavailable();
         Search = Unavailable();
