@@ -109,6 +109,35 @@ public sealed class UserConnection : IMasterConnection, IMasterProjects, INotify
         }
     }
 
+    /// <summary>
+    /// The setting that names the master: its address with the login and password as its user
+    /// part, such as <c>http://admin:admin@127.0.0.1:5080</c>.
+    /// </summary>
+    public const string AddressVariable = "EVVIVIO_MASTER_URL";
+
+    /// <summary>
+    /// Signs in at the master that <see cref="AddressVariable"/> names, unless connected already.
+    /// Answers whether the Studio is connected; false when the setting names no master.
+    /// </summary>
+    public async Task<bool> ConnectFromSettingAsync(CancellationToken cancellationToken = default)
+    {
+        if (IsConnected)
+        {
+            return true;
+        }
+
+        if (!Uri.TryCreate(Environment.GetEnvironmentVariable(AddressVariable), UriKind.Absolute, out var setting))
+        {
+            return false;
+        }
+
+        var user = setting.UserInfo.Split(':', 2);
+        var address = new UriBuilder(setting) { UserName = "", Password = "" }.Uri;
+        await ConnectAsync(address, Uri.UnescapeDataString(user[0]), user.Length > 1 ? Uri.UnescapeDataString(user[1]) : "", cancellationToken)
+            .ConfigureAwait(false);
+        return true;
+    }
+
     /// <summary>Ends the connection, and any sign-in under way.</summary>
     public void Disconnect()
     {

@@ -83,9 +83,23 @@ namespace BR.Logic
         /// <summary>The version of the file format the project was saved in.</summary>
         public int FormatVersion { get; set; } = Savers.FileSaver.CurrentFormatVersion;
 
+        /// <summary>The master project the project is uploaded to; null (and not saved) while it is linked to none.</summary>
+        [Newtonsoft.Json.JsonProperty(NullValueHandling = Newtonsoft.Json.NullValueHandling.Ignore)]
+        public MasterProjectLink? Master { get; set; }
+
         /// <summary>The folder the project was read from; not saved.</summary>
         [Newtonsoft.Json.JsonIgnore]
         public string? Directory { get; set; }
+    }
+
+    /// <summary>The link of a project to its master project.</summary>
+    public class MasterProjectLink
+    {
+        /// <summary>The master project's id.</summary>
+        public long Id { get; set; }
+
+        /// <summary>The version last uploaded from the project; null before the first upload.</summary>
+        public string? Version { get; set; }
     }
 
     public class ProjectFile

@@ -28,9 +28,10 @@ public partial class ProjectScreenViewModel : ViewModelBase, IRoutableViewModel,
     private string _loadingMessage = string.Empty;
 
     public ProjectScreenViewModel(IScreen hostScreen, IScriptTemplateManager scriptTemplates, IProjectTemplateManager projectTemplates,
-        ApplicationSettings settings, IActivityLoader activityLoader)
+        ApplicationSettings settings, IActivityLoader activityLoader, MasterServer.UserConnection? master = null)
     {
         HostScreen = hostScreen;
+        Master = master ?? new MasterServer.UserConnection();
         _scriptTemplates = scriptTemplates;
         _projectTemplates = projectTemplates;
         _settings = settings;
@@ -100,6 +101,9 @@ public partial class ProjectScreenViewModel : ViewModelBase, IRoutableViewModel,
     public NotificationPanelViewModel NotificationPanelViewModel { get; } = new();
     public ActivityPanelViewModel ActivityPanelViewModel { get; }
     public ProjectTreePanelViewModel ProjectTreePanelViewModel { get; }
+
+    /// <summary>The Studio's connection to the master, which projects are uploaded to.</summary>
+    public MasterServer.UserConnection Master { get; }
     public StepPropertiesPanelViewModel StepPropertiesPanelViewModel { get; } = new();
     public VariablesPanelViewModel VariablesPanelViewModel { get; } = new();
     public NamespacesPanelViewModel NamespacesPanelViewModel { get; } = new();

@@ -96,6 +96,7 @@ public class ProjectTreePanelViewModel : ViewModelBase
                 }
             });
         });
+        UploadToMaster = ReactiveCommand.CreateFromTask(UploadToMasterAsync, this.WhenAnyValue(x => x.ProjectFilePath).Select(p => p is not null));
     }
 
     /// <summary>The project file, when a project is open.</summary>
@@ -112,6 +113,12 @@ public class ProjectTreePanelViewModel : ViewModelBase
     public ReactiveCommand<ProjectFileItemViewModel, Unit> RenameItem { get; }
 
     public ReactiveCommand<ProjectFileItemViewModel, Unit> SetAsMain { get; }
+
+    /// <summary>Opens the upload of the project to the master, once signed in there and the project's link is read.</summary>
+    public ReactiveCommand<Unit, Unit> UploadToMaster { get; }
+
+    /// <summary>Shows the window of the upload to the master.</summary>
+    public Interaction<Master.MasterProjectSetupViewModel, bool> ShowMasterProjectSetupInteraction { get; } = new();
 
     /// <summary>Shows the project's files.</summary>
     public void Open(string projectFilePath, BR.Logic.Project project)
@@ -156,6 +163,14 @@ public class ProjectTreePanelViewModel : ViewModelBase
         {
             await _screen.RenameDocument.Execute(document);
         }
+    }
+
+    private async Task UploadToMasterAsync()
+    {
+        var setup = new Master.MasterProjectSetupViewModel(_screen.Master, ProjectFilePath!, Settings.ApplicationSettings.Default.UploadMasterFormatArchive);
+        // A failed sign-in or read was told by the setup; its pages then show what they can.
+        await setup.Load.Execute().Catch<Unit, Exception>(_ => Observable.Return(Unit.Default));
+        await ShowMasterProjectSetupInteraction.Handle(setup);
     }
 
     private void UpdateProject(Action<BR.Logic.Project> change)

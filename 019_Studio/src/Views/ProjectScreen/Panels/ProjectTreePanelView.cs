@@ -26,6 +26,7 @@ public class ProjectTreePanelView : ReactiveUserControl<ProjectTreePanelViewMode
     private readonly MenuItem _open = new() { Header = UIElements.Controls_ProjectTree_ItemContextMenu_Open };
     private readonly MenuItem _rename = new() { Header = UIElements.Controls_ProjectTree_ItemContextMenu_RenameFile };
     private readonly MenuItem _setAsMain = new() { Header = UIElements.Controls_ProjectTree_ItemContextMenu_SetAsMain };
+    private readonly MenuItem _upload = new() { Header = UIElements.Controls_ProjectTree_ContextMenu_Upload };
 
     public ProjectTreePanelView()
     {
@@ -38,7 +39,7 @@ public class ProjectTreePanelView : ReactiveUserControl<ProjectTreePanelViewMode
                     isMain => isMain ? Avalonia.Media.FontWeight.Bold : Avalonia.Media.FontWeight.Normal)
             }
         });
-        _files.ContextMenu = new ContextMenu { ItemsSource = new[] { _open, _rename, _setAsMain } };
+        _files.ContextMenu = new ContextMenu { ItemsSource = new Control[] { _open, _rename, _setAsMain, new Separator(), _upload } };
         DockPanel.SetDock(_projectName, Avalonia.Controls.Dock.Top);
         _project.Children.Add(_projectName);
         _project.Children.Add(_files);
@@ -61,6 +62,10 @@ public class ProjectTreePanelView : ReactiveUserControl<ProjectTreePanelViewMode
             this.BindCommand(ViewModel, vm => vm.OpenItem, v => v._open, selected).DisposeWith(d);
             this.BindCommand(ViewModel, vm => vm.RenameItem, v => v._rename, selected).DisposeWith(d);
             this.BindCommand(ViewModel, vm => vm.SetAsMain, v => v._setAsMain, selected).DisposeWith(d);
+            this.BindCommand(ViewModel, vm => vm.UploadToMaster, v => v._upload).DisposeWith(d);
+            this.BindInteraction(ViewModel, vm => vm.ShowMasterProjectSetupInteraction, async context =>
+                context.SetOutput(await new Views.Master.MasterProjectSetupView { ViewModel = context.Input }
+                    .ShowDialog<bool>((Window)TopLevel.GetTopLevel(this)!))).DisposeWith(d);
         });
     }
 }
