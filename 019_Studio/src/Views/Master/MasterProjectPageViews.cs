@@ -1,5 +1,6 @@
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
+using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Data;
 using Avalonia.Layout;
@@ -27,9 +28,20 @@ internal static class MasterPage
         return label;
     }
 
-    public static TextBlock Note() => new() { TextWrapping = Avalonia.Media.TextWrapping.Wrap };
+    /// <summary>A text shown only while it says something.</summary>
+    public static TextBlock Note()
+    {
+        var note = new TextBlock { TextWrapping = Avalonia.Media.TextWrapping.Wrap };
+        note.GetObservable(TextBlock.TextProperty).Subscribe(text => note.IsVisible = !string.IsNullOrEmpty(text));
+        return note;
+    }
 
-    public static TextBlock Error() => new() { TextWrapping = Avalonia.Media.TextWrapping.Wrap, Foreground = Avalonia.Media.Brushes.Firebrick };
+    public static TextBlock Error()
+    {
+        var error = Note();
+        error.Foreground = Avalonia.Media.Brushes.Firebrick;
+        return error;
+    }
 
     /// <summary>The page: the form above, the buttons at the bottom right.</summary>
     public static Control Page(Control form, params Button[] buttons)
