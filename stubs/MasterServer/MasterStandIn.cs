@@ -13,6 +13,8 @@ namespace MasterServer
         public List<string> Tasks { get; } = new();
         /// <summary>Each folder is zipped into a project (name = folder name, version "1.0", current); ids 1, 2, 3...</summary>
         public List<string> ProjectFolders { get; } = new();
+        /// <summary>Folders whose .nupkg files (at any depth) make the package storage.</summary>
+        public List<string> PackageFolders { get; } = new();
         /// <summary>The version the sign-in reports.</summary>
         public string ApiVersion { get; set; } = "2.0";
         /// <summary>A run waits this long...</summary>
@@ -122,6 +124,13 @@ namespace MasterServer
             app.MapGet("/api/projects/{id:int}/versions/{version}/archive", (int id, string version) =>
                 state.Archive(id, version) is { } bytes
                     ? Results.File(bytes, "application/zip", $"project-{id}-{version}.zip")
+                    : Results.NotFound());
+
+            // The package storage: the packages with their versions, and each version's .nupkg.
+            app.MapGet("/api/packages", () => Results.Ok(state.Packages()));
+            app.MapGet("/api/packages/{id}/{version}", (string id, string version) =>
+                state.Package(id, version) is { } bytes
+                    ? Results.File(bytes, "application/octet-stream", $"{id}.{version}.nupkg")
                     : Results.NotFound());
 
             // The licence pool of this stand-in always refuses: there are no licences to hand out here.

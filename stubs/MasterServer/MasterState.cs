@@ -2,12 +2,16 @@
 // it keeps its state in memory. This file holds that state: users, tokens, tasks and their runs, projects.
 using System.IO.Compression;
 using System.Security.Cryptography;
+using System.Xml.Linq;
 
 namespace MasterServer
 {
     internal record TaskDto(int Id, string Name, string Status);
 
     internal record ProjectDto(int Id, string Name, string Description, string? Version);
+
+    /// <summary>A package of the storage: its versions, and the metadata of the newest one added.</summary>
+    internal record PackageDto(string Id, List<string> Versions, string? Title, string? Description, string? Authors, string? Owners, byte[]? Icon);
 
     internal enum Outcome { Ok, NotFound, Conflict }
 
@@ -36,6 +40,8 @@ namespace MasterServer
         private readonly HashSet<string> _tokens = new(StringComparer.Ordinal);
         private readonly List<RemoteTask> _tasks = new();
         private readonly List<Project> _projects = new();
+        // Keyed by id (any case), then by version as the package's nuspec writes it.
+        private readonly Dictionary<string, (PackageDto Info, Dictionary<string, byte[]> Files)> _packages = new(StringComparer.OrdinalIgnoreCase);
 
         public MasterState(MasterStandInOptions options)
         {
@@ -53,6 +59,53 @@ namespace MasterServer
                 project.Current = "1.0";
                 _projects.Add(project);
             }
+            foreach (var folder in options.PackageFolders)
+                foreach (var file in Directory.EnumerateFiles(folder, "*.nupkg", SearchOption.AllDirectories).Order(StringComparer.Ordinal))
+                    AddPackage(File.ReadAllBytes(file));
+        }
+
+        /// <summary>Stores a .nupkg under the id and version its nuspec gives; a file that is no package is refused.</summary>
+        public void AddPackage(byte[] nupkg)
+        {
+            using var zip = new ZipArchive(new MemoryStream(nupkg), ZipArchiveMode.Read);
+            var nuspec = zip.Entries.FirstOrDefault(e => !e.FullName.Contains('/') && e.Name.EndsWith(".nuspec", StringComparison.OrdinalIgnoreCase))
+                         ?? throw new InvalidDataException("The package has no .nuspec at its top.");
+            XElement metadata;
+            using (var stream = nuspec.Open())
+                metadata = XDocument.Load(stream).Root?.Elements().FirstOrDefault(e => e.Name.LocalName == "metadata")
+                           ?? throw new InvalidDataException("The .nuspec has no metadata.");
+            string? Value(string name) => metadata.Elements().FirstOrDefault(e => e.Name.LocalName == name)?.Value.Trim();
+            var id = Value("id") is { Length: > 0 } i ? i : throw new InvalidDataException("The .nuspec has no id.");
+            var version = Value("version") is { Length: > 0 } v ? v : throw new InvalidDataException("The .nuspec has no version.");
+            // An embedded icon is named by its path in the package.
+            byte[]? icon = null;
+            if (Value("icon") is { Length: > 0 } iconPath
+                && zip.GetEntry(iconPath.Replace('\\', '/')) is { } iconEntry)
+            {
+                using var bytes = new MemoryStream();
+                using (var stream = iconEntry.Open())
+                    stream.CopyTo(bytes);
+                icon = bytes.ToArray();
+            }
+            lock (_lock)
+            {
+                var files = _packages.TryGetValue(id, out var known) ? known.Files : new Dictionary<string, byte[]>(StringComparer.OrdinalIgnoreCase);
+                files[version] = nupkg;
+                _packages[id] = (new PackageDto(known.Info?.Id ?? id, files.Keys.ToList(), Value("title"), Value("description"),
+                    Value("authors"), Value("owners"), icon), files);
+            }
+        }
+
+        public List<PackageDto> Packages()
+        {
+            lock (_lock) return _packages.Values.Select(p => p.Info).OrderBy(p => p.Id, StringComparer.OrdinalIgnoreCase).ToList();
+        }
+
+        /// <summary>The .nupkg of a version of a package (id and version in any case); null when the storage lacks it.</summary>
+        public byte[]? Package(string id, string version)
+        {
+            lock (_lock)
+                return _packages.TryGetValue(id, out var package) && package.Files.TryGetValue(version, out var bytes) ? bytes : null;
         }
 
         /// <summary>A new token for a known login and its password; otherwise null.</summary>

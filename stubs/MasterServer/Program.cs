@@ -8,7 +8,8 @@ namespace MasterServer
     {
         private const string Usage =
             "MasterServer [--urls http://127.0.0.1:5080] [--user login:password]... [--task \"Name\"]...\n" +
-            "             [--project <folder>]... [--api-version 2.0] [--queue-seconds 2] [--work-seconds 30]";
+            "             [--project <folder>]... [--packages <folder of .nupkg>]...\n" +
+            "             [--api-version 2.0] [--queue-seconds 2] [--work-seconds 30]";
 
         /// <summary>Runs the stand-in until stopped (Ctrl+C or SIGTERM).</summary>
         public static async Task<int> Main(string[] args)
@@ -41,6 +42,11 @@ namespace MasterServer
                             if (!Directory.Exists(value))
                                 throw new ArgumentException($"No such folder: {value}");
                             options.ProjectFolders.Add(value);
+                            break;
+                        case "--packages":
+                            if (!Directory.Exists(value))
+                                throw new ArgumentException($"No such folder: {value}");
+                            options.PackageFolders.Add(value);
                             break;
                         case "--api-version": options.ApiVersion = value; break;
                         case "--queue-seconds": options.QueueTime = Seconds(value); break;

@@ -3,6 +3,7 @@ using System.Net.Http.Headers;
 using System.Net.Http.Json;
 using System.Runtime.CompilerServices;
 using BR.Master;
+using BR.Master.Packages;
 using BR.Master.Projects;
 using EvvivioRpa.MasterConnection.MasterConnectors;
 
@@ -18,10 +19,11 @@ namespace Studio.MasterServer;
 /// <item><c>POST api/projects/{id}/versions</c>, a form with <c>version</c>, <c>makeCurrent</c>
 /// and the file <c>archive</c>: a new version;</item>
 /// <item><c>GET api/projects/{id}/versions/{version or "current"}/archive</c>: a version's archive.</item>
+/// <item><c>GET api/packages</c> and <c>GET api/packages/{id}/{version}</c>: the package storage and a package's <c>.nupkg</c>.</item>
 /// </list>
 /// JSON goes with the web defaults (camelCase names, read without regard to case), as the sign-in does.
 /// </summary>
-public sealed class UserConnection : IMasterConnection, IMasterProjects, INotifyPropertyChanged, IDisposable
+public sealed class UserConnection : IMasterConnection, IMasterProjects, IMasterPackages, INotifyPropertyChanged, IDisposable
 {
     private readonly object _lock = new();
     private HttpClient? _client;
@@ -153,6 +155,17 @@ public sealed class UserConnection : IMasterConnection, IMasterProjects, INotify
 
     public Task DownloadVersionAsync(long projectId, string? version, Stream destination, CancellationToken cancellationToken = default)
         => Api().DownloadVersionAsync(projectId, version, destination, cancellationToken);
+
+    public async Task<IReadOnlyList<MasterPackage>> GetPackagesAsync(CancellationToken cancellationToken = default)
+        => await Client().GetFromJsonAsync<MasterPackage[]>("api/packages", cancellationToken).ConfigureAwait(false) ?? [];
+
+    public async Task DownloadPackageAsync(string id, string version, Stream destination, CancellationToken cancellationToken = default)
+    {
+        using var response = await Client().GetAsync($"api/packages/{Uri.EscapeDataString(id)}/{Uri.EscapeDataString(version)}",
+            HttpCompletionOption.ResponseHeadersRead, cancellationToken).ConfigureAwait(false);
+        response.EnsureSuccessStatusCode();
+        await response.Content.CopyToAsync(destination, cancellationToken).ConfigureAwait(false);
+    }
 
     public void Dispose() => Disconnect();
 

@@ -96,7 +96,23 @@ public class ProjectTreePanelViewModel : ViewModelBase
                 }
             });
         });
+
+        // The tool windows of the panel's buttons: the project's dependencies, and the NuGet sources.
+        OpenDependencyManager = ReactiveCommand.CreateFromObservable(
+            () => ShowDependencyManagerInteraction.Handle(new Tools.DependencyManager.DependencyManagerViewModel(Path.GetDirectoryName(ProjectFilePath)!)),
+            this.WhenAnyValue(x => x.ProjectFilePath).Select(path => path is not null));
+        OpenNugetSourceManager = ReactiveCommand.CreateFromObservable(() => ShowNugetSourceManagerInteraction.Handle(new Tools.DependencyManager.NugetSourceManagerViewModel()));
+        OpenDependencyManager.ThrownExceptions.Merge(OpenNugetSourceManager.ThrownExceptions)
+            .SelectMany(e => Interactions.MessageInteractions.Error.Handle(e)).Subscribe();
     }
+
+    public ReactiveCommand<Unit, Unit> OpenDependencyManager { get; }
+
+    public ReactiveCommand<Unit, Unit> OpenNugetSourceManager { get; }
+
+    public Interaction<Tools.DependencyManager.DependencyManagerViewModel, Unit> ShowDependencyManagerInteraction { get; } = new();
+
+    public Interaction<Tools.DependencyManager.NugetSourceManagerViewModel, Unit> ShowNugetSourceManagerInteraction { get; } = new();
 
     /// <summary>The project file, when a project is open.</summary>
     public string? ProjectFilePath { get => _projectFilePath; private set => this.RaiseAndSetIfChanged(ref _projectFilePath, value); }

@@ -9,6 +9,7 @@ using Avalonia.ReactiveUI;
 using ReactiveUI;
 using Studio.Localization;
 using Studio.ViewModels.ProjectScreen.Panels;
+using Studio.Views.ProjectScreen.Tools.DependencyManager;
 
 namespace Studio.Views.ProjectScreen.Panels;
 
@@ -26,6 +27,8 @@ public class ProjectTreePanelView : ReactiveUserControl<ProjectTreePanelViewMode
     private readonly MenuItem _open = new() { Header = UIElements.Controls_ProjectTree_ItemContextMenu_Open };
     private readonly MenuItem _rename = new() { Header = UIElements.Controls_ProjectTree_ItemContextMenu_RenameFile };
     private readonly MenuItem _setAsMain = new() { Header = UIElements.Controls_ProjectTree_ItemContextMenu_SetAsMain };
+    private readonly Button _dependencyManager = new() { Content = UIElements.Controls_ProjectTree_DependencyManagerButton, Margin = new Avalonia.Thickness(4d, 4d, 0d, 0d) };
+    private readonly Button _nugetManager = new() { Content = UIElements.Controls_ProjectTree_NugetManagerButton, Margin = new Avalonia.Thickness(4d, 4d, 0d, 0d) };
 
     public ProjectTreePanelView()
     {
@@ -47,8 +50,14 @@ public class ProjectTreePanelView : ReactiveUserControl<ProjectTreePanelViewMode
         panel.Children.Add(_project);
         Content = panel;
 
+        // The panel's buttons, above the project's name: its dependencies and the NuGet sources.
+        var tools = new StackPanel { Orientation = Avalonia.Layout.Orientation.Horizontal, Children = { _dependencyManager, _nugetManager } };
+        DockPanel.SetDock(tools, Avalonia.Controls.Dock.Top);
+        _project.Children.Insert(0, tools);
+
         this.WhenActivated(d =>
         {
+            BindToolWindows(d);
             this.OneWayBind(ViewModel, vm => vm.Files, v => v._files.ItemsSource).DisposeWith(d);
             this.OneWayBind(ViewModel, vm => vm.ProjectName, v => v._projectName.Text).DisposeWith(d);
             this.OneWayBind(ViewModel, vm => vm.EmptyContent, v => v._empty.ViewModel).DisposeWith(d);
@@ -62,5 +71,22 @@ public class ProjectTreePanelView : ReactiveUserControl<ProjectTreePanelViewMode
             this.BindCommand(ViewModel, vm => vm.RenameItem, v => v._rename, selected).DisposeWith(d);
             this.BindCommand(ViewModel, vm => vm.SetAsMain, v => v._setAsMain, selected).DisposeWith(d);
         });
+    }
+
+    /// <summary>The buttons open the dependency manager and the NuGet source editor as dialogs of the Studio's window.</summary>
+    private void BindToolWindows(CompositeDisposable d)
+    {
+        this.BindCommand(ViewModel, vm => vm.OpenDependencyManager, v => v._dependencyManager).DisposeWith(d);
+        this.BindCommand(ViewModel, vm => vm.OpenNugetSourceManager, v => v._nugetManager).DisposeWith(d);
+        this.BindInteraction(ViewModel, vm => vm.ShowDependencyManagerInteraction, async context =>
+        {
+            await new DependencyManagerView { ViewModel = context.Input }.ShowDialog(this.GetWindow());
+            context.SetOutput(System.Reactive.Unit.Default);
+        }).DisposeWith(d);
+        this.BindInteraction(ViewModel, vm => vm.ShowNugetSourceManagerInteraction, async context =>
+        {
+            await new NugetSourceManagerView { ViewModel = context.Input }.ShowDialog(this.GetWindow());
+            context.SetOutput(System.Reactive.Unit.Default);
+        }).DisposeWith(d);
     }
 }

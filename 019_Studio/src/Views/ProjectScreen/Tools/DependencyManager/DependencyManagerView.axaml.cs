@@ -91,7 +91,7 @@ public partial class DependencyManagerView : ReactiveWindow<DependencyManagerVie
         
     }
 
-    private IObservable<Unit> ErrorMaterStorageHandler(InteractionContext<Unit, Unit> context)
+    private IObservable<Unit> ErrorMaterStorageHandler(IInteractionContext<Unit, Unit> context)
     {
         return Observable
             .StartAsync(async () =>
@@ -101,14 +101,14 @@ public partial class DependencyManagerView : ReactiveWindow<DependencyManagerVie
                      Localization.UIElements.DependencyManager_Dependency_NotFound_Message,
                      Localization.UIElements.DependencyManager_Dependency_NotFound_Title,
                     ButtonEnum.Ok,
-                    Icon.Warning);
+                    MsBox.Avalonia.Enums.Icon.Warning);
                 // Output must be set before the observable completes, or the view model's
                 // interaction call fails as unhandled.
                 context.SetOutput(Unit.Default);
             }, RxApp.MainThreadScheduler);
     }
 
-    private IObservable<Unit> ErrorDuplicateInstallHandler(InteractionContext<Unit, bool> context)
+    private IObservable<Unit> ErrorDuplicateInstallHandler(IInteractionContext<Unit, bool> context)
     {
         return Observable
             .StartAsync(async () =>
@@ -118,14 +118,14 @@ public partial class DependencyManagerView : ReactiveWindow<DependencyManagerVie
                     Localization.UIElements.DependencyManager_Dependency_AlreadyInstall_Message,
                     Localization.UIElements.DependencyManager_Dependency_AlreadyInstall_Title,
                     ButtonEnum.YesNo,
-                    Icon.Warning);
+                    MsBox.Avalonia.Enums.Icon.Warning);
                 // Only an explicit Yes counts as consent; closing the box or choosing No both
                 // return false.
                 context.SetOutput(result == ButtonResult.Yes);
             }, RxApp.MainThreadScheduler);
     }
 
-    private IObservable<Unit> SelectIndexVersionComboboxHandler(InteractionContext<Unit, Unit> context)
+    private IObservable<Unit> SelectIndexVersionComboboxHandler(IInteractionContext<Unit, Unit> context)
     {
         return Observable.Start(() => {
             this.cmbVersionSelected.SelectedIndex = 0;
@@ -133,7 +133,7 @@ public partial class DependencyManagerView : ReactiveWindow<DependencyManagerVie
         }, RxApp.MainThreadScheduler);
     }
 
-    private IObservable<Unit> RefreshSelectHandler(InteractionContext<DependencyManagerModel, Unit> context)
+    private IObservable<Unit> RefreshSelectHandler(IInteractionContext<DependencyManagerModel, Unit> context)
     {
         // Runs on the UI thread because the list box may only be touched there, even when the view
         // model raises the interaction from a background command.

@@ -128,7 +128,7 @@ namespace Studio.Views.ProjectScreen.Tools.DependencyManager
                 .DisposeWith(d);
         }
 
-        private IObservable<Unit> HandleCloseInteraction(InteractionContext<Unit, Unit> context)
+        private IObservable<Unit> HandleCloseInteraction(IInteractionContext<Unit, Unit> context)
         {
             // The output is set after Close so the ViewModel's interaction completes.
             Close();
@@ -136,7 +136,7 @@ namespace Studio.Views.ProjectScreen.Tools.DependencyManager
             return Observable.Return(Unit.Default);
         }
 
-        private async Task HandleOpenFolderBrowserDialogInteractionAsync(InteractionContext<Unit, string> context)
+        private async Task HandleOpenFolderBrowserDialogInteractionAsync(IInteractionContext<Unit, string> context)
         {
             var options = new FolderPickerOpenOptions
             {
