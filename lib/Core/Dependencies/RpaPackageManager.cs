@@ -95,7 +95,10 @@ namespace EvvivioRpa.Nuget
         public static string GetGlobalPackagesFolder()
         {
             var folder = Environment.GetEnvironmentVariable(GlobalPackagesVariable);
-            return string.IsNullOrWhiteSpace(folder) ? SettingsUtility.DefaultGlobalPackagesFolderPath : Path.GetFullPath(folder);
+            // DefaultGlobalPackagesFolderPath is relative ("packages/"): NuGet puts it in its home folder, ~/.nuget.
+            return string.IsNullOrWhiteSpace(folder)
+                ? Path.Combine(NuGet.Common.NuGetEnvironment.GetFolderPath(NuGet.Common.NuGetFolderPath.NuGetHome), SettingsUtility.DefaultGlobalPackagesFolderPath)
+                : Path.GetFullPath(folder);
         }
 
         private IReadOnlyList<LocalDependency> LoadPackages(string projectDirectory, CancellationToken cancellationToken)
