@@ -9,6 +9,7 @@ using Avalonia.ReactiveUI;
 using ReactiveUI;
 using Studio.Localization;
 using Studio.ViewModels.ProjectScreen.Panels;
+using Studio.Views.ProjectScreen.Tools.DependencyManager;
 
 namespace Studio.Views.ProjectScreen.Panels;
 
@@ -27,6 +28,8 @@ public class ProjectTreePanelView : ReactiveUserControl<ProjectTreePanelViewMode
     private readonly MenuItem _rename = new() { Header = UIElements.Controls_ProjectTree_ItemContextMenu_RenameFile };
     private readonly MenuItem _setAsMain = new() { Header = UIElements.Controls_ProjectTree_ItemContextMenu_SetAsMain };
     private readonly MenuItem _upload = new() { Header = UIElements.Controls_ProjectTree_ContextMenu_Upload };
+    private readonly Button _dependencyManager = new() { Content = UIElements.Controls_ProjectTree_DependencyManagerButton, Margin = new Avalonia.Thickness(4d, 4d, 0d, 0d) };
+    private readonly Button _nugetManager = new() { Content = UIElements.Controls_ProjectTree_NugetManagerButton, Margin = new Avalonia.Thickness(4d, 4d, 0d, 0d) };
 
     public ProjectTreePanelView()
     {
@@ -48,8 +51,14 @@ public class ProjectTreePanelView : ReactiveUserControl<ProjectTreePanelViewMode
         panel.Children.Add(_project);
         Content = panel;
 
+        // The panel's buttons, above the project's name: its dependencies and the NuGet sources.
+        var tools = new StackPanel { Orientation = Avalonia.Layout.Orientation.Horizontal, Children = { _dependencyManager, _nugetManager } };
+        DockPanel.SetDock(tools, Avalonia.Controls.Dock.Top);
+        _project.Children.Insert(0, tools);
+
         this.WhenActivated(d =>
         {
+            BindToolWindows(d);
             this.OneWayBind(ViewModel, vm => vm.Files, v => v._files.ItemsSource).DisposeWith(d);
             this.OneWayBind(ViewModel, vm => vm.ProjectName, v => v._projectName.Text).DisposeWith(d);
             this.OneWayBind(ViewModel, vm => vm.EmptyContent, v => v._empty.ViewModel).DisposeWith(d);
@@ -67,5 +76,22 @@ public class ProjectTreePanelView : ReactiveUserControl<ProjectTreePanelViewMode
                 context.SetOutput(await new Views.Master.MasterProjectSetupView { ViewModel = context.Input }
                     .ShowDialog<bool>((Window)TopLevel.GetTopLevel(this)!))).DisposeWith(d);
         });
+    }
+
+    /// <summary>The buttons open the dependency manager and the NuGet source editor as dialogs of the Studio's window.</summary>
+    private void BindToolWindows(CompositeDisposable d)
+    {
+        this.BindCommand(ViewModel, vm => vm.OpenDependencyManager, v => v._dependencyManager).DisposeWith(d);
+        this.BindCommand(ViewModel, vm => vm.OpenNugetSourceManager, v => v._nugetManager).DisposeWith(d);
+        this.BindInteraction(ViewModel, vm => vm.ShowDependencyManagerInteraction, async context =>
+        {
+            await new DependencyManagerView { ViewModel = context.Input }.ShowDialog(this.GetWindow());
+            context.SetOutput(System.Reactive.Unit.Default);
+        }).DisposeWith(d);
+        this.BindInteraction(ViewModel, vm => vm.ShowNugetSourceManagerInteraction, async context =>
+        {
+            await new NugetSourceManagerView { ViewModel = context.Input }.ShowDialog(this.GetWindow());
+            context.SetOutput(System.Reactive.Unit.Default);
+        }).DisposeWith(d);
     }
 }
