@@ -61,7 +61,7 @@ public partial class ProjectScreenViewModel : ViewModelBase, IRoutableViewModel,
         StartWebRecorder = Unavailable();
         StartScreenRecorder = Unavailable();
         RunScrapingDataMaster = Unavailable();
-        Search = Unavailable();
+        Search = CreateSearch();
         AnalyzeProject = ReactiveCommand.Create(Analyze);
         OpenCatalog = Unavailable();
         OpenProjectLog = Unavailable();

@@ -463,8 +463,87 @@ public class ErrorItemViewModel : ViewModelBase
     public ReactiveCommand<Unit, Unit> NavigateToStep { get; }
 }
 
-/// <summary>What the last search found.</summary>
+/// <summary>
+/// What the last search found: the steps and the parameters whose text matched, each with its
+/// script; a double click or "Go to" shows the step (or the parameter's script), and Update runs
+/// the search again.
+/// </summary>
 public class SearchResultViewModel : ViewModelBase
 {
-    public int ResultsFound => 0;
+    private string _searchText = string.Empty;
+    private StepSearchResultViewModel? _selectedStep;
+    private ParameterSearchResultViewModel? _selectedParameter;
+
+    public ObservableCollection<StepSearchResultViewModel> Steps { get; } = new();
+
+    public ObservableCollection<ParameterSearchResultViewModel> Parameters { get; } = new();
+
+    public int ResultsFound => Steps.Count + Parameters.Count;
+
+    /// <summary>The text that was looked for.</summary>
+    public string SearchText { get => _searchText; private set => this.RaiseAndSetIfChanged(ref _searchText, value); }
+
+    public StepSearchResultViewModel? SelectedStep { get => _selectedStep; set => this.RaiseAndSetIfChanged(ref _selectedStep, value); }
+
+    public ParameterSearchResultViewModel? SelectedParameter { get => _selectedParameter; set => this.RaiseAndSetIfChanged(ref _selectedParameter, value); }
+
+    /// <summary>Runs the last search again; set by the screen.</summary>
+    public ReactiveCommand<Unit, Unit>? Update { get; set; }
+
+    /// <summary>Replaces the results with those of a search for <paramref name="searchText"/>.</summary>
+    public void Show(string searchText, IEnumerable<StepSearchResultViewModel> steps, IEnumerable<ParameterSearchResultViewModel> parameters)
+    {
+        SearchText = searchText;
+        Steps.Clear();
+        Parameters.Clear();
+        foreach (var step in steps)
+        {
+            Steps.Add(step);
+        }
+
+        foreach (var parameter in parameters)
+        {
+            Parameters.Add(parameter);
+        }
+
+        this.RaisePropertyChanged(nameof(ResultsFound));
+    }
+}
+
+/// <summary>A step that a search found.</summary>
+public class StepSearchResultViewModel : ViewModelBase
+{
+    public StepSearchResultViewModel(ScriptDocumentViewModel script, AbstractStep step, Action<AbstractStep> goToStep)
+    {
+        Script = script;
+        Step = step;
+        NavigateToStep = ReactiveCommand.Create(() => goToStep(step));
+    }
+
+    public ScriptDocumentViewModel Script { get; }
+
+    public AbstractStep Step { get; }
+
+    public string StepName => string.IsNullOrEmpty(Step.Title) ? Step.Representation : $"{Step.Title}: {Step.Representation}";
+
+    public ReactiveCommand<Unit, Unit> NavigateToStep { get; }
+}
+
+/// <summary>A parameter that a search found; going to it makes its script the active one.</summary>
+public class ParameterSearchResultViewModel : ViewModelBase
+{
+    public ParameterSearchResultViewModel(ScriptDocumentViewModel script, Parameter parameter, Action<ScriptDocumentViewModel> goToScript)
+    {
+        Script = script;
+        Parameter = parameter;
+        NavigateToParameter = ReactiveCommand.Create(() => goToScript(script));
+    }
+
+    public ScriptDocumentViewModel Script { get; }
+
+    public Parameter Parameter { get; }
+
+    public string TypeName => Parameter.Type.Representation();
+
+    public ReactiveCommand<Unit, Unit> NavigateToParameter { get; }
 }

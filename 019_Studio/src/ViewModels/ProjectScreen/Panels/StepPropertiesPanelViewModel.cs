@@ -45,6 +45,13 @@ public class StepPropertiesPanelViewModel : ViewModelBase
 
         EditProperty = ReactiveCommand.CreateFromObservable<StepPropertyValueEditorViewModel, Unit>(
             property => ShowPropertyEditor.Handle(new PropertyEditorScreenViewModel(property)));
+        CaptureHotkey = ReactiveCommand.CreateFromObservable<StepPropertyValueEditorViewModel, Unit>(
+            property => ReadHotkey.Handle(Unit.Default)
+                .Where(hotkey => hotkey is { HasValue: true, Key.Length: > 0 })
+                .Do(hotkey => property.SetHotkey(hotkey!))
+                .Select(_ => Unit.Default)
+                .DefaultIfEmpty(Unit.Default),
+            this.WhenAnyValue(x => x.Step).Select(step => step is not null));
     }
 
     /// <summary>The active script document.</summary>
@@ -73,6 +80,12 @@ public class StepPropertiesPanelViewModel : ViewModelBase
 
     /// <summary>Shows the editor window; it completes when the window closes.</summary>
     public Interaction<PropertyEditorScreenViewModel, Unit> ShowPropertyEditor { get; } = new();
+
+    /// <summary>Captures a key combination into a hotkey property.</summary>
+    public ReactiveCommand<StepPropertyValueEditorViewModel, Unit> CaptureHotkey { get; }
+
+    /// <summary>Shows the hotkey reader; it answers the combination read (applied or not), or null.</summary>
+    public Interaction<Unit, BR.Core.HotkeyArguments?> ReadHotkey { get; } = new();
 
     private static async Task<(AbstractStep? Step, IReadOnlyList<StepPropertyValueEditorViewModel> Properties)> CreateEditorsAsync(
         ScriptDocumentViewModel? document, AbstractStep? step)

@@ -81,9 +81,26 @@ public class StepPropertyValueEditorViewModel : ViewModelBase
 
     public ReactiveCommand<Unit, Unit> AcceptChangesCommand { get; }
 
+    /// <summary>Puts a captured key combination on the step as the property's value, in place of an expression.</summary>
+    public void SetHotkey(BR.Core.HotkeyArguments hotkey)
+    {
+        if (!string.IsNullOrWhiteSpace(StepPropertyValue.Expression))
+        {
+            Step.SetPropertyExpression(StepPropertyValue.PropertyName, null);
+        }
+
+        Step.SetPropertyValue(StepPropertyValue.PropertyName, hotkey);
+        Expression = StepPropertyValue.ValueRepresentation;
+    }
+
     private static StepPropertyEditorKind GetEditorKind(StepPropertyValue value)
     {
         var type = value.Property.Type;
+        if (value.Property.IsIn && type == typeof(BR.Core.HotkeyArguments))
+        {
+            return StepPropertyEditorKind.Hotkey;
+        }
+
         if (value.Property.IsIn && type.IsEnum)
         {
             return type.IsDefined(typeof(FlagsAttribute), false) ? StepPropertyEditorKind.FlagsEnum : StepPropertyEditorKind.Enum;
@@ -119,5 +136,8 @@ public enum StepPropertyEditorKind
     FlagsEnum,
 
     /// <summary>An XPath, edited by its attributes.</summary>
-    XPath
+    XPath,
+
+    /// <summary>A key combination, captured from the keys the user presses.</summary>
+    Hotkey
 }

@@ -35,6 +35,7 @@ public class StepPropertiesPanelView : ReactiveUserControl<StepPropertiesPanelVi
         {
             this.OneWayBind(ViewModel, vm => vm.Properties, v => v._properties.ItemsSource).DisposeWith(d);
             this.BindInteraction(ViewModel, vm => vm.ShowPropertyEditor, ShowPropertyEditorHandler).DisposeWith(d);
+            this.BindInteraction(ViewModel, vm => vm.ReadHotkey, ReadHotkeyHandler).DisposeWith(d);
         });
     }
 
@@ -53,6 +54,7 @@ public class StepPropertiesPanelView : ReactiveUserControl<StepPropertiesPanelVi
         {
             StepPropertyEditorKind.Enum => new EnumStepPropertyView { ViewModel = property },
             StepPropertyEditorKind.FlagsEnum => new MultipleEnumStepPropertyView { ViewModel = property },
+            StepPropertyEditorKind.Hotkey => BuildHotkeyEditor(property),
             _ => BuildExpressionEditor(property),
         };
 
@@ -98,6 +100,41 @@ public class StepPropertiesPanelView : ReactiveUserControl<StepPropertiesPanelVi
         panel.Children.Add(text);
         return panel;
     }
+
+    /// <summary>A hotkey property: its combination, read-only, and a button that captures a new one from the keys pressed.</summary>
+    private Control BuildHotkeyEditor(StepPropertyValueEditorViewModel property)
+    {
+        var text = new TextBox { Text = property.Expression, IsReadOnly = true, Watermark = property.StepPropertyValue.Property.TypeRepresentation };
+        var capture = new Button { Content = "…", Padding = new Thickness(6d, 0d), VerticalAlignment = VerticalAlignment.Stretch, IsEnabled = !property.IsReadOnly };
+        ToolTip.SetTip(capture, UIElements.HotkeyReaderView_Title);
+        capture.Click += (_, _) => ViewModel?.CaptureHotkey.Execute(property).Subscribe(_ => text.Text = property.Expression);
+
+        var panel = new DockPanel();
+        DockPanel.SetDock(capture, Avalonia.Controls.Dock.Right);
+        panel.Children.Add(capture);
+        panel.Children.Add(text);
+        return panel;
+    }
+
+    private IObservable<Unit> ReadHotkeyHandler(IInteractionContext<Unit, BR.Core.HotkeyArguments?> interaction)
+        => Observable.FromAsync(async () =>
+        {
+            var reader = new Studio.Views.ProjectScreen.Tools.HotkeyReaderView();
+            if (TopLevel.GetTopLevel(this) is Window owner)
+            {
+                reader.WindowStartupLocation = WindowStartupLocation.CenterOwner;
+                await reader.ShowDialog(owner);
+            }
+            else
+            {
+                var closed = new TaskCompletionSource();
+                reader.Closed += (_, _) => closed.TrySetResult();
+                reader.Show();
+                await closed.Task;
+            }
+
+            interaction.SetOutput(reader.HotkeyArguments);
+        }, RxApp.MainThreadScheduler);
 
     private IObservable<Unit> ShowPropertyEditorHandler(IInteractionContext<PropertyEditorScreenViewModel, Unit> interaction)
         => Observable.FromAsync(async () =>

@@ -1,6 +1,7 @@
 using BR.Core;
 using Avalonia.Controls;
 using Avalonia.Input;
+using Avalonia.Interactivity;
 using System.Reactive.Disposables;
 using DynamicData.Binding;
 using System;

@@ -12,7 +12,7 @@ namespace Studio.Views.ProjectScreen.Tools
             InitializeComponent();
             
             // Decodes the embedded image bytes in memory, so no file on disk is needed.
-            var bytes = Images.HotKeys;
+            var bytes = Localization.Images.HotKeys;
             var stream = new MemoryStream(bytes);
             HotKeysImage.Source = new Bitmap(stream);
         }

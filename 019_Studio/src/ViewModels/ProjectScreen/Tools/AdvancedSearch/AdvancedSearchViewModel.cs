@@ -1,6 +1,7 @@
 using System.ComponentModel.DataAnnotations;
 using System.Reactive;
 using System.Reactive.Linq;
+using System.Text.RegularExpressions;
 using ReactiveUI;
 using UI.Core;
 
@@ -33,8 +34,9 @@ public class AdvancedSearchViewModel : ViewModelBase
     public AdvancedSearchViewModel()
     {
         StartSearch = ReactiveCommand.Create(() => { }, this.WhenAnyValue(
-            x => x.TextSearch, x => x.IsSearchInSteps, x => x.IsSearchInParametrs,
-            (text, inSteps, inParameters) => !string.IsNullOrEmpty(text) && (inSteps == true || inParameters == true)));
+            x => x.TextSearch, x => x.IsSearchInSteps, x => x.IsSearchInParametrs, x => x.IsRegex,
+            (text, inSteps, inParameters, isRegex) => !string.IsNullOrEmpty(text) && (inSteps == true || inParameters == true)
+                && (isRegex != true || IsValidRegex(text))));
     }
 
     public bool? IsRegex { get => _isRegex; set => this.RaiseAndSetIfChanged(ref _isRegex, value); }
@@ -54,4 +56,17 @@ public class AdvancedSearchViewModel : ViewModelBase
     public SearchArea ParameterSearchArea { get => _parameterSearchArea; set => this.RaiseAndSetIfChanged(ref _parameterSearchArea, value); }
 
     public ReactiveCommand<Unit, Unit> StartSearch { get; }
+
+    private static bool IsValidRegex(string text)
+    {
+        try
+        {
+            _ = new Regex(text);
+            return true;
+        }
+        catch (ArgumentException)
+        {
+            return false;
+        }
+    }
 }
