@@ -1,0 +1,209 @@
+using System.Reactive.Linq;
+using System.Reactive.Threading.Tasks;
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Headless;
+using Avalonia.Headless.XUnit;
+using Avalonia.Input;
+using Avalonia.Interactivity;
+using Avalonia.VisualTree;
+using BR.Core;
+using BR.Logic;
+using BR.Logic.Savers;
+using Microsoft.Extensions.DependencyInjection;
+using ReactiveUI;
+using Splat;
+using Studio;
+using Studio.Core;
+using Studio.Data.Converters;
+using Studio.Settings;
+using Studio.ViewModels;
+using Studio.ViewModels.ProjectScreen;
+using Studio.ViewModels.ProjectScreen.Panels;
+using Studio.ViewModels.ProjectScreen.Tools.AdvancedSearch;
+using Studio.Views;
+using Studio.Views.ProjectScreen;
+using Studio.Views.ProjectScreen.Panels;
+using Studio.Views.ProjectScreen.Tools;
+using Tests.Runner;
+
+namespace Tests.Studio;
+
+/// <summary>The advanced search and its results panel, and the capture of a hotkey into a step property.</summary>
+[Collection("Studio settings")]
+public class StudioSearchAndHotkeyTests
+{
+    public class HotkeyActivity : Activity
+    {
+        public HotkeyArguments? Keys { get; set; }
+
+        public override void Execute(int? optionID)
+        {
+        }
+    }
+
+    [AvaloniaFact]
+    public async Task Ctrl_F_searches_the_active_script_and_lists_the_steps_found_whose_go_to_selects_the_step()
+    {
+        Environment.SetEnvironmentVariable("EVVIVIO_STUDIO_DATA_DIR", Directory.CreateTempSubdirectory("studio-search-").FullName);
+        // As the Studio's start-up registers its views and the platform options and settings a document's view reads,
+        // and its App.axaml the dock's theme and the converters of the document's templates.
+        Splat.Locator.CurrentMutable.RegisterViewsForViewModels(typeof(App).Assembly);
+        if (Splat.Locator.Current.GetService<IStudioPlatformOptions>() is null)
+        {
+            Splat.Locator.CurrentMutable.RegisterStudioPlatformOptions();
+            Splat.Locator.CurrentMutable.RegisterConstant<UI.Interfaces.IUiSettings>(ApplicationSettings.Default);
+            Splat.Locator.CurrentMutable.RegisterConstant<IApplicationSettings>(ApplicationSettings.Default);
+        }
+        Application.Current!.Resources["CommentHeightConverter"] = new CommentHeightConverter();
+        Application.Current.Resources["BoolToTextConverter"] = new BoolToTextConverter();
+        Application.Current.Resources["SubstractValueConverter"] = new SubstractValueConverter();
+        if (!Application.Current!.Styles.OfType<Dock.Avalonia.Themes.Fluent.DockFluentTheme>().Any())
+        {
+            Application.Current.Styles.Add(new Dock.Avalonia.Themes.Fluent.DockFluentTheme());
+        }
+        ApplicationSettings.TryLoad(out var settings);
+        var window = new MainWindow { ViewModel = StudioScreenTests.StudioServices(settings).GetRequiredService<MainViewModel>() };
+        window.Show();
+        var screen = window.ViewModel.ProjectScreen;
+        await RunnerHost.WaitUntilAsync(() => window.GetVisualDescendants().OfType<ProjectScreenView>().Any(v => v.ViewModel == screen));
+        await screen.OpenFileAsync(SampleCopy("Main.pix"));
+        var document = screen.ActiveDocument!;
+
+        window.KeyPressQwerty(PhysicalKey.F, RawInputModifiers.Control);
+        await RunnerHost.WaitUntilAsync(() => window.OwnedWindows.OfType<AdvancedSearchView>().Any());
+        var dialog = window.OwnedWindows.OfType<AdvancedSearchView>().Single();
+        dialog.SearchText.Text = "TOTAL";
+        Click(dialog.startSearchButton);
+
+        // Case is ignored by default: the comment, the set of total, the condition on it and the two verdicts name it.
+        var results = screen.SearchResultViewModel;
+        await RunnerHost.WaitUntilAsync(() => results.ResultsFound == 5);
+        var walker = new BR.Logic.Scripting.Base.ScriptWalker(document.Script).AllSteps;
+        Assert.Equal(walker.Where(s => s.Representation.Contains("total") || s.PropertyValues.Any(v => v.Expression?.Contains("total") == true)),
+            results.Steps.Select(r => r.Step));
+        // The results panel comes forward with the text looked for.
+        var panel = await WaitForAsync(() => window.GetVisualDescendants().OfType<SearchResultPanelView>().FirstOrDefault(v => v.searchTextBlock.Text == "TOTAL"));
+        Assert.True(panel.IsEffectivelyVisible);
+
+        var found = results.Steps[2];
+        panel.stepsDataGrid.SelectedItem = found;
+        panel.stepsGoToMenuItem.RaiseEvent(new RoutedEventArgs(MenuItem.ClickEvent));
+        Assert.Equal([found.Step], document.EditableSteps);
+        window.Close();
+    }
+
+    [AvaloniaFact]
+    public async Task The_search_matches_regular_expressions_and_case_in_the_steps_or_parameters_of_the_area_and_updates()
+    {
+        Environment.SetEnvironmentVariable("EVVIVIO_STUDIO_DATA_DIR", Directory.CreateTempSubdirectory("studio-search-").FullName);
+        ApplicationSettings.TryLoad(out var settings);
+        var screen = StudioScreenTests.StudioServices(settings).GetRequiredService<MainViewModel>().ProjectScreen;
+        await screen.OpenFileAsync(SampleCopy("First.pix"));
+        await screen.OpenFileAsync(SampleCopy("Second.pix"));
+        // The dialog's options as the user sets them; it starts the search when its button can.
+        Action<AdvancedSearchViewModel> set = _ => { };
+        AdvancedSearchViewModel options = null!;
+        screen.ShowSearchDialog.RegisterHandler(async context =>
+        {
+            set(options = context.Input);
+            context.SetOutput(await options.StartSearch.CanExecute.FirstAsync().ToTask());
+        });
+        screen.SetActivePanelResult.RegisterHandler(context => context.SetOutput(System.Reactive.Unit.Default));
+        async Task Search(Action<AdvancedSearchViewModel> setOptions)
+        {
+            set = setOptions;
+            await screen.Search.Execute().ToTask();
+        }
+
+        // A regular expression over the parameters of the open scripts, names and types alike.
+        await Search(o => (o.TextSearch, o.IsRegex, o.IsSearchInSteps, o.IsSearchInParametrs, o.ParameterSearchArea) = ("^(i|String)$", true, false, true, SearchArea.OpenScripts));
+        Assert.Empty(screen.SearchResultViewModel.Steps);
+        Assert.Equal(["First i", "First verdict", "Second i", "Second verdict"],
+            screen.SearchResultViewModel.Parameters.Select(p => $"{p.Script.Name} {p.Parameter.Name}"));
+
+        // Plain text with case finds nothing where the script has it only in lower case.
+        await Search(o => (o.TextSearch, o.IgnoreCase) = ("Total", false));
+        Assert.Equal(0, screen.SearchResultViewModel.ResultsFound);
+
+        // An invalid pattern can't be searched; the active script's steps are searched again after a change.
+        await Search(o => (o.TextSearch, o.IsRegex) = ("i < (count", true));
+        Assert.False(await options.StartSearch.CanExecute.FirstAsync().ToTask());
+        await Search(o => (o.TextSearch, o.IsRegex) = (@"i \+ 1", true));
+        Assert.Single(screen.SearchResultViewModel.Steps);
+        Assert.Equal("Second", screen.SearchResultViewModel.Steps[0].Script.Name);
+        screen.ActiveDocument!.Script.Logic.Add(new PropertySet { VariableName = "j", Expression = "i + 1" }, true);
+        await screen.SearchResultViewModel.Update!.Execute().ToTask();
+        Assert.Equal(2, screen.SearchResultViewModel.ResultsFound);
+    }
+
+    [AvaloniaFact]
+    public async Task A_hotkey_property_takes_the_keys_pressed_in_the_hotkey_reader_and_keeps_them_in_the_saved_script()
+    {
+        var script = new Script();
+        var step = new ExecutableStep(typeof(HotkeyActivity));
+        script.Logic.Add(step, false);
+        var file = Path.Combine(Directory.CreateTempSubdirectory("studio-hotkey-").FullName, "keys.pix");
+        var document = new ScriptDocumentViewModel(file, script);
+        var panel = new StepPropertiesPanelViewModel { Document = document };
+        document.EditableSteps.Add(step);
+        var window = new Window { Content = new StepPropertiesPanelView { ViewModel = panel } };
+        window.Show();
+        await RunnerHost.WaitUntilAsync(() => panel.Properties.Count == 1);
+        Assert.Equal(StepPropertyEditorKind.Hotkey, panel.Properties[0].EditorKind);
+        var capture = await WaitForAsync(() => window.GetVisualDescendants().OfType<Button>().FirstOrDefault());
+
+        // Escape closes the reader and leaves the property as it was.
+        async Task<HotkeyReaderView> OpenReaderAsync()
+        {
+            Click(capture);
+            return await WaitForAsync(() => window.OwnedWindows.OfType<HotkeyReaderView>().FirstOrDefault(r => r.IsVisible));
+        }
+        var reader = await OpenReaderAsync();
+        reader.KeyPressQwerty(PhysicalKey.Q, RawInputModifiers.None);
+        reader.KeyPressQwerty(PhysicalKey.Escape, RawInputModifiers.None);
+        await RunnerHost.WaitUntilAsync(() => !reader.IsVisible);
+        Assert.Null(step.GetPropertyValue(nameof(HotkeyActivity.Keys)).Value);
+
+        reader = await OpenReaderAsync();
+        reader.KeyPressQwerty(PhysicalKey.ControlLeft, RawInputModifiers.Control);
+        reader.KeyPressQwerty(PhysicalKey.ShiftLeft, RawInputModifiers.Control | RawInputModifiers.Shift);
+        reader.KeyPressQwerty(PhysicalKey.Digit5, RawInputModifiers.Control | RawInputModifiers.Shift);
+        Assert.Equal("Ctrl + Shift + 5", reader.FindControl<TextBlock>("hotkeyTextBlock")!.Text);
+        reader.KeyPressQwerty(PhysicalKey.Enter, RawInputModifiers.None);
+        await RunnerHost.WaitUntilAsync(() => step.GetPropertyValue(nameof(HotkeyActivity.Keys)).Value is not null);
+        Assert.True(document.IsDirty);
+        Assert.Contains(window.GetVisualDescendants().OfType<TextBox>(), t => t.Text == "Ctrl + Shift + 5");
+
+        document.Save();
+        var saved = Assert.IsType<HotkeyArguments>(new FileSaver(file).ReadScript(file).Logic.Childs.Single().GetPropertyValue(nameof(HotkeyActivity.Keys)).Value);
+        Assert.Equal((true, false, true, (int)Key.D5, "5"), (saved.TypeCTRL, saved.TypeALT, saved.TypeSHIFT, saved.InputKey, saved.Key));
+        window.Close();
+
+        // The hotkeys cheat-sheet shows the image the Studio's resources hold.
+        var info = new HotkeysInfoWindow();
+        Assert.NotNull(info.FindControl<Image>("HotKeysImage")!.Source);
+    }
+
+    /// <summary>A copy of the example project's script under another name, in a folder of its own.</summary>
+    private static string SampleCopy(string name)
+    {
+        var path = Path.Combine(Directory.CreateTempSubdirectory("studio-search-").FullName, name);
+        File.Copy(Path.Combine(AppContext.BaseDirectory, "samples", "Example", "Main.pix"), path);
+        return path;
+    }
+
+    private static async Task<T> WaitForAsync<T>(Func<T?> find) where T : class
+    {
+        T? found = null;
+        await RunnerHost.WaitUntilAsync(() => (found = find()) is not null);
+        return found!;
+    }
+
+    /// <summary>A user's click: the button's Click event, then its command.</summary>
+    private static void Click(Button button)
+    {
+        button.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+        button.Command?.Execute(button.CommandParameter);
+    }
+}
