@@ -82,9 +82,11 @@ public class StudioSearchAndHotkeyTests
         var walker = new BR.Logic.Scripting.Base.ScriptWalker(document.Script).AllSteps;
         Assert.Equal(walker.Where(s => s.Representation.Contains("total") || s.PropertyValues.Any(v => v.Expression?.Contains("total") == true)),
             results.Steps.Select(r => r.Step));
-        // The results panel comes forward with the text looked for.
+        // The results panel comes forward with the text looked for, its title with the count.
         var panel = await WaitForAsync(() => window.GetVisualDescendants().OfType<SearchResultPanelView>().FirstOrDefault(v => v.searchTextBlock.Text == "TOTAL"));
         Assert.True(panel.IsEffectivelyVisible);
+        var view = window.GetVisualDescendants().OfType<ProjectScreenView>().First(v => v.ViewModel == screen);
+        Assert.Equal("Search results (5)", NameScope.GetNameScope(view)!.Find<global::Studio.Controls.StudioDockTool>("SearchResultTool")!.Title);
 
         var found = results.Steps[2];
         panel.stepsDataGrid.SelectedItem = found;

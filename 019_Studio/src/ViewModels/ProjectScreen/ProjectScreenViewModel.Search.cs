@@ -28,7 +28,9 @@ public partial class ProjectScreenViewModel
             () =>
             {
                 var options = new AdvancedSearchViewModel();
+                // The dialog may answer off the UI thread; the results panel is filled on it.
                 return ShowSearchDialog.Handle(options)
+                    .ObserveOn(RxApp.MainThreadScheduler)
                     .Where(started => started)
                     .Do(_ =>
                     {

@@ -471,6 +471,7 @@ public class ErrorItemViewModel : ViewModelBase
 public class SearchResultViewModel : ViewModelBase
 {
     private string _searchText = string.Empty;
+    private int _resultsFound;
     private StepSearchResultViewModel? _selectedStep;
     private ParameterSearchResultViewModel? _selectedParameter;
 
@@ -478,7 +479,7 @@ public class SearchResultViewModel : ViewModelBase
 
     public ObservableCollection<ParameterSearchResultViewModel> Parameters { get; } = new();
 
-    public int ResultsFound => Steps.Count + Parameters.Count;
+    public int ResultsFound { get => _resultsFound; private set => this.RaiseAndSetIfChanged(ref _resultsFound, value); }
 
     /// <summary>The text that was looked for.</summary>
     public string SearchText { get => _searchText; private set => this.RaiseAndSetIfChanged(ref _searchText, value); }
@@ -506,7 +507,7 @@ public class SearchResultViewModel : ViewModelBase
             Parameters.Add(parameter);
         }
 
-        this.RaisePropertyChanged(nameof(ResultsFound));
+        ResultsFound = Steps.Count + Parameters.Count;
     }
 }
 

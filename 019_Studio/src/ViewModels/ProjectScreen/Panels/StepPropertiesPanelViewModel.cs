@@ -47,6 +47,7 @@ public class StepPropertiesPanelViewModel : ViewModelBase
             property => ShowPropertyEditor.Handle(new PropertyEditorScreenViewModel(property)));
         CaptureHotkey = ReactiveCommand.CreateFromObservable<StepPropertyValueEditorViewModel, Unit>(
             property => ReadHotkey.Handle(Unit.Default)
+                .ObserveOn(RxApp.MainThreadScheduler)
                 .Where(hotkey => hotkey is { HasValue: true, Key.Length: > 0 })
                 .Do(hotkey => property.SetHotkey(hotkey!))
                 .Select(_ => Unit.Default)
