@@ -525,7 +525,16 @@ public class StepSearchResultViewModel : ViewModelBase
 
     public AbstractStep Step { get; }
 
-    public string StepName => string.IsNullOrEmpty(Step.Title) ? Step.Representation : $"{Step.Title}: {Step.Representation}";
+    /// <summary>The step's title and text, with each "[Property]" of the text replaced by the property's value.</summary>
+    public string StepName
+    {
+        get
+        {
+            var text = System.Text.RegularExpressions.Regex.Replace(Step.Representation, @"\[(\w+)\]", match =>
+                Step.PropertyValues.FirstOrDefault(v => v.PropertyName == match.Groups[1].Value)?.ValueRepresentation ?? match.Value);
+            return string.IsNullOrEmpty(Step.Title) ? text : $"{Step.Title}: {text}";
+        }
+    }
 
     public ReactiveCommand<Unit, Unit> NavigateToStep { get; }
 }
