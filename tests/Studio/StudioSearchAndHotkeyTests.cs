@@ -159,7 +159,8 @@ public class StudioSearchAndHotkeyTests
         async Task<HotkeyReaderView> OpenReaderAsync()
         {
             Click(capture);
-            return await WaitForAsync(() => window.OwnedWindows.OfType<HotkeyReaderView>().FirstOrDefault(r => r.IsVisible));
+            // It has the keyboard as it opens, or it would hear no keys until clicked.
+            return await WaitForAsync(() => window.OwnedWindows.OfType<HotkeyReaderView>().FirstOrDefault(r => r.IsVisible && r.IsKeyboardFocusWithin));
         }
         var reader = await OpenReaderAsync();
         reader.KeyPressQwerty(PhysicalKey.Q, RawInputModifiers.None);

@@ -120,6 +120,12 @@ public class StepPropertiesPanelView : ReactiveUserControl<StepPropertiesPanelVi
         => Observable.FromAsync(async () =>
         {
             var reader = new Studio.Views.ProjectScreen.Tools.HotkeyReaderView();
+            // The reader hears the keys only while something in it has the focus.
+            reader.Opened += (_, _) =>
+            {
+                reader.Focusable = true;
+                reader.Focus();
+            };
             if (TopLevel.GetTopLevel(this) is Window owner)
             {
                 reader.WindowStartupLocation = WindowStartupLocation.CenterOwner;
