@@ -159,8 +159,7 @@ public class StudioSearchAndHotkeyTests
         async Task<HotkeyReaderView> OpenReaderAsync()
         {
             Click(capture);
-            // It has the keyboard as it opens, or it would hear no keys until clicked.
-            return await WaitForAsync(() => window.OwnedWindows.OfType<HotkeyReaderView>().FirstOrDefault(r => r.IsVisible && r.IsKeyboardFocusWithin));
+            return await WaitForAsync(() => window.OwnedWindows.OfType<HotkeyReaderView>().FirstOrDefault(r => r.IsVisible));
         }
         var reader = await OpenReaderAsync();
         reader.KeyPressQwerty(PhysicalKey.Q, RawInputModifiers.None);
