@@ -62,7 +62,7 @@ public partial class ProjectScreenViewModel : ViewModelBase, IRoutableViewModel,
         StartWebRecorder = ReactiveCommand.CreateFromTask(RecordWebAsync, this.WhenAnyValue(x => x.ActiveDocument).Select(d => d is not null));
         StartScreenRecorder = Unavailable();
         RunScrapingDataMaster = Unavailable();
-        Search = Unavailable();
+        Search = CreateSearch();
         AnalyzeProject = ReactiveCommand.Create(Analyze);
         OpenCatalog = Unavailable();
         OpenProjectLog = Unavailable();
