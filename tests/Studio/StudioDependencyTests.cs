@@ -20,6 +20,7 @@ using Studio.ViewModels.ProjectScreen;
 using Studio.ViewModels.ProjectScreen.Tools.DependencyManager;
 using Studio.Views.ProjectScreen.Panels;
 using Studio.Views.ProjectScreen.Tools.DependencyManager;
+using Splat;
 using Tests.Runner;
 
 namespace Tests.Studio;
@@ -184,6 +185,9 @@ public class StudioDependencyTests
         File.WriteAllText(Path.Combine(folder, "packages.config"), $"<packages>{packages}</packages>");
         ApplicationSettings.TryLoad(out var settings);
         var screen = StudioScreenTests.StudioServices(settings).GetRequiredService<MainViewModel>().ProjectScreen;
+        // As the Studio's start-up resolves it, over the package folder of these settings; a lazy one an earlier test
+        // made over a resolver without the folder would otherwise stay.
+        Locator.CurrentMutable.RegisterConstant<INuGetSettingsManager>(new NuGetSettingsManager(new LocalDependencyFolderFactory(new System.IO.Abstractions.FileSystem())));
         await screen.OpenFileAsync(Path.Combine(folder, "Example.pixproj"));
         return (screen, folder);
     }
