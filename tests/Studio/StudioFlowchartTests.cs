@@ -97,11 +97,20 @@ public class StudioFlowchartTests
         script.Logic.Insert(0, new[] { a, comment, loop, b, jump }, false);
         loop.Add(x, false);
 
-        var (window, flowchart, _) = await ShowAsync(script);
-        // A step's caption names its values, each a link.
+        var (window, flowchart, document) = await ShowAsync(script);
+        // A step's caption names its values, each a link; a "set variable" step's assignment is its link, which
+        // edits its expression.
         var caption = NodeOf(window, jump).GetVisualDescendants().OfType<FlowchartStepRepresentation>().Single().MainTextBlock!;
         Assert.Contains(caption.Inlines!.OfType<Avalonia.Controls.Documents.Run>(), run => run.Text == "Condition: ");
         Assert.Contains(caption.Inlines!.OfType<Avalonia.Controls.Documents.InlineUIContainer>(), link => link.Child is TextBlock text && text.Classes.Contains("link") && ((Avalonia.Controls.Documents.Run)text.Inlines![0]).Text == "i < 3");
+        document.EditPropertySetExpression.RegisterHandler(context => context.SetOutput(context.Input == a ? "2" : null));
+        var assignment = NodeOf(window, a).GetVisualDescendants().OfType<TextBlock>().Single(t => t.Classes.Contains("link"));
+        Assert.Equal("a = 1", assignment.Text);
+        var point = assignment.TranslatePoint(new Point(5, 5), window)!.Value;
+        window.MouseDown(point, MouseButton.Left);
+        AvaloniaHeadlessPlatform.ForceRenderTimerTick();
+        window.MouseUp(point, MouseButton.Left);
+        await WaitUntilAsync(() => a.Expression == "2");
 
         Assert.IsType<SingleNode>(NodeOf(window, a));
         Assert.IsType<SingleNode>(NodeOf(window, x));

@@ -50,6 +50,8 @@ public sealed class FlowchartStepRepresentation : TemplatedControl
     private CompositeDisposable? _bindingsDisposables;
 
     private bool _isMouseDown;
+    private TextBlock? _pressedLink;
+    private const string LinkClassName = "link";
 
     private readonly PropertyValuePairRepresentationBuilder _propertyValuePairRepresentationBuilder;
     private readonly ToolTipRepresentationBuilder _toolTipRepresentationBuilder;
@@ -150,9 +152,10 @@ public sealed class FlowchartStepRepresentation : TemplatedControl
         ToolTip.SetIsOpen(_textBlock, isOpen);
     }
         
+    /// <summary>A link's click is told as a click on this step's caption, which is what its handlers look at.</summary>
     private void HandleHyperlinkClick(object? sender, PointerReleasedEventArgs e)
     {
-        HyperlinkClick?.Invoke(sender, e);
+        HyperlinkClick?.Invoke(this, e);
     }
     
     private void HandleParentPanelMouseEnter(object? sender, PointerEventArgs e)
@@ -180,6 +183,7 @@ public sealed class FlowchartStepRepresentation : TemplatedControl
     private void HandleParentPanelMouseDown(object? sender, PointerPressedEventArgs e)
     {
         _isMouseDown = true;
+        _pressedLink = LinkAt(e);
 
         // Pressing or dragging closes the tooltip whatever the flags are, so it does not cover the
         // item while it is being moved.
@@ -189,7 +193,21 @@ public sealed class FlowchartStepRepresentation : TemplatedControl
     private void HandleParentPanelMouseUp(object? sender, PointerReleasedEventArgs e)
     {
         _isMouseDown = false;
+
+        // The text block re-parents its links whenever it is arranged again, as it is when the press
+        // starts a drag of the step, so a link may not be hit or may lose the release: a release
+        // over the pressed link that the link did not take is told here.
+        if (_pressedLink is { } link && LinkAt(e) == link && !ReferenceEquals(e.Source, link))
+        {
+            HandleHyperlinkClick(link, e);
+        }
+        _pressedLink = null;
     }
+
+    /// <summary>The caption's link under the pointer, found by where the links are.</summary>
+    private TextBlock? LinkAt(PointerEventArgs e)
+        => _textBlock?.Inlines?.OfType<Avalonia.Controls.Documents.InlineUIContainer>().Select(container => container.Child).OfType<TextBlock>()
+            .FirstOrDefault(link => link.Classes.Contains(LinkClassName) && new Rect(link.Bounds.Size).Contains(e.GetPosition(link)));
 
     private void HandleParentPanelMouseMove(object? sender, PointerEventArgs e)
     {

@@ -84,6 +84,16 @@ internal sealed class PropertyValuePairRepresentationBuilder : RepresentationBui
             }
         }
 
+        // A "set variable" step has no property values: its assignment is its one link, which opens
+        // its expression editor.
+        if (count == 0 && Step is PropertySet propertySet)
+        {
+            var link = new TextBlock { Text = propertySet.Representation, Classes = { "link" } };
+            link.PointerReleased += _hyperlinkClickHandler;
+            TextBlock.Inlines?.Add(new InlineUIContainer { Child = link });
+            count = 1;
+        }
+
         TextBlock.UpdateLayout();
         
         // Set only after a full fill; an early return keeps the previous value.
