@@ -51,7 +51,6 @@ public sealed class FlowchartStepRepresentation : TemplatedControl
 
     private bool _isMouseDown;
     private TextBlock? _pressedLink;
-    private const string LinkClassName = "link";
 
     private readonly PropertyValuePairRepresentationBuilder _propertyValuePairRepresentationBuilder;
     private readonly ToolTipRepresentationBuilder _toolTipRepresentationBuilder;
@@ -207,7 +206,7 @@ public sealed class FlowchartStepRepresentation : TemplatedControl
     /// <summary>The caption's link under the pointer, found by where the links are.</summary>
     private TextBlock? LinkAt(PointerEventArgs e)
         => _textBlock?.Inlines?.OfType<Avalonia.Controls.Documents.InlineUIContainer>().Select(container => container.Child).OfType<TextBlock>()
-            .FirstOrDefault(link => link.Classes.Contains(LinkClassName) && new Rect(link.Bounds.Size).Contains(e.GetPosition(link)));
+            .FirstOrDefault(link => link.Classes.Contains(HyperlinkFactory.TextBlockHyperlinkClassName) && new Rect(link.Bounds.Size).Contains(e.GetPosition(link)));
 
     private void HandleParentPanelMouseMove(object? sender, PointerEventArgs e)
     {

@@ -18,7 +18,7 @@ namespace Studio.Controls;
 // representation are only created once per window open and are never destroyed.
 internal sealed class HyperlinkFactory : RepresentationItemFactory<InlineUIContainer>
 {
-    private const string TextBlockHyperlinkClassName = "link";
+    internal const string TextBlockHyperlinkClassName = "link";
 
     // Limit the width of text hyperlinks to prevent them from sticking out of the representation border. 
     private const double HyperlinkMaxWidth                    = 100;

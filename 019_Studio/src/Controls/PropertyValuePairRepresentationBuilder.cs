@@ -88,7 +88,7 @@ internal sealed class PropertyValuePairRepresentationBuilder : RepresentationBui
         // its expression editor.
         if (count == 0 && Step is PropertySet propertySet)
         {
-            var link = new TextBlock { Text = propertySet.Representation, Classes = { "link" } };
+            var link = new TextBlock { Text = propertySet.Representation, Classes = { HyperlinkFactory.TextBlockHyperlinkClassName } };
             link.PointerReleased += _hyperlinkClickHandler;
             TextBlock.Inlines?.Add(new InlineUIContainer { Child = link });
             count = 1;

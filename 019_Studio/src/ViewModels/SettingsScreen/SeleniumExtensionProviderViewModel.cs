@@ -17,17 +17,6 @@ namespace Studio.ViewModels.SettingsScreen;
 /// </summary>
 public class SeleniumExtensionProviderViewModel : ViewModelBase
 {
-    private static readonly ExtensionTypes[] DriverTypes =
-    [
-        ExtensionTypes.SeleniumChrome,
-        ExtensionTypes.SeleniumFirefox,
-        ExtensionTypes.SeleniumYandex,
-        ExtensionTypes.SeleniumEdgeChromium,
-        ExtensionTypes.SeleniumOpera,
-        ExtensionTypes.SeleniumEdge,
-        ExtensionTypes.SeleniumInternetExplorer,
-    ];
-
     private readonly IReadOnlyList<ExtensionViewModel> _drivers;
 
     private bool _isInstalled;
@@ -37,7 +26,7 @@ public class SeleniumExtensionProviderViewModel : ViewModelBase
     public SeleniumExtensionProviderViewModel()
     {
         // A driver with no installer on this system (the Windows-only ones) is left out.
-        _drivers = DriverTypes
+        _drivers = Models.WebDriverExtensionCreator.DriverTypes
             .Where(type => ExtensionProvider.GetProvider(type) is not null)
             .Select(type => new ExtensionViewModel(type))
             .ToList();

@@ -8,7 +8,8 @@ namespace Studio.ViewModels.SettingsScreen.Models;
 /// <summary>The web drivers the web-driver manager offers: those with an installer on this system.</summary>
 public class WebDriverExtensionCreator
 {
-    private static readonly ExtensionTypes[] DriverTypes =
+    /// <summary>The Selenium drivers of the suite; those with no installer on this system are left out where they are offered.</summary>
+    internal static readonly ExtensionTypes[] DriverTypes =
     [
         ExtensionTypes.SeleniumChrome,
         ExtensionTypes.SeleniumFirefox,
