@@ -19,6 +19,12 @@ namespace Activities.Desktop.Linux.Core
         public Accessible(AccessibilityBusConnection service, ObjectPath path) : base(service, path)
         {}
 
+        // One element on the bus is one accessible, however often a proxy for it is created.
+        public override bool Equals(object? obj)
+            => obj is Accessible other && other.Service.Destination == Service.Destination && other.Path.ToString() == Path.ToString();
+
+        public override int GetHashCode() => HashCode.Combine(Service.Destination, Path.ToString());
+
         public Task<(string, ObjectPath)> GetChildAtIndexAsync(int index)
         {
             // The object passed as state is handed back to the reply reader, which avoids

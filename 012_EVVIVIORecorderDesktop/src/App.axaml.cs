@@ -53,6 +53,8 @@ public partial class App : Application
         if (ApplicationLifetime is IClassicDesktopStyleApplicationLifetime desktop && Services != null)
         {
             desktop.MainWindow = CreateMainWindow(Services);
+            // The highlighter's frame is only hidden, so it does not keep the Recorder running.
+            desktop.ShutdownMode = ShutdownMode.OnMainWindowClose;
         }
 
         base.OnFrameworkInitializationCompleted();
@@ -78,6 +80,7 @@ public partial class App : Application
         RegisterIfMissing(splat, resolver => resolver.RegisterHookEventListener(), typeof(IHookEventListener));
         RegisterIfMissing(splat, resolver => resolver.RegisterXdo(), typeof(XdoLib.IXdoFactory));
         RegisterIfMissing(splat, resolver => resolver.RegisterVirtualScreen(), typeof(Images.Core.IVirtualScreen));
+        RegisterIfMissing(splat, resolver => resolver.RegisterMouseEmulator(), typeof(global::Desktop.Core.Mouse.IMouseEmulator));
         RegisterIfMissing(splat, resolver => resolver.RegisterLazySingleton<IHighliter>(() => new ElementHighlighter()), typeof(IHighliter));
         RegisterIfMissing(splat, resolver => resolver.RegisterLazySingleton<IWebHostMessageService>(() => new WebHostMessageSocketService()), typeof(IWebHostMessageService));
 

@@ -72,6 +72,14 @@ public class LinuxDesktopTests(DesktopSession session)
     }
 
     [Fact]
+    public async Task A_child_step_after_a_descendant_step_finds_its_elements_and_a_table_column_its_cells()
+    {
+        // The widget factory's tree view lists its cells flat under the table, four to a row.
+        var names = await FindAsync("//table/table_cell[@Index mod 4 = 2]").WaitAsync(TimeSpan.FromSeconds(60));
+        Assert.Equal(["Andrea", "Otto", "Orville", "Benjamin"], names.Select(c => c.GetText()));
+    }
+
+    [Fact]
     public async Task Click_toggles_a_check_box_once_and_focus_does_not_click()
     {
         var checkBox = await CheckBoxAsync();

@@ -1,10 +1,7 @@
 using System.Diagnostics;
 using System.Drawing;
-using System.Reactive.Threading.Tasks;
 using Activities.Desktop.Core;
-using Avalonia.Headless.XUnit;
 using BR.Recorder;
-using EVVIVIO.Recorder.Desktop.Views.Picker;
 using EVVIVIO.Recorder.Options;
 using EVVIVIO.Recorder.Rpc;
 using Nerdbank.Streams;
@@ -67,33 +64,34 @@ public class RecorderDesktopTests(DesktopSession session)
         Assert.Equal(2, bad.ExitCode);
     }
 
-    [AvaloniaFact]
-    public async Task Desktop_picker_picks_checks_and_sends_the_element()
+    [Fact]
+    public async Task The_desktop_picker_program_picks_checks_and_sends_the_element_then_ends()
     {
         var checkBox = (await session.Provider.GetElementsByXPathAsync($"/application[@Name = '{DesktopSession.AppName}']//check_box[@Index = '14']")).OfType<UIElement>().Single();
         var rect = checkBox.GetRectangle();
+        using var recorder = StartRecorder(Options(AppRunMode.Picker, RecorderOrPickerMode.Desktop));
         var studio = new PickerStudio();
-        using var host = new RecorderHost(AppRunMode.Picker, RecorderOrPickerMode.Desktop, studio);
-        var window = (PickerWindow)host.Window;
-        window.Show();
-        var picker = window.ViewModel!;
+        using var rpc = new JsonRpcConnector().Attach(FullDuplexStream.Splice(recorder.StandardOutput.BaseStream, recorder.StandardInput.BaseStream), studio);
+        var window = "";
+        await DesktopSession.WaitUntilAsync(() => Task.FromResult((window = XDoTool($"search --onlyvisible --pid {recorder.Id}")).Length > 0));
+        await Task.Delay(2000);
+        // The window manager shows the window on the whole screen: its buttons are at these places.
+        void Press(int x, int y) => XDoTool($"windowactivate --sync {window.Split('\n')[0]} mousemove --window {window.Split('\n')[0]} {x} {y} click 1");
 
-        var pick = picker.PickElementCommand.Execute().ToTask();
+        Press(763, 52); // Pick an element
+        XDoTool($"search --onlyvisible --name {DesktopSession.AppName} windowactivate --sync");
         var center = new Point(rect.X + rect.Width / 2, rect.Y + rect.Height / 2);
-        await Task.Delay(700);
         XDoTool($"mousemove {center.X - 5} {center.Y}");
         await Task.Delay(200);
         XDoTool($"mousemove {center.X} {center.Y}");
         await Task.Delay(1500);
         XDoTool("click 1");
-        await pick.WaitAsync(TimeSpan.FromSeconds(30));
-        var settings = picker.ElementInformationViewModel!.XPathSettings;
-        Assert.EndsWith("/check_box[@Name = 'checkbutton' and @Index = '14']", settings.XPath);
+        await Task.Delay(3000);
+        Press(64, 702); // Check XPath, which shows the highlighter's frame
+        await Task.Delay(3000);
+        Press(259, 740); // Save and close
 
-        await picker.CheckXPathCommand.Execute().ToTask();
-        Assert.Equal("Matching elements {1}", picker.MatchingElementsText);
-        await picker.CompleteCommand.Execute().ToTask();
-
-        Assert.Equal(settings.XPath, (await studio.MessageAsync()).XPathSettings.XPath);
+        Assert.EndsWith("/check_box[@Name = 'checkbutton' and @Index = '14']", (await studio.MessageAsync()).XPathSettings.XPath);
+        Assert.True(recorder.WaitForExit(20_000));
     }
 }

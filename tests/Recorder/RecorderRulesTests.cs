@@ -46,9 +46,15 @@ public class RecorderRulesTests
             XPathParser.ParseXpathToSettings("/html[1]/body[1]/ul[1]/li[3]")));
         Assert.Equal("/html[1]/body[1]/ul[1]/li", columns.Columns[1].XPath);
 
+        // Cells side by side under their table: every fourth cell from the first picked one.
+        Assert.True(columns.AddColumn(
+            XPathParser.ParseXpathToSettings("/app/table[@Index = '0']/table_cell[@Name = 'Andrea' and @Index = '6']"),
+            XPathParser.ParseXpathToSettings("/app/table[@Index = '0']/table_cell[@Name = 'Otto' and @Index = '10']")));
+        Assert.Equal("/app/table[@Index = '0']/table_cell[@Index mod 4 = 2]", columns.Columns[2].XPath);
+
         Assert.False(columns.AddColumn(XPathParser.ParseXpathToSettings("/html/body/li"), XPathParser.ParseXpathToSettings("/html/body/ul/li")));
         Assert.False(columns.AddColumn(XPathParser.ParseXpathToSettings("/html/body/li"), XPathParser.ParseXpathToSettings("/html/body/p")));
-        Assert.Equal(2, columns.Columns.Count);
+        Assert.Equal(3, columns.Columns.Count);
     }
 
     [Fact]

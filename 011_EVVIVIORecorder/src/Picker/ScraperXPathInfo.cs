@@ -1,5 +1,6 @@
 using BR.XPath;
 
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -26,6 +27,7 @@ namespace EVVIVIO.Recorder.Picker
             }
 
             var column = new XPathSettings();
+            var sameParent = true;
             foreach (var (a, b) in firstNodes.Zip(secondNodes))
             {
                 var name = a.Name == b.Name ? a.Name : WithoutPosition(a.Name);
@@ -34,8 +36,20 @@ namespace EVVIVIO.Recorder.Picker
                     return false;
                 }
 
+                // Cells that stand side by side under their table, as a desktop table's do, are one
+                // column every so many cells: the step between the two picked ones.
+                if (sameParent && column.Nodes.Count == firstNodes.Count - 1
+                    && int.TryParse(IndexOf(a), out var firstIndex) && int.TryParse(IndexOf(b), out var secondIndex)
+                    && Math.Abs(firstIndex - secondIndex) > 1)
+                {
+                    var step = Math.Abs(firstIndex - secondIndex);
+                    name += $"[@Index mod {step} = {firstIndex % step}]";
+                }
+
+                var shared = a.Attributes.Where(x => b.Attributes.Any(y => y.Name == x.Name && y.Value == x.Value)).ToList();
+                sameParent &= a.Name == b.Name && shared.Count == a.Attributes.Count && shared.Count == b.Attributes.Count;
                 var node = new XPathNode { Name = name };
-                foreach (var attribute in a.Attributes.Where(x => b.Attributes.Any(y => y.Name == x.Name && y.Value == x.Value)))
+                foreach (var attribute in shared)
                 {
                     node.Attributes.Add(new XPathAttribute { Name = attribute.Name, Value = attribute.Value });
                 }
@@ -51,6 +65,8 @@ namespace EVVIVIO.Recorder.Picker
             Columns.Add(column);
             return true;
         }
+
+        private static string? IndexOf(XPathNode node) => node.Attributes.FirstOrDefault(x => x.Name == "Index")?.Value;
 
         private static string WithoutPosition(string name) => Regex.Replace(name, @"(\[\d+\])+$", "");
     }
