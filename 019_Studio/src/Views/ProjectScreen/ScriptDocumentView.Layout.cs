@@ -2,6 +2,7 @@ using System.Reactive;
 using System.Reactive.Disposables;
 using Avalonia.Controls;
 using Avalonia.Controls.Templates;
+using Avalonia.Markup.Xaml.Templates;
 using Avalonia.Platform.Storage;
 using Avalonia.ReactiveUI;
 using BR.Logic;
@@ -72,8 +73,14 @@ public partial class ScriptDocumentView : ReactiveUserControl<ScriptDocumentView
 
     private object? BuildStringUnresolvedStepTemplate(IServiceProvider? _) => CreateUnresolvedStepTemplate();
 
-    private object? BuildStringExecutableStepTemplate(IServiceProvider? _)
-        => CreateDataTemplate(typeof(AbstractStep), () => BuildStepHeader(new NameScope()));
+    // A tree template, as the first commit's rule for steps (ItemsSource = Childs): a container's
+    // steps are its tree item's children.
+    private object? BuildStringExecutableStepTemplate(IServiceProvider? _) => new TreeDataTemplate
+    {
+        DataType = typeof(AbstractStep),
+        ItemsSource = new Avalonia.Data.Binding(nameof(AbstractStep.Childs)),
+        Content = CreateDataTemplate(typeof(AbstractStep), () => BuildStepHeader(new NameScope())).Content,
+    };
 
     private object? BuildSingleNodeHeader(IServiceProvider? _) => BuildNodeHeader();
 
