@@ -14,6 +14,7 @@ using Microsoft.Extensions.DependencyInjection;
 using ReactiveUI;
 using Splat;
 using Studio;
+using Studio.Controls;
 using Studio.Core;
 using Studio.Data.Converters;
 using Studio.Settings;
@@ -45,29 +46,7 @@ public class StudioSearchAndHotkeyTests
     [AvaloniaFact]
     public async Task Ctrl_F_searches_the_active_script_and_lists_the_steps_found_whose_go_to_selects_the_step()
     {
-        Environment.SetEnvironmentVariable("EVVIVIO_STUDIO_DATA_DIR", Directory.CreateTempSubdirectory("studio-search-").FullName);
-        // As the Studio's start-up registers its views and the platform options and settings a document's view reads,
-        // and its App.axaml the dock's theme and the converters of the document's templates.
-        Splat.Locator.CurrentMutable.RegisterViewsForViewModels(typeof(App).Assembly);
-        if (Splat.Locator.Current.GetService<IStudioPlatformOptions>() is null)
-        {
-            Splat.Locator.CurrentMutable.RegisterStudioPlatformOptions();
-            Splat.Locator.CurrentMutable.RegisterConstant<UI.Interfaces.IUiSettings>(ApplicationSettings.Default);
-            Splat.Locator.CurrentMutable.RegisterConstant<IApplicationSettings>(ApplicationSettings.Default);
-        }
-        Application.Current!.Resources["CommentHeightConverter"] = new CommentHeightConverter();
-        Application.Current.Resources["BoolToTextConverter"] = new BoolToTextConverter();
-        Application.Current.Resources["SubstractValueConverter"] = new SubstractValueConverter();
-        if (!Application.Current!.Styles.OfType<Dock.Avalonia.Themes.Fluent.DockFluentTheme>().Any())
-        {
-            Application.Current.Styles.Add(new Dock.Avalonia.Themes.Fluent.DockFluentTheme());
-        }
-        ApplicationSettings.TryLoad(out var settings);
-        var window = new MainWindow { ViewModel = StudioScreenTests.StudioServices(settings).GetRequiredService<MainViewModel>() };
-        window.Show();
-        var screen = window.ViewModel.ProjectScreen;
-        await RunnerHost.WaitUntilAsync(() => window.GetVisualDescendants().OfType<ProjectScreenView>().Any(v => v.ViewModel == screen));
-        await screen.OpenFileAsync(SampleCopy("Main.pix"));
+        var (window, screen) = await ShowStudioAsync();
         var document = screen.ActiveDocument!;
 
         window.KeyPressQwerty(PhysicalKey.F, RawInputModifiers.Control);
@@ -88,10 +67,40 @@ public class StudioSearchAndHotkeyTests
         var view = window.GetVisualDescendants().OfType<ProjectScreenView>().First(v => v.ViewModel == screen);
         Assert.Equal("Search results (5)", NameScope.GetNameScope(view)!.Find<global::Studio.Controls.StudioDockTool>("SearchResultTool")!.Title);
 
-        var found = results.Steps[2];
+        // The first verdict, in the If's IfTrue: go to expands the way to its row in the list and selects it.
+        var found = results.Steps[3];
         panel.stepsDataGrid.SelectedItem = found;
         panel.stepsGoToMenuItem.RaiseEvent(new RoutedEventArgs(MenuItem.ClickEvent));
         Assert.Equal([found.Step], document.EditableSteps);
+        var row = window.GetVisualDescendants().OfType<ScriptTreeView>().Single().TreeContainerFromItem(found.Step)!;
+        Assert.True(((TreeViewItem)row).IsSelected && row.IsEffectivelyVisible);
+        window.Close();
+    }
+
+    [AvaloniaFact]
+    public async Task The_list_shows_an_if_s_branches_and_their_steps_as_a_tree_whose_rows_the_mouse_selects_and_an_activity_drops_into()
+    {
+        var (window, screen) = await ShowStudioAsync();
+        var document = screen.ActiveDocument!;
+        var view = await WaitForAsync(() => window.GetVisualDescendants().OfType<ScriptDocumentView>().FirstOrDefault(v => v.ViewModel == document));
+        TreeViewItem Row(AbstractStep step) => (TreeViewItem)view.stepsView.TreeContainerFromItem(step)!;
+
+        // The If's expander shows its IfTrue and IfFalse, the IfFalse's its step, which a click selects.
+        var ifFalse = document.Script.Logic.Childs.Last().Childs[1];
+        Row(ifFalse.Parent!).IsExpanded = true;
+        view.stepsView.UpdateLayout();
+        Row(ifFalse).IsExpanded = true;
+        view.stepsView.UpdateLayout();
+        var verdict = Row(ifFalse.Childs[0]);
+        window.MouseDown(verdict.TranslatePoint(new Point(verdict.Bounds.Width / 2, 10), window)!.Value, MouseButton.Left);
+        Assert.Equal([ifFalse.Childs[0]], document.EditableSteps);
+
+        // Dropped on the middle of the IfFalse's row, an activity's step goes in it, after its step.
+        var data = new DataObject();
+        data.Set(ScriptDocumentView.StepDragFormat, new global::Studio.ViewModels.DragDrop.ActivityInfoDragData(typeof(BR.Core.Base.Container)));
+        var middle = Row(ifFalse).TranslatePoint(new Point(Row(ifFalse).Bounds.Width / 2, Row(ifFalse).GetHeaderSize().Height / 2), view)!.Value;
+        view.RaiseEvent(new DragEventArgs(DragDrop.DropEvent, data, view, middle, KeyModifiers.None));
+        Assert.Equal(typeof(BR.Core.Base.Container), ((ExecutableStep)ifFalse.Childs[1]).ActivityType);
         window.Close();
     }
 
@@ -185,6 +194,35 @@ public class StudioSearchAndHotkeyTests
         // The hotkeys cheat-sheet shows the image the Studio's resources hold.
         var info = new HotkeysInfoWindow();
         Assert.NotNull(info.FindControl<Image>("HotKeysImage")!.Source);
+    }
+
+    /// <summary>The Studio's main window as its start-up makes it, with a copy of the example project's script open.</summary>
+    private static async Task<(MainWindow Window, ProjectScreenViewModel Screen)> ShowStudioAsync()
+    {
+        Environment.SetEnvironmentVariable("EVVIVIO_STUDIO_DATA_DIR", Directory.CreateTempSubdirectory("studio-search-").FullName);
+        // As the Studio's start-up registers its views and the platform options and settings a document's view reads,
+        // and its App.axaml the dock's theme and the converters of the document's templates.
+        Splat.Locator.CurrentMutable.RegisterViewsForViewModels(typeof(App).Assembly);
+        if (Splat.Locator.Current.GetService<IStudioPlatformOptions>() is null)
+        {
+            Splat.Locator.CurrentMutable.RegisterStudioPlatformOptions();
+            Splat.Locator.CurrentMutable.RegisterConstant<UI.Interfaces.IUiSettings>(ApplicationSettings.Default);
+            Splat.Locator.CurrentMutable.RegisterConstant<IApplicationSettings>(ApplicationSettings.Default);
+        }
+        Application.Current!.Resources["CommentHeightConverter"] = new CommentHeightConverter();
+        Application.Current.Resources["BoolToTextConverter"] = new BoolToTextConverter();
+        Application.Current.Resources["SubstractValueConverter"] = new SubstractValueConverter();
+        if (!Application.Current!.Styles.OfType<Dock.Avalonia.Themes.Fluent.DockFluentTheme>().Any())
+        {
+            Application.Current.Styles.Add(new Dock.Avalonia.Themes.Fluent.DockFluentTheme());
+        }
+        ApplicationSettings.TryLoad(out var settings);
+        var window = new MainWindow { ViewModel = StudioScreenTests.StudioServices(settings).GetRequiredService<MainViewModel>() };
+        window.Show();
+        var screen = window.ViewModel.ProjectScreen;
+        await RunnerHost.WaitUntilAsync(() => window.GetVisualDescendants().OfType<ProjectScreenView>().Any(v => v.ViewModel == screen));
+        await screen.OpenFileAsync(SampleCopy("Main.pix"));
+        return (window, screen);
     }
 
     /// <summary>A copy of the example project's script under another name, in a folder of its own.</summary>

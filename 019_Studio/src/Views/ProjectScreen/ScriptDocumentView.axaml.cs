@@ -218,8 +218,19 @@ public partial class ScriptDocumentView : ReactiveUserControl<ScriptDocumentView
                     // Tree view
                     if (ViewMode == ScriptViewVariant.Tree)
                     {
-                        // Only realized containers are searched, so a step whose container is not
-                        // currently realized is neither selected nor scrolled to in tree mode.
+                        // The steps it is nested in are expanded, outermost first, so that its
+                        // container is realized before the realized containers are searched.
+                        void Expand(AbstractStep? parent)
+                        {
+                            if (parent is null) return;
+                            Expand(parent.Parent);
+                            if (stepsView.TreeContainerFromItem(parent) is TreeViewItem item)
+                            {
+                                item.IsExpanded = true;
+                                stepsView.UpdateLayout();
+                            }
+                        }
+                        Expand(step.Parent);
                         foreach (Control container in stepsView.GetRealizedTreeContainers())
                         {
                             if (container.DataContext == step)
