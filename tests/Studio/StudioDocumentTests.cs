@@ -1,7 +1,9 @@
 using System.Reactive;
 using System.Reactive.Linq;
 using System.Reactive.Threading.Tasks;
+using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
+using Avalonia.VisualTree;
 using BR.Logic;
 using BR.Logic.Savers;
 using Microsoft.Extensions.DependencyInjection;
@@ -11,6 +13,7 @@ using Studio.Settings;
 using Studio.ViewModels;
 using Studio.ViewModels.Creation;
 using Studio.ViewModels.ProjectScreen;
+using Studio.Views.ProjectScreen.Panels;
 
 using Tests.Runner;
 
@@ -177,6 +180,33 @@ public class StudioDocumentTests
         Assert.Equal(["n + 1", "total * n"], document.Script.Logic.Childs.Cast<PropertySet>().Select(s => s.Expression));
         Assert.Equal(["n", "total"], variables.Variables.Select(v => v.Name));
         Assert.True(document.IsDirty);
+    }
+
+    [AvaloniaFact]
+    public async Task The_rename_dialog_of_a_variable_counts_its_uses()
+    {
+        var screen = Screen();
+        var script = Path.Combine(Directory.CreateTempSubdirectory("studio-variables-").FullName, "Main.pix");
+        var saved = new Script();
+        saved.Parameters.Add(new Parameter { Name = "count", Type = typeof(int) });
+        saved.Logic.Insert(0, new AbstractStep[]
+        {
+            new PropertySet { VariableName = "total", Expression = "count + 1" },
+            new PropertySet { VariableName = "total", Expression = "total * count" }
+        }, false);
+        new FileSaver(script).SaveScript(saved, script);
+        await screen.OpenFileAsync(script);
+        var variables = screen.VariablesPanelViewModel;
+        var view = new ScriptVariablesPanelView { ViewModel = variables };
+        var window = new Window { Content = view };
+        window.Show();
+
+        // The variable itself and its two uses in the expressions, from the panel's Rename menu item.
+        variables.SelectedArgument = variables.Variables[0];
+        await RunnerHost.WaitUntilAsync(() => view.renameMenuItem.Command is not null);
+        view.renameMenuItem.Command!.Execute(null);
+        await RunnerHost.WaitUntilAsync(() => window.OwnedWindows.Any(w => w.GetVisualDescendants().OfType<TextBlock>().Any(t => t.Text == "References: 3")));
+        window.Close();
     }
 
     private static ProjectScreenViewModel Screen()

@@ -1,3 +1,4 @@
+using System.Reactive;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using Avalonia;
@@ -38,6 +39,9 @@ public class RenameVariableView : ReactiveUserControl<RenameVariableViewModel>
             this.Bind(ViewModel, vm => vm.NewEntityName, v => v._newName.Text).DisposeWith(d);
             this.OneWayBind(ViewModel, vm => vm.ReferencesCount, v => v._references.Text,
                 count => string.Format(UIElements.RenameVariableView_References_Format, count)).DisposeWith(d);
+            // The uses of the name are counted as the dialog opens.
+            this.WhenAnyValue(v => v.ViewModel).WhereNotNull().Select(_ => Unit.Default)
+                .InvokeCommand(this, v => v.ViewModel!.Find).DisposeWith(d);
             this.BindCommand(ViewModel, vm => vm.Rename, v => v._apply).DisposeWith(d);
             this.WhenAnyObservable(v => v.ViewModel!.Rename)
                 .Subscribe(_ => (TopLevel.GetTopLevel(this) as Window)?.Close(true)).DisposeWith(d);
