@@ -87,13 +87,20 @@ public class StudioSearchAndHotkeyTests
 
         // The If's expander shows its IfTrue and IfFalse, the IfFalse's its step, which a click selects.
         var ifFalse = document.Script.Logic.Childs.Last().Childs[1];
-        Row(ifFalse.Parent!).IsExpanded = true;
+        (await WaitForAsync(() => view.stepsView.TreeContainerFromItem(ifFalse.Parent!) as TreeViewItem)).IsExpanded = true;
         view.stepsView.UpdateLayout();
         Row(ifFalse).IsExpanded = true;
         view.stepsView.UpdateLayout();
         var verdict = Row(ifFalse.Childs[0]);
         window.MouseDown(verdict.TranslatePoint(new Point(verdict.Bounds.Width / 2, 10), window)!.Value, MouseButton.Left);
         Assert.Equal([ifFalse.Childs[0]], document.EditableSteps);
+        // Its assignment is the link to its expression's editor.
+        document.EditPropertySetExpression.RegisterHandler(context => context.SetOutput("\"few\""));
+        var assignment = verdict.GetVisualDescendants().OfType<TextBlock>().First(t => t.Name == "Representation");
+        var link = assignment.TranslatePoint(new Point(5, 5), window)!.Value;
+        window.MouseDown(link, MouseButton.Left);
+        window.MouseUp(link, MouseButton.Left);
+        await RunnerHost.WaitUntilAsync(() => ((PropertySet)ifFalse.Childs[0]).Expression == "\"few\"");
 
         // Dropped on the middle of the IfFalse's row, an activity's step goes in it, after its step.
         var data = new DataObject();

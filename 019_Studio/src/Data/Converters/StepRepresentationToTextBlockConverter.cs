@@ -126,6 +126,16 @@ public sealed class StepRepresentationToTextBlockConverter : IMultiValueConverte
             }
         }
 
+        // A "set variable" step has no property values: its assignment is its one link, which opens
+        // its expression editor, as in the flowchart.
+        if (step is PropertySet propertySet)
+        {
+            textBlock[!TextBlock.ForegroundProperty] = foregroundBinding;
+            textBlock.Background = Brushes.Transparent;
+            textBlock.Cursor = new Cursor(StandardCursorType.Hand);
+            textBlock.PointerReleased += async (_, _) => await view.ViewModel!.HandleExpressionTextBlockPointerPressedAsync(propertySet);
+        }
+
         return textBlock;
     }
 }
