@@ -12,8 +12,8 @@ public enum ShiftDirections
     /// <summary>The name the canvas uses for <see cref="None"/>.</summary>
     Off = None,
 
-    /// <summary>An arrow end's drag: the canvas shifts along the edge the pointer nears.</summary>
-    Default = Straight,
+    /// <summary>The canvas at rest, as after an arrow end's drag: no shift.</summary>
+    Default = None,
 
     /// <summary>A node's drag: the canvas shifts towards the pointer, corners included.</summary>
     Corners = Circular
