@@ -1,9 +1,11 @@
 using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
 using Avalonia.Input;
 using Avalonia.Markup.Xaml.Styling;
+using Avalonia.Threading;
 using Avalonia.VisualTree;
 using BR.Core.Base;
 using BR.Logic;
@@ -60,6 +62,10 @@ public class StudioFlowchartTests
         var document = new ScriptDocumentViewModel("main.pix", script);
         var view = new ScriptDocumentView { ViewModel = document };
         var window = new Window { Width = 1000, Height = 900, Content = view };
+        if (Application.Current.ApplicationLifetime is ClassicDesktopStyleApplicationLifetime desktop)
+        {
+            desktop.MainWindow = window;
+        }
         window.Show();
         var flowchart = window.GetVisualDescendants().OfType<global::Studio.Controls.Flowchart>().Single();
         try
@@ -276,6 +282,97 @@ public class StudioFlowchartTests
         var aBox = NodeOf(window, a);
         Drop(new UI.DragDrop.StepDragData(new[] { x }, document), aBox, -15);
         Assert.Equal(new AbstractStep[] { x, a, loop }, script.Logic.Childs);
+        window.Close();
+    }
+
+    /// <summary>
+    /// The Studio's desktop lifetime, whose main window's frames move a dragged box or arrow end and shift the canvas. The
+    /// headless application has none and takes none once set up, so it goes into its field.
+    /// </summary>
+    private static IDisposable DesktopFrames()
+    {
+        var field = typeof(Application).GetField("_applicationLifetime", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!;
+        var desktop = new ClassicDesktopStyleApplicationLifetime { ShutdownMode = ShutdownMode.OnExplicitShutdown };
+        field.SetValue(Application.Current, desktop);
+        return System.Reactive.Disposables.Disposable.Create(() =>
+        {
+            field.SetValue(Application.Current, null);
+            desktop.Dispose();
+        });
+    }
+
+    private static async Task FrameAsync()
+    {
+        await Task.Delay(20);
+        AvaloniaHeadlessPlatform.ForceRenderTimerTick();
+        Dispatcher.UIThread.RunJobs();
+    }
+
+    /// <summary>A left-button drag through the window, a frame after each move.</summary>
+    private static async Task DragAsync(Window window, Point from, Point to)
+    {
+        await FrameAsync();
+        window.MouseDown(from, MouseButton.Left);
+        for (var i = 1; i <= 4; i++)
+        {
+            window.MouseMove(from + (to - from) * i / 4, RawInputModifiers.LeftMouseButton);
+            await FrameAsync();
+        }
+        window.MouseUp(to, MouseButton.Left);
+        await FrameAsync();
+    }
+
+    [AvaloniaFact]
+    public async Task A_box_dragged_moves_and_its_corner_dragged_resizes_it_and_the_step_keeps_both()
+    {
+        using var frames = DesktopFrames();
+        var script = new Script();
+        var a = Set("a");
+        script.Logic.Add(a, false);
+        var (window, flowchart, _) = await ShowAsync(script);
+        // A window so small that the box's drag stays clear of the edges that shift the canvas.
+        (window.Width, window.Height) = (500, 400);
+        Dispatcher.UIThread.RunJobs();
+        var box = NodeOf(window, a);
+        var node = flowchart.ViewModel!.FindStepNode(a)!;
+        var (x, y, width, height) = (node.X, node.Y, node.Width, node.Height);
+
+        var grip = box.TranslatePoint(new Point(box.Bounds.Width / 2, 10), window)!.Value;
+        await DragAsync(window, grip, grip + new Point(60, 40));
+        Assert.Equal(new System.Numerics.Vector2(x + 60, y + 40), a.PositionOnFlowchart);
+
+        var corner = box.TranslatePoint(new Point(box.Bounds.Width - 1, box.Bounds.Height - 1), window)!.Value;
+        await DragAsync(window, corner, corner + new Point(50, 30));
+        Assert.Equal(width + 50, a.WidthOnFlowchart);
+        Assert.Equal(height + 30, a.HeightOnFlowchart);
+        window.Close();
+    }
+
+    [AvaloniaFact]
+    public async Task An_arrow_end_dragged_onto_another_box_jumps_there_and_the_canvas_then_stays_as_the_pointer_leaves_it()
+    {
+        using var frames = DesktopFrames();
+        var script = new Script();
+        var (a, b, c) = (Set("a"), Set("b"), Set("c"));
+        script.Logic.Insert(0, new AbstractStep[] { a, b, c }, false);
+        var (window, flowchart, _) = await ShowAsync(script);
+        var end = Shown(window).OfType<ArrowConnector>().Single(e => e.ViewModel is { IsStart: false } end
+            && end.AttachedNode?.Step == b && end.OppositeConnector.AttachedNode?.Step == a);
+        var target = NodeOf(window, c);
+
+        // The end's upper half: its box lies over the lower half.
+        await DragAsync(window, end.TranslatePoint(new Point(6, 2), window)!.Value, target.TranslatePoint(new Point(target.Bounds.Width / 2, 20), window)!.Value);
+        Assert.Equal(c.Id, Assert.IsType<ExecutableStep>(script.Logic.Childs[1]).GoToTargetId);
+
+        // The pointer leaves the flowchart by its corner.
+        var panel = flowchart.ScrollDragZoomPanel!;
+        var offset = (panel.ContentXOffset, panel.ContentYOffset, panel.ScrollViewer.Offset);
+        window.MouseMove(panel.TranslatePoint(new Point(2, 2), window)!.Value);
+        for (var i = 0; i < 5; i++)
+        {
+            await FrameAsync();
+        }
+        Assert.Equal(offset, (panel.ContentXOffset, panel.ContentYOffset, panel.ScrollViewer.Offset));
         window.Close();
     }
 }
