@@ -106,6 +106,7 @@ public class StudioFlowchartTests
         var (window, flowchart, document) = await ShowAsync(script);
         // A step's caption names its values, each a link; a "set variable" step's assignment is its link, which
         // edits its expression.
+        await WaitUntilAsync(() => NodeOf(window, jump).GetVisualDescendants().OfType<FlowchartStepRepresentation>().Any());
         var caption = NodeOf(window, jump).GetVisualDescendants().OfType<FlowchartStepRepresentation>().Single().MainTextBlock!;
         Assert.Contains(caption.Inlines!.OfType<Avalonia.Controls.Documents.Run>(), run => run.Text == "Condition: ");
         Assert.Contains(caption.Inlines!.OfType<Avalonia.Controls.Documents.InlineUIContainer>(), link => link.Child is TextBlock text && text.Classes.Contains("link") && ((Avalonia.Controls.Documents.Run)text.Inlines![0]).Text == "i < 3");
