@@ -8,7 +8,7 @@ namespace Tests.Runner;
 public class RunnerProgramTests
 {
     /// <summary>The program as its own build made it: the single-instance check looks for a process named Runner.</summary>
-    private static readonly string Program = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory,
+    internal static readonly string Program = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory,
         "..", "..", "..", "..", "016_Runner", "bin", new DirectoryInfo(AppContext.BaseDirectory).Parent!.Name, "net10.0", "Runner"));
 
     private static Process Start(string dataFolder)
