@@ -19,7 +19,7 @@ namespace Tests.Runner;
 public class RunnerRobotTests(CoreBrowserFixture browsers) : IClassFixture<CoreBrowserFixture>
 {
     /// <summary>Adds a copy of the sample project, or of the project folder given, (its project file named <paramref name="name"/>) and selects it.</summary>
-    private static async Task<LocalTaskContactViewModel> AddAndSelectAsync(RunnerHost host, string sample, string? name = null)
+    internal static async Task<LocalTaskContactViewModel> AddAndSelectAsync(RunnerHost host, string sample, string? name = null)
     {
         var runner = host.ViewModel;
         await WaitUntilAsync(() => runner.Contacts.Count > 0);

@@ -86,6 +86,26 @@ public class RunnerTests
     }
 
     [AvaloniaFact]
+    public async Task With_the_order_of_selection_set_a_removal_selects_the_contact_selected_before()
+    {
+        using var host = new RunnerHost();
+        var runner = host.ViewModel;
+        var settings = host.Get<ISettings>();
+        await settings.WriteSettingsAsync(new global::Runner.Core.Models.Settings.SettingsModel { RemoveSelectOrderHistory = true });
+        var removed = await RunnerRobotTests.AddAndSelectAsync(host, "Example", "Removed");
+        var kept = await RunnerRobotTests.AddAndSelectAsync(host, "Example", "Kept");
+        host.Window.contactsList.SelectedItem = removed;
+        await WaitUntilAsync(() => runner.ActiveChatViewModel?.ContactGuid == removed.ContactGuid);
+
+        runner.RemoveContactReactiveCommand.Execute(removed.DisplayName).Subscribe();
+        Press(await host.DialogAsync<MessageBoxWindow>(), UiText.Dialog_Yes);
+
+        await WaitUntilAsync(() => runner.ActiveChatViewModel?.ContactGuid == kept.ContactGuid);
+        Assert.Same(kept, runner.SelectedContactViewModel);
+        await settings.WriteSettingsAsync(new global::Runner.Core.Models.Settings.SettingsModel());
+    }
+
+    [AvaloniaFact]
     public async Task A_task_moved_by_priority_goes_in_front_of_the_other_tasks_and_behind_the_runner_contact()
     {
         using var host = new RunnerHost();

@@ -144,6 +144,8 @@ namespace Runner.Core.ViewModels
                 IsSendMessageButtonEnabled = true;
             }
             _messagesManager.SetNewReceiversForOneType(ActiveChatViewModel, SelectedContactViewModel!.Contact);
+            // The order of selection, which a removal follows back when the settings say so.
+            HistoryContacts.Push(SelectedContactViewModel.ContactGuid);
         }
         
         private async Task UploadPartialHistoryAsync()

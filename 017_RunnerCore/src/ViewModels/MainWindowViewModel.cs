@@ -51,7 +51,7 @@ namespace Runner.Core.ViewModels
         /// The readonly modifier fixes only the reference; the stack's contents still change, and
         /// the last pushed Guid is popped first.
         /// </summary>
-        public readonly Stack<Guid> HistoryContacts;
+        public readonly Stack<Guid> HistoryContacts = new();
         private CustomContactEnvironmentData _environmentData;
         private string url;
         private ContactViewModel _selectedContactViewModel;
