@@ -306,6 +306,12 @@ public class UnreadMessageService : IUnreadMessageService
         {
             bind.UnreadCount = GetUnreadCount(contactGuid);
         }
+
+        // The contact's row shows the group's count.
+        foreach (ContactViewModel contact in members.OfType<ContactViewModel>())
+        {
+            RxApp.MainThreadScheduler.Schedule(() => contact.UnreadBind = bind);
+        }
     }
 
     /// <summary>The group of the view model, or null when it is not bound.</summary>

@@ -6,6 +6,7 @@ using ReactiveUI.SourceGenerators;
 using Runner.Core.Contacts;
 using Runner.Core.Contacts.Visual;
 using Runner.Core.Converters;
+using Runner.Core.Models;
 using Runner.Core.Util;
 using Runner.Core.ViewModels.Parameters;
 using Splat;
@@ -77,6 +78,10 @@ public abstract partial class ContactViewModel : ViewModelBase
     /// <summary>Whether a robot of this contact waits for the "continue" button (MessageBox).</summary>
     [Reactive]
     public partial bool IsVisibleMessageBoxButton { get; set; }
+
+    /// <summary>The unread counter the contact shares with its chat, which its row shows.</summary>
+    [Reactive]
+    public partial BindModel? UnreadBind { get; set; }
 
     /// <summary>Whether the project of the contact has parameters, so its parameters window can open.</summary>
     [Reactive]
