@@ -318,6 +318,15 @@ namespace Runner.Core.Localization {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to a plug-in contact is set by its assembly..
+        /// </summary>
+        public static string MainWindowViewModel_ContactNotEditable {
+            get {
+                return ResourceManager.GetString("MainWindowViewModel_ContactNotEditable", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to The remote task contact {0} was hidden..
         /// </summary>
         public static string MainWindowViewModel_ContactHidde_Message {

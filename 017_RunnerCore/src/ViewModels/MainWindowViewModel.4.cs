@@ -61,7 +61,7 @@ public partial class MainWindowViewModel : ViewModelBase, IActivatableViewModel
             default:
                 // Custom contacts and any other unhandled type fall through to here and produce an
                 // error message.
-                await _messagesManager.MakeAndSendErrorMessage(Resources.MainWindowViewModel_ContactEditingError);
+                await _messagesManager.MakeAndSendErrorMessage(string.Format(Resources.MainWindowViewModel_ContactEditingError, Resources.MainWindowViewModel_ContactNotEditable));
                 break;
         }
     }
