@@ -239,7 +239,7 @@ public class RunnerMasterTests
     }
 
     [AvaloniaFact]
-    public async Task A_custom_contact_of_a_plugin_is_listed_and_answers_with_the_master_it_was_told_of()
+    public async Task A_custom_contact_of_a_plugin_is_listed_answers_with_the_master_it_was_told_of_and_says_why_it_is_not_edited()
     {
         WriteEchoPlugin(Path.Combine(DataFolder, "CustomContacts", "EchoContacts.dll"));
         await using var master = await MasterStandIn.StartAsync(Options());
@@ -253,5 +253,7 @@ public class RunnerMasterTests
         host.Window.sendButton.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
 
         await WaitUntilAsync(() => Shows(host, $"Echo: ping (master {master.Address.AbsoluteUri})"));
+        await host.ViewModel.EditContactReactiveCommand.Execute(echo!).ToTask();
+        await WaitUntilAsync(() => Shows(host, string.Format(Resources.MainWindowViewModel_ContactEditingError, Resources.MainWindowViewModel_ContactNotEditable)));
     }
 }

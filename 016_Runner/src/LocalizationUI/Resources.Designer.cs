@@ -179,7 +179,7 @@ namespace Runner.LocalizationUI
         /// <summary>Looks up a localized string similar to When a project already exists.</summary>
         public static string Settings_ExistingProjectAction => ResourceManager.GetString("Settings_ExistingProjectAction", resourceCulture)!;
 
-        /// <summary>Looks up a localized string similar to Forget the order in which contacts were selected.</summary>
+        /// <summary>Looks up a localized string similar to After a removal, select the contact selected before it.</summary>
         public static string Settings_RemoveSelectOrderHistory => ResourceManager.GetString("Settings_RemoveSelectOrderHistory", resourceCulture)!;
 
         /// <summary>Looks up a localized string similar to Messages loaded at a time.</summary>
