@@ -9,14 +9,13 @@ using Runner.Core.ViewModels;
 using Runner.Core.ViewModels.Contacts.Runner;
 using Runner.Core.ViewModels.Contacts.Tasks;
 using Runner.Views.Dialogs;
-using Tests.Web;
 using static Tests.Runner.RunnerHost;
 
 namespace Tests.Runner;
 
 /// <summary>Robots run from the Runner's window.</summary>
 [Collection("Runner")]
-public class RunnerRobotTests(CoreBrowserFixture browsers) : IClassFixture<CoreBrowserFixture>
+public class RunnerRobotTests
 {
     /// <summary>Adds a copy of the sample project, or of the project folder given, (its project file named <paramref name="name"/>) and selects it.</summary>
     internal static async Task<LocalTaskContactViewModel> AddAndSelectAsync(RunnerHost host, string sample, string? name = null)
@@ -41,10 +40,10 @@ public class RunnerRobotTests(CoreBrowserFixture browsers) : IClassFixture<CoreB
         return task;
     }
 
-    private static bool Shows(ChatViewModel chat, string text) => chat.Messages.Any(m => m.TextMessage.Contains(text));
+    internal static bool Shows(ChatViewModel chat, string text) => chat.Messages.Any(m => m.TextMessage.Contains(text));
 
     /// <summary>Starts the task from the commands panel and waits for its next finish message.</summary>
-    private static async Task RunToTheEndAsync(MainWindowViewModel runner, TaskContactViewModel task)
+    internal static async Task RunToTheEndAsync(MainWindowViewModel runner, TaskContactViewModel task)
     {
         var chat = runner.ActiveChatViewModel!;
         var finished = string.Format(Resources.MessagesManager_RobotFinished, task.DisplayName);
@@ -120,36 +119,6 @@ public class RunnerRobotTests(CoreBrowserFixture browsers) : IClassFixture<CoreB
         Assert.True(Shows(chat, "divide by zero"));
         Assert.Equal(TaskStatus.Failed, task.TaskStatus);
         Assert.Equal(TaskStatus.Failed, task.Contact.Launches.Last().Status);
-    }
-
-    [AvaloniaFact]
-    public async Task A_project_with_web_steps_launches_the_browser_types_clicks_and_reads_to_its_finish()
-    {
-        // The Runner program has the steps' libraries beside it: the robots it runs find them there.
-        Assert.Contains("\"Activities.SmartWeb/", File.ReadAllText(Path.ChangeExtension(RunnerProgramTests.Program, ".deps.json")));
-        var folder = Directory.CreateTempSubdirectory("runner-web-").FullName;
-        File.WriteAllText(Path.Combine(folder, "Main.pix"), $$"""
-            { "Namespaces": [ "Web.Core" ],
-              "Parameters": [ { "Name": "browser", "Type": "Web.Core.WebBrowser" }, { "Name": "typed", "Type": "System.String" }, { "Name": "read", "Type": "System.String" } ],
-              "Steps": [
-                { "Activity": "Activities.Web.LaunchChrome, Activities.Web", "Option": 0, "Properties": { "URL": { "Value": "{{browsers.Page("page1.html")}}" },
-                  "LaunchArgs": { "Value": "--no-sandbox" }, "Timeout": { "Value": 20 }, "Browser": { "Value": "browser" } } },
-                { "Activity": "Activities.Web.SendKeysInElement, Activities.Web", "Properties": { "Browser": { "Expression": "browser" },
-                  "SearchString": { "Value": "//input[@id='name']" }, "Keys": { "Value": "robot" } } },
-                { "Kind": "Set", "Variable": "typed", "Expression": "browser.FindElement(\"//input[@id='name']\", ElementSearchBy.XPath, 1000, () => { }).GetProperty(\"value\")" },
-                { "Activity": "Activities.Web.ClickElement, Activities.Web", "Properties": { "Browser": { "Expression": "browser" }, "SearchString": { "Value": "//a[@id='next']" } } },
-                { "Kind": "Set", "Variable": "read", "Expression": "browser.FindElement(\"//p\", ElementSearchBy.XPath, 1000, () => { }).GetText()" },
-                { "Activity": "Activities.Interactive.SimpleMessageBox, Interactive.Runner", "Properties": { "Text": { "Expression": "$\"Typed {typed}, read {read}\"" } } } ] }
-            """);
-        File.WriteAllText(Path.Combine(folder, "WebDemo.pixproj"), """{ "Name": "WebDemo", "FormatVersion": 1, "Files": [ { "Path": "Main.pix", "IsMain": true } ] }""");
-        browsers.EndBrowsers();
-        using var host = new RunnerHost();
-        var task = await AddAndSelectAsync(host, folder);
-
-        await RunToTheEndAsync(host.ViewModel, task);
-
-        Assert.True(Shows(host.ViewModel.ActiveChatViewModel!, "Typed robot, read Second page"));
-        browsers.EndBrowsers();
     }
 
     [AvaloniaFact]

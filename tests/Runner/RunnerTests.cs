@@ -1,7 +1,10 @@
 using System.Globalization;
 using System.Reactive.Threading.Tasks;
+using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
+using Avalonia.VisualTree;
 using Runner.Core.Localization;
+using Runner.Core.Services;
 using Runner.Core.Settings;
 using Runner.Core.ViewModels.Contacts.Runner;
 using Runner.Core.ViewModels.Contacts.Tasks;
@@ -103,6 +106,24 @@ public class RunnerTests
         await WaitUntilAsync(() => runner.ActiveChatViewModel?.ContactGuid == kept.ContactGuid);
         Assert.Same(kept, runner.SelectedContactViewModel);
         await settings.WriteSettingsAsync(new global::Runner.Core.Models.Settings.SettingsModel());
+    }
+
+    [AvaloniaFact]
+    public async Task A_contact_row_shows_the_number_of_its_unread_messages_until_its_chat_is_read()
+    {
+        using var host = new RunnerHost();
+        var runner = host.ViewModel;
+        var task = await RunnerRobotTests.AddAndSelectAsync(host, "Example", "Unread");
+        host.Window.contactsList.SelectedItem = runner.Contacts[0];
+        await WaitUntilAsync(() => runner.ActiveChatViewModel?.ContactGuid == runner.Contacts[0].ContactGuid);
+
+        UnreadMessageService.AddUnreadMessage(task.ContactGuid, Guid.NewGuid());
+        UnreadMessageService.AddUnreadMessage(task.ContactGuid, Guid.NewGuid());
+        Border Badge() => host.Window.contactsList.ContainerFromItem(task)!.GetVisualDescendants().OfType<Border>().Single(b => b.Classes.Contains("unread"));
+        await WaitUntilAsync(() => Badge() is { IsVisible: true, Child: TextBlock { Text: "2" } });
+
+        host.Window.contactsList.SelectedItem = task;
+        await WaitUntilAsync(() => !Badge().IsVisible);
     }
 
     [AvaloniaFact]
