@@ -18,7 +18,7 @@ namespace Tests.Runner;
 public class RunnerRobotTests
 {
     /// <summary>Adds a copy of the sample project, or of the project folder given, (its project file named <paramref name="name"/>) and selects it.</summary>
-    private static async Task<LocalTaskContactViewModel> AddAndSelectAsync(RunnerHost host, string sample, string? name = null)
+    internal static async Task<LocalTaskContactViewModel> AddAndSelectAsync(RunnerHost host, string sample, string? name = null)
     {
         var runner = host.ViewModel;
         await WaitUntilAsync(() => runner.Contacts.Count > 0);
@@ -40,10 +40,10 @@ public class RunnerRobotTests
         return task;
     }
 
-    private static bool Shows(ChatViewModel chat, string text) => chat.Messages.Any(m => m.TextMessage.Contains(text));
+    internal static bool Shows(ChatViewModel chat, string text) => chat.Messages.Any(m => m.TextMessage.Contains(text));
 
     /// <summary>Starts the task from the commands panel and waits for its next finish message.</summary>
-    private static async Task RunToTheEndAsync(MainWindowViewModel runner, TaskContactViewModel task)
+    internal static async Task RunToTheEndAsync(MainWindowViewModel runner, TaskContactViewModel task)
     {
         var chat = runner.ActiveChatViewModel!;
         var finished = string.Format(Resources.MessagesManager_RobotFinished, task.DisplayName);

@@ -1,7 +1,10 @@
 using System.Globalization;
 using System.Reactive.Threading.Tasks;
+using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
+using Avalonia.VisualTree;
 using Runner.Core.Localization;
+using Runner.Core.Services;
 using Runner.Core.Settings;
 using Runner.Core.ViewModels.Contacts.Runner;
 using Runner.Core.ViewModels.Contacts.Tasks;
@@ -83,6 +86,44 @@ public class RunnerTests
             Assert.True(tries < 100, "The removed contact stays stored.");
             await Task.Delay(100);
         }
+    }
+
+    [AvaloniaFact]
+    public async Task With_the_order_of_selection_set_a_removal_selects_the_contact_selected_before()
+    {
+        using var host = new RunnerHost();
+        var runner = host.ViewModel;
+        var settings = host.Get<ISettings>();
+        await settings.WriteSettingsAsync(new global::Runner.Core.Models.Settings.SettingsModel { RemoveSelectOrderHistory = true });
+        var removed = await RunnerRobotTests.AddAndSelectAsync(host, "Example", "Removed");
+        var kept = await RunnerRobotTests.AddAndSelectAsync(host, "Example", "Kept");
+        host.Window.contactsList.SelectedItem = removed;
+        await WaitUntilAsync(() => runner.ActiveChatViewModel?.ContactGuid == removed.ContactGuid);
+
+        runner.RemoveContactReactiveCommand.Execute(removed.DisplayName).Subscribe();
+        Press(await host.DialogAsync<MessageBoxWindow>(), UiText.Dialog_Yes);
+
+        await WaitUntilAsync(() => runner.ActiveChatViewModel?.ContactGuid == kept.ContactGuid);
+        Assert.Same(kept, runner.SelectedContactViewModel);
+        await settings.WriteSettingsAsync(new global::Runner.Core.Models.Settings.SettingsModel());
+    }
+
+    [AvaloniaFact]
+    public async Task A_contact_row_shows_the_number_of_its_unread_messages_until_its_chat_is_read()
+    {
+        using var host = new RunnerHost();
+        var runner = host.ViewModel;
+        var task = await RunnerRobotTests.AddAndSelectAsync(host, "Example", "Unread");
+        host.Window.contactsList.SelectedItem = runner.Contacts[0];
+        await WaitUntilAsync(() => runner.ActiveChatViewModel?.ContactGuid == runner.Contacts[0].ContactGuid);
+
+        UnreadMessageService.AddUnreadMessage(task.ContactGuid, Guid.NewGuid());
+        UnreadMessageService.AddUnreadMessage(task.ContactGuid, Guid.NewGuid());
+        Border Badge() => host.Window.contactsList.ContainerFromItem(task)!.GetVisualDescendants().OfType<Border>().Single(b => b.Classes.Contains("unread"));
+        await WaitUntilAsync(() => Badge() is { IsVisible: true, Child: TextBlock { Text: "2" } });
+
+        host.Window.contactsList.SelectedItem = task;
+        await WaitUntilAsync(() => !Badge().IsVisible);
     }
 
     [AvaloniaFact]
