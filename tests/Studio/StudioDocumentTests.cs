@@ -154,16 +154,7 @@ public class StudioDocumentTests
     public async Task The_variables_panel_lists_the_script_s_variables_once_and_a_rename_reaches_every_use()
     {
         var screen = Screen();
-        var script = Path.Combine(Directory.CreateTempSubdirectory("studio-variables-").FullName, "Main.pix");
-        var saved = new Script();
-        saved.Parameters.Add(new Parameter { Name = "count", Type = typeof(int) });
-        saved.Logic.Insert(0, new AbstractStep[]
-        {
-            new PropertySet { VariableName = "total", Expression = "count + 1" },
-            new PropertySet { VariableName = "total", Expression = "total * count" }
-        }, false);
-        new FileSaver(script).SaveScript(saved, script);
-        await screen.OpenFileAsync(script);
+        await OpenCountAndTotalAsync(screen);
         var variables = screen.VariablesPanelViewModel;
         Assert.Equal(["count", "total"], variables.Variables.Select(v => v.Name));
         Assert.Equal("Int32", variables.Variables[0].TypeRepresentation);
@@ -186,16 +177,7 @@ public class StudioDocumentTests
     public async Task The_rename_dialog_of_a_variable_counts_its_uses()
     {
         var screen = Screen();
-        var script = Path.Combine(Directory.CreateTempSubdirectory("studio-variables-").FullName, "Main.pix");
-        var saved = new Script();
-        saved.Parameters.Add(new Parameter { Name = "count", Type = typeof(int) });
-        saved.Logic.Insert(0, new AbstractStep[]
-        {
-            new PropertySet { VariableName = "total", Expression = "count + 1" },
-            new PropertySet { VariableName = "total", Expression = "total * count" }
-        }, false);
-        new FileSaver(script).SaveScript(saved, script);
-        await screen.OpenFileAsync(script);
+        await OpenCountAndTotalAsync(screen);
         var variables = screen.VariablesPanelViewModel;
         var view = new ScriptVariablesPanelView { ViewModel = variables };
         var window = new Window { Content = view };
@@ -207,6 +189,21 @@ public class StudioDocumentTests
         view.renameMenuItem.Command!.Execute(null);
         await RunnerHost.WaitUntilAsync(() => window.OwnedWindows.Any(w => w.GetVisualDescendants().OfType<TextBlock>().Any(t => t.Text == "References: 3")));
         window.Close();
+    }
+
+    /// <summary>Opens a script of the parameter count and two sets of total, which use it.</summary>
+    private static async Task OpenCountAndTotalAsync(ProjectScreenViewModel screen)
+    {
+        var script = Path.Combine(Directory.CreateTempSubdirectory("studio-variables-").FullName, "Main.pix");
+        var saved = new Script();
+        saved.Parameters.Add(new Parameter { Name = "count", Type = typeof(int) });
+        saved.Logic.Insert(0, new AbstractStep[]
+        {
+            new PropertySet { VariableName = "total", Expression = "count + 1" },
+            new PropertySet { VariableName = "total", Expression = "total * count" }
+        }, false);
+        new FileSaver(script).SaveScript(saved, script);
+        await screen.OpenFileAsync(script);
     }
 
     private static ProjectScreenViewModel Screen()
