@@ -350,6 +350,34 @@ public class StudioFlowchartTests
     }
 
     [AvaloniaFact]
+    public async Task A_box_held_at_the_flowcharts_lower_edge_while_dragged_goes_on_down_as_the_canvas_brings_what_lies_below_into_view()
+    {
+        using var frames = DesktopFrames();
+        var script = new Script();
+        var a = Set("a");
+        script.Logic.Add(a, false);
+        var (window, flowchart, _) = await ShowAsync(script);
+        await FrameAsync();
+        var box = NodeOf(window, a);
+        var y = flowchart.ViewModel!.FindStepNode(a)!.Y;
+        var panel = flowchart.ScrollDragZoomPanel!;
+        var grip = box.TranslatePoint(new Point(box.Bounds.Width / 2, 10), window)!.Value;
+        var edge = panel.TranslatePoint(new Point(panel.Bounds.Width / 2, panel.Bounds.Height - 30), window)!.Value;
+
+        window.MouseDown(grip, MouseButton.Left);
+        for (var i = 1; i <= 10; i++)
+        {
+            window.MouseMove(grip + (edge - grip) * Math.Min(1, i / 4.0), RawInputModifiers.LeftMouseButton);
+            await FrameAsync();
+        }
+        window.MouseUp(edge, MouseButton.Left);
+        await FrameAsync();
+        // Below where the pointer let it go on the canvas as it was.
+        Assert.True(a.PositionOnFlowchart!.Value.Y > y + (edge.Y - grip.Y) + 20, $"{y} -> {a.PositionOnFlowchart}");
+        window.Close();
+    }
+
+    [AvaloniaFact]
     public async Task An_arrow_end_dragged_onto_another_box_jumps_there_and_the_canvas_then_stays_as_the_pointer_leaves_it()
     {
         using var frames = DesktopFrames();

@@ -77,6 +77,30 @@ public class StudioMasterUploadTests
     }
 
     [AvaloniaFact]
+    public async Task A_refused_sign_in_is_told_and_no_upload_window_opens_over_it()
+    {
+        await using var master = await MasterStandIn.StartAsync(Options());
+        Environment.SetEnvironmentVariable(UserConnection.AddressVariable, $"http://robot:wrong@{master.Address.Authority}/");
+        Environment.SetEnvironmentVariable("EVVIVIO_STUDIO_DATA_DIR", Directory.CreateTempSubdirectory("studio-master-").FullName);
+        ApplicationSettings.TryLoad(out var settings);
+        var screen = StudioScreenTests.StudioServices(settings).GetRequiredService<MainViewModel>().ProjectScreen;
+        await screen.OpenFileAsync(CopyExample());
+        Exception? told = null;
+        using var error = MessageInteractions.MasterProjectGetInfoError.RegisterHandler(c =>
+        {
+            told = c.Input;
+            c.SetOutput(Unit.Default);
+        });
+        var opened = false;
+        using var setup = screen.ProjectTreePanelViewModel.ShowMasterProjectSetupInteraction.RegisterHandler(c => c.SetOutput(opened = true));
+
+        await screen.ProjectTreePanelViewModel.UploadToMaster.Execute();
+        await RunnerHost.WaitUntilAsync(() => told is not null);
+        Assert.Contains("401", (told!.InnerException ?? told).Message);
+        Assert.False(opened);
+    }
+
+    [AvaloniaFact]
     public async Task A_project_linked_to_an_existing_master_project_opens_on_its_upload_page()
     {
         await using var master = await MasterStandIn.StartAsync(Options());

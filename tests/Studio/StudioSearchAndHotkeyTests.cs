@@ -112,6 +112,41 @@ public class StudioSearchAndHotkeyTests
     }
 
     [AvaloniaFact]
+    public async Task A_double_click_on_a_rows_status_panel_toggles_the_steps_breakpoint_whose_mark_the_row_shows()
+    {
+        var (window, screen) = await ShowStudioAsync();
+        var document = screen.ActiveDocument!;
+        var view = await WaitForAsync(() => window.GetVisualDescendants().OfType<ScriptDocumentView>().FirstOrDefault(v => v.ViewModel == document));
+        var step = document.Script.Logic.Childs[1];
+        var row = await WaitForAsync(() => view.stepsView.TreeContainerFromItem(step) as TreeViewItem);
+        var panel = await WaitForAsync(() => row.GetVisualDescendants().OfType<Border>().FirstOrDefault(b => b.Name == "StatusPanel"));
+        var mark = panel.GetVisualDescendants().OfType<Avalonia.Controls.Shapes.Ellipse>().Single();
+        void DoubleClick(Control target)
+        {
+            var point = target.TranslatePoint(new Point(target.Bounds.Width / 2, target.Bounds.Height / 2), window)!.Value;
+            for (var i = 0; i < 2; i++)
+            {
+                window.MouseDown(point, MouseButton.Left);
+                window.MouseUp(point, MouseButton.Left);
+            }
+        }
+
+        // On the panel, beside the hidden mark: the step gets its breakpoint, kept in the saved script, and its mark.
+        Assert.False(mark.IsVisible);
+        DoubleClick(panel);
+        Assert.Equal([step], document.EditableSteps);
+        document.Save();
+        Assert.Contains("\"Breakpoint\": true", File.ReadAllText(document.FilePath!));
+        Assert.True(mark.IsVisible);
+        // On the mark, it goes again; F9 brings it back.
+        DoubleClick(mark);
+        Assert.False(step.HaveBreakPoint || mark.IsVisible);
+        window.KeyPressQwerty(PhysicalKey.F9, RawInputModifiers.None);
+        Assert.True(step.HaveBreakPoint && mark.IsVisible);
+        window.Close();
+    }
+
+    [AvaloniaFact]
     public async Task The_search_matches_regular_expressions_and_case_in_the_steps_or_parameters_of_the_area_and_updates()
     {
         Environment.SetEnvironmentVariable("EVVIVIO_STUDIO_DATA_DIR", Directory.CreateTempSubdirectory("studio-search-").FullName);

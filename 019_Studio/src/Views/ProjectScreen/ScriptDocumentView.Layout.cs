@@ -1,8 +1,10 @@
 using System.Reactive;
 using System.Reactive.Disposables;
 using Avalonia.Controls;
+using Avalonia.Controls.Shapes;
 using Avalonia.Controls.Templates;
 using Avalonia.Markup.Xaml.Templates;
+using Avalonia.Media;
 using Avalonia.Platform.Storage;
 using Avalonia.ReactiveUI;
 using BR.Logic;
@@ -79,8 +81,30 @@ public partial class ScriptDocumentView : ReactiveUserControl<ScriptDocumentView
     {
         DataType = typeof(AbstractStep),
         ItemsSource = new Avalonia.Data.Binding(nameof(AbstractStep.Childs)),
-        Content = CreateDataTemplate(typeof(AbstractStep), () => BuildStepHeader(new NameScope())).Content,
+        Content = CreateDataTemplate(typeof(AbstractStep), () => BuildStepRow(BuildStepHeader(new NameScope()))).Content,
     };
+
+    // A step's row: at its left the status panel, which the view's double tap handler looks for by
+    // name (StatusPanel, StatusGrid), with the step's breakpoint mark; then the step's header.
+    private static Control BuildStepRow(Control header)
+    {
+        var breakpointMark = new Ellipse
+        {
+            Width = 10,
+            Height = 10,
+            Fill = new SolidColorBrush(Color.Parse("#D64545")),
+            [!IsVisibleProperty] = new Avalonia.Data.Binding(nameof(AbstractStep.HaveBreakPoint)),
+        };
+        var statusPanel = new Border
+        {
+            Name = "StatusPanel",
+            Width = 16,
+            Background = Brushes.Transparent,
+            Child = new Grid { Name = "StatusGrid", Children = { breakpointMark } },
+        };
+        DockPanel.SetDock(statusPanel, Avalonia.Controls.Dock.Left);
+        return new DockPanel { Children = { statusPanel, header } };
+    }
 
     private object? BuildSingleNodeHeader(IServiceProvider? _) => BuildNodeHeader();
 

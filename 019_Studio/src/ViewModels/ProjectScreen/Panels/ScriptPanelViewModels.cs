@@ -184,9 +184,11 @@ public class ProjectTreePanelViewModel : ViewModelBase
     private async Task UploadToMasterAsync()
     {
         var setup = new Master.MasterProjectSetupViewModel(_screen.Master, ProjectFilePath!, Settings.ApplicationSettings.Default.UploadMasterFormatArchive);
-        // A failed sign-in or read was told by the setup; its pages then show what they can.
-        await setup.Load.Execute().Catch<Unit, Exception>(_ => Observable.Return(Unit.Default));
-        await ShowMasterProjectSetupInteraction.Handle(setup);
+        // A failed sign-in or read is told by the setup's own message, and the window stays shut.
+        if (await setup.Load.Execute().Select(_ => true).Catch(Observable.Return(false)))
+        {
+            await ShowMasterProjectSetupInteraction.Handle(setup);
+        }
     }
 
     private void UpdateProject(Action<BR.Logic.Project> change)

@@ -3,9 +3,10 @@ using System.Numerics;
 namespace UI.Flowchart.Services.CanvasShiftDirection;
 
 /// <summary>
-/// How far the canvas shifts each frame while a node is dragged near the viewport's edge. The
-/// speed eases towards the wanted one, so the shift starts and stops smoothly; once the pointer is
-/// gone (null) it slows down to a stop.
+/// How far the canvas's content moves each frame while a node is dragged near the viewport's edge:
+/// away from the edge the pointer is at, so what lies beyond that edge comes into view. The speed
+/// eases towards the wanted one, so the shift starts and stops smoothly; once the pointer is gone
+/// (null) it slows down to a stop.
 /// </summary>
 internal abstract class DirectionCalculator
 {
@@ -30,13 +31,13 @@ internal abstract class DirectionCalculator
         float elapsed = _lastRenderingTime is { } last ? (float)Math.Clamp((renderingTime - last).TotalSeconds, 0, 0.1) : 0;
         _lastRenderingTime = renderingTime;
         var wanted = _mousePos is { } pos && _viewportSize.X > 0 && _viewportSize.Y > 0
-            ? ComputeStrength(pos, _viewportSize) * MaxSpeed
+            ? -ComputeStrength(pos, _viewportSize) * MaxSpeed
             : Vector2.Zero;
         _velocity += (wanted - _velocity) * MathF.Min(1, Easing * elapsed);
         return _velocity * elapsed;
     }
 
-    /// <summary>The wanted direction and speed, each axis in [-1, 1], for the pointer in the viewport.</summary>
+    /// <summary>The edge the pointer is near and how near, each axis in [-1, 1], for the pointer in the viewport.</summary>
     private protected abstract Vector2 ComputeStrength(Vector2 mousePos, Vector2 viewportSize);
 }
 
