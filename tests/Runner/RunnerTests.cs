@@ -89,6 +89,31 @@ public class RunnerTests
     }
 
     [AvaloniaFact]
+    public async Task A_project_already_in_the_list_is_told_and_not_added_again_from_the_file_dialog_or_a_drop()
+    {
+        using var host = new RunnerHost();
+        var runner = host.ViewModel;
+        await WaitUntilAsync(() => runner.Contacts.Count > 0);
+        var project = ExampleProject();
+        using var chosen = runner.ShowFileDialogInteraction.RegisterHandler(context => context.SetOutput(project));
+        int Tasks() => runner.Contacts.OfType<LocalTaskContactViewModel>().Count();
+        var before = Tasks();
+        await runner.AddLocalProjectReactiveCommand.Execute().ToTask();
+        await WaitUntilAsync(() => Tasks() == before + 1);
+
+        async Task RefusedAsync(Task adding)
+        {
+            var box = await host.DialogAsync<MessageBoxWindow>();
+            Assert.Equal(Resources.MainWindowViewModel_ChooseProject_ProjectExistsMessage, box.message.Text);
+            Press(box, UiText.Dialog_Ok);
+            await adding;
+        }
+        await RefusedAsync(runner.AddLocalProjectReactiveCommand.Execute().ToTask());
+        await RefusedAsync(runner.DragDropLocalProjectReactiveCommand.Execute(project).ToTask());
+        Assert.Equal(before + 1, Tasks());
+    }
+
+    [AvaloniaFact]
     public async Task With_the_order_of_selection_set_a_removal_selects_the_contact_selected_before()
     {
         using var host = new RunnerHost();

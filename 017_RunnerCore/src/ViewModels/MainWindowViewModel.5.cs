@@ -313,7 +313,7 @@ namespace Runner.Core.ViewModels
         private async Task DragDropLocalProjectAsync(string projectPath)
         {
             // An empty path is rejected before validation, so no dialogs are shown for it.
-            bool isValid = !string.IsNullOrEmpty(projectPath) && await ValidatePath(projectPath);
+            bool isValid = !string.IsNullOrEmpty(projectPath) && await ValidatePath(projectPath) && await FilenameValidate(projectPath);
 
             if (isValid)
             {

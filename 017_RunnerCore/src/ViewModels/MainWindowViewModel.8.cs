@@ -56,8 +56,8 @@ public partial class MainWindowViewModel : ViewModelBase, IActivatableViewModel
             return;
         }
 
-        // An invalid path ends the import before any contact is created.
-        if (!await ValidatePath(result))
+        // An invalid path, or a project already in the list, ends the import before any contact is created.
+        if (!await ValidatePath(result) || !await FilenameValidate(result))
             return;
 
         await AddNewLocalTaskContactAsync(result);
