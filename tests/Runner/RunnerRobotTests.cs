@@ -158,6 +158,7 @@ public class RunnerRobotTests
 
         var shown = task.ShowPropertiesWindowCommand.Execute().ToTask();
         var dialog = await host.DialogAsync<ParametersWindow>();
+        await WaitUntilAsync(() => dialog.GetLogicalDescendants().OfType<TextBox>().Count() == 2);
         var values = dialog.GetLogicalDescendants().OfType<TextBox>().ToList();
         Assert.Equal(["\"World\"", "2026-12-24T00:00:00.0000000"], values.Select(v => v.Text));
         values[0].Text = "Ann";

@@ -62,11 +62,16 @@ public class StudioProgramTests
         try
         {
             // The toolbar's Settings, then the settings screen's auto-save box (its layout is 1522
-            // wide, centred in the session's 1024 wide window).
-            Run("xdotool", $"mousemove --window {window} 290 18 click 1");
-            await Task.Delay(2000);
-            Run("xdotool", $"mousemove --window {window} 531 500 click 1");
-            await DesktopSession.WaitUntilAsync(() => Task.FromResult(Run("xdotool", "search --onlyvisible --name \"Save error\"").Length > 0));
+            // wide, centred in the session's 1024 wide window); again while a busy start has not
+            // yet taken the clicks.
+            await DesktopSession.WaitUntilAsync(async () =>
+            {
+                Run("xdotool", $"mousemove --window {window} 290 18 click 1");
+                await Task.Delay(2000);
+                Run("xdotool", $"mousemove --window {window} 531 500 click 1");
+                await Task.Delay(2000);
+                return Run("xdotool", "search --onlyvisible --name \"Save error\"").Length > 0;
+            });
         }
         finally
         {
