@@ -92,7 +92,9 @@ public class StudioSearchAndHotkeyTests
         Row(ifFalse).IsExpanded = true;
         view.stepsView.UpdateLayout();
         var verdict = Row(ifFalse.Childs[0]);
-        window.MouseDown(verdict.TranslatePoint(new Point(verdict.Bounds.Width / 2, 10), window)!.Value, MouseButton.Left);
+        var press = verdict.TranslatePoint(new Point(verdict.Bounds.Width / 2, 10), window)!.Value;
+        window.MouseDown(press, MouseButton.Left);
+        window.MouseUp(press, MouseButton.Left);
         Assert.Equal([ifFalse.Childs[0]], document.EditableSteps);
         // Its assignment is the link to its expression's editor.
         document.EditPropertySetExpression.RegisterHandler(context => context.SetOutput("\"few\""));
