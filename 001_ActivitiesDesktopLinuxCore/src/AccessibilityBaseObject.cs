@@ -39,7 +39,7 @@ namespace Activities.Desktop.Linux.Core
             => Connection.WatchSignalAsync(Service.Destination, "org.freedesktop.DBus.Properties", (ObjectPath)Path, "PropertiesChanged", reader, handler, this, emitOnCapturedContext, flags);
         /// <summary>
         /// Builds a standard Properties.Get call; the reply is a variant, so it must be read with a
-        /// reader that first takes the "v" signature, such as ReadMessage_v_s or ReadMessage_v_i.
+        /// reader that first takes the variant's inner signature, such as ReadMessage_v_s or ReadMessage_v_i.
         /// </summary>
         private protected MessageBuffer CreateGetPropertyMessage(string @interface, string property)
         {
@@ -82,7 +82,7 @@ namespace Activities.Desktop.Linux.Core
         private protected static string ReadMessage_v_s(Message message, AccessibilityBaseObject _)
         {
             var reader = message.GetBodyReader();
-            reader.ReadSignature("v"u8);
+            reader.ReadSignature("s"u8);
             return reader.ReadString();
         }
 
@@ -132,7 +132,7 @@ namespace Activities.Desktop.Linux.Core
         private protected static int ReadMessage_v_i(Message message, AccessibilityBaseObject _)
         {
             var reader = message.GetBodyReader();
-            reader.ReadSignature("v"u8);
+            reader.ReadSignature("i"u8);
             return reader.ReadInt32();
         }
 
