@@ -38,9 +38,13 @@ internal static class AccessibleXpathBuilder
             .SelectAwait(p => new ValueTask<string>(element.GetPropertyValueAsync(p)))
             .Select((value, i) => (Key: LinuxUIElement.propertyNames[i], Value: value))
             .Where(x => !string.IsNullOrWhiteSpace(x.Value))
-            .Select(p => $"@{p.Key}='{p.Value}'")
+            .Select(p => $"@{p.Key}={ToXPathLiteral(p.Value)}")
             .ToArrayAsync().ConfigureAwait(false);
 
         stringBuilder.Append('[').AppendJoin(" and ", predicates).Append(']');
     }
+
+    // XPath 1.0 literals have no escapes, so a value holding an apostrophe is put in double quotes,
+    // as XPathSettings writes it.
+    private static string ToXPathLiteral(string value) => value.Contains('\'') ? $"\"{value}\"" : $"'{value}'";
 }

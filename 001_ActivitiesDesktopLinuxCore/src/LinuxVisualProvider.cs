@@ -567,12 +567,12 @@ public class LinuxVisualProvider : IVisualProviderXPath, IVisualProvider, IVisua
 
         var xpathWithoutApp = xpath[firstSlashIndex..];
 
-        // get app name, from "@Name = 'x'" or "@Name='x'"
-        var appName = Regex.Split(xpath[..firstSlashIndex], @"Name\s*=\s*'")[1];
+        // get app name, from "@Name = 'x'", "@Name='x'" or "@Name = \"x's\""
+        var appName = Regex.Split(xpath[..firstSlashIndex], @"Name\s*=\s*(?=['""])")[1];
 
-        var apostropheIndex = appName.IndexOf('\'');
+        var closingQuoteIndex = appName.IndexOf(appName[0], 1);
 
-        appName = appName[..apostropheIndex];
+        appName = appName[1..closingQuoteIndex];
 
         return (xpathWithoutApp, appName);
     }
