@@ -86,8 +86,9 @@ internal class DbusXpathNavigator : XPathNavigator
     public async Task<XPathNavigator?> SelectSingleNodeAsync(string xpath)
         => await Task.Run(() => SelectSingleNode(xpath));
 
-    public async Task<XPathNodeIterator> SelectAsync(string xpath)
-        => await Task.Run(() => Select(xpath));
+    // The nodes are read on the thread pool too, as the iterator navigates only while it is enumerated.
+    public async Task<List<XPathNavigator>> SelectAsync(string xpath)
+        => await Task.Run(() => Select(xpath).Cast<XPathNavigator>().ToList());
 
     public override bool IsSamePosition(XPathNavigator? other)
     {
