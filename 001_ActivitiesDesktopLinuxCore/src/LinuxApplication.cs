@@ -44,8 +44,10 @@ public class LinuxApplication
         var toolkitName = await appProxy.GetToolkitNameAsync().ConfigureAwait(false);
         var version = await appProxy.GetVersionAsync().ConfigureAwait(false);
         // Version.Parse throws on a malformed version string, so creation fails instead of falling
-        // back to Unknown. The version is parsed even when the toolkit name is empty.
-        var toolkit = ParseToolkit(toolkitName, Version.Parse(version));
+        // back to Unknown. The version is not parsed when the toolkit name is empty.
+        var toolkit = string.IsNullOrEmpty(toolkitName)
+            ? ToolkitType.Unknown
+            : ParseToolkit(toolkitName, Version.Parse(version));
 
         return new LinuxApplication(appPath, pid, xWindow, connection, toolkit);
     }
