@@ -7,6 +7,7 @@ using System.Text;
 using System.Text.Json;
 using System.Threading;
 using System.Threading.Tasks;
+using Activities.Web.Chromium.Core.Properties;
 using Activities.Web.Core.HostExchangeData;
 using EvvivioRpa.Helpers;
 using Evvivio.Common.Extensions;
@@ -45,9 +46,16 @@ public class ChromeCoreBrowser : CoreBrowser
         };
 
         var jsonResult = await webHostMessageService.SendMessageAndWaitAsync(getTabIdByTabHeaderJs.ToJsonString(), cancellationToken);
-        // If message is not an integer the id stays 0 and that tab is used; no error is raised
-        // here.
-        jsonResult["message"].TryGetInt32(out int newTabId);
+        // A message that is not an integer is the host's error text, and a negative id means that
+        // no tab has the title; both raise an error here.
+        if (!jsonResult["message"].TryGetInt32(out int newTabId))
+        {
+            throw new CoreBrowserException(jsonResult["message"].GetString() ?? ChromiumResources.ChromiumBrowser_Error_ServerIsNotAvailible);
+        }
+        if (newTabId < 0)
+        {
+            throw new CoreBrowserException(string.Format(global::Web.Core.Properties.Resources.Error_TabIsNotFound, tabHeader));
+        }
         var type = typeof(T);
         if (type == typeof(ChromeCoreBrowser))
         {
@@ -88,7 +96,11 @@ public class ChromeCoreBrowser : CoreBrowser
         };
 
         var jsonResult = await webHostMessageService.SendMessageAndWaitAsync(getTabIdByTabHeaderJs.ToJsonString(), cancellationToken);
-        jsonResult["message"].TryGetInt32(out int newTabId);
+        // A message that is not an integer is the host's error text.
+        if (!jsonResult["message"].TryGetInt32(out int newTabId))
+        {
+            throw new CoreBrowserException(jsonResult["message"].GetString() ?? ChromiumResources.ChromiumBrowser_Error_ServerIsNotAvailible);
+        }
         
         // A negative id means no tab matched the address.
         if (newTabId < 0)
@@ -239,7 +251,7 @@ public class ChromeCoreBrowser : CoreBrowser
 
 		// Incognito is added when asked for and not already present; otherwise a new window is
 		// requested unless the arguments already hold --incognito.
-		if (incognitoArg is not null && launchArguments is not null && !launchArguments.Contains(incognitoArg))
+		if (incognitoArg is not null && (launchArguments is null || !launchArguments.Contains(incognitoArg)))
 		{
 			launchArguments += " " + incognitoArg;
 		}
