@@ -24,10 +24,10 @@ public sealed class FirefoxCoreBrowser(): ChromeCoreBrowser()
         var bytes = Encoding.UTF8.GetBytes(argsJson);
         var chromeArg = Convert.ToBase64String(bytes);
 
-        // The incognito switch is appended only when launch arguments exist and do not already
+        // The incognito switch is appended only when launch arguments are absent or do not already
         // contain it.
-        if (incognitoArg != null && launchArguments != null &&
-            !launchArguments.Contains(incognitoArg))
+        if (incognitoArg != null &&
+            (launchArguments == null || !launchArguments.Contains(incognitoArg)))
         {
             launchArguments = $"{launchArguments} {incognitoArg}";
         }
