@@ -37,7 +37,7 @@ namespace Activities.Web.Core.CoreBrowsers
 
             // The caller's incognito flag is appended once; if the arguments already contain it,
             // it is not added again.
-            if (incognitoArg != null && launchArguments != null && !launchArguments.Contains(incognitoArg))
+            if (incognitoArg != null && (launchArguments == null || !launchArguments.Contains(incognitoArg)))
             {
                 launchArguments += $" {incognitoArg}";
             }
