@@ -93,7 +93,8 @@ internal sealed class CoreBrowserElementSelector : IElementSelector
             return;
         }
 
-        // Dispose does not cancel the token, so call Stop first or the loop keeps polling.
+        // Dispose cancels the token first, so the loop ends and the host is told to stop.
+        _clientCancellationTokenSource?.Cancel();
         _clientCancellationTokenSource?.Dispose();
         _channel?.Writer.TryComplete();
         _disposed = true;
