@@ -31,7 +31,8 @@ public class IESeleniumBrowser : SeleniumBrowser
 		{
 			PageLoadStrategy = OpenQA.Selenium.PageLoadStrategy.Normal,
 			UnhandledPromptBehavior = OpenQA.Selenium.UnhandledPromptBehavior.Ignore,
-			BrowserCommandLineArguments = arguments
+			BrowserCommandLineArguments = arguments,
+			ForceCreateProcessApi = !string.IsNullOrEmpty(arguments)
 		};
 	}
 }
