@@ -43,8 +43,7 @@ public class SeleniumElement : WebElement
 	public override List<WebElement> All()
 	{
 		TrySwitchToDirectParentFrame();
-		// Children are wrapped with an empty frame path, so calls on them do no frame switching of
-		// their own.
+		// Children are wrapped with this element's frame path, so calls on them enter the same frame.
 		var children = GetChildrenByXPath(".//*");
 		WrappedDriver.TrySwitchToFrame();
 
@@ -86,20 +85,27 @@ public class SeleniumElement : WebElement
 	}
 
 	/// <summary>
-	/// No frame switch here; the scripts run in the driver's current context. Outside IE (no
-	/// ActiveXObject) the outer-minus-inner window size is added, e.g. rect left 100, screenLeft 0,
-	/// outerWidth 1296, innerWidth 1280 gives 116.
+	/// The scripts run after entering the element's frame path, and add the offsets of the frames
+	/// around it. Outside IE (no ActiveXObject) the top window's outer-minus-inner size is added,
+	/// e.g. rect left 100, screenLeft 0, outerWidth 1296, innerWidth 1280 gives 116.
 	/// </summary>
 	public override Rectangle GetAbsolutePosition(int timeout_ms)
 	{
+		TrySwitchToDirectParentFrame();
 		// GetClientRects returns an empty array when the element is “Within a nested HTML document”
 		// Use getBoundingClientRect
 		var left = WrappedDriver.ExecuteScript(
 			@"
-let elementLeft = arguments[0].getBoundingClientRect().left + window.screenLeft;
+let elementLeft = arguments[0].getBoundingClientRect().left;
+let view = window;
+while (view !== view.parent && view.frameElement) {
+    elementLeft += view.frameElement.getBoundingClientRect().left + view.frameElement.clientLeft;
+    view = view.parent;
+}
+elementLeft += view.screenLeft;
 
-if (window.ActiveXObject === undefined) {
-    elementLeft += window.outerWidth - window.innerWidth;
+if (view.ActiveXObject === undefined) {
+    elementLeft += view.outerWidth - view.innerWidth;
 }
 
 return elementLeft;
@@ -108,18 +114,26 @@ return elementLeft;
 
 		var top = WrappedDriver.ExecuteScript(
 			@"
-let elementTop = arguments[0].getBoundingClientRect().top + window.screenTop;
+let elementTop = arguments[0].getBoundingClientRect().top;
+let view = window;
+while (view !== view.parent && view.frameElement) {
+    elementTop += view.frameElement.getBoundingClientRect().top + view.frameElement.clientTop;
+    view = view.parent;
+}
+elementTop += view.screenTop;
 
-if (window.ActiveXObject === undefined) {
-    elementTop += window.outerHeight - window.innerHeight;
+if (view.ActiveXObject === undefined) {
+    elementTop += view.outerHeight - view.innerHeight;
 }
 
 return elementTop;
 ",
 			WebElement);
 		
+		var size = WebElement.Size;
+		WrappedDriver.TrySwitchToFrame();
 		// Convert.ToInt32 rounds fractional pixels to the nearest integer, ties to even.
-		return new(new(Convert.ToInt32(left), Convert.ToInt32(top)), WebElement.Size);
+		return new(new(Convert.ToInt32(left), Convert.ToInt32(top)), size);
 	}
 
 	public override List<WebElement> GetChildElements()
@@ -266,6 +280,7 @@ return elementTop;
 	/// </summary>
 	protected bool TrySwitchToDirectParentFrame()
 	{
+		WrappedDriver.SwitchTo().DefaultContent();
 		foreach (var parentFrameID in ParentFrameIndices)
 		{
 			WrappedDriver.SwitchTo().Frame(parentFrameID);
@@ -279,7 +294,7 @@ return elementTop;
 		var nestedChildren = WebElement.FindElements(By.XPath(xpath));
 		foreach (var nestedChild in nestedChildren)
 		{
-			foundElements.Add(new SeleniumElement(nestedChild));
+			foundElements.Add(new SeleniumElement(nestedChild, ParentFrameIndices));
 		}
 		return foundElements;
 	}
