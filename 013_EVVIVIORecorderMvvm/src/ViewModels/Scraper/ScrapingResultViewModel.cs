@@ -202,6 +202,15 @@ public partial class ScrapingResultViewModel : ReactiveObject
             }, int.MaxValue);
             if (UseFirstRowAsHeader)
             {
+                // A new set of columns has no saved names yet; a scrape that adds a column keeps
+                // the names saved when the option was switched on.
+                if (DataTable == null)
+                {
+                    _userColumnNames = (from x in dataTable.Columns.Cast<DataColumn>()
+                        select x.ColumnName).ToArray();
+                }
+                _originalFirstRowValues = (from x in dataTable.Rows[0].ItemArray
+                    select x?.ToString()).ToArray();
                 ChangeFirstColumnToFirstRow(dataTable);
             }
             DataTable = dataTable;
@@ -280,9 +289,9 @@ public partial class ScrapingResultViewModel : ReactiveObject
         {
             return;
         }
-        // Column i of the table is paired with XPath setting i. The table must have at least as
-        // many columns as there are settings.
-        for (int i = 0; i < XpathSettings.Count; i++)
+        // Column i of the table is paired with XPath setting i. Only indexes present in both are
+        // paired.
+        for (int i = 0; i < Math.Min(XpathSettings.Count, DataTable.Columns.Count); i++)
         {
             DataColumn dataColumn = DataTable.Columns[i];
             XPathSettings xPathSettings = XpathSettings[i];
@@ -296,8 +305,15 @@ public partial class ScrapingResultViewModel : ReactiveObject
     private void Delete()
     {
         // Needs a selected item. Removing it from the table, the settings and the view model list
-        // keeps the three aligned by index.
-        DataTable!.Columns.Remove(SelectedItem!.DataColumn);
+        // keeps the three aligned by index. The names and first row saved for the header option
+        // lose the deleted column too.
+        int index = DataTable!.Columns.IndexOf(SelectedItem!.DataColumn);
+        if (UseFirstRowAsHeader)
+        {
+            _userColumnNames = _userColumnNames.Where((_, i) => i != index).ToArray();
+            _originalFirstRowValues = _originalFirstRowValues.Where((_, i) => i != index).ToArray();
+        }
+        DataTable.Columns.Remove(SelectedItem.DataColumn);
         XpathSettings!.Remove(SelectedItem.XPathSettings);
         ColumnSettings.Remove(SelectedItem);
     }
@@ -421,7 +437,7 @@ public partial class ScrapingResultViewModel : ReactiveObject
         // Clears every name before the saved names go back, so a swap such as A,B to B,A cannot
         // collide partway through.
         SetColumnNameGuid(dataTable);
-        for (int i = 0; i < _userColumnNames.Length; i++)
+        for (int i = 0; i < Math.Min(_userColumnNames.Length, dataTable.Columns.Count); i++)
         {
             dataTable.Columns[i]!.ColumnName = _userColumnNames[i];
         }
