@@ -108,8 +108,8 @@ internal static class Program
 
         InstallableExtension.InstallationResult result = await extensionProvider.TryInstallExtensionAsync().ConfigureAwait(false);
 
-        // A failure with no message falls through and is reported as installed.
-        if (!result.IsInstalled && !string.IsNullOrEmpty(result.Message))
+        // A failure is reported as an error even when it carries no message.
+        if (!result.IsInstalled)
         {
             System.Console.WriteLine($"Error: {type} {result.Message}");
         }
