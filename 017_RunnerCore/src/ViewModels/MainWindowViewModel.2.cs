@@ -123,14 +123,19 @@ namespace Runner.Core.ViewModels
             SetSelectedFilePathCommand = ReactiveCommand.CreateFromTask<string>(SetSelectedFilePathImpl, outputScheduler: RxApp.MainThreadScheduler);
             SendMessageToChatReactiveCommand = ReactiveCommand.CreateFromTask<string>(SendMessageToChatAsync, outputScheduler: RxApp.MainThreadScheduler);
 
-            // Starting a task also requires that no contact is busy. Switch drops the flags of the
-            // previously selected task, so a stale contact never enables the command.
+            // Starting a task also requires that no contact is busy, checked again whenever a contact
+            // is added, removed or changes its status. Switch drops the flags of the previously
+            // selected task, so a stale contact never enables the command.
             StartTaskReactiveCommand = ReactiveCommand.CreateFromTask<IChatCommandArgs>(HandleCommandAsync,
                 this.WhenAnyValue(x => x.SelectedContactViewModel)
                     .OfType<TaskContactViewModel>()
                     .Select(task => task.WhenAnyValue(x => x.CanStartTask))
                     .Switch()
-                    .Select(x => x && !ContactAnyBusyStatus()),
+                    .CombineLatest(
+                        _contactList.Connect().Select(_ => Unit.Default)
+                            .Merge(_contactList.Connect().WhenAnyPropertyChanged(nameof(TaskContactViewModel.TaskStatus)).Select(_ => Unit.Default))
+                            .StartWith(Unit.Default),
+                        (x, _) => x && !ContactAnyBusyStatus()),
                 RxApp.MainThreadScheduler);
 
             StopTaskReactiveCommand = ReactiveCommand.CreateFromTask<IChatCommandArgs>(HandleCommandAsync,
