@@ -320,9 +320,10 @@ namespace Runner.Core.ViewModels
                    else
                    {
                        // A task missing from the master list is dropped outright only while it is
-                       // Available. In any other status it is kept and marked Removed, so a second
-                       // update in which the task is still absent will then remove it.
-                       if (item.Contact.MasterTaskImpactStatus == MasterTaskImpactStatus.Available)
+                       // Available, or once it is marked Removed. In any other status it is kept and
+                       // marked Removed, so a second update in which the task is still absent will
+                       // then remove it.
+                       if (item.Contact.MasterTaskImpactStatus is MasterTaskImpactStatus.Available or MasterTaskImpactStatus.Removed)
                            await RemoveMasterTaskImpactContactsFromListAsync(item.Contact);
                        else
                            item.Contact.MasterTaskImpactStatus = MasterTaskImpactStatus.Removed;
