@@ -181,7 +181,7 @@ public partial class MainWindowViewModel : ViewModelBase, IActivatableViewModel
 				_masterManager?.UpdateMasterTaskImpactContacts();
 			})
 		);
-		_ = LoadAllContactsReactiveCommand.Execute();
+		d.Add(LoadAllContactsReactiveCommand.Execute().Subscribe());
 
 		// Unread messages are saved to file when the view deactivates.
 		d.Add(Disposable.Create(() =>
