@@ -11,6 +11,7 @@ using Runner.Core.Models.Settings;
 using Runner.Core.Util;
 using Runner.Core.ViewModels.Contacts;
 using Runner.Core.ViewModels.Contacts.Tasks;
+using Runner.Logging;
 using System;
 using System.IO;
 using System.Linq;
@@ -77,17 +78,25 @@ public partial class MainWindowViewModel : ViewModelBase, IActivatableViewModel
 
                 if (_parameterService is not null)
                 {
-                    // The project is migrated before its parameters are read, so the read sees the
-                    // migrated file.
-                    await MigrateZippedProjectAsync(masterTaskContactViewModel.ProjectFilename);
+                    try
+                    {
+                        // The project is migrated before its parameters are read, so the read sees the
+                        // migrated file.
+                        await MigrateZippedProjectAsync(masterTaskContactViewModel.ProjectFilename);
 
-                    var oldPrjParameters = await _parameterService.ReadParametrsFromProjectAsync(masterTaskContactViewModel.ProjectFilename);
+                        var oldPrjParameters = await _parameterService.ReadParametrsFromProjectAsync(masterTaskContactViewModel.ProjectFilename);
 
-                    // Parameters read from the project are saved under the contact's own path.
-                    // When Paths is null, null is passed as the path.
-                    await _parameterService.SaveParametersAsync(masterTaskContactViewModel.Paths?.ContactPath, oldPrjParameters);
+                        // Parameters read from the project are saved under the contact's own path.
+                        // When Paths is null, null is passed as the path.
+                        await _parameterService.SaveParametersAsync(masterTaskContactViewModel.Paths?.ContactPath, oldPrjParameters);
                     
-                    masterTaskContactViewModel.HasParameters = oldPrjParameters.HasParameters;
+                        masterTaskContactViewModel.HasParameters = oldPrjParameters.HasParameters;
+                    }
+                    catch (Exception prepareException)
+                    {
+                        // The contact already exists on disk, so it is still added to the list below.
+                        RunnerLogger.Error(prepareException.Message);
+                    }
                 }
 
                 masterTaskContactViewModel.SetCommands(RemoveContactReactiveCommand, EditContactReactiveCommand, ClearChatHistoryReactiveCommand, OpenHistoryFolderReactiveCommand, MoveContactWithPriorityReactiveCommand);

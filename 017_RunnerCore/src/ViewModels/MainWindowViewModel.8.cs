@@ -69,28 +69,36 @@ public partial class MainWindowViewModel : ViewModelBase, IActivatableViewModel
         {
             var newContact = await ContactService.AddNewLocalTaskContactAsync(projectPath, Contacts.Select(x => x.Contact).ToList());
 
-            var workingProjectPath = projectPath;
-            // A .zip is unpacked to a temporary folder and every later step (migration, package
-            // loading, parameter copy) works on that folder; the contact itself was already
-            // created from the original path.
-            if (_fileSystem.Path.GetExtension(projectPath) == ".zip")
-                workingProjectPath = UnzipExtension.UnzipProjectAndGetTempPath(_fileSystem, projectPath);
-
-            await MigrateProjectAsync(workingProjectPath, null);
-
-            Exception? readException = null;
-            var project = new FileSaver(workingProjectPath).ReadProject(ref readException);
-            // Packages load only when the project was read without error and is non-null; a failed
-            // read is skipped silently and the import continues.
-            if (readException == null && project != null)
-                await _rpaPackageManager.LoadPackagesAsync(project, CancellationToken.None);
-
-            // Without a parameter service the contact is still added, just without copied
-            // parameters.
-            if (_parameterService != null)
+            try
             {
-                var parameters = await _parameterService.ReadParametrsFromProjectAsync(workingProjectPath);
-                await _parameterService.SaveParametersAsync(newContact.Paths?.ContactPath, parameters, null, false);
+                var workingProjectPath = projectPath;
+                // A .zip is unpacked to a temporary folder and every later step (migration, package
+                // loading, parameter copy) works on that folder; the contact itself was already
+                // created from the original path.
+                if (_fileSystem.Path.GetExtension(projectPath) == ".zip")
+                    workingProjectPath = UnzipExtension.UnzipProjectAndGetTempPath(_fileSystem, projectPath);
+
+                await MigrateProjectAsync(workingProjectPath, null);
+
+                Exception? readException = null;
+                var project = new FileSaver(workingProjectPath).ReadProject(ref readException);
+                // Packages load only when the project was read without error and is non-null; a failed
+                // read is skipped silently and the import continues.
+                if (readException == null && project != null)
+                    await _rpaPackageManager.LoadPackagesAsync(project, CancellationToken.None);
+
+                // Without a parameter service the contact is still added, just without copied
+                // parameters.
+                if (_parameterService != null)
+                {
+                    var parameters = await _parameterService.ReadParametrsFromProjectAsync(workingProjectPath);
+                    await _parameterService.SaveParametersAsync(newContact.Paths?.ContactPath, parameters, null, false);
+                }
+            }
+            catch (Exception prepareException)
+            {
+                // The contact already exists on disk, so it is still added to the list below.
+                RunnerLogger.Error(prepareException.Message);
             }
 
             var contactViewModel = new LocalTaskContactViewModel(newContact)
