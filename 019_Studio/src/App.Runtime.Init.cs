@@ -494,7 +494,7 @@ public class App : Application
 
         DialogInteractions.ShowActivationDialog.RegisterHandler(
             interaction => Observable
-                           .Start(
+                           .FromAsync(
                                async () =>
                                {
                                    // false is the default answer whenever the dialog cannot be
@@ -510,8 +510,8 @@ public class App : Application
                                    }
 
                                    interaction.SetOutput(response);
-                               },
-                               RxApp.MainThreadScheduler));
+                               })
+                           .SubscribeOn(RxApp.MainThreadScheduler));
 
         // The assembly resolver is hooked only if the service is registered. Without it,
         // unresolved assemblies fall back to the default lookup.
