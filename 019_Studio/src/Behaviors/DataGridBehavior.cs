@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Runtime.CompilerServices;
 using Avalonia;
 using Avalonia.Controls;
 
@@ -15,6 +16,8 @@ namespace Studio.Behaviors
                 AvaloniaProperty.RegisterAttached<DataGridBehavior, DataGrid, IList>(
                 "SelectedItems");
 
+        private static readonly ConditionalWeakTable<DataGrid, EventHandler<SelectionChangedEventArgs>> Handlers = new();
+
         static DataGridBehavior()
         {
             // Runs once per type; every change of the attached value, including reset to null,
@@ -28,6 +31,15 @@ namespace Studio.Behaviors
         public static object GetSelectedItems(AvaloniaObject element)
             => element.GetValue(SelectedItemsProperty);
 
+        private static void RemoveStoredHandler(DataGrid dataGrid)
+        {
+            if (Handlers.TryGetValue(dataGrid, out var handler))
+            {
+                dataGrid.RemoveHandler(DataGrid.SelectionChangedEvent, handler);
+                Handlers.Remove(dataGrid);
+            }
+        }
+
         private static void HandleSelectedItemsChanged(AvaloniaObject sender, IList selectedItemsList)
         {
             if (sender is DataGrid dataGrid)
@@ -39,18 +51,21 @@ namespace Studio.Behaviors
                 //Remove handler if null
                 if (selectedItemsList is null)
                 {
-                    dataGrid.RemoveHandler(DataGrid.SelectionChangedEvent, OnDataGridSelectionChanged);
+                    RemoveStoredHandler(dataGrid);
                 }
                 //Set handler if initial object is not null
                 else
                 {
-                    dataGrid.AddHandler(DataGrid.SelectionChangedEvent, OnDataGridSelectionChanged);
+                    RemoveStoredHandler(dataGrid);
+                    EventHandler<SelectionChangedEventArgs> handler = OnDataGridSelectionChanged;
+                    Handlers.Add(dataGrid, handler);
+                    dataGrid.AddHandler(DataGrid.SelectionChangedEvent, handler);
                 }
             }
 
             // Local function capturing selectedItemsList, so each attached list gets its own
-            // delegate instance; the RemoveHandler above passes a new closure and so may not match
-            // the one that was added.
+            // delegate instance; the delegate that was added is stored per grid so that the same
+            // instance is removed later.
             void OnDataGridSelectionChanged(object? source, SelectionChangedEventArgs e)
             {
                 //Don't continue if no result set yet.
