@@ -416,7 +416,7 @@ namespace Studio.Behaviors
 
             // Not awaited. The animation continues after this returns, and FillMode.Forward holds
             // the final value.
-            _xAnimation.RunAsync(AssociatedObject, _xAnimationCTS.Token);
+            _xAnimation.RunAsync(_targetTransform, _xAnimationCTS.Token);
         }
 
         /// <summary>
@@ -455,7 +455,7 @@ namespace Studio.Behaviors
 
             // Not awaited. The animation continues after this returns, and FillMode.Forward holds
             // the final value.
-            _yAnimation.RunAsync(AssociatedObject, _yAnimationCTS.Token);
+            _yAnimation.RunAsync(_targetTransform, _yAnimationCTS.Token);
         }
 
         private void SetCursor(Cursor cursor)
