@@ -23,8 +23,9 @@ namespace Studio.Controls
 
         public CommentNode()
         {
-            // Handler removes itself on unload so it only runs once per subscription.
+            // HandleUnloaded removes itself and the text box's handler; HandleLoaded adds both again.
             Unloaded += HandleUnloaded;
+            Loaded += HandleLoaded;
         }
 
         #endregion
@@ -91,6 +92,18 @@ namespace Studio.Controls
             // Turning hit testing off again after editing lets pointer input reach the node, so
             // single clicks select or drag it rather than place a caret.
             textBox.IsHitTestVisible = false;
+        }
+
+        private void HandleLoaded(object? sender, RoutedEventArgs e)
+        {
+            Unloaded -= HandleUnloaded;
+            Unloaded += HandleUnloaded;
+
+            if (_commentTextBox is not null)
+            {
+                _commentTextBox.LostFocus -= HandleCommentTextBoxLostFocus;
+                _commentTextBox.LostFocus += HandleCommentTextBoxLostFocus;
+            }
         }
 
         private void HandleUnloaded(object? sender, RoutedEventArgs e)
