@@ -26,7 +26,7 @@ namespace Studio.Controls
                 nameof(EnumValue),
                 o => o.EnumValue,
                 (o, v) => o.EnumValue = v,
-                defaultBindingMode: Avalonia.Data.BindingMode.OneWay);
+                defaultBindingMode: Avalonia.Data.BindingMode.TwoWay);
         
         public static readonly DirectProperty<FlagsEnumButton, string> ButtonContentProperty
             = AvaloniaProperty.RegisterDirect<FlagsEnumButton, string>(
