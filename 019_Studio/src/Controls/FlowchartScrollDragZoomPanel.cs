@@ -198,6 +198,8 @@ namespace Studio.Controls
         private ScrollBar _horizontalScrollBar;
         private ScaleTransform _contentScaleTransform;
         private TranslateTransform _contentTranslateTransform;
+        private IDisposable _keyDownClassHandler;
+        private IDisposable _keyUpClassHandler;
         private Point _dragButtonDownPos;
         private Point _scrollViewerMousePos;
         private double _zoomLevel = 1;
@@ -258,9 +260,37 @@ namespace Studio.Controls
 
             // Ctrl is tracked through class handlers on every TopLevel, with handled events
             // included, so zooming works even when the key press is handled elsewhere; these
-            // handlers are added each time the template is applied.
-            InputElement.KeyDownEvent.AddClassHandler<TopLevel>(HandleKeyDown, handledEventsToo: true);
-            InputElement.KeyUpEvent.AddClassHandler<TopLevel>(HandleKeyUp, handledEventsToo: true);
+            // handlers replace any added earlier and are removed while the panel is detached.
+            AddKeyClassHandlers();
+        }
+
+        protected override void OnAttachedToVisualTree(VisualTreeAttachmentEventArgs e)
+        {
+            base.OnAttachedToVisualTree(e);
+            AddKeyClassHandlers();
+        }
+
+        protected override void OnDetachedFromVisualTree(VisualTreeAttachmentEventArgs e)
+        {
+            base.OnDetachedFromVisualTree(e);
+            RemoveKeyClassHandlers();
+            // A Ctrl release is not seen while detached.
+            _isZooming = false;
+        }
+
+        private void AddKeyClassHandlers()
+        {
+            RemoveKeyClassHandlers();
+            _keyDownClassHandler = InputElement.KeyDownEvent.AddClassHandler<TopLevel>(HandleKeyDown, handledEventsToo: true);
+            _keyUpClassHandler = InputElement.KeyUpEvent.AddClassHandler<TopLevel>(HandleKeyUp, handledEventsToo: true);
+        }
+
+        private void RemoveKeyClassHandlers()
+        {
+            _keyDownClassHandler?.Dispose();
+            _keyUpClassHandler?.Dispose();
+            _keyDownClassHandler = null;
+            _keyUpClassHandler = null;
         }
 
         private void InitTransforms()
@@ -721,7 +751,7 @@ namespace Studio.Controls
                 contentTranslateTransformDim = currentContentCoordinateRelativeToRootPanel;
                 scrollViewerOffsetDim = currentScrollOffset - coordinateChange;
                 var finalViewportCoordInRootPanelDim = scrollViewerOffsetDim + viewportSize;
-                rootPanelDim = Math.Max(scaledContentSize, finalViewportCoordInRootPanelDim);
+                rootPanelDim = Math.Max(contentTranslateTransformDim + scaledContentSize, finalViewportCoordInRootPanelDim);
             }
             else
             {
