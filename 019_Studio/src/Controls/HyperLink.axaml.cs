@@ -29,15 +29,28 @@ namespace Studio.Controls
 
         public string Url
         {
-            get => _url;
-            set => _url = value;
+            get => GetValue(UrlProperty);
+            set => SetValue(UrlProperty, value);
 
         }
 
         public string Text
         {
-            get => hyperlinkTextBlock.Text;
-            set => hyperlinkTextBlock.Text = value;
+            get => GetValue(TextProperty);
+            set => SetValue(TextProperty, value);
+        }
+
+        protected override void OnPropertyChanged(AvaloniaPropertyChangedEventArgs change)
+        {
+            base.OnPropertyChanged(change);
+            if (change.Property == UrlProperty)
+            {
+                _url = change.GetNewValue<string>();
+            }
+            else if (change.Property == TextProperty && hyperlinkTextBlock != null)
+            {
+                hyperlinkTextBlock.Text = change.GetNewValue<string>();
+            }
         }
 
 
