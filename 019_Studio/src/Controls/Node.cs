@@ -69,6 +69,7 @@ namespace Studio.Controls
 
         private readonly RepositionBehavior _repositionBehavior;
         private bool _isCtrlKeyDown;
+        private TopLevel? _topLevel;
 
         #endregion
 
@@ -93,12 +94,6 @@ namespace Studio.Controls
             };
 
             Interaction.GetBehaviors(this).Add(_repositionBehavior);
-
-            // Registered on TopLevel with handledEventsToo set to true, so Ctrl is seen even when
-            // a focused child marks the key event handled. This is a class handler, so each Node
-            // constructed adds another one.
-            KeyDownEvent.AddClassHandler<TopLevel>(HandleKeyDown, RoutingStrategies.Direct | RoutingStrategies.Bubble, true);
-            KeyUpEvent.AddClassHandler<TopLevel>(HandleKeyUp, RoutingStrategies.Direct | RoutingStrategies.Bubble, true);
         }
 
         #endregion
@@ -176,6 +171,15 @@ namespace Studio.Controls
                 _debugButton.Click += HandleDebugButtonClick;
             }
 
+            // Registered on TopLevel with handledEventsToo set to true, so Ctrl is seen even when
+            // a focused child marks the key event handled.
+            _topLevel = TopLevel.GetTopLevel(this);
+            if (_topLevel is not null)
+            {
+                _topLevel.AddHandler(KeyDownEvent, HandleKeyDown, RoutingStrategies.Direct | RoutingStrategies.Bubble, true);
+                _topLevel.AddHandler(KeyUpEvent, HandleKeyUp, RoutingStrategies.Direct | RoutingStrategies.Bubble, true);
+            }
+
             // The drag target follows the flowchart's canvas cursor. This value is null when there
             // is no flowchart, and it is not cleared on deactivate.
             _repositionBehavior.TargetPositionProvider = _flowchart?.CanvasCursorPositionProvider;
@@ -199,6 +203,15 @@ namespace Studio.Controls
             if (_debugButton is not null)
             {
                 _debugButton.Click -= HandleDebugButtonClick;
+            }
+
+            if (_topLevel is not null)
+            {
+                _topLevel.RemoveHandler(KeyDownEvent, HandleKeyDown);
+                _topLevel.RemoveHandler(KeyUpEvent, HandleKeyUp);
+                _topLevel = null;
+                // A Ctrl release is not seen while the node is not active.
+                _isCtrlKeyDown = false;
             }
         }
 
