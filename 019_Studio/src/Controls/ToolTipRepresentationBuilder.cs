@@ -87,9 +87,9 @@ internal sealed class ToolTipRepresentationBuilder : RepresentationBuilder
             int index           = representationStr.IndexOf(propertyIdentifier);
             int regularTextSize = index - i;
 
-            // A placeholder at the very start, or one before the last consumed, is skipped
-            // entirely; both its value and the text around it are dropped.
-            if (index >= 0 && regularTextSize > 0)
+            // A placeholder not found, or one before the last consumed, adds nothing; the text not
+            // yet consumed goes with the next part or with the trailing text.
+            if (index >= 0 && regularTextSize >= 0)
             {
                 string regularText = representationStr.Substring(i, regularTextSize);
 
@@ -103,15 +103,14 @@ internal sealed class ToolTipRepresentationBuilder : RepresentationBuilder
                 {
                     AddRegularToolTipPart(ToolTipTextBlock, propertyValue, Step, regularText, baselineAlignment);
                 }
+            }
 
-                // Trailing text after the final placeholder is appended only when the last
-                // property was itself placed.
-                if (j == count - 1)
-                {
-                    regularText = representationStr.Substring(i);
+            // Trailing text after the final placed placeholder is appended after the last property.
+            if (j == count - 1)
+            {
+                string trailingText = representationStr.Substring(i);
 
-                    ToolTipTextBlock.Inlines?.Add(regularText);
-                }
+                ToolTipTextBlock.Inlines?.Add(trailingText);
             }
         }
 
