@@ -48,8 +48,8 @@ namespace Studio.Controls
         private int _virtualizationQuantum = MinimumQuantum + 40;
 
         /// <summary>
-        /// The setter of the CLR wrapper moves the add and remove handlers to the new provider.
-        /// Setting the styled property directly, for example through a binding, skips that.
+        /// A change of the styled property moves the add and remove handlers to the new provider,
+        /// however the value is set.
         /// </summary>
         public static readonly StyledProperty<IDataObjectsProvider> DataObjectsProviderProperty =
             AvaloniaProperty.Register<VirtualContainer, IDataObjectsProvider>(nameof(DataObjectsProvider));
@@ -132,6 +132,7 @@ namespace Studio.Controls
         static VirtualContainer()
         {
             IsVirtualizingProperty.Changed.AddClassHandler<VirtualContainer>(HandleIsVirtualizingChanged);
+            DataObjectsProviderProperty.Changed.AddClassHandler<VirtualContainer>(HandleDataObjectsProviderChanged);
         }
 
         /// <summary>
@@ -147,22 +148,7 @@ namespace Studio.Controls
         public IDataObjectsProvider DataObjectsProvider
         {
             get => GetValue(DataObjectsProviderProperty);
-            set
-            {
-                if (DataObjectsProvider is not null)
-                {
-                    DataObjectsProvider.DataObjectAdded -= HandleDataObjectAdded;
-                    DataObjectsProvider.DataObjectRemoved -= HandleDataObjectRemoved;
-                }
-
-                SetValue(DataObjectsProviderProperty, value);
-
-                if (DataObjectsProvider is not null)
-                {
-                    DataObjectsProvider.DataObjectAdded += HandleDataObjectAdded;
-                    DataObjectsProvider.DataObjectRemoved += HandleDataObjectRemoved;
-                }
-            }
+            set => SetValue(DataObjectsProviderProperty, value);
         }
 
         public bool IsVirtualizing
@@ -236,15 +222,16 @@ namespace Studio.Controls
             // again at Input priority, so user input is handled between batches.
             action = () =>
             {
+                var operation = _realizeOperation;
                 enumerator = RealizeCore(enumerator);
 
                 // A null _realizeOperation means the work was cancelled or RealizeCore finished,
-                // so no further batch is queued.
-                if (enumerator != null && _realizeOperation != null && action != null)
+                // so no further batch is queued. A different one belongs to a newer pass.
+                if (enumerator != null && _realizeOperation != null && _realizeOperation == operation && action != null)
                 {
                     _realizeOperation = Dispatcher.UIThread.InvokeAsync(action, DispatcherPriority.Input);
                 }
-                else
+                else if (_realizeOperation == operation)
                 {
                     _realizeOperation = null;
                 }
@@ -490,6 +477,21 @@ namespace Studio.Controls
         private static void HandleIsVirtualizingChanged(VirtualContainer virtualContainer, AvaloniaPropertyChangedEventArgs e)
         {
             virtualContainer.InvalidateReality();
+        }
+
+        private static void HandleDataObjectsProviderChanged(VirtualContainer virtualContainer, AvaloniaPropertyChangedEventArgs e)
+        {
+            if (e.OldValue is IDataObjectsProvider oldProvider)
+            {
+                oldProvider.DataObjectAdded -= virtualContainer.HandleDataObjectAdded;
+                oldProvider.DataObjectRemoved -= virtualContainer.HandleDataObjectRemoved;
+            }
+
+            if (e.NewValue is IDataObjectsProvider newProvider)
+            {
+                newProvider.DataObjectAdded += virtualContainer.HandleDataObjectAdded;
+                newProvider.DataObjectRemoved += virtualContainer.HandleDataObjectRemoved;
+            }
         }
 
         private delegate int QuantizedWorkHandler(int quantum);
