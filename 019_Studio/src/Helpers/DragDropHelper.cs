@@ -29,18 +29,13 @@ internal static class DragDropHelper
 
 		var isDirectlyOverElement = pointerPosition.IsDirectlyOverElement(positioningReference, relativeTo);
 
-		bool hasExpandedContent;
 		Size headerSize;
 		if (dropTarget is TreeViewItem treeViewItem)
 		{
-			// Only an expanded node with children moves its top quarter to Down, since dropping
-			// below its header lands among its children.
-			hasExpandedContent = treeViewItem.ItemCount > 0 && treeViewItem.IsExpanded;
 			headerSize = treeViewItem.GetHeaderSize();
 		}
 		else
 		{
-			hasExpandedContent = false;
 			// Non-tree elements use their whole desired size as the header.
 			headerSize = dropTarget?.DesiredSize ?? default;
 		}
@@ -54,13 +49,11 @@ internal static class DragDropHelper
 		var lowSplit = totalHeight * 0.75;
 
 		DropPosition dropPosition;
-		// Example: height 40 gives splits at 10 and 30; pointer at Y=5 on an expanded node yields
-		// Down, at Y=20 Up plus Inside.
+		// Example: height 40 gives splits at 10 and 30; pointer at Y=5 on any node yields
+		// Up, at Y=20 Up plus Inside.
 		if (verticalPositionOnRef <= totalHeight / 2)
 		{
-			dropPosition = hasExpandedContent && verticalPositionOnRef < highSplit || verticalPositionOnRef > lowSplit
-				? DropPosition.Down
-				: DropPosition.Up;
+			dropPosition = DropPosition.Up;
 		}
 		else
 		{
