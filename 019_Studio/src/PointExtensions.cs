@@ -20,9 +20,9 @@ internal static class PointExtensions
 
 		var relativePoint = new Point(dropPosition.X - offset.X, dropPosition.Y - offset.Y);
 
-		// Bounds also carries the element's own offset within its parent, so relativePoint is
-		// tested against that rectangle.
-		return element.Bounds.Contains(relativePoint);
+		// Bounds carries the element's own offset within its parent, so the element-local
+		// relativePoint is tested against a rectangle of the element's size at the origin.
+		return new Rect(element.Bounds.Size).Contains(relativePoint);
 	}
 
 	internal static Point ToAvaloniaPoint(this Vector2 vector2)
