@@ -11,7 +11,7 @@ internal static class ResourceNodeExtensions
 	/// </summary>
 	internal static object? GetResource(this IResourceNode resourceProvider, object key)
 	{
-		resourceProvider.TryGetResource(key, Application.Current?.RequestedThemeVariant, out var value);
+		resourceProvider.TryGetResource(key, Application.Current?.ActualThemeVariant, out var value);
 		return value;
 	}
 }
