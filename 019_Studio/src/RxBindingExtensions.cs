@@ -22,6 +22,7 @@ internal static class RxBindingExtensions
 			 .WhenAnyValue(viewProperty)
 			 .Skip(1)
 			 .Throttle(delay, scheduler ?? RxApp.TaskpoolScheduler) // wait until we stop changing
+			 .ObserveOn(RxApp.MainThreadScheduler)
 			 .DistinctUntilChanged();
 
 		return view.Bind(viewModel, vmProperty, viewProperty, observable);
