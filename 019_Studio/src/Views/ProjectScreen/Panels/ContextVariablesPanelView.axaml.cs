@@ -2,7 +2,6 @@ using Avalonia.Controls;
 using Avalonia.Interactivity;
 using Avalonia.ReactiveUI;
 using BR;
-using CodeContractor.Exceptions;
 using ReactiveUI;
 using Studio.Controls.Editors;
 using Studio.Helpers;
@@ -67,10 +66,10 @@ public partial class ContextVariablesPanelView : ReactiveUserControl<ContextVari
         {
             this.EnterValue(editor, parameter);
         }
-        catch (CompilationException ex)
+        catch (Exception ex)
         {
-            // The message box is not awaited, so the handler returns at once. Only compilation
-            // errors are caught; any other exception thrown by the expression propagates.
+            // The message box is not awaited, so the handler returns at once. Compilation
+            // errors and run-time errors thrown by the expression are both reported to the user.
             _ = MessageBoxes.ShowErrorAsync(this.GetWindow(), ex.Message, Messages.MessageBox_WrongInput_Caption);
         }
     }
