@@ -76,7 +76,7 @@ public partial class ScriptParameterTypeView : ReactiveUserControl<Parameter>
                     return dialogTask.ToObservable().Select(_ => viewModel);
                 })
                 .Switch()
-                .Delay(TimeSpan.FromMilliseconds(100), RxApp.TaskpoolScheduler) // Awaiting for graphic updates
+                .Delay(TimeSpan.FromMilliseconds(100), RxApp.MainThreadScheduler) // Awaiting for graphic updates
                 .Select(viewModel =>
                 {
                     // FindType is tried before AddUserType so a type that is already listed is
