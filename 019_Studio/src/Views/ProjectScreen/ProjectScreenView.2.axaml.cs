@@ -443,7 +443,8 @@ public partial class ProjectScreenView : ReactiveUserControl<ProjectScreenViewMo
             // path.
             ctrlKeyDownStream
                 .Where(args => args.Key == Key.W)
-                .Select(_ => ViewModel!.ActiveDocument)
+                .Select(_ => ViewModel?.ActiveDocument)
+                .WhereNotNull()
                 .Subscribe(async scriptDocument => await scriptDocument.ToggleFilesBreakpointsAsync())
                 .DisposeWith(d);
 
