@@ -66,9 +66,10 @@ namespace Studio.Views.SettingsScreen
 
             this.Bind(ViewModel, vm => vm.CommentsDisplayMode, v => v.CommentsDisplayComboBox.SelectedItem, e => e.GetDisplayValue(), value => EnumHelper.ConvertFromDisplayValue<CommentsDisplayMode>((string)value)).DisposeWith(d);
             this.Bind(ViewModel, vm => vm.CommentsHeight, v => v.CommentsHeightIntegerUpDown.Value, interval => Convert.ToDecimal(interval), value => Convert.ToInt32(value)).DisposeWith(d);
-            // Comment height is editable only in the New comments display mode.
-            this.OneWayBind(ViewModel, vm => vm.CommentsDisplayMode, v => v.CommentsHeightIntegerUpDown.IsEnabled, mode => mode == CommentsDisplayMode.New).DisposeWith(d);
-            this.OneWayBind(ViewModel, vm => vm.StringsDisplayMode, v => v.CommentsHeightIntegerUpDown.IsEnabled, mode => mode != StringsDisplayMode.ConstantNamePreferred).DisposeWith(d);
+            // Comment height is editable only in the New comments display mode, and not while
+            // constant names are preferred; each binding checks both.
+            this.OneWayBind(ViewModel, vm => vm.CommentsDisplayMode, v => v.CommentsHeightIntegerUpDown.IsEnabled, mode => mode == CommentsDisplayMode.New && ViewModel!.StringsDisplayMode != StringsDisplayMode.ConstantNamePreferred).DisposeWith(d);
+            this.OneWayBind(ViewModel, vm => vm.StringsDisplayMode, v => v.CommentsHeightIntegerUpDown.IsEnabled, mode => mode != StringsDisplayMode.ConstantNamePreferred && ViewModel!.CommentsDisplayMode == CommentsDisplayMode.New).DisposeWith(d);
             // When constant names are preferred, the comments display choice is locked.
             this.OneWayBind(ViewModel, vm => vm.StringsDisplayMode, v => v.CommentsDisplayComboBox.IsEnabled, mode => mode != StringsDisplayMode.ConstantNamePreferred).DisposeWith(d);
 
