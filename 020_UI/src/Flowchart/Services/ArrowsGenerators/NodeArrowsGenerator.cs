@@ -96,10 +96,10 @@ namespace UI.Flowchart.Services.ArrowsGenerators
             if (_node.ParentContainerNode is not null)
                 _node.ParentContainerNode.ChildCollectionChanged -= HandleParentContainerChildCollectionChanged;
 
-            // The same CompositeDisposable stays disposed after this. Subclasses re-create it with
-            // ??= only when it is null, so anything added to it on a later activation is disposed
-            // at once.
+            // The disposed CompositeDisposable is replaced with a fresh one, so subscriptions added
+            // on a later activation stay alive until the next deactivation.
             _disposables?.Dispose();
+            _disposables = [];
         }
 
         protected virtual async Task CreateAndDragArrowAsync(NodeConnectorViewModel outputConnector)
