@@ -50,6 +50,7 @@ namespace UI.Flowchart.Services.StepNodes
         internal void Deactivate()
         {
             _disposables?.Dispose();
+            _disposables = null;
         }
 
         /// <summary>
