@@ -98,6 +98,37 @@ public class RecorderRulesTests
         Assert.Same(picked, result.XpathSettings.Single());
     }
 
+    private sealed class TablePicker(DataTable table) : IElementPicker
+    {
+        public Task<HighlightResult> HighlightElementsAsync(string xpath, TimeSpan duration, CancellationToken cancellationToken = default) => throw new NotSupportedException();
+        public Task<ElementInformation> PickElementAsync(ElementPickOptions options, CancellationToken cancellationToken = default) => throw new NotSupportedException();
+        public Task<int> CountMatchingElementsAsync(string xpath, CancellationToken cancellationToken = default) => throw new NotSupportedException();
+        public Task<ScraperXPathInfo> PickStructElementsAsync(ElementPickOptions options, ScraperXPathInfo scraperXPathInfo = null!, CancellationToken cancellationToken = default) => throw new NotSupportedException();
+        public Task<DataTable> ScrapeStructElementsAsync(string xmlString, CancellationToken cancellationToken, Action checkPauseCancel, int maxRows = 0) => Task.FromResult(table.Copy());
+    }
+
+    [AvaloniaFact]
+    public async Task The_first_row_made_the_header_before_a_scrape_goes_back_to_the_rows_when_the_option_is_switched_off()
+    {
+        var table = new DataTable();
+        table.Columns.Add("Name");
+        table.Columns.Add("Age");
+        table.Rows.Add("Ann", "30");
+        table.Rows.Add("Bob", "40");
+        var result = new ScrapingResultViewModel(new Factory<PickerViewModel>(Picker))
+        {
+            ElementPicker = new TablePicker(table),
+            XpathSettings = [XPathParser.ParseXpathToSettings("/html/body/ul/li"), XPathParser.ParseXpathToSettings("/html/body/ol/li")],
+            UseFirstRowAsHeader = true,
+        };
+
+        await result.ScrapDataCommand.Execute().ToTask();
+        Assert.Equal(["Ann", "30"], result.DataTable!.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
+        result.UseFirstRowAsHeader = false;
+        Assert.Equal(["Name", "Age"], result.DataTable.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
+        Assert.Equal(["Ann", "Bob"], result.DataTable.Rows.Cast<DataRow>().Select(r => r[0]));
+    }
+
     [AvaloniaFact]
     public void Recorded_actions_move_within_their_list_and_are_removed()
     {

@@ -157,6 +157,14 @@ public class RunnerMasterTests
         await runner.StopTaskImpactReactiveCommand.Execute(runner.DefaultCancelTaskImpactArgs).ToTask();
         await WaitUntilAsync(() => impact!.TaskStatus == MasterTaskImpactStatus.Available);
         Assert.True(impact!.CanStartTask);
+
+        // Waiting, and then missing from the master's list twice, the task is marked Removed and then goes.
+        await runner.StartTaskImpactReactiveCommand.Execute(runner.DefaultStartTaskImpactArgs).ToTask();
+        await WaitUntilAsync(() => impact!.TaskStatus == MasterTaskImpactStatus.Waiting);
+        await runner.UpdateMasterTaskImpactContactsAsync([]);
+        Assert.Equal(MasterTaskImpactStatus.Removed, impact!.Contact.MasterTaskImpactStatus);
+        await runner.UpdateMasterTaskImpactContactsAsync([]);
+        Assert.DoesNotContain(impact, runner.Contacts);
     }
 
     [AvaloniaFact]

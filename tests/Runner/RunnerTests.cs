@@ -86,6 +86,11 @@ public class RunnerTests
             Assert.True(tries < 100, "The removed contact stays stored.");
             await Task.Delay(100);
         }
+
+        // Added anyway, the project that can't be read still gets its contact in the list.
+        runner.DragDropLocalProjectReactiveCommand.Execute(notAProject).Subscribe();
+        Press(await host.DialogAsync<MessageBoxWindow>(), UiText.Dialog_Yes);
+        await WaitUntilAsync(() => runner.Contacts.OfType<LocalTaskContactViewModel>().Count() == before.Count + 1);
     }
 
     [AvaloniaFact]

@@ -145,6 +145,11 @@ public class StudioSearchAndHotkeyTests
         Assert.False(step.HaveBreakPoint || mark.IsVisible);
         window.KeyPressQwerty(PhysicalKey.F9, RawInputModifiers.None);
         Assert.True(step.HaveBreakPoint && mark.IsVisible);
+        // With the script closed, Ctrl+W, which toggles the files' breakpoints, has nothing to do.
+        screen.CloseDocument.Execute(document).Subscribe();
+        Assert.Null(screen.ActiveDocument);
+        window.KeyPressQwerty(PhysicalKey.W, RawInputModifiers.Control);
+        Avalonia.Threading.Dispatcher.UIThread.RunJobs();
         window.Close();
     }
 

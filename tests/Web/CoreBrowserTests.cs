@@ -128,6 +128,7 @@ public class CoreBrowserTests(CoreBrowserFixture fixture)
         Assert.Equal(browser.TabId, (await ChromeCoreBrowser.AttachByTabHeaderAsync<ChromeCoreBrowser>("Page One", AttachTimeout)).TabId);
         Assert.Equal(browser.TabId, (await ChromeCoreBrowser.AttachByTabUrlAsync<ChromeCoreBrowser>(fixture.Page("page1.html"), true, AttachTimeout)).TabId);
         await Assert.ThrowsAsync<AttachToTabUrlException>(() => ChromeCoreBrowser.AttachByTabUrlAsync<ChromeCoreBrowser>("nowhere.html", false, AttachTimeout));
+        await Assert.ThrowsAsync<CoreBrowserException>(() => ChromeCoreBrowser.AttachByTabHeaderAsync<ChromeCoreBrowser>("No such title", AttachTimeout));
 
         browser.Navigate(fixture.Page("page2.html"), 10_000);
         Assert.Equal(fixture.Page("page2.html"), browser.URL);

@@ -128,6 +128,13 @@ public class SeleniumTests(SeleniumFixture fixture)
         Assert.False(position.IsEmpty);
         Assert.True(position.Width > 0 && position.Height > 0);
 
+        // The framed element lies within its frame, its frame's body lists it as a child, and it
+        // is found again after a failed script of its own.
+        Assert.True(Find("//iframe").GetAbsolutePosition(1_000).Contains(inner.GetAbsolutePosition(1_000).Location));
+        Assert.Equal("inside", Find("//p[@id='inner']/..").GetChildElements().Single().GetText());
+        Assert.ThrowsAny<Exception>(() => inner.MemberCall("throw new Error('failed')"));
+        Assert.Equal("inside", inner.GetText());
+
         Assert.Equal("3", _browser.ExecuteJSCode("return 1 + 2", 1_000));
     }
 
