@@ -33,7 +33,7 @@ public partial class ProjectScreenView : ReactiveUserControl<ProjectScreenViewMo
     {
       return Observable.FromAsync(async () =>
       {
-        ButtonResult result = await MessageBoxes.ShowAsync(this.GetWindow(),  string.Format(Studio.Localization.Messages.MessageBox_DocumentClosing, (object) context.Input),  Studio.Localization.UIElements.MessageBoxes_ConfirmAction, ButtonEnum.YesNoCancel, Icon.None);
+        ButtonResult result = await MessageBoxes.ShowAsync(this.GetWindow(),  string.Format(Studio.Localization.Messages.MessageBox_DocumentClosing, context.Input),  Studio.Localization.UIElements.MessageBoxes_ConfirmAction, ButtonEnum.YesNoCancel, Icon.None);
         bool? shouldCloseDocument;
         switch (result)
         {
@@ -70,11 +70,11 @@ public partial class ProjectScreenView : ReactiveUserControl<ProjectScreenViewMo
     {
       // Observable.Start on the main-thread scheduler runs the window call on the UI thread, since
       // the interaction may be raised from a background thread.
-      return Observable.Start((Action) (() =>
+      return Observable.Start(() =>
       {
         this.GetWindow().Hide();
         interaction.SetOutput(System.Reactive.Unit.Default);
-      }), RxApp.MainThreadScheduler);
+      }, RxApp.MainThreadScheduler);
     }
 
     private IObservable<System.Reactive.Unit> SaveChangesInCreateTemplateDialogHandler(
@@ -105,11 +105,11 @@ public partial class ProjectScreenView : ReactiveUserControl<ProjectScreenViewMo
     private IObservable<System.Reactive.Unit> RestoreMainWindowHandler(
       IInteractionContext<System.Reactive.Unit, System.Reactive.Unit> interaction)
     {
-      return Observable.Start((Action) (() =>
+      return Observable.Start(() =>
       {
         this.GetWindow().Show();
         interaction.SetOutput(System.Reactive.Unit.Default);
-      }), RxApp.MainThreadScheduler);
+      }, RxApp.MainThreadScheduler);
     }
 
     /// <summary>
@@ -119,7 +119,7 @@ public partial class ProjectScreenView : ReactiveUserControl<ProjectScreenViewMo
     private IObservable<System.Reactive.Unit> ShowCreateUserTemplateDialogHandler(
       IInteractionContext<ICreateUserTemplateViewModel, bool> interaction)
     {
-      return Observable.StartAsync((Func<Task>) (async () =>
+      return Observable.StartAsync(async () =>
       {
         Window window = this.GetWindow();
         bool output = false;
@@ -133,7 +133,7 @@ public partial class ProjectScreenView : ReactiveUserControl<ProjectScreenViewMo
             ViewModel = createUserTemplateViewModel
           }.ShowDialog<bool>(window);
         interaction.SetOutput(output);
-      }), RxApp.MainThreadScheduler);
+      }, RxApp.MainThreadScheduler);
     }
 
     private async Task ShowSearchDialogHandler(
