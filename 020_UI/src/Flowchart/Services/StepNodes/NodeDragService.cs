@@ -113,8 +113,7 @@ internal sealed class NodeDragService(NodeViewModel node)
 
     private IEnumerable<FlowchartItemViewModel> GetItemsToShiftInRegularMode()
     {
-        var nodes = _node.EnumerateNestedChildItems();
-        return nodes;
+        return _node.EnumerateNestedChildItems();
     }
 
     private IEnumerable<FlowchartItemViewModel> GetItemsToShiftInMultiSelectionMode()
@@ -166,13 +165,11 @@ internal sealed class NodeDragService(NodeViewModel node)
         {
             // Materialised so the captured list does not re-enumerate the live selection during
             // the drag.
-            var nodes = GetItemsToShiftInMultiSelectionMode().Distinct().ToList();
-            return nodes;
+            return GetItemsToShiftInMultiSelectionMode().Distinct().ToList();
         }
         else
         {
-            var nodes = GetItemsToShiftInRegularMode().Distinct().ToList();
-            return nodes;
+            return GetItemsToShiftInRegularMode().Distinct().ToList();
         }
     }
 
