@@ -155,7 +155,7 @@ public class LinuxVisualProvider : IVisualProviderXPath, IVisualProvider, IVisua
     {
         _logger?.ElementSelectionStarted();
 
-        // How long to wait for a possible Ctrl key press
+        // How long to wait for any user input before the pick gives up
         var checkKeyPressTime = TimeSpan.FromSeconds(3);
 
         // Hook into keyboard and mouse events to detect any user input
@@ -165,11 +165,11 @@ public class LinuxVisualProvider : IVisualProviderXPath, IVisualProvider, IVisua
             _hookEventListener.MouseDown.Select(_ => 0L),
             _hookEventListener.MouseMove.Select(_ => 0L)).Publish().RefCount();
 
-        // Completion signal for the observers
+        // Fires when that time passes with no key, click or mouse move; it ends the pick
         var userInputsFinished = Observable.Timer(checkKeyPressTime)
             .TakeUntil(userInputObservable);
 
-        // Emits true on key down and false on key up of the key tested here, starting from false.
+        // Emits true when left Ctrl goes down and false when it comes up, starting from false.
         // Replay(1) lets the window boundaries below see the current state at once.
         var isCtrlPressedObservable = Observable.Merge(
                 _hookEventListener.KeyboardKeyDown.OfType<IKeyboardEventV2>().Where(x => (int)x.KeySym == 0xffe3).Select(_ => true),
@@ -178,10 +178,10 @@ public class LinuxVisualProvider : IVisualProviderXPath, IVisualProvider, IVisua
 
         var skipGettingTheElement = false;
 
-        // Esc and left clicks only count while the tested key is held: each window opens when the
-        // key goes down and closes when it goes up, and Switch keeps only the current window. Esc
-        // yields true, which later skips returning the element. A click yields false, which keeps
-        // it.
+        // Esc and left clicks only count while Ctrl is up, so holding Ctrl pauses the pick: each
+        // window opens when Ctrl is released (and at the start, from the replayed false) and closes
+        // when Ctrl goes down, and Switch keeps only the current window. Esc yields true, which
+        // later skips returning the element. A click yields false, which keeps it.
         var escapeOrCtrlPressedObservable = Observable.Merge(
                 // pressed escape
                 _hookEventListener.KeyboardKeyDown.OfType<IKeyboardEventV2>().Where(x => (int)x.KeySym == 0xff1b)
@@ -248,7 +248,7 @@ public class LinuxVisualProvider : IVisualProviderXPath, IVisualProvider, IVisua
             .DistinctUntilChanged()
             .Do(_ => { HighlightStopped?.Invoke(this, EventArgs.Empty); })
             .Do(element => { ElementHighlighted?.Invoke(this, element); })
-            // get element info when Esc or Ctrl button is pressed
+            // end the pick at the first Esc or left click made while Ctrl is up
             .TakeUntil(escapeOrCtrlPressedObservable)
             .DefaultIfEmpty()
             .ToTask(cancellationToken)
