@@ -166,9 +166,7 @@ namespace Activities.Desktop.Linux.Core
         {
             Reader reader = message.GetBodyReader();
 
-            int retValue = reader.ReadInt32();
-
-            return retValue;
+            return reader.ReadInt32();
         }
 
         protected static
@@ -186,9 +184,7 @@ namespace Activities.Desktop.Linux.Core
         {
             Reader reader = message.GetBodyReader();
 
-            uint retValue = reader.ReadUInt32();
-
-            return retValue;
+            return reader.ReadUInt32();
         }
 
         protected static
@@ -197,9 +193,7 @@ namespace Activities.Desktop.Linux.Core
         {
             Reader reader = message.GetBodyReader();
 
-            string retValue = reader.ReadString();
-
-            return retValue;
+            return reader.ReadString();
         }
 
         protected static
@@ -208,9 +202,7 @@ namespace Activities.Desktop.Linux.Core
         {
             Reader reader = message.GetBodyReader();
 
-            uint[] retValue = reader.ReadArrayOfUInt32();
-
-            return retValue;
+            return reader.ReadArrayOfUInt32();
         }
 
         protected static
@@ -228,9 +220,7 @@ namespace Activities.Desktop.Linux.Core
         {
             Reader reader = message.GetBodyReader();
 
-            string[] retValue = reader.ReadArrayOfString();
-
-            return retValue;
+            return reader.ReadArrayOfString();
         }
 
         /// <summary>
@@ -244,9 +234,7 @@ namespace Activities.Desktop.Linux.Core
             Reader reader = message.GetBodyReader();
 
             reader.ReadSignature("s"u8);
-            string retValue = reader.ReadString();
-
-            return retValue;
+            return reader.ReadString();
         }
 
         protected static
@@ -258,9 +246,7 @@ namespace Activities.Desktop.Linux.Core
             // The variant must hold a (so) struct; after the signature the reader is positioned at
             // the struct, so ReadType_rsoz can read it directly.
             reader.ReadSignature("(so)"u8);
-            (string, ObjectPath) retValue = ReadType_rsoz(ref reader);
-
-            return retValue;
+            return ReadType_rsoz(ref reader);
         }
 
         protected static
@@ -271,9 +257,7 @@ namespace Activities.Desktop.Linux.Core
 
             // Same rule as the other variant readers: the embedded signature must be exactly "i".
             reader.ReadSignature("i"u8);
-            int retValue = reader.ReadInt32();
-
-            return retValue;
+            return reader.ReadInt32();
         }
 
         protected static
@@ -291,9 +275,7 @@ namespace Activities.Desktop.Linux.Core
         {
             Reader reader = message.GetBodyReader();
 
-            bool retValue = reader.ReadBool();
-
-            return retValue;
+            return reader.ReadBool();
         }
 
         protected static
@@ -331,12 +313,10 @@ namespace Activities.Desktop.Linux.Core
             // the order they appear in the body.
             Reader reader = message.GetBodyReader();
 
-            (int, int) retValue = (
+            return (
                 reader.ReadInt32(),
                 reader.ReadInt32()
             );
-
-            return retValue;
         }
 
         protected static
@@ -345,9 +325,7 @@ namespace Activities.Desktop.Linux.Core
         {
             Reader reader = message.GetBodyReader();
 
-            short retValue = reader.ReadInt16();
-
-            return retValue;
+            return reader.ReadInt16();
         }
 
         protected static
@@ -356,9 +334,7 @@ namespace Activities.Desktop.Linux.Core
         {
             Reader reader = message.GetBodyReader();
 
-            double retValue = reader.ReadDouble();
-
-            return retValue;
+            return reader.ReadDouble();
         }
 
         protected static
@@ -397,9 +373,7 @@ namespace Activities.Desktop.Linux.Core
             // The variant must carry an int16 ("n"); any other type in the reply fails instead of
             // being converted.
             reader.ReadSignature("n"u8);
-            short retValue = reader.ReadInt16();
-
-            return retValue;
+            return reader.ReadInt16();
         }
 
         protected static
@@ -417,12 +391,10 @@ namespace Activities.Desktop.Linux.Core
         {
             Reader reader = message.GetBodyReader();
 
-            (string, string) retValue = (
+            return (
                 reader.ReadString(),
                 reader.ReadString()
             );
-
-            return retValue;
         }
 
         protected static
@@ -431,9 +403,7 @@ namespace Activities.Desktop.Linux.Core
         {
             Reader reader = message.GetBodyReader();
 
-            int[] retValue = reader.ReadArrayOfInt32();
-
-            return retValue;
+            return reader.ReadArrayOfInt32();
         }
 
         protected static
@@ -444,7 +414,7 @@ namespace Activities.Desktop.Linux.Core
             // bool.
             Reader reader = message.GetBodyReader();
 
-            (bool, int, int, int, int, bool) retValue = (
+            return (
                 reader.ReadBool(),
                 reader.ReadInt32(),
                 reader.ReadInt32(),
@@ -452,8 +422,6 @@ namespace Activities.Desktop.Linux.Core
                 reader.ReadInt32(),
                 reader.ReadBool()
             );
-
-            return retValue;
         }
 
         protected static
@@ -462,15 +430,13 @@ namespace Activities.Desktop.Linux.Core
         {
             Reader reader = message.GetBodyReader();
 
-            (bool, int, int, int, int) retValue = (
+            return (
                 reader.ReadBool(),
                 reader.ReadInt32(),
                 reader.ReadInt32(),
                 reader.ReadInt32(),
                 reader.ReadInt32()
             );
-
-            return retValue;
         }
 
         protected static
@@ -482,9 +448,7 @@ namespace Activities.Desktop.Linux.Core
             // The variant must hold a (ii) struct; the signature is checked before its two
             // integers are read.
             reader.ReadSignature("(ii)"u8);
-            (int, int) retValue = ReadType_riiz(ref reader);
-
-            return retValue;
+            return ReadType_riiz(ref reader);
         }
 
         protected static
@@ -493,13 +457,11 @@ namespace Activities.Desktop.Linux.Core
         {
             Reader reader = message.GetBodyReader();
 
-            (string, int, int) retValue = (
+            return (
                 reader.ReadString(),
                 reader.ReadInt32(),
                 reader.ReadInt32()
             );
-
-            return retValue;
         }
 
         protected static
@@ -510,13 +472,11 @@ namespace Activities.Desktop.Linux.Core
             // the reader moves forward only.
             Reader reader = message.GetBodyReader();
 
-            (Dictionary<string, string>, int, int) retValue = (
+            return (
                 ReadType_aess(ref reader),
                 reader.ReadInt32(),
                 reader.ReadInt32()
             );
-
-            return retValue;
         }
 
         protected static
@@ -525,14 +485,12 @@ namespace Activities.Desktop.Linux.Core
         {
             Reader reader = message.GetBodyReader();
 
-            (int, int, int, int) retValue = (
+            return (
                 reader.ReadInt32(),
                 reader.ReadInt32(),
                 reader.ReadInt32(),
                 reader.ReadInt32()
             );
-
-            return retValue;
         }
 
         protected static
@@ -552,9 +510,7 @@ namespace Activities.Desktop.Linux.Core
 
             // The variant must carry a double ("d"); no numeric conversion is attempted.
             reader.ReadSignature("d"u8);
-            double retValue = reader.ReadDouble();
-
-            return retValue;
+            return reader.ReadDouble();
         }
 
         /// <summary>
