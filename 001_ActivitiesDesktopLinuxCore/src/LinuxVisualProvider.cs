@@ -172,8 +172,8 @@ public class LinuxVisualProvider : IVisualProviderXPath, IVisualProvider, IVisua
         // Emits true when left Ctrl goes down and false when it comes up, starting from false.
         // Replay(1) lets the window boundaries below see the current state at once.
         var isCtrlPressedObservable = Observable.Merge(
-                _hookEventListener.KeyboardKeyDown.OfType<IKeyboardEventV2>().Where(x => (int)x.KeySym == 0xffe3).Select(_ => true),
-                _hookEventListener.KeyboardKeyUp.OfType<IKeyboardEventV2>().Where(x => (int)x.KeySym == 0xffe3).Select(_ => false))
+                _hookEventListener.KeyboardKeyDown.OfType<IKeyboardEventV2>().Where(x => x.KeySym == 0xffe3).Select(_ => true),
+                _hookEventListener.KeyboardKeyUp.OfType<IKeyboardEventV2>().Where(x => x.KeySym == 0xffe3).Select(_ => false))
             .StartWith(false).Replay(1).RefCount();
 
         var skipGettingTheElement = false;
@@ -184,7 +184,7 @@ public class LinuxVisualProvider : IVisualProviderXPath, IVisualProvider, IVisua
         // later skips returning the element. A click yields false, which keeps it.
         var escapeOrCtrlPressedObservable = Observable.Merge(
                 // pressed escape
-                _hookEventListener.KeyboardKeyDown.OfType<IKeyboardEventV2>().Where(x => (int)x.KeySym == 0xff1b)
+                _hookEventListener.KeyboardKeyDown.OfType<IKeyboardEventV2>().Where(x => x.KeySym == 0xff1b)
                     .Select(_ => true),
                 // left mouse button down
                 _hookEventListener.MouseDown.Where(x => x.ClickType == MouseClickType.LeftClick).Select(_ => false))
