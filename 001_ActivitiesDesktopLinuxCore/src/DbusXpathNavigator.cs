@@ -233,8 +233,7 @@ internal class DbusXpathNavigator : XPathNavigator
 
     public override void MoveToRoot()
     {
-        // Equal to NoAttributeValue, so this leaves attribute mode.
-        _attributeIndex = -1;
+        _attributeIndex = NoAttributeValue;
         _currentElement = _rootElement;
     }
 
