@@ -182,7 +182,7 @@ public class LinuxVisualProvider : IVisualProviderXPath, IVisualProvider, IVisua
         // window opens when Ctrl is released (and at the start, from the replayed false) and closes
         // when Ctrl goes down, and Switch keeps only the current window. Esc yields true, which
         // later skips returning the element. A click yields false, which keeps it.
-        var escapeOrCtrlPressedObservable = Observable.Merge(
+        var escapeOrLeftClickObservable = Observable.Merge(
                 // pressed escape
                 _hookEventListener.KeyboardKeyDown.OfType<IKeyboardEventV2>().Where(x => x.KeySym == 0xff1b)
                     .Select(_ => true),
@@ -249,7 +249,7 @@ public class LinuxVisualProvider : IVisualProviderXPath, IVisualProvider, IVisua
             .Do(_ => { HighlightStopped?.Invoke(this, EventArgs.Empty); })
             .Do(element => { ElementHighlighted?.Invoke(this, element); })
             // end the pick at the first Esc or left click made while Ctrl is up
-            .TakeUntil(escapeOrCtrlPressedObservable)
+            .TakeUntil(escapeOrLeftClickObservable)
             .DefaultIfEmpty()
             .ToTask(cancellationToken)
             .OffBusThread().ConfigureAwait(false);
