@@ -109,16 +109,16 @@ namespace Activities.Web.Core.CoreBrowsers
         ElementFunction = customFunction
       };
 
-      var cs = await _webHostMessageService.SendMessageAndWaitAsync(request.ToJsonString(), defaultCancel.Token);
+      var reply = await _webHostMessageService.SendMessageAndWaitAsync(request.ToJsonString(), defaultCancel.Token);
 
       // A null reply or a null "message" gives an empty string rather than an error, as does a
       // missing "response" further down.
-      if (cs is null || cs["message"] == null)
+      if (reply is null || reply["message"] == null)
       {
         return string.Empty;
       }
 
-      var responseElement = cs["message"]?["response"];
+      var responseElement = reply["message"]?["response"];
       if (responseElement != null)
       {
         try
@@ -153,15 +153,15 @@ namespace Activities.Web.Core.CoreBrowsers
         FrameId = _frameId
       };
 
-      var cs = await _webHostMessageService.SendMessageAndWaitAsync(request.ToJsonString(), defaultCancel.Token);
+      var reply = await _webHostMessageService.SendMessageAndWaitAsync(request.ToJsonString(), defaultCancel.Token);
 
       // The host sends coordinates as doubles. The cast to int drops the fraction toward zero, so
       // left 10.9 and width 99.5 become 10 and 99.
       return new Rectangle(
-        (int)cs["message"]["response"]["left"].GetDouble(),
-        (int)cs["message"]["response"]["top"].GetDouble(),
-        (int)cs["message"]["response"]["width"].GetDouble(),
-        (int)cs["message"]["response"]["height"].GetDouble());
+        (int)reply["message"]["response"]["left"].GetDouble(),
+        (int)reply["message"]["response"]["top"].GetDouble(),
+        (int)reply["message"]["response"]["width"].GetDouble(),
+        (int)reply["message"]["response"]["height"].GetDouble());
     }
 
     private async Task<List<global::Web.Core.WebElement>> AllAsync()
@@ -267,13 +267,13 @@ namespace Activities.Web.Core.CoreBrowsers
       FrameId = _frameId
     };
 
-    var cs2 = await _webHostMessageService.SendMessageAndWaitAsync(selectOption.ToJsonString(), defaultCancel.Token);
+    var reply = await _webHostMessageService.SendMessageAndWaitAsync(selectOption.ToJsonString(), defaultCancel.Token);
 
     // The same rule applies here: the frame id must be present and the response a string other
     // than "complete" for an error to be raised.
     if (
-      cs2["message"]["frameId"].HasValue &&
-      cs2["message"]["response"].TryGetString(out var response) &&
+      reply["message"]["frameId"].HasValue &&
+      reply["message"]["response"].TryGetString(out var response) &&
       response != "complete")
     {
       throw new CoreBrowserException($"Frame {_frameId}: {response}");
@@ -293,13 +293,13 @@ namespace Activities.Web.Core.CoreBrowsers
       FrameId = _frameId,
       PropertyName = propertyName
     };
-    var cs = await _webHostMessageService.SendMessageAndWaitAsync(request.ToJsonString(), defaultCancel.Token);
+    var reply = await _webHostMessageService.SendMessageAndWaitAsync(request.ToJsonString(), defaultCancel.Token);
 
     // Null is returned when the frame id is absent or the property value is not a string, for
     // example a number or a boolean.
     if (
-      cs["message"]["frameId"].HasValue &&
-      cs["message"]["response"]["property"].TryGetString(out string property))
+      reply["message"]["frameId"].HasValue &&
+      reply["message"]["response"]["property"].TryGetString(out string property))
     {
       return property;
     }
@@ -321,11 +321,11 @@ namespace Activities.Web.Core.CoreBrowsers
           tabId: _tabId,
           timeoutMs: 15000);
 
-      var cs = await _webHostMessageService.SendMessageAndWaitAsync(getActiveInfo.ToJsonString(), defaultCancel.Token);
+      var activeInfoReply = await _webHostMessageService.SendMessageAndWaitAsync(getActiveInfo.ToJsonString(), defaultCancel.Token);
 
-      if (cs["tabId"].TryGetInt32(out var gitTabId))
+      if (activeInfoReply["tabId"].TryGetInt32(out var activeTabId))
       {
-        localTabId = gitTabId;
+        localTabId = activeTabId;
       }
     }
 
@@ -339,11 +339,11 @@ namespace Activities.Web.Core.CoreBrowsers
       DurationMs = duration_ms
     };
 
-    var cs2 = await _webHostMessageService.SendMessageAndWaitAsync(elementHighlightFunction.ToJsonString(), defaultCancel.Token);
+    var reply = await _webHostMessageService.SendMessageAndWaitAsync(elementHighlightFunction.ToJsonString(), defaultCancel.Token);
 
     // The host may answer with a bare "complete" string as the message. This must be checked
     // before the indexing below, which expects an object.
-    if (cs2["message"].TryGetString(out var response) && response == "complete")
+    if (reply["message"].TryGetString(out var response) && response == "complete")
     {
       return;
     }
@@ -351,8 +351,8 @@ namespace Activities.Web.Core.CoreBrowsers
     // An error is raised only when the frame id is present and the response is a string other than
     // "complete". Any other reply shape returns silently.
     if (
-      cs2["message"]["frameId"].HasValue &&
-      cs2["message"]["response"].TryGetString(out var response2) &&
+      reply["message"]["frameId"].HasValue &&
+      reply["message"]["response"].TryGetString(out var response2) &&
       response2 != "complete")
     {
       throw new CoreBrowserException($"Frame {_frameId}: {response2}");
@@ -370,18 +370,18 @@ namespace Activities.Web.Core.CoreBrowsers
       FrameId = _frameId
     };
 
-    var cs2 = await _webHostMessageService.SendMessageAndWaitAsync(request.ToJsonString(), CancellationToken.None);
+    var reply = await _webHostMessageService.SendMessageAndWaitAsync(request.ToJsonString(), CancellationToken.None);
 
     // Text is returned only when the frame id is present and "text" is a string. A plain string
     // message is reported as the host's error, and any other shape as an unknown error.
     if (
-      cs2["message"]["frameId"].HasValue &&
-      cs2["message"]["response"]["text"].TryGetString(out var text2))
+      reply["message"]["frameId"].HasValue &&
+      reply["message"]["response"]["text"].TryGetString(out var text2))
     {
       return text2;
     }
 
-    if (cs2["message"].TryGetString(out var response))
+    if (reply["message"].TryGetString(out var response))
     {
       throw new CoreBrowserException($"Frame {_frameId}: {response}");
     }
@@ -395,16 +395,16 @@ namespace Activities.Web.Core.CoreBrowsers
     // cancellation here ends the call before any keys are sent.
     using var waitCancellationToken = new CancellationTokenSource(_waitLoadTimeout);
 
-    var request1 = new WaitLoadFunction(
+    var waitLoadRequest = new WaitLoadFunction(
         instanceId: _webHostMessageService.GetInstanceId(),
         tabId: _tabId,
         timeout_ms: (int)_waitLoadTimeout.TotalMilliseconds)
     {
       FrameId = 0
     };
-    var _ = await _webHostMessageService.SendMessageAndWaitAsync(request1.ToJsonString(), waitCancellationToken.Token);
+    var _ = await _webHostMessageService.SendMessageAndWaitAsync(waitLoadRequest.ToJsonString(), waitCancellationToken.Token);
 
-    var request2 = new ElementSendKeysFunction(
+    var sendKeysRequest = new ElementSendKeysFunction(
         instanceId: _webHostMessageService.GetInstanceId(),
         tabId: _tabId,
         timeoutMs: 15000)
@@ -415,9 +415,9 @@ namespace Activities.Web.Core.CoreBrowsers
     };
 
     // No cancellation token is used, so typing waits as long as the service allows.
-    var cs2 = await _webHostMessageService.SendMessageAndWaitAsync(request2.ToJsonString(), CancellationToken.None);
+    var reply = await _webHostMessageService.SendMessageAndWaitAsync(sendKeysRequest.ToJsonString(), CancellationToken.None);
 
-    if (cs2["message"]["response"].TryGetString(out var response) && response != "complete")
+    if (reply["message"]["response"].TryGetString(out var response) && response != "complete")
     {
       throw new CoreBrowserException($"Frame {_frameId}: {response}");
     }
@@ -433,11 +433,11 @@ namespace Activities.Web.Core.CoreBrowsers
       ElementId = _elementId,
       FrameId = _frameId
     };
-    var cs = await _webHostMessageService.SendMessageAndWaitAsync(request.ToJsonString(), ct);
+    var reply = await _webHostMessageService.SendMessageAndWaitAsync(request.ToJsonString(), ct);
 
     // The page load is awaited only after a confirmed "complete". A non-string response skips both
     // the error and the wait.
-    if (cs["message"]["response"].TryGetString(out string response))
+    if (reply["message"]["response"].TryGetString(out string response))
     {
       if (response != "complete")
       {
