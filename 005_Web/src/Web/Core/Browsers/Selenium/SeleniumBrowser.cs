@@ -49,11 +49,11 @@ public abstract class SeleniumBrowser : WebBrowser
 
 		// The prior timeout is kept so the finally block can restore it. A driver that cannot
 		// report it is treated as TimeSpan.MaxValue.
-		var temp = Driver.Manage().Timeouts();
+		var timeouts = Driver.Manage().Timeouts();
 		TimeSpan startTimeOut;
 		try
 		{
-			startTimeOut = temp.AsynchronousJavaScript;
+			startTimeOut = timeouts.AsynchronousJavaScript;
 		}
 		catch
 		{
