@@ -333,13 +333,13 @@ public class LinuxVisualProvider : IVisualProviderXPath, IVisualProvider, IVisua
         try
         {
             // First child is a window
-            var window1 = await app.RootAccessible.GetChildAtIndexAsync(0).ConfigureAwait(false);
+            var firstWindow = await app.RootAccessible.GetChildAtIndexAsync(0).ConfigureAwait(false);
 
             // An application with no first child has no window to search.
-            if (window1.Item2 == NullObjectPath)
+            if (firstWindow.Item2 == NullObjectPath)
                 return null;
 
-            ObjectPath currentPath = window1.Item2;
+            ObjectPath currentPath = firstWindow.Item2;
 
             // Go deeper in the hierarchy.
             // Breaks when null path is found or if accessible doesn't implement Component interface
@@ -374,9 +374,9 @@ public class LinuxVisualProvider : IVisualProviderXPath, IVisualProvider, IVisua
         Point screenPoint,
         CancellationToken cancellationToken)
     {
-        var window1 = await app.RootAccessible.GetChildAtIndexAsync(0).ConfigureAwait(false);
+        var firstWindow = await app.RootAccessible.GetChildAtIndexAsync(0).ConfigureAwait(false);
 
-        var root = app.CreateUiElement(window1.Item2);
+        var root = app.CreateUiElement(firstWindow.Item2);
         return (await RecursiveSearchAsync(root, screenPoint, 0, cancellationToken).ConfigureAwait(false)).Item1;
     }
 
