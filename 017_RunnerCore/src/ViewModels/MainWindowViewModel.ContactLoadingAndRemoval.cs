@@ -171,7 +171,7 @@ public partial class MainWindowViewModel : ViewModelBase, IActivatableViewModel
 
                 var chatMessageReceiver = new ChatMessageReceiver(chatViewModel, MessageReceiverContactType.CustomContact);
 
-                var historyMessageReceiver = new HistoryMessageReceiver((CustomContact)contactViewModel.Contact,
+                var historyMessageReceiver = new HistoryMessageReceiver(contactViewModel.Contact,
                     MessageReceiverContactType.CustomContact);
 
                 IReadOnlyList<IMessageReceiver> receivers = new List<IMessageReceiver>
@@ -180,7 +180,7 @@ public partial class MainWindowViewModel : ViewModelBase, IActivatableViewModel
                     historyMessageReceiver
                 };
 
-                _messagesManager.SubscribeCustomContactToEvents(chatViewModel, (CustomContact)contactViewModel.Contact);
+                _messagesManager.SubscribeCustomContactToEvents(chatViewModel, contactViewModel.Contact);
                 // Blocking Wait inside the synchronous Edit callback, as with impact contacts.
                 _messagesManager.MessagesSender.AddNewRecievers(receivers).Wait();
             }
@@ -503,7 +503,7 @@ public partial class MainWindowViewModel : ViewModelBase, IActivatableViewModel
     private async Task RemoveCustomContactAsync(CustomContactViewModel customContact)
     {
         // Unsubscribes before removal, so no events reach a custom contact that is being deleted.
-        _messagesManager.UnsubscribeFromCustomContactEvents((CustomContact)customContact.Contact);
+        _messagesManager.UnsubscribeFromCustomContactEvents(customContact.Contact);
         await RemoveAnyContactAsync(customContact);
     }
 
