@@ -189,7 +189,7 @@ public sealed class ParameterService : IParameterService
         {
             if (!string.IsNullOrEmpty(str))
             {
-                if (!int.TryParse(str, out int res))
+                if (!int.TryParse(str, out _))
                 {
                     projectParameters.HasError = true;
                     projectParameters.ErrorMessage = Resources.ParameterWindow_InvalidParameterMessage;
@@ -203,7 +203,7 @@ public sealed class ParameterService : IParameterService
             {
                 var separator = new NumberFormatInfo { NumberDecimalSeparator = ".", NumberGroupSeparator = "" };
 
-                if (!double.TryParse(str, separator, out double res))
+                if (!double.TryParse(str, separator, out _))
                 {
                     projectParameters.HasError = true;
                     projectParameters.ErrorMessage = Resources.ParameterWindow_InvalidParameterMessage;

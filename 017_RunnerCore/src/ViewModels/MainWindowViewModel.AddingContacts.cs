@@ -167,8 +167,7 @@ public partial class MainWindowViewModel : ViewModelBase, IActivatableViewModel
             MessageBoxImage = image
         };
 
-        var result = await ShowMessageBoxInteraction.Handle(messageBoxArgs);
-        return result;
+        return await ShowMessageBoxInteraction.Handle(messageBoxArgs);
     }
 
     /// <summary>
@@ -186,7 +185,6 @@ public partial class MainWindowViewModel : ViewModelBase, IActivatableViewModel
             OptionHeader = optionHeader
         };
 
-        var result = await ShowMessageBoxWithCheckboxInteraction.Handle(messageBoxArgs);
-        return result;
+        return await ShowMessageBoxWithCheckboxInteraction.Handle(messageBoxArgs);
     }
 }

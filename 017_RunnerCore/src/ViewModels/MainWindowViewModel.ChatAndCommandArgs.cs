@@ -161,7 +161,7 @@ namespace Runner.Core.ViewModels
 
             // The created args are not used further here; only the command and its message are
             // passed on.
-            var args = chatActionCommand.CreateArgs(ChatMessage);
+            chatActionCommand.CreateArgs(ChatMessage);
 
             // Falls back to the current ChatMessage when the args produce no command message.
             await ExecuteChatActionCommandFromMessage(chatActionCommand, chatCommandArgs.ToCommandMessage() ?? ChatMessage);

@@ -48,32 +48,24 @@ public partial class MainWindowViewModel : ViewModelBase, IActivatableViewModel
 		// Assumes the chat holds at least one message; an empty list throws. CRLF pairs are
 		// stripped on both sides so a line-ending difference alone does not fail the match.
 		MessageViewModel first = ActiveChatViewModel.Messages[0];
-		bool valid = first.SenderType == MessageSenderType.Runner &&
+		return first.SenderType == MessageSenderType.Runner &&
 			first.TextMessage.Replace("\r\n", string.Empty) == Localization.Resources.ChatViewModel_EmptyHistory.Replace("\r\n", string.Empty);
-
-		return valid;
 	}
 	private bool ValidateSelectedRunnerHelloMessage()
 	{
 		// Assumes at least two messages and checks the second one against the hello text, ignoring
 		// CRLF pairs.
 		MessageViewModel second = ActiveChatViewModel.Messages[1];
-		bool valid =
-			second.SenderType == MessageSenderType.Runner &&
+		return second.SenderType == MessageSenderType.Runner &&
 			second.TextMessage.Replace("\r\n", string.Empty) == Localization.Resources.SelectedRunnerContact_HelloMessage.Replace("\r\n", string.Empty);
-
-		return valid;
 	}
 	private bool ValidateSelectedRunnerLicenseMessage()
 	{
 		// Assumes at least three messages and checks the third one against the licence error text,
 		// ignoring CRLF pairs.
 		MessageViewModel third = ActiveChatViewModel.Messages[2];
-		bool valid =
-			third.SenderType == MessageSenderType.Runner &&
+		return third.SenderType == MessageSenderType.Runner &&
 			third.TextMessage.Replace("\r\n", string.Empty) == Localization.Resources.ChatMessageBuilder_LicenseError.Replace("\r\n", string.Empty);
-
-		return valid;
 	}
 	/// <summary>
 	/// Connection buttons are enabled only when the incoming flag is true and no contact is busy.
