@@ -91,7 +91,7 @@ public partial class MainWindowViewModel : ViewModelBase, IActivatableViewModel
 
     private async Task RemoveExtraMasterTaskImpactContactsAsync()
     {
-        var task = Contacts.OfType<MasterTaskImpactContactViewModel>()
+        var impactContacts = Contacts.OfType<MasterTaskImpactContactViewModel>()
                                             .Select(x => x.Contact);
 
         // If no master connection is in the Establishing state, the fallback guid is the one
@@ -101,7 +101,7 @@ public partial class MainWindowViewModel : ViewModelBase, IActivatableViewModel
                             ?? Guid.Empty;
 
         // ToList fixes the set before removals change Contacts during the loop.
-        var impactContactsForRemove = task.Where(x => x.MasterConnectionGuid != masterGuid).ToList();
+        var impactContactsForRemove = impactContacts.Where(x => x.MasterConnectionGuid != masterGuid).ToList();
 
         foreach (var impactContactForRemove in impactContactsForRemove)
         {

@@ -102,11 +102,11 @@ public partial class MainWindowViewModel : ViewModelBase, IActivatableViewModel
 	{
 		ChangeCurrentContact();
 	}
-	private void FilterContactsByString(string x)
+	private void FilterContactsByString(string searchString)
 	{
-		FilterContactsList(x);
+		FilterContactsList(searchString);
 	}
-	private void OnAppNumeratedContactCount(int x)
+	private void OnContactCountChanged(int count)
 	{
 		CommandExecutionService.Services.ContactSearchingService.UpdateAllContactsAndChatsInService(_chatViewModels, Contacts);
 		// The master manager may not exist yet; then only the search service is refreshed.
@@ -153,14 +153,14 @@ public partial class MainWindowViewModel : ViewModelBase, IActivatableViewModel
 			.WhereNotNull()
 			.Subscribe(x => FilterContactsList(x)));
 
-		IObservable<bool> isChatVisible = this.WhenAnyValue(x => x.IsVisibleMessageBoxButtonProperty)
+		IObservable<bool> isMessageBoxButtonVisible = this.WhenAnyValue(x => x.IsVisibleMessageBoxButtonProperty)
 			.WhereNotNull();
-		d.Add(isChatVisible
+		d.Add(isMessageBoxButtonVisible
 			.ToProperty(this, x => x.IsVisibleMessageBoxButton, out _isVisibleMessageBoxButton, scheduler: RxApp.MainThreadScheduler));
 
-		IObservable<bool> isChatVisibleToProperty = this.WhenAnyValue(x => x.IsChatVisibleProperty)
+		IObservable<bool> isChatVisible = this.WhenAnyValue(x => x.IsChatVisibleProperty)
 			.WhereNotNull();
-		d.Add(isChatVisibleToProperty
+		d.Add(isChatVisible
 			.ToProperty(this, x => x.IsChatVisible, out _isChatVisible, scheduler: RxApp.MainThreadScheduler));
 
 		// Any add or remove of a contact resyncs the search service and the impact contacts with
