@@ -398,7 +398,7 @@ public partial class MainWindowViewModel : ViewModelBase, IActivatableViewModel
         // them count is not used.
         if (SelectedContactViewModel is LocalTaskContactViewModel)
         {
-            if (ActiveChatViewModel.Messages.Count > 3)
+            if (ActiveChatViewModel.Messages.Count > AcceptableQuantitySystemMessage)
                 return true;
             return false;
         }
