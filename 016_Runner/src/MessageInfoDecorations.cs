@@ -1,5 +1,6 @@
 using Runner.Core.Models.Messages;
 using Runner.Core.Models.Messages.MessagesManagement;
+using Runner.Core.ViewModels;
 using Runner.LocalizationUI;
 
 namespace Runner;
@@ -15,7 +16,7 @@ internal static class MessageInfoDecorations
     /// </summary>
     internal static string? GetSenderName(string? senderAlias, IMessage message)
     {
-        if (senderAlias == "User")
+        if (senderAlias == MessageSenderViewModel.SelfUserAlias)
         {
             return string.Empty;
         }
@@ -27,7 +28,7 @@ internal static class MessageInfoDecorations
     /// </summary>
     internal static bool GetSenderVisibility(string? senderAlias, IMessage message)
     {
-        if (senderAlias == "User" || message.SenderType == MessageSenderType.CommandExecution)
+        if (senderAlias == MessageSenderViewModel.SelfUserAlias || message.SenderType == MessageSenderType.CommandExecution)
         {
             return false;
         }
