@@ -46,12 +46,8 @@ public class ChromeCoreBrowser : CoreBrowser
         };
 
         var jsonResult = await webHostMessageService.SendMessageAndWaitAsync(getTabIdByTabHeaderJs.ToJsonString(), cancellationToken);
-        // A message that is not an integer is the host's error text, and a negative id means that
-        // no tab has the title; both raise an error here.
-        if (!jsonResult["message"].TryGetInt32(out int newTabId))
-        {
-            throw new CoreBrowserException(jsonResult["message"].GetString() ?? ChromiumResources.ChromiumBrowser_Error_ServerIsNotAvailible);
-        }
+        var newTabId = TabIdOf(jsonResult);
+        // A negative id means that no tab has the title.
         if (newTabId < 0)
         {
             throw new CoreBrowserException(string.Format(global::Web.Core.Properties.Resources.Error_TabIsNotFound, tabHeader));
@@ -96,11 +92,7 @@ public class ChromeCoreBrowser : CoreBrowser
         };
 
         var jsonResult = await webHostMessageService.SendMessageAndWaitAsync(getTabIdByTabHeaderJs.ToJsonString(), cancellationToken);
-        // A message that is not an integer is the host's error text.
-        if (!jsonResult["message"].TryGetInt32(out int newTabId))
-        {
-            throw new CoreBrowserException(jsonResult["message"].GetString() ?? ChromiumResources.ChromiumBrowser_Error_ServerIsNotAvailible);
-        }
+        var newTabId = TabIdOf(jsonResult);
         
         // A negative id means no tab matched the address.
         if (newTabId < 0)
@@ -233,6 +225,12 @@ public class ChromeCoreBrowser : CoreBrowser
 
         return elementId == -1 ? null : new ChromiumCoreElement(this, TabId, elementId, frameId);
     }
+
+	/// <summary>The tab id a tab lookup answers with; a message that is not an integer is the host's error text, raised here.</summary>
+	private static int TabIdOf(JsonObject jsonResult)
+		=> jsonResult["message"].TryGetInt32(out int tabId)
+			? tabId
+			: throw new CoreBrowserException(jsonResult["message"].GetString() ?? ChromiumResources.ChromiumBrowser_Error_ServerIsNotAvailible);
 
 	public override Process RunCoreBrowser(string launchArguments, string incognitoArg)
 	{
