@@ -129,6 +129,9 @@ public class CoreBrowserTests(CoreBrowserFixture fixture)
         Assert.Equal(browser.TabId, (await ChromeCoreBrowser.AttachByTabUrlAsync<ChromeCoreBrowser>(fixture.Page("page1.html"), true, AttachTimeout)).TabId);
         await Assert.ThrowsAsync<AttachToTabUrlException>(() => ChromeCoreBrowser.AttachByTabUrlAsync<ChromeCoreBrowser>("nowhere.html", false, AttachTimeout));
         await Assert.ThrowsAsync<CoreBrowserException>(() => ChromeCoreBrowser.AttachByTabHeaderAsync<ChromeCoreBrowser>("No such title", AttachTimeout));
+        // The builder attaches to the tab that a header, or part of a URL, names, in place of a launch.
+        Assert.Equal(browser.TabId, ((ChromeCoreBrowser)await CoreBrowserBuilder.Instance.UseChrome().SetTabHeader("Page One").BuildAsync()).TabId);
+        Assert.Equal(browser.TabId, ((ChromeCoreBrowser)await CoreBrowserBuilder.Instance.UseChrome().SetTabUrl("page1.html").BuildAsync()).TabId);
 
         browser.Navigate(fixture.Page("page2.html"), 10_000);
         Assert.Equal(fixture.Page("page2.html"), browser.URL);

@@ -149,6 +149,14 @@ public sealed class CoreBrowserBuilder : ICoreBrowserBuilder
         if (webBrowser is null)
             throw new NotImplementedException("Selected browser not supported.");
 
+        // A tab header, else a tab URL (matched in part), names the tab to attach to when no tab
+        // id is given.
+        var attachTimeout = TimeSpan.FromMilliseconds(_options.Timeout ?? 15_000);
+        if (!_options.TabId.HasValue && !string.IsNullOrEmpty(_options.TabHeader))
+            _options.TabId = (await ChromeCoreBrowser.AttachByTabHeaderAsync<ChromeCoreBrowser>(_options.TabHeader, attachTimeout, _options.CancellationToken)).TabId;
+        if (!_options.TabId.HasValue && !string.IsNullOrEmpty(_options.TabUrl))
+            _options.TabId = (await ChromeCoreBrowser.AttachByTabUrlAsync<ChromeCoreBrowser>(_options.TabUrl, false, attachTimeout, _options.CancellationToken)).TabId;
+
         // With a known tab id, no browser is launched; the instance attaches to that tab and is
         // marked ready.
         if (!_options.TabId.HasValue)
