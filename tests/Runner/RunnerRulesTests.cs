@@ -130,4 +130,14 @@ public class RunnerRulesTests
         Assert.IsType<SayHelloCommand>(Parse("Hello there", runner));
         Assert.Null(Parse("hello", task));
     }
+
+    private sealed class QuestionBox() : global::Runner.Core.MessageBox.MessageBox("Question", "Go on?", global::Runner.Core.MessageBox.MessageBoxButtons.YesNo);
+
+    [Fact]
+    public void A_message_box_closes_with_the_result_of_the_pressed_button()
+    {
+        var box = new QuestionBox();
+        box.CloseCommand.Execute(global::Runner.Core.Util.DialogResult.No).Subscribe();
+        Assert.Equal(global::Runner.Core.Util.DialogResult.No, box.DialogResult);
+    }
 }

@@ -17,6 +17,7 @@ namespace Runner.Core.MessageBox
 			Text = text;
 			ButtonEnum = buttonEnum;
 			ButtonStyles = buttonStyles;
+			CloseCommand = ReactiveCommand.Create<Util.DialogResult>(result => DialogResult = result);
 		}
 
 		public MessageBoxButtons ButtonEnum { get; set; }
@@ -30,8 +31,7 @@ namespace Runner.Core.MessageBox
 		public Util.DialogResult DialogResult { get; set; }
 
 		/// <summary>
-		/// Has no setter and is not assigned here, so it stays null unless a derived class
-		/// initialises it.
+		/// Takes the pressed button's result as DialogResult.
 		/// </summary>
 		public ReactiveCommand<Util.DialogResult, Unit> CloseCommand { get; }
 
