@@ -208,5 +208,17 @@ public class RunnerRobotTests
         Assert.Equal("start Asker", chat.Messages.Last().TextMessage);
         Assert.Equal(messages + 1, chat.Messages.Count);
         Assert.NotEqual(TaskStatus.Running, task.TaskStatus);
+
+        // Said in the task's own chat, the start command hides the open commands panel.
+        host.Window.contactsList.SelectedItem = task;
+        await WaitUntilAsync(() => runner.ActiveChatViewModel?.ContactGuid == task.ContactGuid && runner.ActiveChatViewModel.IsInitialized);
+        await runner.ShowCommandsPanelReactiveCommand.Execute().ToTask();
+        host.Window.chatMessageBox.Text = "Evvivio runner, start";
+        host.Window.sendButton.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+        await WaitUntilAsync(() => task.TaskStatus == TaskStatus.Paused, 60);
+        await WaitUntilAsync(() => !runner.IsVisibleCommandsPanel);
+        runner.BuildCommandsArgs(task);
+        await runner.StopTaskReactiveCommand.Execute(runner.DefaultStopTaskArgs).ToTask();
+        await WaitUntilAsync(() => task.TaskStatus == TaskStatus.Canceled, 60);
     }
 }

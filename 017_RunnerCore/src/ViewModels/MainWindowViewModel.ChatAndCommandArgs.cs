@@ -175,10 +175,12 @@ namespace Runner.Core.ViewModels
             return Observable.FromEventPattern<UserInterfaceOptions>(handler => command.UserInterfaceStateChanged += handler,
                 handler => command.UserInterfaceStateChanged -= handler, RxApp.MainThreadScheduler)
                 .Select(x => x.EventArgs)
+                .ObserveOn(RxApp.MainThreadScheduler)
                 .Subscribe(args =>
                 {
                     // Each UI state change from the command invokes the show or hide panel
-                    // command; events arrive on the main thread scheduler.
+                    // command; events are observed on the main thread scheduler, whatever thread
+                    // raised them.
                     _ = Observable.Return(Unit.Default).InvokeCommand(args.AreVisibleCommands
                         ? ShowCommandsPanelReactiveCommand
                         : HideCommandsPanelReactiveCommand);

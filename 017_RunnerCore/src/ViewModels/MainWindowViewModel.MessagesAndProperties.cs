@@ -212,9 +212,7 @@ public partial class MainWindowViewModel : ViewModelBase, IActivatableViewModel
 
         actionCommand.CreateArgs(originalUserMessage, SelectedContactViewModel.ContactGuid, targetContact.ContactGuid, new List<object> { Robot });
 
-        // The command-event subscription lasts only for this method. Execute is started on a
-        // background scheduler through Observable.Start and is not awaited, so events raised after
-        // the dispose are not seen here.
+        // The command-event subscription lasts until Execute, run on the thread pool, has finished.
         IDisposable subscription = SubscribeToCommandEvent(actionCommand);
 
         try
@@ -237,9 +235,9 @@ public partial class MainWindowViewModel : ViewModelBase, IActivatableViewModel
 
             if (await CommandExecutionService.CanRunCommand(actionCommand))
             {
-                // Execution is fire-and-forget so the UI thread is not blocked, and any exception
-                // thrown inside Execute does not come back to this method.
-                Observable.Start(() => actionCommand.Execute(CommandExecutionService));
+                // Execution runs on the thread pool so the UI thread is not blocked; it is awaited,
+                // so its events are seen and its exceptions come back to this method.
+                await Task.Run(() => actionCommand.Execute(CommandExecutionService));
             }
         }
         finally
