@@ -72,7 +72,6 @@ public partial class MainWindowViewModel : ViewModelBase, IActivatableViewModel
                 IsVisibleMessageBoxButtonProperty = true;
                 contactTask.IsVisibleMessageBoxButton = true;
                 await _messagesManager.MakeAndSendActivityMessageBoxTimeoutMessage(runnerMessage.Timeout, launchId);
-                activityServer.SendDefaultMessage(runnerMessage.Timeout);
 
                 if (isRunner)
                 {
