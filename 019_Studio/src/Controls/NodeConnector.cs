@@ -246,13 +246,13 @@ public sealed class NodeConnector : Connector<NodeConnectorViewModel>
         switch (ViewModel.Side)
         {
             case NodeSide.Left:
-                _rootGrid.RenderTransform = new RotateTransform(90);
+                _rootGrid.RenderTransform = new RotateTransform(-90);
                 break;
             case NodeSide.Bottom:
                 _rootGrid.RenderTransform = new RotateTransform(180);
                 break;
             case NodeSide.Right:
-                _rootGrid.RenderTransform = new RotateTransform(-90);
+                _rootGrid.RenderTransform = new RotateTransform(90);
                 break;
             case NodeSide.Top:
                 _rootGrid.RenderTransform = new RotateTransform(0);
