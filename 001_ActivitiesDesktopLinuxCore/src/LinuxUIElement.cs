@@ -152,10 +152,9 @@ namespace Activities.Desktop.Linux.Core
         public override void HoverOn()
         {
             // The cursor is moved to the element's top-left corner in screen coordinates, not its
-            // center.
-            var (x, y) = _componentLazy.Value.GetAwaiter().GetResult()
-                .GetPositionAsync((uint)CoordType.ATSPI_COORD_TYPE_SCREEN).GetAwaiter().GetResult();
-            var location = new Point(x, y);
+            // center; GetRectangle reads those for GTK 4 as well.
+            var rectangle = GetRectangle();
+            var location = new Point(rectangle.X, rectangle.Y);
             _emulator.MoveCursorTo(location);
         }
 
